@@ -1,0 +1,681 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using System.Security;
+using UnityEngine;
+using UnityEngine.Scripting;
+
+namespace BelraLix
+{
+    [System.Serializable]
+    internal sealed class __PropertyValue_long : PropertyValue<long>, IStateOwnershipContainer, IStateMemberReplay, IStateCopyable
+    {
+        [UnityEngine.SerializeField]
+        [StateField]
+        private long value;
+        public override long Value { get => value; set => SetValueState(value); }
+
+        private void SetValueState(long candidate) => __LS_Set_value(candidate);
+
+        private void __LS_Set_value(long candidate)
+        {
+            if (ValueEquality<long>.Same(value, candidate)) { value = candidate; return; }
+            var previous = value;
+            value = candidate;
+            try { PublishStateChange(__PropertyValue_long.Members.Value); }
+            catch (Exception exception) { value = previous; try { PublishStateChange(__PropertyValue_long.Members.Value); } catch (Exception rollbackFailure) { throw new AggregateException("State transition failed and its rollback also failed.", exception, rollbackFailure); } throw; }
+        }
+
+        private void __LS_InitializeOwnedStateCore()  { StateOwnership.Initialize(this); }
+
+        private void __LS_VisitOwnedStateCore(IStateOwnershipVisitor visitor)
+        {
+        }
+
+        private void __LS_BindStateCollectionsCore()
+        {
+        }
+
+        private void __LS_ValidateDeserializedStateCore()
+        {
+        }
+
+        private bool __LS_ReplayStateMemberCore(IStateMemberReplay source, StateMember member)
+        {
+            if (source as __PropertyValue_long is { } typedSource && member == __PropertyValue_long.Members.Value) { __LS_Set_value(typedSource.value); return true; }
+            return false;
+        }
+
+        void IStateOwnershipContainer.VisitOwnedState(IStateOwnershipVisitor visitor) => __LS_VisitOwnedStateCore(visitor);
+        bool IStateMemberReplay.ReplayStateMember(IStateMemberReplay source, StateMember member)
+        {
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (!member.IsValid) throw new ArgumentException("A generated member token is required.", nameof(member));
+            return __LS_ReplayStateMemberCore(source, member);
+        }
+
+        [System.CodeDom.Compiler.GeneratedCode("BelraLix.StateCodeGen", "1.0")]
+        private void CaptureStateAfterDeserialize()
+        {
+            __LS_ValidateDeserializedStateCore();
+            __LS_InitializeOwnedStateCore();
+            __LS_BindStateCollectionsCore();
+        }
+
+
+        object IStateCopyable.CreateStateCopy(StateCopyContext context)
+        {
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            var clone = __LS_CreateStateCopyCore();
+            if (clone is not null && clone.GetType() == GetType()) { context.Register(this, clone); clone.__LS_CopyStateCore(this, context); }
+            else clone = (__PropertyValue_long)StateCopy.CopyByReflection(this, context);
+            clone.__LS_FinishStateCopyCore();
+            return clone;
+        }
+
+        void IStateCopyable.CopyStateFrom(object source, StateCopyContext context)
+        {
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            if (source.GetType() != GetType()) throw new ArgumentException("A state replay requires a source of the same runtime type.", nameof(source));
+            __LS_ReplayStateCore(source, context);
+        }
+
+        private __PropertyValue_long __LS_CreateStateCopyCore() => new();
+        private void __LS_CopyStateCore(object source, StateCopyContext context)
+        {
+            var state = (__PropertyValue_long)source;
+            value = state.value;
+        }
+        private void __LS_ReplayStateCore(object source, StateCopyContext context)
+        {
+            var state = (__PropertyValue_long)source;
+            __LS_Set_value(state.value);
+        }
+        private void __LS_FinishStateCopyCore()
+        {
+            __LS_InitializeOwnedStateCore();
+            __LS_BindStateCollectionsCore();
+        }
+        public static class Members
+        {
+            public static readonly StateMember Value = StateMember.Create<__PropertyValue_long>(1);
+        }
+    }
+
+    [System.Serializable]
+    internal sealed class __PropertyValue_bool : PropertyValue<bool>, IStateOwnershipContainer, IStateMemberReplay, IStateCopyable
+    {
+        [UnityEngine.SerializeField]
+        [StateField]
+        private bool value;
+        public override bool Value { get => value; set => SetValueState(value); }
+
+        private void SetValueState(bool candidate) => __LS_Set_value(candidate);
+
+        private void __LS_Set_value(bool candidate)
+        {
+            if (ValueEquality<bool>.Same(value, candidate)) { value = candidate; return; }
+            var previous = value;
+            value = candidate;
+            try { PublishStateChange(__PropertyValue_bool.Members.Value); }
+            catch (Exception exception) { value = previous; try { PublishStateChange(__PropertyValue_bool.Members.Value); } catch (Exception rollbackFailure) { throw new AggregateException("State transition failed and its rollback also failed.", exception, rollbackFailure); } throw; }
+        }
+
+        private void __LS_InitializeOwnedStateCore()  { StateOwnership.Initialize(this); }
+
+        private void __LS_VisitOwnedStateCore(IStateOwnershipVisitor visitor)
+        {
+        }
+
+        private void __LS_BindStateCollectionsCore()
+        {
+        }
+
+        private void __LS_ValidateDeserializedStateCore()
+        {
+        }
+
+        private bool __LS_ReplayStateMemberCore(IStateMemberReplay source, StateMember member)
+        {
+            if (source as __PropertyValue_bool is { } typedSource && member == __PropertyValue_bool.Members.Value) { __LS_Set_value(typedSource.value); return true; }
+            return false;
+        }
+
+        void IStateOwnershipContainer.VisitOwnedState(IStateOwnershipVisitor visitor) => __LS_VisitOwnedStateCore(visitor);
+        bool IStateMemberReplay.ReplayStateMember(IStateMemberReplay source, StateMember member)
+        {
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (!member.IsValid) throw new ArgumentException("A generated member token is required.", nameof(member));
+            return __LS_ReplayStateMemberCore(source, member);
+        }
+
+        [System.CodeDom.Compiler.GeneratedCode("BelraLix.StateCodeGen", "1.0")]
+        private void CaptureStateAfterDeserialize()
+        {
+            __LS_ValidateDeserializedStateCore();
+            __LS_InitializeOwnedStateCore();
+            __LS_BindStateCollectionsCore();
+        }
+
+
+        object IStateCopyable.CreateStateCopy(StateCopyContext context)
+        {
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            var clone = __LS_CreateStateCopyCore();
+            if (clone is not null && clone.GetType() == GetType()) { context.Register(this, clone); clone.__LS_CopyStateCore(this, context); }
+            else clone = (__PropertyValue_bool)StateCopy.CopyByReflection(this, context);
+            clone.__LS_FinishStateCopyCore();
+            return clone;
+        }
+
+        void IStateCopyable.CopyStateFrom(object source, StateCopyContext context)
+        {
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            if (source.GetType() != GetType()) throw new ArgumentException("A state replay requires a source of the same runtime type.", nameof(source));
+            __LS_ReplayStateCore(source, context);
+        }
+
+        private __PropertyValue_bool __LS_CreateStateCopyCore() => new();
+        private void __LS_CopyStateCore(object source, StateCopyContext context)
+        {
+            var state = (__PropertyValue_bool)source;
+            value = state.value;
+        }
+        private void __LS_ReplayStateCore(object source, StateCopyContext context)
+        {
+            var state = (__PropertyValue_bool)source;
+            __LS_Set_value(state.value);
+        }
+        private void __LS_FinishStateCopyCore()
+        {
+            __LS_InitializeOwnedStateCore();
+            __LS_BindStateCollectionsCore();
+        }
+        public static class Members
+        {
+            public static readonly StateMember Value = StateMember.Create<__PropertyValue_bool>(1);
+        }
+    }
+
+    [System.Serializable]
+    internal sealed class __PropertyValue_string : PropertyValue<string>, IStateOwnershipContainer, IStateMemberReplay, IStateCopyable
+    {
+        [UnityEngine.SerializeField]
+        [StateField]
+        private string value;
+        public override string Value { get => value; set => SetValueState(value); }
+
+        private void SetValueState(string candidate) => __LS_Set_value(candidate);
+
+        private void __LS_Set_value(string candidate)
+        {
+            if (string.Equals(value, candidate, StringComparison.Ordinal)) { value = candidate; return; }
+            var previous = value;
+            value = candidate;
+            try { PublishStateChange(__PropertyValue_string.Members.Value); }
+            catch (Exception exception) { value = previous; try { PublishStateChange(__PropertyValue_string.Members.Value); } catch (Exception rollbackFailure) { throw new AggregateException("State transition failed and its rollback also failed.", exception, rollbackFailure); } throw; }
+        }
+
+        private void __LS_InitializeOwnedStateCore()  { StateOwnership.Initialize(this); }
+
+        private void __LS_VisitOwnedStateCore(IStateOwnershipVisitor visitor)
+        {
+        }
+
+        private void __LS_BindStateCollectionsCore()
+        {
+        }
+
+        private void __LS_ValidateDeserializedStateCore()
+        {
+        }
+
+        private bool __LS_ReplayStateMemberCore(IStateMemberReplay source, StateMember member)
+        {
+            if (source as __PropertyValue_string is { } typedSource && member == __PropertyValue_string.Members.Value) { __LS_Set_value(typedSource.value); return true; }
+            return false;
+        }
+
+        void IStateOwnershipContainer.VisitOwnedState(IStateOwnershipVisitor visitor) => __LS_VisitOwnedStateCore(visitor);
+        bool IStateMemberReplay.ReplayStateMember(IStateMemberReplay source, StateMember member)
+        {
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (!member.IsValid) throw new ArgumentException("A generated member token is required.", nameof(member));
+            return __LS_ReplayStateMemberCore(source, member);
+        }
+
+        [System.CodeDom.Compiler.GeneratedCode("BelraLix.StateCodeGen", "1.0")]
+        private void CaptureStateAfterDeserialize()
+        {
+            __LS_ValidateDeserializedStateCore();
+            __LS_InitializeOwnedStateCore();
+            __LS_BindStateCollectionsCore();
+        }
+
+
+        object IStateCopyable.CreateStateCopy(StateCopyContext context)
+        {
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            var clone = __LS_CreateStateCopyCore();
+            if (clone is not null && clone.GetType() == GetType()) { context.Register(this, clone); clone.__LS_CopyStateCore(this, context); }
+            else clone = (__PropertyValue_string)StateCopy.CopyByReflection(this, context);
+            clone.__LS_FinishStateCopyCore();
+            return clone;
+        }
+
+        void IStateCopyable.CopyStateFrom(object source, StateCopyContext context)
+        {
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            if (source.GetType() != GetType()) throw new ArgumentException("A state replay requires a source of the same runtime type.", nameof(source));
+            __LS_ReplayStateCore(source, context);
+        }
+
+        private __PropertyValue_string __LS_CreateStateCopyCore() => new();
+        private void __LS_CopyStateCore(object source, StateCopyContext context)
+        {
+            var state = (__PropertyValue_string)source;
+            value = state.value;
+        }
+        private void __LS_ReplayStateCore(object source, StateCopyContext context)
+        {
+            var state = (__PropertyValue_string)source;
+            __LS_Set_value(state.value);
+        }
+        private void __LS_FinishStateCopyCore()
+        {
+            __LS_InitializeOwnedStateCore();
+            __LS_BindStateCollectionsCore();
+        }
+        public static class Members
+        {
+            public static readonly StateMember Value = StateMember.Create<__PropertyValue_string>(1);
+        }
+    }
+
+    [System.Serializable]
+    internal sealed class __PropertyValue_UnityEngine_Vector2 : PropertyValue<UnityEngine.Vector2>, IStateOwnershipContainer, IStateMemberReplay, IStateCopyable
+    {
+        [UnityEngine.SerializeField]
+        [StateField]
+        private UnityEngine.Vector2 value;
+        public override UnityEngine.Vector2 Value { get => value; set => SetValueState(value); }
+
+        private void SetValueState(UnityEngine.Vector2 candidate) => __LS_Set_value(candidate);
+
+        private void __LS_Set_value(UnityEngine.Vector2 candidate)
+        {
+            if (ValueEquality<UnityEngine.Vector2>.Same(value, candidate)) { value = candidate; return; }
+            var previous = value;
+            value = candidate;
+            try { PublishStateChange(__PropertyValue_UnityEngine_Vector2.Members.Value); }
+            catch (Exception exception) { value = previous; try { PublishStateChange(__PropertyValue_UnityEngine_Vector2.Members.Value); } catch (Exception rollbackFailure) { throw new AggregateException("State transition failed and its rollback also failed.", exception, rollbackFailure); } throw; }
+        }
+
+        private void __LS_InitializeOwnedStateCore()  { StateOwnership.Initialize(this); }
+
+        private void __LS_VisitOwnedStateCore(IStateOwnershipVisitor visitor)
+        {
+        }
+
+        private void __LS_BindStateCollectionsCore()
+        {
+        }
+
+        private void __LS_ValidateDeserializedStateCore()
+        {
+        }
+
+        private bool __LS_ReplayStateMemberCore(IStateMemberReplay source, StateMember member)
+        {
+            if (source as __PropertyValue_UnityEngine_Vector2 is { } typedSource && member == __PropertyValue_UnityEngine_Vector2.Members.Value) { __LS_Set_value(typedSource.value); return true; }
+            return false;
+        }
+
+        void IStateOwnershipContainer.VisitOwnedState(IStateOwnershipVisitor visitor) => __LS_VisitOwnedStateCore(visitor);
+        bool IStateMemberReplay.ReplayStateMember(IStateMemberReplay source, StateMember member)
+        {
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (!member.IsValid) throw new ArgumentException("A generated member token is required.", nameof(member));
+            return __LS_ReplayStateMemberCore(source, member);
+        }
+
+        [System.CodeDom.Compiler.GeneratedCode("BelraLix.StateCodeGen", "1.0")]
+        private void CaptureStateAfterDeserialize()
+        {
+            __LS_ValidateDeserializedStateCore();
+            __LS_InitializeOwnedStateCore();
+            __LS_BindStateCollectionsCore();
+        }
+
+
+        object IStateCopyable.CreateStateCopy(StateCopyContext context)
+        {
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            var clone = __LS_CreateStateCopyCore();
+            if (clone is not null && clone.GetType() == GetType()) { context.Register(this, clone); clone.__LS_CopyStateCore(this, context); }
+            else clone = (__PropertyValue_UnityEngine_Vector2)StateCopy.CopyByReflection(this, context);
+            clone.__LS_FinishStateCopyCore();
+            return clone;
+        }
+
+        void IStateCopyable.CopyStateFrom(object source, StateCopyContext context)
+        {
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            if (source.GetType() != GetType()) throw new ArgumentException("A state replay requires a source of the same runtime type.", nameof(source));
+            __LS_ReplayStateCore(source, context);
+        }
+
+        private __PropertyValue_UnityEngine_Vector2 __LS_CreateStateCopyCore() => new();
+        private void __LS_CopyStateCore(object source, StateCopyContext context)
+        {
+            var state = (__PropertyValue_UnityEngine_Vector2)source;
+            value = state.value;
+        }
+        private void __LS_ReplayStateCore(object source, StateCopyContext context)
+        {
+            var state = (__PropertyValue_UnityEngine_Vector2)source;
+            __LS_Set_value(state.value);
+        }
+        private void __LS_FinishStateCopyCore()
+        {
+            __LS_InitializeOwnedStateCore();
+            __LS_BindStateCollectionsCore();
+        }
+        public static class Members
+        {
+            public static readonly StateMember Value = StateMember.Create<__PropertyValue_UnityEngine_Vector2>(1);
+        }
+    }
+
+    [System.Serializable]
+    internal sealed class __PropertyValue_UnityEngine_Vector3 : PropertyValue<UnityEngine.Vector3>, IStateOwnershipContainer, IStateMemberReplay, IStateCopyable
+    {
+        [UnityEngine.SerializeField]
+        [StateField]
+        private UnityEngine.Vector3 value;
+        public override UnityEngine.Vector3 Value { get => value; set => SetValueState(value); }
+
+        private void SetValueState(UnityEngine.Vector3 candidate) => __LS_Set_value(candidate);
+
+        private void __LS_Set_value(UnityEngine.Vector3 candidate)
+        {
+            if (ValueEquality<UnityEngine.Vector3>.Same(value, candidate)) { value = candidate; return; }
+            var previous = value;
+            value = candidate;
+            try { PublishStateChange(__PropertyValue_UnityEngine_Vector3.Members.Value); }
+            catch (Exception exception) { value = previous; try { PublishStateChange(__PropertyValue_UnityEngine_Vector3.Members.Value); } catch (Exception rollbackFailure) { throw new AggregateException("State transition failed and its rollback also failed.", exception, rollbackFailure); } throw; }
+        }
+
+        private void __LS_InitializeOwnedStateCore()  { StateOwnership.Initialize(this); }
+
+        private void __LS_VisitOwnedStateCore(IStateOwnershipVisitor visitor)
+        {
+        }
+
+        private void __LS_BindStateCollectionsCore()
+        {
+        }
+
+        private void __LS_ValidateDeserializedStateCore()
+        {
+        }
+
+        private bool __LS_ReplayStateMemberCore(IStateMemberReplay source, StateMember member)
+        {
+            if (source as __PropertyValue_UnityEngine_Vector3 is { } typedSource && member == __PropertyValue_UnityEngine_Vector3.Members.Value) { __LS_Set_value(typedSource.value); return true; }
+            return false;
+        }
+
+        void IStateOwnershipContainer.VisitOwnedState(IStateOwnershipVisitor visitor) => __LS_VisitOwnedStateCore(visitor);
+        bool IStateMemberReplay.ReplayStateMember(IStateMemberReplay source, StateMember member)
+        {
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (!member.IsValid) throw new ArgumentException("A generated member token is required.", nameof(member));
+            return __LS_ReplayStateMemberCore(source, member);
+        }
+
+        [System.CodeDom.Compiler.GeneratedCode("BelraLix.StateCodeGen", "1.0")]
+        private void CaptureStateAfterDeserialize()
+        {
+            __LS_ValidateDeserializedStateCore();
+            __LS_InitializeOwnedStateCore();
+            __LS_BindStateCollectionsCore();
+        }
+
+
+        object IStateCopyable.CreateStateCopy(StateCopyContext context)
+        {
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            var clone = __LS_CreateStateCopyCore();
+            if (clone is not null && clone.GetType() == GetType()) { context.Register(this, clone); clone.__LS_CopyStateCore(this, context); }
+            else clone = (__PropertyValue_UnityEngine_Vector3)StateCopy.CopyByReflection(this, context);
+            clone.__LS_FinishStateCopyCore();
+            return clone;
+        }
+
+        void IStateCopyable.CopyStateFrom(object source, StateCopyContext context)
+        {
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            if (source.GetType() != GetType()) throw new ArgumentException("A state replay requires a source of the same runtime type.", nameof(source));
+            __LS_ReplayStateCore(source, context);
+        }
+
+        private __PropertyValue_UnityEngine_Vector3 __LS_CreateStateCopyCore() => new();
+        private void __LS_CopyStateCore(object source, StateCopyContext context)
+        {
+            var state = (__PropertyValue_UnityEngine_Vector3)source;
+            value = state.value;
+        }
+        private void __LS_ReplayStateCore(object source, StateCopyContext context)
+        {
+            var state = (__PropertyValue_UnityEngine_Vector3)source;
+            __LS_Set_value(state.value);
+        }
+        private void __LS_FinishStateCopyCore()
+        {
+            __LS_InitializeOwnedStateCore();
+            __LS_BindStateCollectionsCore();
+        }
+        public static class Members
+        {
+            public static readonly StateMember Value = StateMember.Create<__PropertyValue_UnityEngine_Vector3>(1);
+        }
+    }
+
+    [System.Serializable]
+    internal sealed class __PropertyValue_UnityEngine_Vector4 : PropertyValue<UnityEngine.Vector4>, IStateOwnershipContainer, IStateMemberReplay, IStateCopyable
+    {
+        [UnityEngine.SerializeField]
+        [StateField]
+        private UnityEngine.Vector4 value;
+        public override UnityEngine.Vector4 Value { get => value; set => SetValueState(value); }
+
+        private void SetValueState(UnityEngine.Vector4 candidate) => __LS_Set_value(candidate);
+
+        private void __LS_Set_value(UnityEngine.Vector4 candidate)
+        {
+            if (ValueEquality<UnityEngine.Vector4>.Same(value, candidate)) { value = candidate; return; }
+            var previous = value;
+            value = candidate;
+            try { PublishStateChange(__PropertyValue_UnityEngine_Vector4.Members.Value); }
+            catch (Exception exception) { value = previous; try { PublishStateChange(__PropertyValue_UnityEngine_Vector4.Members.Value); } catch (Exception rollbackFailure) { throw new AggregateException("State transition failed and its rollback also failed.", exception, rollbackFailure); } throw; }
+        }
+
+        private void __LS_InitializeOwnedStateCore()  { StateOwnership.Initialize(this); }
+
+        private void __LS_VisitOwnedStateCore(IStateOwnershipVisitor visitor)
+        {
+        }
+
+        private void __LS_BindStateCollectionsCore()
+        {
+        }
+
+        private void __LS_ValidateDeserializedStateCore()
+        {
+        }
+
+        private bool __LS_ReplayStateMemberCore(IStateMemberReplay source, StateMember member)
+        {
+            if (source as __PropertyValue_UnityEngine_Vector4 is { } typedSource && member == __PropertyValue_UnityEngine_Vector4.Members.Value) { __LS_Set_value(typedSource.value); return true; }
+            return false;
+        }
+
+        void IStateOwnershipContainer.VisitOwnedState(IStateOwnershipVisitor visitor) => __LS_VisitOwnedStateCore(visitor);
+        bool IStateMemberReplay.ReplayStateMember(IStateMemberReplay source, StateMember member)
+        {
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (!member.IsValid) throw new ArgumentException("A generated member token is required.", nameof(member));
+            return __LS_ReplayStateMemberCore(source, member);
+        }
+
+        [System.CodeDom.Compiler.GeneratedCode("BelraLix.StateCodeGen", "1.0")]
+        private void CaptureStateAfterDeserialize()
+        {
+            __LS_ValidateDeserializedStateCore();
+            __LS_InitializeOwnedStateCore();
+            __LS_BindStateCollectionsCore();
+        }
+
+
+        object IStateCopyable.CreateStateCopy(StateCopyContext context)
+        {
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            var clone = __LS_CreateStateCopyCore();
+            if (clone is not null && clone.GetType() == GetType()) { context.Register(this, clone); clone.__LS_CopyStateCore(this, context); }
+            else clone = (__PropertyValue_UnityEngine_Vector4)StateCopy.CopyByReflection(this, context);
+            clone.__LS_FinishStateCopyCore();
+            return clone;
+        }
+
+        void IStateCopyable.CopyStateFrom(object source, StateCopyContext context)
+        {
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            if (source.GetType() != GetType()) throw new ArgumentException("A state replay requires a source of the same runtime type.", nameof(source));
+            __LS_ReplayStateCore(source, context);
+        }
+
+        private __PropertyValue_UnityEngine_Vector4 __LS_CreateStateCopyCore() => new();
+        private void __LS_CopyStateCore(object source, StateCopyContext context)
+        {
+            var state = (__PropertyValue_UnityEngine_Vector4)source;
+            value = state.value;
+        }
+        private void __LS_ReplayStateCore(object source, StateCopyContext context)
+        {
+            var state = (__PropertyValue_UnityEngine_Vector4)source;
+            __LS_Set_value(state.value);
+        }
+        private void __LS_FinishStateCopyCore()
+        {
+            __LS_InitializeOwnedStateCore();
+            __LS_BindStateCollectionsCore();
+        }
+        public static class Members
+        {
+            public static readonly StateMember Value = StateMember.Create<__PropertyValue_UnityEngine_Vector4>(1);
+        }
+    }
+
+    [System.Serializable]
+    internal sealed class __PropertyValue_UnityEngine_Color : PropertyValue<UnityEngine.Color>, IStateOwnershipContainer, IStateMemberReplay, IStateCopyable
+    {
+        [UnityEngine.SerializeField]
+        [StateField]
+        private UnityEngine.Color value;
+        public override UnityEngine.Color Value { get => value; set => SetValueState(value); }
+
+        private void SetValueState(UnityEngine.Color candidate) => __LS_Set_value(candidate);
+
+        private void __LS_Set_value(UnityEngine.Color candidate)
+        {
+            if (ValueEquality<UnityEngine.Color>.Same(value, candidate)) { value = candidate; return; }
+            var previous = value;
+            value = candidate;
+            try { PublishStateChange(__PropertyValue_UnityEngine_Color.Members.Value); }
+            catch (Exception exception) { value = previous; try { PublishStateChange(__PropertyValue_UnityEngine_Color.Members.Value); } catch (Exception rollbackFailure) { throw new AggregateException("State transition failed and its rollback also failed.", exception, rollbackFailure); } throw; }
+        }
+
+        private void __LS_InitializeOwnedStateCore()  { StateOwnership.Initialize(this); }
+
+        private void __LS_VisitOwnedStateCore(IStateOwnershipVisitor visitor)
+        {
+        }
+
+        private void __LS_BindStateCollectionsCore()
+        {
+        }
+
+        private void __LS_ValidateDeserializedStateCore()
+        {
+        }
+
+        private bool __LS_ReplayStateMemberCore(IStateMemberReplay source, StateMember member)
+        {
+            if (source as __PropertyValue_UnityEngine_Color is { } typedSource && member == __PropertyValue_UnityEngine_Color.Members.Value) { __LS_Set_value(typedSource.value); return true; }
+            return false;
+        }
+
+        void IStateOwnershipContainer.VisitOwnedState(IStateOwnershipVisitor visitor) => __LS_VisitOwnedStateCore(visitor);
+        bool IStateMemberReplay.ReplayStateMember(IStateMemberReplay source, StateMember member)
+        {
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (!member.IsValid) throw new ArgumentException("A generated member token is required.", nameof(member));
+            return __LS_ReplayStateMemberCore(source, member);
+        }
+
+        [System.CodeDom.Compiler.GeneratedCode("BelraLix.StateCodeGen", "1.0")]
+        private void CaptureStateAfterDeserialize()
+        {
+            __LS_ValidateDeserializedStateCore();
+            __LS_InitializeOwnedStateCore();
+            __LS_BindStateCollectionsCore();
+        }
+
+
+        object IStateCopyable.CreateStateCopy(StateCopyContext context)
+        {
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            var clone = __LS_CreateStateCopyCore();
+            if (clone is not null && clone.GetType() == GetType()) { context.Register(this, clone); clone.__LS_CopyStateCore(this, context); }
+            else clone = (__PropertyValue_UnityEngine_Color)StateCopy.CopyByReflection(this, context);
+            clone.__LS_FinishStateCopyCore();
+            return clone;
+        }
+
+        void IStateCopyable.CopyStateFrom(object source, StateCopyContext context)
+        {
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            if (source.GetType() != GetType()) throw new ArgumentException("A state replay requires a source of the same runtime type.", nameof(source));
+            __LS_ReplayStateCore(source, context);
+        }
+
+        private __PropertyValue_UnityEngine_Color __LS_CreateStateCopyCore() => new();
+        private void __LS_CopyStateCore(object source, StateCopyContext context)
+        {
+            var state = (__PropertyValue_UnityEngine_Color)source;
+            value = state.value;
+        }
+        private void __LS_ReplayStateCore(object source, StateCopyContext context)
+        {
+            var state = (__PropertyValue_UnityEngine_Color)source;
+            __LS_Set_value(state.value);
+        }
+        private void __LS_FinishStateCopyCore()
+        {
+            __LS_InitializeOwnedStateCore();
+            __LS_BindStateCollectionsCore();
+        }
+        public static class Members
+        {
+            public static readonly StateMember Value = StateMember.Create<__PropertyValue_UnityEngine_Color>(1);
+        }
+    }
+}
