@@ -8,9 +8,10 @@ namespace BelraLix
     /// <summary>
     /// Core's per-frame callbacks, in phases run in this order each frame: Maintaining at the
     /// start, Updating before the behaviours' Update, then, where the frame is rendered,
-    /// CanvasScaling and CanvasPreRendering before canvases render and Rendering once for each
-    /// camera, with <see cref="RenderingCamera"/> set to it. The player loop drives it; here that
-    /// is the stand-in host's loop, whose cameras render after LateUpdate.
+    /// CanvasScaling and CanvasPreRendering before canvases render (before
+    /// Canvas.willRenderCanvases) and Rendering once for each camera, with
+    /// <see cref="RenderingCamera"/> set to it. The player loop drives it; here that is the
+    /// stand-in host's loop, whose cameras render after the canvases' event.
     /// </summary>
     public static class CoreLoop
     {
@@ -31,7 +32,8 @@ namespace BelraLix
             // The static constructor runs once, so each phase is driven once per frame.
             Host.Initialization += BeginFrame;
             Host.Update += Updating.Tick;
-            Host.PostLateUpdate += Render;
+            Host.PostLateUpdate += PrepareCanvases;
+            Host.Render += Render;
         }
 
         static void BeginFrame()
@@ -40,10 +42,14 @@ namespace BelraLix
             Maintaining.Tick();
         }
 
-        static void Render()
+        static void PrepareCanvases()
         {
             CanvasScaling.Tick();
             CanvasPreRendering.Tick();
+        }
+
+        static void Render()
+        {
             // The stand-in's cameras have no render callbacks: each enabled camera renders here,
             // in instance id order.
             foreach (Camera camera in Object.FindObjectsByType<Camera>(FindObjectsSortMode.InstanceID))

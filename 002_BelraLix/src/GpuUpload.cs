@@ -1,7 +1,60 @@
 using System;
+using UnityEngine;
+using UnityEngine.Experimental.Rendering;
+using UnityEngine.Rendering;
 
 namespace BelraLix
 {
+    // The C# side of a native texture sub-upload plugin, which is not present: registration and delivery here
+    // write into the stand-in texture's device memory (UnityEngine.StandIn.Gpu.Memory) instead of a native plugin.
+    public static class GpuUpload
+    {
+        /// <summary>
+        /// Registers a 2D texture or 2D texture array whose format has a known texel size for sub-uploads. A null
+        /// or destroyed texture fails with TargetNotFound, another dimension with UnsupportedDimension and another
+        /// format with UnsupportedFormat.
+        /// </summary>
+        public static bool TryRegister(Texture texture, out GpuUploadTarget target, out GpuUploadError error)
+        {
+            target = null;
+            if (texture == null) error = GpuUploadError.TargetNotFound;
+            else if (texture.dimension != TextureDimension.Tex2D && texture.dimension != TextureDimension.Tex2DArray)
+                error = GpuUploadError.UnsupportedDimension;
+            else if (GraphicsFormatUtility.GetBlockSize(texture.graphicsFormat) == 0) error = GpuUploadError.UnsupportedFormat;
+            else
+            {
+                target = new GpuUploadTarget(texture);
+                error = GpuUploadError.None;
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>"Name (number)", with a short reason for some errors, for example "TargetStale (12): ...".</summary>
+        public static string Describe(GpuUploadError error)
+        {
+            string text = error + " (" + (int)error + ")";
+            string reason = Reason(error);
+            return reason == null ? text : text + ": " + reason;
+        }
+
+        private static string Reason(GpuUploadError error)
+        {
+            switch (error)
+            {
+                case GpuUploadError.UnsupportedDimension: return "only 2D textures and 2D texture arrays take sub-uploads";
+                case GpuUploadError.UnsupportedFormat: return "the texture's format has no known texel size";
+                case GpuUploadError.InvalidLayout: return "a region lies outside mip 0 of the texture or does not fit its pitch and bytes";
+                case GpuUploadError.TargetNotFound: return "the texture is missing or destroyed";
+                case GpuUploadError.TargetStale: return "the texture was destroyed or lost its storage";
+                case GpuUploadError.TargetClosing: return "the upload target was closed";
+                case GpuUploadError.SourceOutOfRange: return "a region's bytes lie outside its item's part of the slot";
+                case GpuUploadError.Backpressure: return "too many submissions await their audit";
+                default: return null;
+            }
+        }
+    }
+
     public enum GpuAtlasMips : byte
     {
         None = 0,

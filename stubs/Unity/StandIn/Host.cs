@@ -27,8 +27,10 @@ namespace UnityEngine.StandIn
         public static event Action Update;
         /// <summary>Before the behaviours' LateUpdate.</summary>
         public static event Action PreLateUpdate;
-        /// <summary>After LateUpdate: where the frame is rendered.</summary>
+        /// <summary>After LateUpdate, before the canvases' willRenderCanvases: where the frame's rendering is prepared.</summary>
         public static event Action PostLateUpdate;
+        /// <summary>At the end of PostLateUpdate, after the canvases' willRenderCanvases: where the cameras render.</summary>
+        public static event Action Render;
         /// <summary>Raised by Reset, for stand-ins that keep state of their own.</summary>
         public static event Action Resetting;
 
@@ -123,6 +125,8 @@ namespace UnityEngine.StandIn
             World.ProcessDestroys();
 
             PostLateUpdate?.Invoke();
+            Canvas.SendWillRenderCanvases();
+            Render?.Invoke();
             World.ProcessDestroys();
         }
 

@@ -35,9 +35,15 @@ namespace UnityEngine
         public static bool IsKeywordEnabled(string keyword) => s_Keywords.Contains(keyword);
 
         public static void SetGlobalVector(int nameID, Vector4 value) => s_Globals[nameID] = value;
+        public static void SetGlobalFloat(int nameID, float value) => s_Globals[nameID] = value;
         public static void SetGlobalInt(string name, int value) => s_Globals[PropertyToID(name)] = value;
+        public static void SetGlobalTexture(int nameID, Texture value) => s_Globals[nameID] = value;
         public static void SetGlobalTexture(string name, Texture value) => s_Globals[PropertyToID(name)] = value;
         public static void SetGlobalBuffer(string name, ComputeBuffer value) => s_Globals[PropertyToID(name)] = value;
 
+        /// <summary>Global getters give the default value for a name never set.</summary>
+        public static float GetGlobalFloat(int nameID) => s_Globals.TryGetValue(nameID, out var v) && v is float f ? f : v is int i ? i : 0f;
+        public static Vector4 GetGlobalVector(int nameID) => s_Globals.TryGetValue(nameID, out var v) && v is Vector4 value ? value : default;
+        public static Texture GetGlobalTexture(int nameID) => s_Globals.TryGetValue(nameID, out var v) ? v as Texture : null;
     }
 }
