@@ -170,6 +170,9 @@ namespace UnityEngine
         /// <summary>Converts the bits of a 16-bit half float to a float.</summary>
         public static float HalfToFloat(ushort val) => (float)BitConverter.UInt16BitsToHalf(val);
 
+        /// <summary>Converts a float to the bits of the nearest 16-bit half float.</summary>
+        public static ushort FloatToHalf(float val) => BitConverter.HalfToUInt16Bits((Half)val);
+
         /// <summary>
         /// 2D gradient noise (Perlin's improved noise with a fixed permutation), mapped to roughly
         /// 0..1; the value can slightly leave that range, as Unity documents for its own noise.
