@@ -748,6 +748,119 @@ namespace Tests
         }
 
         [Fact]
+        public void ShapeField_EvaluatesAnalyticKindsAndAPackedPolygonInPixels()
+        {
+            Assert.Equal(3f, ShapeField.Evaluate(ShapeKind.Circle, new Vector2(13, 0), new Vector2(10, 10), default, 0, 0), 4);
+            Assert.Equal(-10f, ShapeField.Evaluate(ShapeKind.Circle, Vector2.zero, new Vector2(10, 10), default, 0, 0), 4);
+            Assert.Equal(5f, ShapeField.Evaluate(ShapeKind.RoundedRect, new Vector2(15, 0), new Vector2(10, 5), default, 0, 0), 4);
+            Assert.Equal(5f, ShapeField.Evaluate(ShapeKind.RoundedRect, new Vector2(13, 9), new Vector2(10, 5), default, 0, 0), 4);
+            // A 4 px corner radius: the corner point lies √32 from the corner circle's centre.
+            Assert.Equal(Mathf.Sqrt(32) - 4, ShapeField.Evaluate(ShapeKind.RoundedRect, new Vector2(10, 5), new Vector2(10, 5),
+                new Vector4(4, 4, 4, 4), 0, 0), 3);
+
+            // A 4 × 2 rectangle packed by ShapeOutline, stored in the vertex atlas and evaluated from its row.
+            var texels = new List<Color>();
+            int chunks = ShapeOutline.Pack(new List<Vector2> { new(-2, -1), new(2, -1), new(2, 1), new(-2, 1) },
+                new List<int> { 4 }, true, Vector2.zero, new Vector2(2, 1), texels, null, null);
+            float row = ShapeVertexAtlas.Instance.Reference(texels.ToArray());
+            var prm = new Vector4(row, chunks, 0, -1);
+            Assert.Equal(-1f, ShapeField.Evaluate(ShapeKind.Polygon, Vector2.zero, new Vector2(2, 1), prm, 0, 0), 4);
+            Assert.Equal(2f, ShapeField.Evaluate(ShapeKind.Polygon, new Vector2(4, 0), new Vector2(2, 1), prm, 0, 0), 4);
+            Assert.Equal(4, ShapeField.Edges(prm));
+        }
+
+        [Fact]
+        public void ShapeField_CompositeFoldsItsMembersByUnionSubtractionAndIntersection()
+        {
+            // Two circles of radius 5 at x = -4 and x = 4; four texels a member: kind, op, blend, aux;
+            // pose (offset, cos, sin); half size, morph, seam and style; the member's parameters.
+            float Fold(int op, Vector2 p)
+            {
+                var row = new[]
+                {
+                    new Color((int)ShapeKind.Circle, 0, 0, 0), new Color(4, 0, 1, 0), new Color(5, 5, 0, 0), default,
+                    new Color((int)ShapeKind.Circle, op, 0, 0), new Color(-4, 0, 1, 0), new Color(5, 5, 0, 0), default,
+                };
+                float at = ShapeVertexAtlas.Instance.Reference(row);
+                return ShapeField.Evaluate(ShapeKind.Composite, p, new Vector2(10, 10), new Vector4(at, 2, 10, 10), 0, 0);
+            }
+
+            Assert.Equal(-1f, Fold(0, Vector2.zero), 3);
+            Assert.Equal(-3f, Fold(1, new Vector2(-4, 0)), 3);
+            Assert.Equal(1f, Fold(1, Vector2.zero), 3);
+            Assert.Equal(-1f, Fold(2, Vector2.zero), 3);
+            Assert.Equal(5f, Fold(2, new Vector2(-6, 0)), 3);
+        }
+
+        [Fact]
+        public void ShapeField_AlongMeasuresDashTravelClockwiseFromTheTop()
+        {
+            Assert.Equal(Mathf.PI * 5, ShapeField.Along(ShapeKind.Circle, new Vector2(10, 0), new Vector2(10, 10), default, 0, 0, out float total), 3);
+            Assert.Equal(Mathf.PI * 20, total, 3);
+            Assert.Equal(Mathf.PI * 10, ShapeField.Along(ShapeKind.Circle, new Vector2(0, -12), new Vector2(10, 10), default, 0, 0, out _), 3);
+        }
+
+        [Fact]
+        public void ShapeParameterLane_SharesAVertexAtlasRowPerValueAndUploadsItBeforeCanvasesRender()
+        {
+            Host.Start();
+            float lane = ShapeParameterLane.Pack(ShapeKind.Ellipse, new Vector4(1, 2, 3, 4));
+            Assert.Equal(lane, ShapeParameterLane.Pack(ShapeKind.Ellipse, new Vector4(1, 2, 3, 4)));
+            Assert.NotEqual(lane, ShapeParameterLane.Pack(ShapeKind.Ellipse, new Vector4(1, 2, 3, 5)));
+            int row = (int)lane - 1;
+            Assert.Equal(new Color(1, 2, 3, 4), ShapeVertexAtlas.Instance.ReadRow(row)[0]);
+
+            Host.Frame();
+            Texture texture = Shader.GetGlobalTexture(Shader.PropertyToID("_BelraLixShapeVertices"));
+            Assert.NotNull(texture);
+            ReadOnlySpan<float> floats = System.Runtime.InteropServices.MemoryMarshal.Cast<byte, float>(Gpu.Memory(texture));
+            Assert.Equal(new float[] { 1, 2, 3, 4 }, floats.Slice(row * ShapeVertexAtlas.RowTexels * 4, 4).ToArray());
+        }
+
+        [Fact]
+        public void GpuTileAtlas_EvictsReleasedTilesAndRepacksOntoANewPageKeepingDeliveredPixels()
+        {
+            var atlas = new GpuTileAtlas(new GpuAtlasConfig { PageSize = 8, TileSizes = new[] { 4, 8 }, Label = "test atlas" });
+            byte[] Fill(int size, byte red, byte green) => Enumerable.Range(0, size * size * 4)
+                .Select(i => (i % 4) switch { 0 => red, 1 => green, 3 => (byte)255, _ => (byte)0 }).ToArray();
+            byte[] TexelAt(GpuTilePlacement placement)
+            {
+                Rect uv = atlas.GetTileUv(placement);
+                int x = (int)(uv.x * 8), y = (int)(uv.y * 8), at = ((placement.PageIndex * 8 + y) * 8 + x) * 4;
+                return Gpu.Memory(atlas.PublishedTexture).Slice(at, 4).ToArray();
+            }
+            int compactions = 0;
+            Action<GpuAtlas<GpuTilePlacement>> compacted = _ => compactions++;
+            GpuAtlas<GpuTilePlacement>.AnyAtlasCompacted += compacted;
+            try
+            {
+                atlas.Rent(1, Fill(4, 255, 0), 4, 4);
+                GpuTilePlacement green = atlas.Rent(2, Fill(4, 0, 255), 4, 4);
+                Assert.True(atlas.FlushPending());
+                atlas.CommitPresentationAfterPublication();
+                Assert.Equal(new byte[] { 0, 255, 0, 255 }, TexelAt(green));
+
+                // The released red tile makes way, and the whole-page tile still needs a second page.
+                atlas.Release(1);
+                GpuTilePlacement blue = atlas.Rent(3, Fill(8, 0, 0), 8, 8);
+                Assert.False(atlas.TryGetEntry(1, out _));
+                Assert.True(atlas.TryGetEntry(2, out green));
+                Assert.NotEqual(blue.PageIndex, green.PageIndex);
+                Assert.Equal(1, compactions);
+                Assert.True(atlas.FlushPending());
+                atlas.CommitPresentationAfterPublication();
+                Assert.Equal(2, ((Texture2DArray)atlas.PublishedTexture).depth);
+                Assert.Equal(new byte[] { 0, 255, 0, 255 }, TexelAt(green));
+                Assert.Equal(new byte[] { 0, 0, 0, 255 }, TexelAt(blue));
+            }
+            finally
+            {
+                GpuAtlas<GpuTilePlacement>.AnyAtlasCompacted -= compacted;
+                atlas.Dispose();
+            }
+        }
+
+        [Fact]
         public void Paint_PacksProjectionTextureSpreadAndPatternIntoPaintCodes()
         {
             Assert.Equal(PaintKind.Linear, PaintKind.OfProjection(PaintProjectionKind.Linear));

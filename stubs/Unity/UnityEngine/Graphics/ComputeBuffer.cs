@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.ComputeBuffer, ComputeBufferType and Graphics (Unity engine core module); written from
 // Unity's documentation and this project's callers, not Unity's code. A buffer keeps a copy of its data in
-// memory; Graphics' copies and blits have no GPU to run on and do nothing.
+// memory; a blit has no GPU to run on and does nothing, and a region copy moves the textures' device memory.
 using System;
 
 namespace UnityEngine
@@ -29,5 +29,18 @@ namespace UnityEngine
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { }
 
         public static void CopyTexture(Texture src, int srcElement, int srcMip, Texture dst, int dstElement, int dstMip) { }
+
+        // Copies a region of mip 0 between the textures' device memory (StandIn.Gpu); same-format textures only.
+        public static void CopyTexture(Texture src, int srcElement, int srcMip, int srcX, int srcY, int srcWidth, int srcHeight,
+            Texture dst, int dstElement, int dstMip, int dstX, int dstY)
+        {
+            if (src.graphicsFormat != dst.graphicsFormat || srcMip != 0 || dstMip != 0)
+                throw new ArgumentException("The stand-in copies mip 0 between textures of one format.");
+            int block = (int)Experimental.Rendering.GraphicsFormatUtility.GetBlockSize(src.graphicsFormat);
+            Span<byte> from = StandIn.Gpu.Memory(src), to = StandIn.Gpu.Memory(dst);
+            for (int row = 0; row < srcHeight; row++)
+                from.Slice((((srcElement * src.height) + srcY + row) * src.width + srcX) * block, srcWidth * block)
+                    .CopyTo(to.Slice((((dstElement * dst.height) + dstY + row) * dst.width + dstX) * block));
+        }
     }
 }
