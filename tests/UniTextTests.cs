@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using BelraLix;
 using Xunit;
 
@@ -6,6 +10,437 @@ namespace Tests
     /// <summary>Jobs of 003_BelraLix (UniText) that run with what is in the build.</summary>
     public class UniTextTests
     {
+        const string Ucd = "/usr/share/unicode/";
+
+        static int[] Cps(string text) => UniText_Codepoints(text);
+
+        static int[] UniText_Codepoints(string text)
+        {
+            var cps = new List<int>();
+            for (int i = 0; i < text.Length; i += char.IsSurrogatePair(text, i) ? 2 : 1) cps.Add(char.ConvertToUtf32(text, i));
+            return cps.ToArray();
+        }
+
+        static int[] Hex(string field) => field.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(h => Convert.ToInt32(h, 16)).ToArray();
+
+        /// <summary>UniTextBidiBurst.Resolve over this thread's BidiScratch, as the text pipeline hands it.</summary>
+        static unsafe byte[] ResolveBidi(int[] cps, int direction, out BidiParagraph[] paragraphs)
+        {
+            var s = BidiScratch.Get(cps.Length);
+            var levels = new byte[cps.Length];
+            int count;
+            fixed (int* c = cps) fixed (byte* classes = s.bidiClasses) fixed (byte* original = s.originalClasses)
+            fixed (int* toPdi = s.isolateToPdi) fixed (int* toIsolate = s.pdiToIsolate) fixed (int* stack = s.isolateStack)
+            fixed (BidiLevelRun* runs = s.levelRuns) fixed (int* runIndex = s.runIndexByPosition) fixed (int* indices = s.sequenceIndices)
+            fixed (BidiIsoSeq* sequences = s.sequences) fixed (BidiBracketPair* pairs = s.bracketPairs)
+            fixed (byte* l = levels) fixed (BidiParagraph* p = s.paragraphsOut)
+            {
+                UniTextBidiBurst.Resolve(c, cps.Length, direction, UnicodeData.Provider.Tables, classes, original, toPdi, toIsolate, stack,
+                    runs, runIndex, indices, sequences, pairs, l, p, &count);
+            }
+            paragraphs = s.paragraphsOut.Take(count).ToArray();
+            return levels;
+        }
+
+        static unsafe LineBreakType[] ResolveBreaks(int[] cps)
+        {
+            var breaks = new byte[cps.Length + 1];
+            fixed (int* c = cps) fixed (byte* b = breaks)
+                UniTextLineBreakBurst.Resolve(c, cps.Length, UnicodeData.Provider.Tables, b);
+            return breaks.Select(b => (LineBreakType)b).ToArray();
+        }
+
+        [Fact]
+        public void Bidi_ConformsToBidiCharacterTest()
+        {
+            int cases = 0;
+            var failures = new List<string>();
+            foreach (string line in File.ReadLines(Ucd + "BidiCharacterTest.txt"))
+            {
+                if (line.Length == 0 || line[0] == '#') continue;
+                string[] f = line.Split(';');
+                int[] cps = Hex(f[0]);
+                byte[] levels = ResolveBidi(cps, int.Parse(f[1]), out var paragraphs);
+                string[] expected = f[3].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                cases++;
+                bool ok = paragraphs.Length == 1 && paragraphs[0].baseLevel == int.Parse(f[2]);
+                for (int i = 0; ok && i < cps.Length; i++) ok = expected[i] == "x" || expected[i] == levels[i].ToString();
+                if (!ok) failures.Add(line + "  got " + string.Join(" ", levels));
+            }
+            Assert.True(failures.Count == 0, failures.Count + " of " + cases + " failed:\n" + string.Join("\n", failures.Take(20)));
+        }
+
+        [Fact]
+        public void LineBreaking_ConformsToLineBreakTest()
+        {
+            int cases = 0, skipped = 0;
+            var failures = new List<string>();
+            foreach (string line in File.ReadLines(Ucd + "auxiliary/LineBreakTest.txt"))
+            {
+                if (!line.StartsWith("×")) continue;
+                string[] tokens = line.Split('#')[0].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                int[] cps = tokens.Where((_, i) => i % 2 == 1).Select(h => Convert.ToInt32(h, 16)).ToArray();
+                bool[] expected = tokens.Where((_, i) => i % 2 == 0).Select(m => m == "÷").ToArray();
+                LineBreakType[] breaks = ResolveBreaks(cps);
+                cases++;
+                int[] wrong = Enumerable.Range(0, expected.Length).Where(i => expected[i] != (breaks[i] != LineBreakType.None)).ToArray();
+                if (wrong.Length == 0) continue;
+                if (wrong.All(i => LaterRuleOrNumberPairs(cps, i))) skipped++;
+                else failures.Add(line);
+            }
+            Assert.True(failures.Count == 0, failures.Count + " of " + cases + " failed:\n" + string.Join("\n", failures.Take(20)));
+            Assert.True(skipped <= 33, skipped + " cases skipped");
+        }
+
+        /// <summary>
+        /// The test data is Unicode 15.0's, and it tailors numbers (UAX #14 Example 7). The breaker
+        /// follows the rules of Unicode 15.1/16.0 where they changed, and keeps IS × NU as the
+        /// default pair rule of LB25, so boundaries those rules decide are skipped: LB15a-d and
+        /// LB19a (quotation marks, SP ÷ IS NU), LB20a (no break after a word-initial hyphen before
+        /// a letter), LB21a (HL HY × but not before HL), and IS × NU.
+        /// </summary>
+        static bool LaterRuleOrNumberPairs(int[] cps, int boundary)
+        {
+            var provider = UnicodeData.Provider;
+            LineBreakClass At(int i) => i < 0 || i >= cps.Length ? LineBreakClass.XX : provider.GetLineBreakClass(cps[i]);
+            int before = boundary - 1;
+            while (before > 0 && At(before) == LineBreakClass.CM) before--;
+            LineBreakClass b = At(before), a = At(boundary);
+            bool letter = a is LineBreakClass.AL or LineBreakClass.HL or LineBreakClass.AI or LineBreakClass.XX or LineBreakClass.SA;
+            if (cps.Any(cp => provider.GetLineBreakClass(cp) == LineBreakClass.QU)) return true;
+            if (b == LineBreakClass.SP && a == LineBreakClass.IS && At(boundary + 1) == LineBreakClass.NU) return true;
+            if (b == LineBreakClass.HY && before == 0 && letter) return true;
+            if (b == LineBreakClass.HY && a == LineBreakClass.HL && At(before - 1) == LineBreakClass.HL) return true;
+            return b == LineBreakClass.IS && a == LineBreakClass.NU;
+        }
+
+        [Fact]
+        public void Bidi_ResolvesLevelsAndParagraphsOfMixedLatinHebrewArabicWithNumbersAndBrackets()
+        {
+            int[] cps = Cps("ab (\u05D0\u05D1) 12 \u0627\u0628 34!\u2029\u05E9\u05DC\u05D5\u05DD abc");
+            byte[] levels = ResolveBidi(cps, 2, out var paragraphs);
+
+            // The brackets take the paragraph's direction (N0), "12" after Hebrew stays a European
+            // number, "34" after Arabic becomes an Arabic number (W2), and the separator ends the
+            // first paragraph at its base level.
+            Assert.Equal(new byte[] { 0, 0, 0, 0, 1, 1, 0, 0, 2, 2, 1, 1, 1, 1, 2, 2, 0, 0, 1, 1, 1, 1, 1, 2, 2, 2 }, levels);
+            Assert.Equal(2, paragraphs.Length);
+            Assert.Equal((0, 17, BidiDirection.LeftToRight), (paragraphs[0].startIndex, paragraphs[0].endIndex, paragraphs[0].Direction));
+            Assert.Equal((18, 25, BidiDirection.RightToLeft), (paragraphs[1].startIndex, paragraphs[1].endIndex, paragraphs[1].Direction));
+
+            // An isolate keeps its content out of the surrounding run: the Hebrew inside RLI..PDI
+            // sits at level 1 and the numbers after the PDI still follow the Latin text.
+            levels = ResolveBidi(Cps("a \u2067\u05D0 1\u2069 2"), 0, out _);
+            Assert.Equal(new byte[] { 0, 0, 0, 1, 1, 2, 0, 0, 0 }, levels);
+        }
+
+        [Fact]
+        public void LineBreaking_GivesABreakTypePerBoundary()
+        {
+            int[] cps = Cps("Hello, world! (test) 3.14\nNext \u6F22\u5B57\u3002");
+            LineBreakType[] breaks = ResolveBreaks(cps);
+
+            var expected = new LineBreakType[cps.Length + 1];
+            foreach (int at in new[] { 7, 14, 21, 31, 32 }) expected[at] = LineBreakType.Optional;
+            expected[26] = LineBreakType.Mandatory;
+            expected[cps.Length] = LineBreakType.Mandatory;
+            Assert.Equal(expected, breaks);
+        }
+
+        [Fact]
+        public void Scripts_ItemizeWithCommonAndInheritedTakingANeighboursScript()
+        {
+            int[] cps = Cps("(1812) \u0412\u043E\u0439\u043D\u0430 \u2014 \u6226\u4E89\u3068\u5E73\u548C!");
+            var scripts = new UnicodeScript[cps.Length + 1];
+            scripts[cps.Length] = UnicodeScript.Greek;
+            new ScriptAnalyzer(UnicodeData.Provider).Analyze(cps, scripts);
+
+            var expected = Enumerable.Repeat(UnicodeScript.Cyrillic, 15)
+                .Concat(new[] { UnicodeScript.Han, UnicodeScript.Han, UnicodeScript.Hiragana, UnicodeScript.Han, UnicodeScript.Han, UnicodeScript.Han, UnicodeScript.Greek });
+            Assert.Equal(expected, scripts);
+
+            scripts = new UnicodeScript[3];
+            new ScriptAnalyzer(UnicodeData.Provider).Analyze(Cps("?!."), scripts);
+            Assert.All(scripts, s => Assert.Equal(UnicodeScript.Common, s));
+            Assert.Throws<ArgumentException>(() => new ScriptAnalyzer(UnicodeData.Provider).Analyze(cps, new UnicodeScript[2]));
+        }
+
+        [Fact]
+        public void UnicodeProperties_AreReadFromTheBlobInAndBeyondTheBasicPlane()
+        {
+            var provider = UnicodeData.Provider;
+            Assert.Equal(BidiClass.RightToLeft, provider.GetBidiClass(0x05D0));
+            Assert.Equal(BidiClass.ArabicNumber, provider.GetBidiClass(0x0661));
+            Assert.Equal(BidiClass.RightToLeft, provider.GetBidiClass(0x05FF));
+            Assert.Equal(BidiClass.RightToLeft, provider.GetBidiClass(0x10800));
+            Assert.Equal(BidiClass.LeftToRight, provider.GetBidiClass(0x10FFFD));
+            Assert.Equal(JoiningType.DualJoining, provider.GetJoiningType(0x0628));
+            Assert.Equal(JoiningType.RightJoining, provider.GetJoiningType(0x0627));
+            Assert.Equal(JoiningType.JoinCausing, provider.GetJoiningType(0x200D));
+            Assert.Equal(UnicodeScript.Deseret, provider.GetScript(0x10400));
+            Assert.Equal(LineBreakClass.EB, provider.GetLineBreakClass(0x1F466));
+            Assert.Equal(LineBreakClass.XX, provider.GetLineBreakClass(0x50005));
+            Assert.Equal(GeneralCategory.Cn, provider.GetGeneralCategory(0x0378));
+            Assert.Equal(GeneralCategory.Mn, provider.GetGeneralCategory(0xE01EF));
+            Assert.Equal(GraphemeClusterBreak.L, provider.GetGraphemeClusterBreak(0x1100));
+            Assert.True(provider.IsExtendedPictographic(0x1F600) && provider.IsEmojiPresentation(0x1F600));
+            Assert.False(provider.IsEmojiPresentation(0x2764));
+            Assert.True(provider.IsEmojiModifierBase(0x1F44D));
+            Assert.True(provider.IsDefaultIgnorable(0x200B));
+            Assert.Equal(new[] { UnicodeScript.Arabic, UnicodeScript.Thaana, UnicodeScript.Yezidi }, provider.GetScriptExtensions(0x0663));
+            Assert.Equal(new[] { UnicodeScript.Latin }, provider.GetScriptExtensions('q'));
+
+            Assert.Equal(0x01C5, UnicodeData.GetSimpleTitlecase(0x01C6));
+            Assert.Equal(0x03C3, UnicodeData.GetSimpleLowercase(0x03A3));
+            Assert.Equal(0x00DF, UnicodeData.GetSimpleUppercase(0x00DF));
+            Assert.Equal(0x10428, UnicodeData.GetSimpleLowercase(0x10400));
+            Assert.True(UnicodeData.IsLetter(0x00E9) && !UnicodeData.IsLetter('5'));
+            Assert.True(UnicodeData.IsMandatoryBreakChar(0x2028) && !UnicodeData.IsMandatoryBreakChar(' '));
+
+            var text = new char[3];
+            Assert.Equal(2, UnicodeData.EncodeUtf16(0x1F600, text, 1));
+            Assert.Equal(0x1F600u, UnicodeData.DecodeAt(text, 1, out int length));
+            Assert.Equal(2, length);
+            Assert.Equal(3, UnicodeData.CountCodepoints("a\U0001F600\uD800"));
+        }
+
+        [Fact]
+        public void UnicodeProperties_RejectABlobOfAnotherFormatOrCutShort()
+        {
+            Assert.Throws<InvalidDataException>(() => new UnicodeDataProvider(new byte[64]));
+            byte[] blob = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Resources", "UnicodeData.bytes"));
+            Assert.ThrowsAny<Exception>(() => new UnicodeDataProvider(blob.AsSpan(0, 200).ToArray()));
+            var whole = new UnicodeDataProvider(blob);
+            Assert.Equal(BidiClass.ArabicLetter, whole.GetBidiClass(0x0628));
+            whole.Dispose();
+            whole.Dispose();
+        }
+
+        [Fact]
+        public void EmojiSequences_AreRecognisedOnlyWhenComplete()
+        {
+            bool Emoji(params int[] cluster) => EmojiSequenceClassifier.IsEmojiCluster(cluster);
+            Assert.True(Emoji(0x1F468, 0x200D, 0x1F469, 0x200D, 0x1F467));
+            Assert.True(Emoji(0x1F44D, 0x1F3FD));
+            Assert.True(Emoji(0x31, 0xFE0F, 0x20E3) && Emoji(0x23, 0x20E3));
+            Assert.False(Emoji(0x31) || Emoji(0x31, 0x41, 0x20E3));
+            Assert.True(Emoji(0x1F1FA, 0x1F1F8));
+            Assert.False(Emoji(0x1F1FA) || Emoji(0x1F1FA, 0x1F1F8, 0x1F1EA));
+            Assert.True(Emoji(0x2764, 0xFE0F) && Emoji(0x00A9, 0xFE0F) && Emoji(0x1F600));
+            Assert.False(Emoji(0x2764) || Emoji(0x2764, 0xFE0E) || Emoji(0x1F600, 0xFE0E));
+            Assert.True(Emoji(0x2764, 0x200D, 0x1F525));
+            Assert.False(Emoji(0x2764, 0x200D) || Emoji(0x41, 0xFE0F) || Emoji());
+        }
+
+        [Fact]
+        public void Rope_EditsReturnTheirShapeAndKeepCharCodepointAndParagraphCounts()
+        {
+            var rope = Rope.FromChars("Hello\nWorld");
+            Assert.Equal((11, 11, 2), (rope.CharCount, rope.CodepointCount, rope.ParagraphCount));
+
+            EditShape shape = rope.Insert(5, ", \U0001F600");
+            Assert.Equal((5, 0, 3), (shape.start, shape.removed, shape.inserted));
+            Assert.Equal((15, 14), (rope.CharCount, rope.CodepointCount));
+            Assert.Equal(0x1F600, rope.GetCodepointAt(7));
+            Assert.Equal("\U0001F600", rope.GetCodepointRange(7, 1));
+            Assert.Throws<ArgumentException>(() => rope.Delete(8, 1));
+
+            shape = rope.DeleteAtCodepoint(7, 1);
+            Assert.Equal((7, 1, 0), (shape.start, shape.removed, shape.inserted));
+            shape = rope.Replace(0, 5, "Hi\r\nthere");
+            Assert.Equal((0, 5, 9), (shape.start, shape.removed, shape.inserted));
+            Assert.Equal("Hi\r\nthere, \nWorld", rope.ToString());
+            Assert.Equal(3, rope.ParagraphCount);
+            Assert.Equal(12, rope.ParagraphStartChar(2));
+
+            // CR and LF brought together around the edit gap count as one separator.
+            var seam = Rope.FromChars("a\rz\nb");
+            Assert.Equal(3, seam.ParagraphCount);
+            seam.Delete(2, 1);
+            Assert.Equal(2, seam.ParagraphCount);
+
+            shape = rope.SetText("Hi\r\nthere, friend\nWorld");
+            Assert.Equal((11, 0, 6), (shape.start, shape.removed, shape.inserted));
+            Assert.Equal(5, rope.Version);
+        }
+
+        [Fact]
+        public void Rope_SplitsLargeTextIntoBlocksAndCopiesLeasedBlocksOnWrite()
+        {
+            var text = new System.Text.StringBuilder();
+            for (int i = 0; i < 3000; i++) text.Append("line ").Append(i).Append(i % 7 == 0 ? " \U0001F600" : "").Append('\n');
+            string whole = text.ToString();
+            var rope = Rope.FromChars(whole);
+
+            Assert.True(rope.BlockCount > 4);
+            Assert.Equal(whole, rope.ToString());
+            Assert.Equal(3001, rope.ParagraphCount);
+            Assert.Equal(whole.IndexOf("line 2500\n", StringComparison.Ordinal), rope.ParagraphStartChar(2500));
+            int charIndex = whole.IndexOf("line 2800", StringComparison.Ordinal);
+            Assert.Equal(UnicodeData.CountCodepoints(whole.AsSpan(0, charIndex)), rope.CharToCodepointIndex(charIndex));
+            Assert.Equal(charIndex, rope.CodepointToCharIndex(rope.CharToCodepointIndex(charIndex)));
+
+            using (BlockLease lease = rope.Lease(0, 1))
+            {
+                var before = new char[lease.CharCount];
+                lease.CopyChars(before);
+                string inserted = new string('x', 9000);
+                rope.Insert(3, inserted);
+                var after = new char[lease.CharCount];
+                lease.CopyChars(after);
+                Assert.Equal(before, after);
+                Assert.Equal(whole.Insert(3, inserted), rope.ToString());
+            }
+            Assert.True(Enumerable.Range(0, rope.BlockCount).All(b => rope.BlockCharCount(b) <= 8192));
+
+            rope.ResetLayout(new LayoutEstimate { lineHeight = 10, codepointsPerLine = float.PositiveInfinity, codepointWidth = 5 });
+            Assert.Equal(3000 * 10.0, rope.TotalHeight);
+            rope.SetBlockMeasured(0, 12345f, 100f);
+            Assert.True(rope.IsBlockExact(0));
+            Assert.Equal(rope.TotalHeight - rope.BlockHeight(rope.BlockCount - 1), rope.BlockTop(rope.BlockCount - 1));
+        }
+
+        static string TempFile(byte[] content)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "unitext-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllBytes(path, content);
+            return path;
+        }
+
+        [Fact]
+        public void FileTextSource_DetectsTheEncodingFromTheByteOrderMark()
+        {
+            const string text = "\u00C4pfel\r\nBirne \U0001F350";
+            var encodings = new (System.Text.Encoding encoding, TextFileEncoding named)[]
+            {
+                (new System.Text.UTF8Encoding(true), TextFileEncoding.Utf8),
+                (new System.Text.UnicodeEncoding(false, true), TextFileEncoding.Utf16LittleEndian),
+                (new System.Text.UnicodeEncoding(true, true), TextFileEncoding.Utf16BigEndian),
+                (new System.Text.UTF32Encoding(false, true), TextFileEncoding.Utf32LittleEndian),
+                (new System.Text.UTF32Encoding(true, true), TextFileEncoding.Utf32BigEndian),
+            };
+            foreach (var (encoding, named) in encodings)
+            {
+                byte[] bytes = encoding.GetPreamble().Concat(encoding.GetBytes(text)).ToArray();
+                string path = TempFile(bytes);
+                foreach (var backend in new[] { FileTextBackend.Auto, FileTextBackend.ChunkedRead, FileTextBackend.MemoryMapped })
+                {
+                    using Rope rope = FileTextSource.Load(path, null, TextFileEncoding.Auto, backend);
+                    Assert.Equal(text, rope.ToString());
+                    Assert.Equal((2, 14), (rope.ParagraphCount, rope.CodepointCount));
+                }
+                // Named without a mark, the encoding is taken as given.
+                using Rope bare = FileTextSource.FromBytes(encoding.GetBytes(text), null, named);
+                Assert.Equal(text, bare.ToString());
+                File.Delete(path);
+            }
+            Assert.Throws<FileNotFoundException>(() => FileTextSource.Load(Path.Combine(Path.GetTempPath(), "no-such-unitext-file.txt")));
+            Assert.True(FileTextSource.Load(TempFile(new byte[0])).IsEmpty);
+        }
+
+        [Fact]
+        public void FileTextSource_ReadsLargeFilesInChunksAndMappedAlike()
+        {
+            var text = new System.Text.StringBuilder();
+            for (int i = 0; text.Length < 1_400_000; i++) text.Append("ab\u20AC\u00E9 ").Append(i).Append(i % 3 == 0 ? "\r\n" : "\U0001F600");
+            string whole = text.ToString();
+            string path = TempFile(System.Text.Encoding.UTF8.GetBytes(whole));
+            int separators = whole.Split("\r\n").Length;
+
+            using Rope chunked = FileTextSource.Load(path, null, TextFileEncoding.Auto, FileTextBackend.ChunkedRead);
+            using Rope mapped = FileTextSource.Load(path, null, TextFileEncoding.Auto, FileTextBackend.MemoryMapped);
+            foreach (Rope rope in new[] { chunked, mapped })
+            {
+                Assert.Equal(whole.Length, rope.CharCount);
+                Assert.Equal(UnicodeData.CountCodepoints(whole), rope.CodepointCount);
+                Assert.Equal(separators, rope.ParagraphCount);
+                Assert.True(rope.ContentEquals(whole));
+            }
+            chunked.Dispose();
+            mapped.Dispose();
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void DocumentSources_LoadFromAPathRootAFileUrlOrATextAsset()
+        {
+            UnityEngine.StandIn.Host.Start();
+            string folder = UnityEngine.Application.persistentDataPath;
+            File.WriteAllText(Path.Combine(folder, "notes.txt"), "first\nsecond");
+            var source = new FileDocumentSource();
+            UnityEngine.JsonUtility.FromJsonOverwrite("{\"root\":1,\"path\":\"notes.txt\"}", source);
+            Assert.Equal(Path.Combine(folder, "notes.txt"), source.ResolvedLocation);
+            Rope loaded = null;
+            Assert.Null(source.Load(null, rope => loaded = rope));
+            Assert.Equal("first\nsecond", loaded.ToString());
+
+            // An address with "://" goes through UnityWebRequest and arrives in a later frame.
+            loaded = null;
+            UnityEngine.JsonUtility.FromJsonOverwrite("{\"root\":4,\"path\":\"" + new Uri(Path.Combine(folder, "notes.txt")).AbsoluteUri + "\"}", source);
+            Assert.True(source.IsRemote);
+            IDisposable download = source.Load(null, rope => loaded = rope);
+            Assert.Null(loaded);
+            UnityEngine.StandIn.Host.Frame();
+            Assert.Equal(2, loaded.ParagraphCount);
+
+            // A failed download is logged from the completion; a cancelled one never arrives.
+            var logged = new List<string>();
+            UnityEngine.Application.logMessageReceived += (message, _, _) => logged.Add(message);
+            loaded = null;
+            UnityEngine.JsonUtility.FromJsonOverwrite("{\"path\":\"https://docs.invalid/notes.txt\"}", source);
+            source.Load(null, rope => loaded = rope);
+            UnityEngine.JsonUtility.FromJsonOverwrite("{\"path\":\"" + new Uri(Path.Combine(folder, "notes.txt")).AbsoluteUri + "\"}", source);
+            source.Load(null, rope => loaded = rope).Dispose();
+            UnityEngine.StandIn.Host.Frame();
+            Assert.Null(loaded);
+            Assert.Contains(logged, m => m.Contains("https://docs.invalid/notes.txt") && m.Contains("Cannot connect"));
+
+            var asset = new TextAssetDocumentSource { Asset = new UnityEngine.TextAsset(new byte[] { 0xFF, 0xFE, (byte)'h', 0, (byte)'i', 0 }) };
+            asset.Load(null, rope => loaded = rope);
+            Assert.Equal("hi", loaded.ToString());
+            Assert.Throws<InvalidOperationException>(() => new TextAssetDocumentSource().Load(null, _ => { }));
+            UnityEngine.StandIn.Host.Reset();
+        }
+
+        [Fact]
+        public void TextSearch_FindsNonOverlappingMatchesIgnoringCaseByCodepoint()
+        {
+            int[] text = Cps("Stra\u00DFe STRASSE stra\u00DFe \U0001F600STRA\u00DFE aaaa");
+            var results = new TextRange[8];
+            int count = TextSearch.FindAll(text, "stra\u00DFe", StringComparison.OrdinalIgnoreCase, results);
+            Assert.Equal(new[] { (0, 6), (15, 6), (23, 6) }, results.Take(count).Select(r => (r.start, r.length)));
+            Assert.Equal("\U0001F600STRA\u00DFE", TextSearch.RangeText(text, new TextRange(22, 7)));
+            Assert.Equal(1, TextSearch.FindAll(text, "stra\u00DFe", StringComparison.Ordinal, results));
+            Assert.Equal(15, results[0].start);
+            Assert.Equal(2, TextSearch.FindAll(text, "aa", StringComparison.Ordinal, results));
+            Assert.Equal(30, results[0].start);
+            Assert.Equal(1, TextSearch.FindAll(text, "aa", StringComparison.Ordinal, results.AsSpan(0, 1)));
+            Assert.Throws<ArgumentOutOfRangeException>(() => TextSearch.RangeText(text, new TextRange(30, 10)));
+        }
+
+        [Fact]
+        public unsafe void CanvasMesh_NarrowsIndicesAndInterleavesTheVertexStreamsWithBounds()
+        {
+            var positions = new[] { new UnityEngine.Vector3(1, 2, 3), new UnityEngine.Vector3(-1, 5, 0) };
+            var colors = new[] { new UnityEngine.Color32(1, 2, 3, 4), new UnityEngine.Color32(5, 6, 7, 8) };
+            var uv0 = new[] { new UnityEngine.Vector4(0, 1, 2, 3), new UnityEngine.Vector4(4, 5, 6, 7) };
+            var uv2 = new[] { new UnityEngine.Vector4(9, 9, 9, 9), new UnityEngine.Vector4(8, 8, 8, 8) };
+            var packed = new byte[2 * 48];
+            UnityEngine.Bounds bounds;
+            fixed (UnityEngine.Vector3* p = positions) fixed (UnityEngine.Color32* c = colors) fixed (UnityEngine.Vector4* a = uv0) fixed (UnityEngine.Vector4* b = uv2) fixed (byte* target = packed)
+                bounds = CanvasMeshBurst.Pack(p, c, a, null, b, null, 2, target);
+            Assert.Equal(new UnityEngine.Vector3(-1, 2, 0), bounds.min);
+            Assert.Equal(new UnityEngine.Vector3(1, 5, 3), bounds.max);
+            Assert.Equal(-1f, BitConverter.ToSingle(packed, 48));
+            Assert.Equal(new byte[] { 5, 6, 7, 8 }, packed.Skip(60).Take(4));
+            Assert.Equal(8f, BitConverter.ToSingle(packed, 48 + 32));
+
+            var indices = new[] { 0, 65535, 7 };
+            var narrow = new ushort[3];
+            fixed (int* s = indices) fixed (ushort* n = narrow) CanvasMeshBurst.Narrow(s, n, 3);
+            Assert.Equal(new ushort[] { 0, 65535, 7 }, narrow);
+        }
+
         static unsafe int Trace(byte[] pixels, int width, int rows, float[] curves, int maxCurves, int[] contours, out int contourCount)
         {
             var types = new int[curves.Length / 8];

@@ -509,6 +509,104 @@ namespace BelraLix
         // ================================================================
 
         /// <summary>
+        /// Matches isolate initiators with their PDIs (BD9), splits [start..end] into level runs
+        /// (BD7) and chains the runs an initiator and its PDI connect into isolating run sequences
+        /// (BD13), each with its sos and eos (X10). BN stands for what X9 removes: it never opens a
+        /// run but rides in the run before it, or in the first run when it leads the paragraph.
+        /// </summary>
+        private static unsafe int BuildIsolatingRunSequences(
+            int start, int end, byte baseLevel, in Scratch s, byte* levels)
+        {
+            byte* bc = s.bidiClasses;
+            // Paragraph-relative: the matching PDI or initiator position, -1 for none.
+            int* isolateToPdi = s.isolateToPdi;
+            int* pdiToIsolate = s.pdiToIsolate;
+            int depth = 0;
+            for (int i = start; i <= end; i++)
+            {
+                isolateToPdi[i - start] = -1;
+                pdiToIsolate[i - start] = -1;
+                BidiClass cls = (BidiClass)bc[i];
+                if (IsIsolateInitiator(cls))
+                {
+                    s.isolateStack[depth++] = i;
+                }
+                else if (cls == BidiClass.PopDirectionalIsolate && depth > 0)
+                {
+                    int opener = s.isolateStack[--depth];
+                    isolateToPdi[opener - start] = i;
+                    pdiToIsolate[i - start] = opener;
+                }
+            }
+
+            BidiLevelRun* runs = s.levelRuns;
+            int runCount = 0;
+            for (int i = start; i <= end; i++)
+            {
+                if (bc[i] == (byte)BidiClass.BoundaryNeutral) continue;
+                if (runCount > 0 && runs[runCount - 1].level == levels[i]) continue;
+                if (runCount > 0) runs[runCount - 1].end = i - 1;
+                runs[runCount] = new BidiLevelRun { start = runCount == 0 ? start : i, end = end, level = levels[i] };
+                runCount++;
+            }
+            // A paragraph of BN alone is one run.
+            if (runCount == 0)
+                runs[runCount++] = new BidiLevelRun { start = start, end = end, level = levels[start] };
+            for (int r = 0; r < runCount; r++)
+                for (int i = runs[r].start; i <= runs[r].end; i++)
+                    s.runIndexByPosition[i] = r;
+
+            int sequenceCount = 0;
+            int indexCount = 0;
+            for (int r = 0; r < runCount; r++)
+            {
+                int first = FirstNonBn(runs[r], bc);
+                // A run opened by a matched PDI continues the sequence of its initiator.
+                if (first >= 0 && pdiToIsolate[first - start] >= 0) continue;
+
+                int indexStart = indexCount;
+                int run = r;
+                int last;
+                while (true)
+                {
+                    for (int i = runs[run].start; i <= runs[run].end; i++)
+                        s.sequenceIndices[indexCount++] = i;
+                    last = LastNonBn(runs[run], bc);
+                    if (last < 0 || !IsIsolateInitiator((BidiClass)bc[last]) || isolateToPdi[last - start] < 0) break;
+                    run = s.runIndexByPosition[isolateToPdi[last - start]];
+                }
+
+                int firstPosition = first >= 0 ? first : runs[r].start;
+                int lastPosition = last >= 0 ? last : runs[run].end;
+                s.sequences[sequenceCount++] = new BidiIsoSeq
+                {
+                    indexStart = indexStart,
+                    indexLength = indexCount - indexStart,
+                    sos = (byte)ComputeSequenceBoundaryType(start, end, baseLevel, firstPosition, true, bc, levels, isolateToPdi),
+                    eos = (byte)ComputeSequenceBoundaryType(start, end, baseLevel, lastPosition, false, bc, levels, isolateToPdi),
+                    level = runs[r].level,
+                };
+            }
+            return sequenceCount;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static unsafe int FirstNonBn(in BidiLevelRun run, byte* bidiClasses)
+        {
+            for (int i = run.start; i <= run.end; i++)
+                if (bidiClasses[i] != (byte)BidiClass.BoundaryNeutral) return i;
+            return -1;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static unsafe int LastNonBn(in BidiLevelRun run, byte* bidiClasses)
+        {
+            for (int i = run.end; i >= run.start; i--)
+                if (bidiClasses[i] != (byte)BidiClass.BoundaryNeutral) return i;
+            return -1;
+        }
+
+        /// <summary>
         /// Computes sos/eos for a sequence occupying code positions [start..end] within a paragraph.
         /// Boundary searches do NOT cross paragraph boundaries (UAX#9 P2/P3):
         ///   previous is bounded to 'start'; next is bounded to 'end'.

@@ -22,6 +22,22 @@ namespace BelraLix
 			for (int i = 0; i < count; i++) target[i] = (ushort)source[i];
 		}
 
+		// The entry points Narrow, Pack and the function pointers call; they run the Burst-compiled
+		// bodies directly.
+		internal static unsafe void NarrowEntry(int* source, ushort* target, int count) => NarrowIndices(source, target, count);
+
+		internal static unsafe void PackEntry(
+			Vector3* positions,
+			Color32* colors,
+			Vector4* uv0,
+			Vector4* uv1,
+			Vector4* uv2,
+			Vector4* uv3,
+			int count,
+			byte* target,
+			Unity.Mathematics.float3* min,
+			Unity.Mathematics.float3* max) => PackVertices(positions, colors, uv0, uv1, uv2, uv3, count, target, min, max);
+
 		public static unsafe void Narrow(int* source, ushort* target, int count)
 		{
 			NarrowEntry(source, target, count);

@@ -249,7 +249,7 @@ namespace BelraLix
                     "asset",
                     static (owner) => owner.asset,
                     static (owner, value) => owner.__LS_Set_asset(value),
-                    getChildren: null,
+                    null,
                     PropertyValueAdapters.Get<TextAsset>());
             /// <summary>Reusable access descriptor metadata for the import encoding.</summary>
             public static readonly StateAccessor<TextAssetDocumentSource, TextFileEncoding> Encoding =
@@ -258,7 +258,7 @@ namespace BelraLix
                     "encoding",
                     static (owner) => owner.encoding,
                     static (owner, value) => owner.__LS_Set_encoding(value),
-                    getChildren: null,
+                    null,
                     PropertyValueAdapters.Enum<TextFileEncoding>(
                         static (value) => (long)value,
                         static (value) => (TextFileEncoding)(int)value));

@@ -222,6 +222,17 @@ namespace BelraLix
             return Utf8CodepointsForCharsEntry(p, len, chars);
         }
 
+        // The entry points the wrappers call; they run the Burst-compiled bodies directly.
+        internal static void SummarizeUtf8Entry(byte* p, int len, byte* asciiFlags, TextScanResult* result) => SummarizeUtf8Core(p, len, asciiFlags, result);
+
+        internal static void SummarizeUtf16Entry(ushort* p, int len, byte* asciiFlags, TextScanResult* result) => SummarizeUtf16Core(p, len, asciiFlags, result);
+
+        internal static int DecodeUtf8ToUtf16Entry(byte* p, int len, int skipChars, ushort* dst, int dstLen) => DecodeUtf8ToUtf16Core(p, len, skipChars, dst, dstLen);
+
+        internal static int Utf8CharsForCodepointsEntry(byte* p, int len, int codepoints) => Utf8CharsForCodepointsCore(p, len, codepoints);
+
+        internal static int Utf8CodepointsForCharsEntry(byte* p, int len, int chars) => Utf8CodepointsForCharsCore(p, len, chars);
+
         // Burst-compiled scan bodies.
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         [BurstCompile(CompileSynchronously = true)]

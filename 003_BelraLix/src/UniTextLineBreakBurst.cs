@@ -231,9 +231,10 @@ namespace BelraLix
 			if (resolvedBefore == LineBreakClass.WJ || resolvedAfter == LineBreakClass.WJ)
 				return LineBreakType.None;
 			if (resolvedBefore == LineBreakClass.GL) return LineBreakType.None;
-			// GL glues to both sides, except after SP, HY or HH, where later rules decide.
+			// GL glues to both sides, except after SP, BA, HY or HH, where later rules decide.
 			if (resolvedAfter == LineBreakClass.GL
 				&& resolvedBefore != LineBreakClass.SP
+				&& resolvedBefore != LineBreakClass.BA
 				&& resolvedBefore != LineBreakClass.HH
 				&& resolvedBefore != LineBreakClass.HY)
 			{

@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
+using UnityEngine;
 
 namespace BelraLix
 {
@@ -703,6 +705,13 @@ namespace BelraLix
                 set => position = checked((int)value);
             }
 
+            public uint ReadUInt32()
+            {
+                uint value = (uint)(data[position] | data[position + 1] << 8 | data[position + 2] << 16 | data[position + 3] << 24);
+                position += 4;
+                return value;
+            }
+
             public int ReadInt32() => (int)ReadUInt32();
 
             /// <summary>
@@ -809,5 +818,97 @@ namespace BelraLix
             || script == UnicodeScript.Mongolian
             || script == UnicodeScript.Adlam
             || script == UnicodeScript.HanifiRohingya;
+    }
+
+    /// <summary>
+    /// The process-wide Unicode properties, read from the UnicodeData.bytes blob that ships in a
+    /// Resources folder and is decoded on first use, and the UTF-16 helpers the text code shares.
+    /// A lone surrogate counts as one code point, as in TextScan.
+    /// </summary>
+    internal static class UnicodeData
+    {
+        private static readonly object gate = new object();
+        private static UnicodeDataProvider provider;
+
+        public static UnicodeDataProvider Provider
+        {
+            get
+            {
+                UnicodeDataProvider loaded = Volatile.Read(ref provider);
+                if (loaded != null) return loaded;
+                lock (gate)
+                {
+                    if (provider == null)
+                    {
+                        TextAsset blob = Resources.Load<TextAsset>("UnicodeData");
+                        if (blob == null) throw new InvalidOperationException("UnicodeData.bytes is missing from Resources.");
+                        Volatile.Write(ref provider, new UnicodeDataProvider(blob.bytes));
+                    }
+                    return provider;
+                }
+            }
+        }
+
+        /// <summary>The code point at index and its length in chars: 2 for a surrogate pair, else 1.</summary>
+        public static uint DecodeAt(ReadOnlySpan<char> text, int index, out int length)
+        {
+            char c = text[index];
+            if (char.IsHighSurrogate(c) && index + 1 < text.Length && char.IsLowSurrogate(text[index + 1]))
+            {
+                length = 2;
+                return (uint)char.ConvertToUtf32(c, text[index + 1]);
+            }
+            length = 1;
+            return c;
+        }
+
+        /// <summary>Writes codePoint at destination[offset] and returns the chars written.</summary>
+        public static int EncodeUtf16(int codePoint, Span<char> destination, int offset)
+        {
+            if (codePoint < 0x10000)
+            {
+                destination[offset] = (char)codePoint;
+                return 1;
+            }
+            int value = codePoint - 0x10000;
+            destination[offset] = (char)(0xD800 + (value >> 10));
+            destination[offset + 1] = (char)(0xDC00 + (value & 0x3FF));
+            return 2;
+        }
+
+        public static int CountCodepoints(ReadOnlySpan<char> text)
+        {
+            int count = 0;
+            for (int i = 0; i < text.Length; count++)
+            {
+                DecodeAt(text, i, out int length);
+                i += length;
+            }
+            return count;
+        }
+
+        public static int GetSimpleUppercase(int codePoint) => Provider.GetSimpleUppercase(codePoint);
+
+        public static int GetSimpleLowercase(int codePoint) => Provider.GetSimpleLowercase(codePoint);
+
+        public static int GetSimpleTitlecase(int codePoint) => Provider.GetSimpleTitlecase(codePoint);
+
+        /// <summary>General categories Lu, Ll, Lt, Lm and Lo.</summary>
+        public static bool IsLetter(int codePoint) => Provider.GetGeneralCategory(codePoint) <= GeneralCategory.Lo;
+
+        public static bool IsRegionalIndicator(int codePoint) => codePoint >= 0x1F1E6 && codePoint <= 0x1F1FF;
+
+        /// <summary>The five Fitzpatrick skin-tone modifiers.</summary>
+        public static bool IsEmojiModifier(int codePoint) => codePoint >= 0x1F3FB && codePoint <= 0x1F3FF;
+
+        /// <summary>The characters a keycap sequence starts with: 0-9, # and *.</summary>
+        public static bool IsKeycapBase(int codePoint) => (codePoint >= '0' && codePoint <= '9') || codePoint == '#' || codePoint == '*';
+
+        /// <summary>Line_Break BK, CR, LF or NL: a line always ends after it (UAX #14 LB4/LB5).</summary>
+        public static bool IsMandatoryBreakChar(int codePoint)
+        {
+            LineBreakClass cls = Provider.GetLineBreakClass(codePoint);
+            return cls == LineBreakClass.BK || cls == LineBreakClass.CR || cls == LineBreakClass.LF || cls == LineBreakClass.NL;
+        }
     }
 }

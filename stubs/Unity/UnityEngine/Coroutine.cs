@@ -28,12 +28,40 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) => this.seconds = seconds;
     }
 
-    /// <summary>An operation that finishes on a later frame (scene loads and unloads).</summary>
+    /// <summary>
+    /// An operation that finishes on a later frame (scene loads and unloads, web requests). A handler
+    /// added to completed after it finished runs at once; one that throws is logged, as Unity does.
+    /// </summary>
     public class AsyncOperation : YieldInstruction
     {
+        Action<AsyncOperation> m_Completed;
+
         public bool isDone { get; private set; }
 
-        internal void Complete() => isDone = true;
+        public event Action<AsyncOperation> completed
+        {
+            add
+            {
+                if (isDone) Invoke(value);
+                else m_Completed += value;
+            }
+            remove => m_Completed -= value;
+        }
+
+        internal void Complete()
+        {
+            if (isDone) return;
+            isDone = true;
+            var handlers = m_Completed;
+            m_Completed = null;
+            if (handlers != null) Invoke(handlers);
+        }
+
+        void Invoke(Action<AsyncOperation> handlers)
+        {
+            try { handlers(this); }
+            catch (Exception e) { Debug.LogException(e); }
+        }
     }
 
     internal static class Coroutines

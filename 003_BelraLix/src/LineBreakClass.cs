@@ -1,0 +1,60 @@
+namespace BelraLix
+{
+    /// <summary>
+    /// Line_Break (UAX #14). Unicode 15.0's classes follow the order of the UAX #14 table, then
+    /// HH; XX is 43 because UnicodeDataProvider fills unlisted code points with 43. The Brahmic
+    /// classes of Unicode 15.1 come after it.
+    /// </summary>
+    internal enum LineBreakClass : byte
+    {
+        BK = 0,
+        CR = 1,
+        LF = 2,
+        CM = 3,
+        NL = 4,
+        SG = 5,
+        WJ = 6,
+        ZW = 7,
+        GL = 8,
+        SP = 9,
+        ZWJ = 10,
+        B2 = 11,
+        BA = 12,
+        BB = 13,
+        HY = 14,
+        CB = 15,
+        CL = 16,
+        CP = 17,
+        EX = 18,
+        IN = 19,
+        NS = 20,
+        OP = 21,
+        QU = 22,
+        IS = 23,
+        NU = 24,
+        PO = 25,
+        PR = 26,
+        SY = 27,
+        AI = 28,
+        AL = 29,
+        CJ = 30,
+        EB = 31,
+        EM = 32,
+        H2 = 33,
+        H3 = 34,
+        HL = 35,
+        ID = 36,
+        JL = 37,
+        JV = 38,
+        JT = 39,
+        RI = 40,
+        SA = 41,
+        HH = 42,
+        XX = 43,
+        AK = 44,
+        AP = 45,
+        AS = 46,
+        VF = 47,
+        VI = 48,
+    }
+}
