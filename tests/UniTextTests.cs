@@ -487,5 +487,137 @@ namespace Tests
             Assert.Equal(24f, UnitValue.Em(1.5f).ResolvePx(16f));
             Assert.Equal(50f, UnitValue.Percent(50f).ResolvePx(16f));
         }
+
+        // ---- Glyph distance-field atlas: SdfJob, MsdfJob and WaveField through GlyphAtlas ----
+
+        /// <summary>
+        /// An 'o': two concentric circles of eight quadratic arcs around (0.5, 0.5), the outer
+        /// (radius 0.45) counter-clockwise and the inner (radius 0.25) clockwise, so the ring winds
+        /// once and the hole not at all. The arcs take the MSDF channels yellow, cyan and magenta in
+        /// turn.
+        /// </summary>
+        static GlyphCurveCache.Segment[] Ring()
+        {
+            var segments = new List<GlyphCurveCache.Segment>();
+            byte[] colours = { 3, 6, 5 };
+            void Circle(float radius, bool clockwise)
+            {
+                const int arcs = 8;
+                float step = 2f * MathF.PI / arcs * (clockwise ? -1f : 1f);
+                // The control point sits where the tangents at the arc's ends meet.
+                float control = radius / MathF.Cos(MathF.PI / arcs);
+                for (int i = 0; i < arcs; i++)
+                {
+                    float a0 = i * step, a1 = a0 + step, mid = a0 + step / 2f;
+                    segments.Add(new GlyphCurveCache.Segment
+                    {
+                        p0x = 0.5f + radius * MathF.Cos(a0), p0y = 0.5f + radius * MathF.Sin(a0),
+                        p1x = 0.5f + control * MathF.Cos(mid), p1y = 0.5f + control * MathF.Sin(mid),
+                        p2x = 0.5f + radius * MathF.Cos(a1), p2y = 0.5f + radius * MathF.Sin(a1),
+                        channelMask = colours[segments.Count % 3],
+                    });
+                }
+            }
+            Circle(0.45f, false);
+            Circle(0.25f, true);
+            return segments.ToArray();
+        }
+
+        /// <summary>Ensures the ring as glyph 0 of the font in a 64 tile, one em high, padded by 0.1.</summary>
+        static GlyphAtlas.Entry EnsureRing(GlyphAtlas atlas, int fontDataHash)
+        {
+            var data = new GlyphCurveCache.GlyphCurveData { bboxMaxX = 1f, bboxMaxY = 1f, advanceX = 1f, designWidth = 1000, designHeight = 1000 };
+            var metrics = new GlyphMetrics(1000f, 1000f, 0f, 1000f, 1000f);
+            return atlas.EnsureGlyph(GlyphAtlas.VarHash48(fontDataHash, 0), 0, fontDataHash, in data, Ring(), 64, 1f, 1f, in metrics, 0, 0, 0.1f);
+        }
+
+        /// <summary>The channels of a tile texel, read back from the atlas texture's device memory.</summary>
+        static float[] TileTexel(GlyphAtlas atlas, in GlyphAtlas.Entry entry, int x, int y)
+        {
+            atlas.GetTileOrigin(in entry, out int tileX, out int tileY);
+            UnityEngine.Texture texture = atlas.PublishedTexture;
+            int texelBytes = (int)UnityEngine.Experimental.Rendering.GraphicsFormatUtility.GetBlockSize(texture.graphicsFormat);
+            int at = ((entry.pageIndex * texture.height + tileY + y) * texture.width + tileX + x) * texelBytes;
+            ReadOnlySpan<ushort> halves = System.Runtime.InteropServices.MemoryMarshal.Cast<byte, ushort>(
+                UnityEngine.StandIn.Gpu.Memory(texture).Slice(at, texelBytes));
+            return halves.ToArray().Select(h => (float)BitConverter.UInt16BitsToHalf(h)).ToArray();
+        }
+
+        /// <summary>The channels of the texel under a point of the glyph's box, in glyph units.</summary>
+        static float[] GlyphTexel(GlyphAtlas atlas, long key, float gx, float gy)
+        {
+            Assert.True(atlas.TryGetEntry(key, out GlyphAtlas.Entry entry));
+            SdfCore.TileTransform(entry.tileSize, entry.aspect, entry.padNorm, entry.gridHeight, entry.gridRim,
+                out float scale, out float offsetX, out float offsetY);
+            return TileTexel(atlas, in entry, (int)MathF.Floor((gx + offsetX) * scale), (int)MathF.Floor((gy + offsetY) * scale));
+        }
+
+        static float Median(float[] c) => Math.Max(Math.Min(c[0], c[1]), Math.Min(Math.Max(c[0], c[1]), c[2]));
+
+        [Fact]
+        public void GlyphAtlas_SdfRasterizesARingInsideOnTheStrokeAndOutsideInTheHoleAndCorner()
+        {
+            GlyphAtlas atlas = GlyphAtlas.GetInstance(UniTextRenderMode.SDF);
+            GlyphAtlas.Entry entry = EnsureRing(atlas, 0x5D01);
+            long key = GlyphAtlas.MakeKey(GlyphAtlas.VarHash48(0x5D01, 0), 0);
+            Assert.True(GlyphAtlas.Flush());
+
+            // Mid-ring, 0.1 from both circles: 0.1 em inside, so about 0.6.
+            float ring = GlyphTexel(atlas, key, 0.85f, 0.5f)[0];
+            Assert.InRange(ring, 0.56f, 0.64f);
+            // The centre is 0.25 em from the inner circle; the corner far outside saturates towards 0.
+            Assert.InRange(GlyphTexel(atlas, key, 0.5f, 0.5f)[0], 0.22f, 0.28f);
+            Assert.InRange(TileTexel(atlas, in entry, 0, 0)[0], 0f, 0.1f);
+        }
+
+        [Fact]
+        public void GlyphAtlas_MsdfRingMedianAgreesWithTheTrueDistanceInsideAndOutside()
+        {
+            GlyphAtlas atlas = GlyphAtlas.GetInstance(UniTextRenderMode.MSDF);
+            GlyphAtlas.Entry entry = EnsureRing(atlas, 0x5D02);
+            long key = GlyphAtlas.MakeKey(GlyphAtlas.VarHash48(0x5D02, 0), 0);
+            Assert.True(GlyphAtlas.Flush());
+
+            float[] ring = GlyphTexel(atlas, key, 0.85f, 0.5f);
+            float[] hole = GlyphTexel(atlas, key, 0.5f, 0.5f);
+            float[] corner = TileTexel(atlas, in entry, 0, 0);
+            Assert.True(Median(ring) > 0.5f && ring[3] > 0.5f, string.Join(" ", ring));
+            Assert.True(Median(hole) < 0.5f && hole[3] < 0.5f, string.Join(" ", hole));
+            Assert.True(Median(corner) < 0.5f && corner[3] < 0.5f, string.Join(" ", corner));
+            // Inside near the middle of the first outer arc, which seeds red and green, blue comes
+            // from the neighbouring arcs: the channels keep distances of their own instead of the
+            // true distance the job writes to all three where their median sides wrongly.
+            float[] edge = GlyphTexel(atlas, key, 0.5f + 0.42f * MathF.Cos(MathF.PI / 8f), 0.5f + 0.42f * MathF.Sin(MathF.PI / 8f));
+            Assert.True(Median(edge) > 0.5f && edge[2] != edge[0], string.Join(" ", edge));
+        }
+
+        [Fact]
+        public void WaveField_EnsureBakesTheWaveStrokeIntoTheSdfAtlasUnderItsKey()
+        {
+            WaveField.Ensure(0x5D03, 50f, 1000f);
+            Assert.True(GlyphAtlas.Flush());
+
+            GlyphAtlas atlas = GlyphAtlas.GetInstance(UniTextRenderMode.SDF);
+            Assert.True(atlas.TryGetEntry(WaveField.Key(0x5D03), out _));
+            // At the start of the period the stroke crests: its centre line is at 0.5 + 1/3, its lower
+            // edge at 0.5 + 1/6.
+            Assert.True(GlyphTexel(atlas, WaveField.Key(0x5D03), WaveField.PeriodStart, 0.83f)[0] > 0.5f);
+            Assert.True(GlyphTexel(atlas, WaveField.Key(0x5D03), WaveField.PeriodStart, 0.45f)[0] < 0.5f);
+        }
+
+        [Fact]
+        public void GlyphAtlas_AFontsGlyphZeroAndItsWaveShapeKeepTilesOfTheirOwn()
+        {
+            GlyphAtlas atlas = GlyphAtlas.GetInstance(UniTextRenderMode.SDF);
+            GlyphAtlas.Entry glyph = EnsureRing(atlas, 0x5D04);
+            // The wave is shape 0 of the same font: it must not be taken for the glyph already there.
+            WaveField.Ensure(0x5D04, 50f, 1000f);
+            Assert.True(GlyphAtlas.Flush());
+
+            Assert.True(atlas.TryGetEntry(WaveField.Key(0x5D04), out GlyphAtlas.Entry wave));
+            Assert.NotEqual((glyph.pageIndex, glyph.encodedTile), (wave.pageIndex, wave.encodedTile));
+            Assert.True(GlyphTexel(atlas, WaveField.Key(0x5D04), WaveField.PeriodStart, 0.83f)[0] > 0.5f);
+            Assert.True(GlyphTexel(atlas, GlyphAtlas.MakeKey(GlyphAtlas.VarHash48(0x5D04, 0), 0), 0.5f, 0.5f)[0] < 0.5f);
+        }
     }
 }

@@ -141,7 +141,7 @@ namespace BelraLix
                     GlyphCurveCache.Segment seg = segments[segmentOffset + i];
                     if ((seg.channelMask & channelBit) != 0)
                     {
-                        SeedQuadratic(seg.p0x, seg.p0y, seg.p1x, seg.p1y, seg.p2x, seg.p2y,
+                        SdfCore.SeedQuadratic(seg.p0x, seg.p0y, seg.p1x, seg.p1y, seg.p2x, seg.p2y,
                             bucket, scale, invScale, offsetX, offsetY, dist,
                             seg.cornerFlags, channelBit, sign, resolved);
                     }
@@ -169,10 +169,10 @@ namespace BelraLix
                         }
                         else
                         {
-                            // The cross product of the unit tangent with the vector to the curve
+                            // The cross product of the vector to the curve with the unit tangent
                             // is the perpendicular distance, signed by which side of the curve the
-                            // texel lies on.
-                            distance = orientation * (d2x * distY - d2y * distX);
+                            // texel lies on: positive inside once orientation is applied.
+                            distance = orientation * (distX * d2y - distY * d2x);
                             if (sign[index] != 0 && distance > 0f)
                             {
                                 // A value that sides against its texel flips back.
@@ -197,7 +197,7 @@ namespace BelraLix
             for (int i = 0; i < segmentCount; i++)
             {
                 GlyphCurveCache.Segment seg = segments[segmentOffset + i];
-                SeedQuadratic(seg.p0x, seg.p0y, seg.p1x, seg.p1y, seg.p2x, seg.p2y,
+                SdfCore.SeedQuadratic(seg.p0x, seg.p0y, seg.p1x, seg.p1y, seg.p2x, seg.p2y,
                     bucket, scale, invScale, offsetX, offsetY, dist, 0, 0, sign, resolved);
             }
             DistanceFieldKernel.Propagate(dist, bucket, xMin, yMin, xMax, yMax);
@@ -310,113 +310,6 @@ namespace BelraLix
                 for (int x = rxMax + 1; x < tileSize; ++x)
                 {
                     row[x] = clear;
-                }
-            }
-        }
-
-        /// <summary>
-        /// Samples the quadratic about once per texel and offers each sample's four nearest texels
-        /// the exact distance to the curve, refined by a Newton step, together with the unit
-        /// tangent there. Samples judged internal are skipped unless the segment is resolved.
-        /// </summary>
-        private void SeedQuadratic(
-            float ax, float ay, float bx, float by, float cx, float cy,
-            int tileSize, float scale, float invScale, float offsetX, float offsetY,
-            float* vecGrid, byte cornerFlags, int channelBit, byte* signGrid, bool resolved)
-        {
-            float midX = 0.25f * ax + 0.5f * bx + 0.25f * cx;
-            float midY = 0.25f * ay + 0.5f * by + 0.25f * cy;
-            float toMid0X = midX - ax;
-            float toMid0Y = midY - ay;
-            float toEnd1X = cx - midX;
-            float toEnd1Y = cy - midY;
-            // The chord lengths through the t = 0.5 point times scale give about one sample per
-            // texel. Example: two 5-unit chords at scale 0.5 give 5 steps, 6 samples with both
-            // ends included.
-            int steps = (int)math.ceil((math.sqrt(toMid0X * toMid0X + toMid0Y * toMid0Y) + math.sqrt(toEnd1X * toEnd1X + toEnd1Y * toEnd1Y)) * scale);
-            if (steps < 1)
-            {
-                steps = 1;
-            }
-
-            float stepT = 1f / steps;
-            for (int step = 0; step <= steps; step++)
-            {
-                float t = step * stepT;
-                float mt = 1f - t;
-                float px = mt * mt * ax + 2f * mt * t * bx + t * t * cx;
-                float py = mt * mt * ay + 2f * mt * t * by + t * t * cy;
-                float gx = (px + offsetX) * scale;
-                float gy = (py + offsetY) * scale;
-                if (!resolved && SdfCore.IsInternalSample(gx, gy, t, mt, ax, ay, bx, by, cx, cy, tileSize, signGrid))
-                {
-                    continue;
-                }
-
-                // Texel centres sit at +0.5, so this picks the 2x2 texels whose centres surround
-                // the sample.
-                int baseX = (int)math.floor(gx - 0.5f);
-                int baseY = (int)math.floor(gy - 0.5f);
-                for (int oy = 0; oy <= 1; oy++)
-                {
-                    int cellY = baseY + oy;
-                    if ((uint)cellY >= (uint)tileSize)
-                    {
-                        continue;
-                    }
-                    for (int ox = 0; ox <= 1; ox++)
-                    {
-                        int cellX = baseX + ox;
-                        if ((uint)cellX >= (uint)tileSize)
-                        {
-                            continue;
-                        }
-
-                        int v = (cellY * tileSize + cellX) * 4;
-                        float best = vecGrid[v] * vecGrid[v] + vecGrid[v + 1] * vecGrid[v + 1];
-                        // A texel already within 0.1 texel of a curve is not refined further.
-                        if (best < 0.01f)
-                        {
-                            continue;
-                        }
-
-                        float texelX = (cellX + 0.5f) * invScale - offsetX;
-                        float texelY = (cellY + 0.5f) * invScale - offsetY;
-                        float nearestT = SdfCore.NewtonStep(texelX, texelY, ax, ay, bx, by, cx, cy, t);
-                        float nearestMt = 1f - nearestT;
-                        float deltaX = (nearestMt * nearestMt * ax + 2f * nearestMt * nearestT * bx + nearestT * nearestT * cx - texelX) * scale;
-                        float deltaY = (nearestMt * nearestMt * ay + 2f * nearestMt * nearestT * by + nearestT * nearestT * cy - texelY) * scale;
-                        // Keeps only the nearer curve, so the seeding order of segments doesn't
-                        // matter except for ties.
-                        if (deltaX * deltaX + deltaY * deltaY < best)
-                        {
-                            vecGrid[v] = deltaX;
-                            vecGrid[v + 1] = deltaY;
-                            float tanX = 2f * (nearestMt * (bx - ax) + nearestT * (cx - bx));
-                            float tanY = 2f * (nearestMt * (by - ay) + nearestT * (cy - by));
-                            float tanLength = math.sqrt(tanX * tanX + tanY * tanY);
-                            if (tanLength > 1e-10f)
-                            {
-                                float invLength = 1f / tanLength;
-                                vecGrid[v + 2] = tanX * invLength;
-                                vecGrid[v + 3] = tanY * invLength;
-                            }
-                            else
-                            {
-                                vecGrid[v + 2] = 0f;
-                                vecGrid[v + 3] = 0f;
-                            }
-
-                            // Near a corner this channel does not share, the tangent is dropped so
-                            // the unsigned distance decides.
-                            if (nearestT < 0.5f && (cornerFlags & 1) != 0 && (cornerFlags >> 2 & channelBit) == 0
-                                || nearestT > 0.5f && (cornerFlags & 2) != 0 && (cornerFlags >> 5 & channelBit) == 0)
-                            {
-                                vecGrid[v + 2] = 0f;
-                                vecGrid[v + 3] = 0f;
-                            }
-                        }
-                    }
                 }
             }
         }

@@ -293,6 +293,85 @@ namespace BelraLix
         }
 
         /// <summary>
+        /// Sets the outside flags of rows yMin..yMax by the nonzero rule. Each row's line through
+        /// the texel centres is crossed with every y-monotone segment; a crossing adds its
+        /// windingDir to the first texel whose centre lies right of it, and a running sum along
+        /// the row gives each texel's winding number. Texels in xMin..xMax with winding 0 get 1
+        /// (outside), the others 0. signBalance is scratch, one int per texel, row-major with
+        /// width bucket.
+        /// </summary>
+        internal static unsafe void ComputeWinding(
+            MonoSegment* segs,
+            int monoCount,
+            int bucket,
+            float scale,
+            float offsetX,
+            float offsetY,
+            byte* sign,
+            int* signBalance,
+            int xMin,
+            int yMin,
+            int xMax,
+            int yMax)
+        {
+            float invScale = 1f / scale;
+            for (int y = yMin; y <= yMax; y++)
+            {
+                int* balance = signBalance + y * bucket;
+                UnsafeUtility.MemClear(balance + xMin, (long)(xMax - xMin + 1) * sizeof(int));
+
+                // The row's texel-centre line in glyph units.
+                float lineY = (y + 0.5f) * invScale - offsetY;
+                for (int i = 0; i < monoCount; i++)
+                {
+                    MonoSegment* seg = segs + i;
+                    // Half-open in y, so a contour point on the line is counted once where the
+                    // contour passes through it and not at all where it only touches the line.
+                    // Horizontal pieces never cross.
+                    if (lineY < seg->yMin || lineY >= seg->yMax)
+                        continue;
+
+                    float crossX;
+                    if (seg->isLinear)
+                    {
+                        crossX = seg->p0x + (seg->p2x - seg->p0x) * (lineY - seg->p0y) / (seg->p2y - seg->p0y);
+                    }
+                    else
+                    {
+                        // y(t) = p0y + 2(p1y - p0y)·t + (p0y - 2·p1y + p2y)·t², solved for lineY.
+                        float a = seg->p0y - 2f * seg->p1y + seg->p2y;
+                        float b = 2f * (seg->p1y - seg->p0y);
+                        float c = seg->p0y - lineY;
+                        if (SolveQuadratic(a, b, c, out float t) == 0)
+                        {
+                            // The line lies within the piece's y range, so a root lost to rounding
+                            // sits at the nearer end.
+                            t = math.abs(lineY - seg->p0y) <= math.abs(lineY - seg->p2y) ? 0f : 1f;
+                        }
+
+                        float mt = 1f - t;
+                        crossX = mt * mt * seg->p0x + 2f * mt * t * seg->p1x + t * t * seg->p2x;
+                    }
+
+                    // The first texel whose centre cx + 0.5 lies right of the crossing. Crossings
+                    // left of the range count for all of it; those right of it for none.
+                    int first = (int)math.floor((crossX + offsetX) * scale + 0.5f);
+                    if (first > xMax)
+                        continue;
+                    balance[first > xMin ? first : xMin] += seg->windingDir;
+                }
+
+                byte* signRow = sign + y * bucket;
+                int winding = 0;
+                for (int x = xMin; x <= xMax; x++)
+                {
+                    winding += balance[x];
+                    signRow[x] = winding == 0 ? (byte)1 : (byte)0;
+                }
+            }
+        }
+
+        /// <summary>
         /// True when the pixels one step to each side along the curve normal are both nonzero in
         /// signGrid. The same must hold two steps away when those pixels are inside the tile. px
         /// and py are pixel coordinates.
@@ -333,6 +412,113 @@ namespace BelraLix
                 return true;
             return signGrid[outerInY * tileSize + outerInX] != 0 &&
                    signGrid[outerOutY * tileSize + outerOutX] != 0;
+        }
+
+        /// <summary>
+        /// Samples the quadratic about once per texel and offers each sample's four nearest texels
+        /// the exact distance to the curve, refined by a Newton step, together with the unit
+        /// tangent there. Samples judged internal are skipped unless the segment is resolved.
+        /// </summary>
+        internal static unsafe void SeedQuadratic(
+            float ax, float ay, float bx, float by, float cx, float cy,
+            int tileSize, float scale, float invScale, float offsetX, float offsetY,
+            float* vecGrid, byte cornerFlags, int channelBit, byte* signGrid, bool resolved)
+        {
+            float midX = 0.25f * ax + 0.5f * bx + 0.25f * cx;
+            float midY = 0.25f * ay + 0.5f * by + 0.25f * cy;
+            float toMid0X = midX - ax;
+            float toMid0Y = midY - ay;
+            float toEnd1X = cx - midX;
+            float toEnd1Y = cy - midY;
+            // The chord lengths through the t = 0.5 point times scale give about one sample per
+            // texel. Example: two 5-unit chords at scale 0.5 give 5 steps, 6 samples with both
+            // ends included.
+            int steps = (int)math.ceil((math.sqrt(toMid0X * toMid0X + toMid0Y * toMid0Y) + math.sqrt(toEnd1X * toEnd1X + toEnd1Y * toEnd1Y)) * scale);
+            if (steps < 1)
+            {
+                steps = 1;
+            }
+
+            float stepT = 1f / steps;
+            for (int step = 0; step <= steps; step++)
+            {
+                float t = step * stepT;
+                float mt = 1f - t;
+                float px = mt * mt * ax + 2f * mt * t * bx + t * t * cx;
+                float py = mt * mt * ay + 2f * mt * t * by + t * t * cy;
+                float gx = (px + offsetX) * scale;
+                float gy = (py + offsetY) * scale;
+                if (!resolved && IsInternalSample(gx, gy, t, mt, ax, ay, bx, by, cx, cy, tileSize, signGrid))
+                {
+                    continue;
+                }
+
+                // Texel centres sit at +0.5, so this picks the 2x2 texels whose centres surround
+                // the sample.
+                int baseX = (int)math.floor(gx - 0.5f);
+                int baseY = (int)math.floor(gy - 0.5f);
+                for (int oy = 0; oy <= 1; oy++)
+                {
+                    int cellY = baseY + oy;
+                    if ((uint)cellY >= (uint)tileSize)
+                    {
+                        continue;
+                    }
+                    for (int ox = 0; ox <= 1; ox++)
+                    {
+                        int cellX = baseX + ox;
+                        if ((uint)cellX >= (uint)tileSize)
+                        {
+                            continue;
+                        }
+
+                        int v = (cellY * tileSize + cellX) * 4;
+                        float best = vecGrid[v] * vecGrid[v] + vecGrid[v + 1] * vecGrid[v + 1];
+                        // A texel already within 0.1 texel of a curve is not refined further.
+                        if (best < 0.01f)
+                        {
+                            continue;
+                        }
+
+                        float texelX = (cellX + 0.5f) * invScale - offsetX;
+                        float texelY = (cellY + 0.5f) * invScale - offsetY;
+                        float nearestT = NewtonStep(texelX, texelY, ax, ay, bx, by, cx, cy, t);
+                        float nearestMt = 1f - nearestT;
+                        float deltaX = (nearestMt * nearestMt * ax + 2f * nearestMt * nearestT * bx + nearestT * nearestT * cx - texelX) * scale;
+                        float deltaY = (nearestMt * nearestMt * ay + 2f * nearestMt * nearestT * by + nearestT * nearestT * cy - texelY) * scale;
+                        // Keeps only the nearer curve, so the seeding order of segments doesn't
+                        // matter except for ties.
+                        if (deltaX * deltaX + deltaY * deltaY < best)
+                        {
+                            vecGrid[v] = deltaX;
+                            vecGrid[v + 1] = deltaY;
+                            float tanX = 2f * (nearestMt * (bx - ax) + nearestT * (cx - bx));
+                            float tanY = 2f * (nearestMt * (by - ay) + nearestT * (cy - by));
+                            float tanLength = math.sqrt(tanX * tanX + tanY * tanY);
+                            if (tanLength > 1e-10f)
+                            {
+                                float invLength = 1f / tanLength;
+                                vecGrid[v + 2] = tanX * invLength;
+                                vecGrid[v + 3] = tanY * invLength;
+                            }
+                            else
+                            {
+                                vecGrid[v + 2] = 0f;
+                                vecGrid[v + 3] = 0f;
+                            }
+
+                            // Near a corner this channel does not share, the tangent is dropped so
+                            // the unsigned distance decides.
+                            if (nearestT < 0.5f && (cornerFlags & 1) != 0 && (cornerFlags >> 2 & channelBit) == 0
+                                || nearestT > 0.5f && (cornerFlags & 2) != 0 && (cornerFlags >> 5 & channelBit) == 0)
+                            {
+                                vecGrid[v + 2] = 0f;
+                                vecGrid[v + 3] = 0f;
+                            }
+                        }
+                    }
+                }
+            }
         }
 
         /// <summary>
