@@ -487,5 +487,130 @@ namespace Tests
             Assert.Equal(24f, UnitValue.Em(1.5f).ResolvePx(16f));
             Assert.Equal(50f, UnitValue.Percent(50f).ResolvePx(16f));
         }
+
+        // ---- FreeType layer, glyph outlines, pixel-grid fonts and the system-font stand-in ----
+
+        const string DejaVuSans = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
+
+        /// <summary>A BDF font with one strike of 8 pixels per em: a space and an 'A' with a counter.</summary>
+        const string TinyBdf = "STARTFONT 2.1\nFONT -misc-tiny-medium-r-normal--8-80-75-75-c-80-iso10646-1\nSIZE 8 75 75\n"
+            + "FONTBOUNDINGBOX 8 8 0 -1\nSTARTPROPERTIES 2\nFONT_ASCENT 7\nFONT_DESCENT 1\nENDPROPERTIES\nCHARS 2\n"
+            + "STARTCHAR space\nENCODING 32\nSWIDTH 500 0\nDWIDTH 8 0\nBBX 8 8 0 -1\nBITMAP\n00\n00\n00\n00\n00\n00\n00\n00\nENDCHAR\n"
+            + "STARTCHAR A\nENCODING 65\nSWIDTH 500 0\nDWIDTH 8 0\nBBX 8 8 0 -1\nBITMAP\n00\n3C\n66\n66\n7E\n66\n66\n00\nENDCHAR\nENDFONT\n";
+
+        static int ContourCount(GlyphCurveCache.Segment[] segments)
+        {
+            int contours = 0;
+            int start = 0;
+            for (int i = 0; i < segments.Length; i++)
+            {
+                var s = segments[i];
+                if (i + 1 < segments.Length && s.p2x == segments[i + 1].p0x && s.p2y == segments[i + 1].p0y) continue;
+                Assert.Equal((segments[start].p0x, segments[start].p0y), (s.p2x, s.p2y));
+                contours++;
+                start = i + 1;
+            }
+            return contours;
+        }
+
+        [Fact]
+        public void GlyphCurveCache_ReadsOAsTwoClosedContoursInTheUnitBoxWithFreeTypesMetrics()
+        {
+            using var cache = new GlyphCurveCache(FontSource.FromFile(DejaVuSans), 0);
+            Assert.True(cache.TryGetGlyph(cache.GetGlyphIndex('o'), out var data, out var segments, out var metrics));
+
+            // DejaVu Sans 'o' as FreeType loads it unscaled (2048 units per em), read with a C program.
+            Assert.Equal(2048, cache.UnitsPerEm);
+            Assert.Equal((1028f, 1176f, 113f, 1147f, 1253f), (metrics.width, metrics.height, metrics.bearingX, metrics.bearingY, metrics.advance));
+            float aspect = 1028f / 1176f;
+            Assert.Equal(aspect, data.bboxMaxX, 5);
+            Assert.Equal(1253f / 1176f, data.advanceX, 5);
+            Assert.Equal(2, ContourCount(segments));
+            var xs = segments.SelectMany(s => new[] { s.p0x, s.p1x, s.p2x }).ToArray();
+            var ys = segments.SelectMany(s => new[] { s.p0y, s.p1y, s.p2y }).ToArray();
+            Assert.Equal((0f, 0f, 1f), (xs.Min(), ys.Min(), ys.Max()));
+            Assert.Equal(aspect, xs.Max(), 5);
+            // Round contours have no corner: one edge seeding all three channels.
+            Assert.All(segments, s => Assert.Equal(7, s.channelMask));
+        }
+
+        [Fact]
+        public void GlyphCurveCache_ColoursTheEdgesAtAsCornersWithDifferentChannels()
+        {
+            using var cache = new GlyphCurveCache(FontSource.FromFile(DejaVuSans), 0);
+            Assert.True(cache.TryGetGlyph(cache.GetGlyphIndex('A'), out _, out var segments, out _));
+
+            var corners = segments.Where(s => (s.cornerFlags & 1) != 0).ToArray();
+            Assert.NotEmpty(corners);
+            Assert.All(corners, s => Assert.NotEqual(s.channelMask, (byte)(s.cornerFlags >> 2 & 7)));
+            Assert.True(segments.Select(s => s.channelMask).Distinct().Count() > 1);
+        }
+
+        [Fact]
+        public void GlyphCurveCache_GivesASpaceNoOutlineButItsAdvance()
+        {
+            using var cache = new GlyphCurveCache(FontSource.FromFile(DejaVuSans), 0);
+            Assert.True(cache.TryGetGlyph(cache.GetGlyphIndex(' '), out var data, out var segments, out var metrics));
+
+            Assert.True(data.isEmpty);
+            Assert.Empty(segments);
+            Assert.Equal(651f, metrics.advance);
+        }
+
+        [Fact]
+        public void PixelGrid_DetectsTheStrikeOfABitmapFontAndNoGridInDejaVuSans()
+        {
+            Assert.Equal(0, PixelGrid.Detect(FontSource.FromFile(DejaVuSans), 0, 2048));
+            Assert.Equal(8, PixelGrid.Detect(FontSource.FromBytes(System.Text.Encoding.ASCII.GetBytes(TinyBdf)), 0, 8));
+        }
+
+        [Fact]
+        public void GlyphCurveCache_TracesABitmapFontsGlyphIntoPixelAlignedSegments()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "unitext-tiny-" + Guid.NewGuid().ToString("N") + ".bdf");
+            File.WriteAllText(path, TinyBdf);
+            try
+            {
+                using var cache = new GlyphCurveCache(FontSource.FromFile(path), 0);
+                Assert.True(cache.TryGetGlyph(cache.GetGlyphIndex('A'), out var data, out var segments, out var metrics));
+
+                // The ink spans columns 1-6 and the six rows above the baseline: one unit per pixel.
+                Assert.Equal((6f, 6f, 1f, 6f, 8f), (metrics.width, metrics.height, metrics.bearingX, metrics.bearingY, metrics.advance));
+                Assert.Equal(2, ContourCount(segments));
+                Assert.All(segments, s =>
+                {
+                    foreach (float v in new[] { s.p0x, s.p0y, s.p2x, s.p2y }) Assert.Equal(MathF.Round(v * data.designHeight), v * data.designHeight, 4);
+                    Assert.Equal(((s.p0x + s.p2x) / 2, (s.p0y + s.p2y) / 2), (s.p1x, s.p1y));
+                });
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void FreeTypeFace_TryCreateGivesNullForBytesThatAreNoFont()
+        {
+            Assert.Null(FreeTypeFace.TryCreate(FontSource.FromBytes(System.Text.Encoding.ASCII.GetBytes("no font here")), 0));
+        }
+
+        [Fact]
+        public void WindowsFontBackend_ResolvesFamilyWeightAndItalicToInstalledFiles()
+        {
+            Assert.True(WindowsFontBackend.TryResolve("Hello", "en", "DejaVu Sans", 700, false, out var bold));
+            Assert.Equal("DejaVuSans-Bold.ttf", Path.GetFileName(bold.descriptor));
+            Assert.True(WindowsFontBackend.TryResolve("Hello", "en", "dejavu sans", 400, true, out var italic));
+            Assert.Equal("DejaVuSans-Oblique.ttf", Path.GetFileName(italic.descriptor));
+        }
+
+        [Fact]
+        public void WindowsFontBackend_FallsBackToACoveringFaceAndFailsForTextNoFontCovers()
+        {
+            Assert.True(WindowsFontBackend.TryResolve("Hello", "en", "No Such Family", 400, false, out var any));
+            Assert.True(File.Exists(any.descriptor));
+            Assert.False(WindowsFontBackend.TryResolve("\U0010FFFD", "en", "DejaVu Sans", 400, false, out var none));
+            Assert.Null(none.descriptor);
+        }
     }
 }
