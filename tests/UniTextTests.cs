@@ -441,6 +441,160 @@ namespace Tests
             Assert.Equal(new ushort[] { 0, 65535, 7 }, narrow);
         }
 
+        const string DejaVu = "/usr/share/fonts/truetype/dejavu/";
+
+        static UniTextFont LoadFont(string file) => UniTextFont.CreateFontAsset(File.ReadAllBytes(DejaVu + file), 0, out _);
+
+        static FontStack Stack(params (string name, string[] files)[] families) => new FontStack
+        {
+            families = families.Select(f => new FontFamily { name = f.name, fonts = f.files.Select(LoadFont).ToArray() }).ToArray(),
+        };
+
+        static ShapePayload ShapeLine(UniTextFontProvider provider, string text, int featureSet = 0)
+        {
+            int[] cps = Cps(text);
+            byte[] levels = ResolveBidi(cps, 2, out _);
+            var scripts = new UnicodeScript[cps.Length];
+            new ScriptAnalyzer(UnicodeData.Provider).Analyze(cps, scripts);
+            return TextShaper.Shape(provider, cps, levels, scripts, default, default, 400, false, featureSet, null);
+        }
+
+        [Fact]
+        public void Shaping_GivesGlyphIdsClustersAndAdvancesOfLatinAndArabicText()
+        {
+            var provider = new UniTextFontProvider(Stack(("DejaVu Sans", new[] { "DejaVuSans.ttf" })));
+            UniTextFont.Core font = provider.GetFont(0).Runtime;
+
+            ShapePayload latin = ShapeLine(provider, "Type");
+            Assert.Equal(1, latin.runCount);
+            Assert.Equal(new[] { 0, 1, 2, 3 }, latin.glyphs.Take(latin.glyphCount).Select(g => g.cluster));
+            for (int i = 0; i < 4; i++)
+            {
+                font.TryGetGlyph("Type"[i], out uint glyph);
+                Assert.Equal(glyph, latin.glyphs[i].glyphId);
+            }
+            // Kerning moves "T" and "y" closer than their advances in the font.
+            font.TryGetGlyph('T', out uint t);
+            Assert.True(latin.glyphs[0].advanceX * font.UnitsPerEm < font.GetAdvance(t));
+            latin.Return();
+
+            // Arabic comes right to left in its contextual forms: no glyph is the letter's nominal one.
+            ShapePayload arabic = ShapeLine(provider, "\u0633\u0644\u0627\u0645");
+            Assert.Equal(1, arabic.runs[0].level);
+            ShapedGlyph[] glyphs = arabic.glyphs.Take(arabic.glyphCount).ToArray();
+            Assert.Equal(glyphs.Select(g => g.cluster).OrderByDescending(c => c), glyphs.Select(g => g.cluster));
+            Assert.Contains(glyphs, g => g.cluster == 0);
+            font.TryGetGlyph(0x0633, out uint seen);
+            Assert.NotEqual(seen, glyphs.Last().glyphId);
+            Assert.All(glyphs, g => Assert.Equal(font.GetAdvance(g.glyphId), g.advanceX * font.UnitsPerEm, 3));
+            arabic.Return();
+
+            // A feature setting turns the "ffi" ligature off.
+            ShapePayload ligated = ShapeLine(provider, "office");
+            ShapePayload plain = ShapeLine(provider, "office", FontFeatureRegistry.Register("liga 0, kern=0"));
+            Assert.Equal(4, ligated.glyphCount);
+            Assert.Equal(6, plain.glyphCount);
+            Assert.Equal(FontFeatureRegistry.Register("liga 0, kern=0"), FontFeatureRegistry.Register("liga 0, kern=0"));
+            ligated.Return();
+            plain.Return();
+        }
+
+        [Fact]
+        public void FontStack_FallsBackByCodepointAndPicksTheFaceByWeight()
+        {
+            var provider = new UniTextFontProvider(Stack(
+                ("Serif", new[] { "DejaVuSerif.ttf", "DejaVuSerif-Bold.ttf" }),
+                ("Sans", new[] { "DejaVuSans-Bold.ttf", "DejaVuSans.ttf" })));
+
+            ShapePayload mixed = ShapeLine(provider, "ab \u0628\u062A");
+            Assert.Equal(new[] { 0, 3 }, mixed.runs.Take(mixed.runCount).Select(r => r.fontId));
+            Assert.Equal(new TextRange(3, 2), mixed.runs[1].range);
+            mixed.Return();
+
+            Assert.Equal(1, provider.ResolveFont('a', 0, 700, false));
+            Assert.Equal(2, provider.ResolveFont(0x0628, 0, 700, false));
+            Assert.Equal(3, provider.TryGetFontIdByFamilyName("Sans"));
+            Assert.Equal(0, provider.TryGetFontIdByFamilyName("Mono"));
+            // No font of the stack has it: the requested family's face stays.
+            Assert.Equal(0, provider.ResolveFont(0x10FFFD, 0, 400, false));
+
+            Assert.Equal(1f, provider.GetScale(3));
+            provider.SetNormalization(FontNormalizeMetric.XHeight, 0f);
+            FaceInfo serif = provider.GetFont(0).FaceInfo, sans = provider.GetFont(3).FaceInfo;
+            Assert.Equal(serif.meanLine / serif.unitsPerEm / (sans.meanLine / sans.unitsPerEm), provider.GetScale(3), 4);
+            provider.SetNormalization(FontNormalizeMetric.CapHeight, 0.5f);
+            Assert.Equal(0.5f / (sans.capLine / sans.unitsPerEm), provider.GetScale(3), 4);
+        }
+
+        [Fact]
+        public void GlyphTiles_OfAFontsOAreInsideAtTheRingAndOutsideAtTheCentre()
+        {
+            UniTextFont.Core font = LoadFont("DejaVuSans.ttf").Runtime;
+            font.TryGetGlyph('o', out uint o);
+            GlyphAtlas atlas = GlyphAtlas.GetInstance(UniTextRenderMode.SDF);
+            GlyphAtlas.Entry entry = atlas.EnsureGlyph(font, o, 64, 0.1f);
+            Assert.True(GlyphAtlas.Flush());
+
+            long key = GlyphAtlas.MakeKey(GlyphAtlas.VarHash48(font.Source.DataHash, 0), o);
+            Assert.Equal(entry.tileSize, atlas.EnsureGlyph(font, o, 128, 0.1f).tileSize);
+            Assert.True(GlyphTexel(atlas, key, 0.07f, 0.5f)[0] > 0.5f);
+            Assert.True(GlyphTexel(atlas, key, entry.aspect / 2, 0.5f)[0] < 0.5f);
+            Assert.Equal(1253f, entry.metrics.advance);
+        }
+
+        [Fact]
+        public void SystemFonts_ResolveInstalledFilesAndServeTheStacksFallback()
+        {
+            var bold = UnityEngine.ScriptableObject.CreateInstance<UniTextSystemFont>();
+            bold.Windows = new UniTextSystemFont.PlatformConfig { family = "DejaVu Sans", weight = 700 };
+            UniTextFont resolved = bold.Resolve("Hi", "en");
+            Assert.Equal("DejaVuSans-Bold.ttf", Path.GetFileName(resolved.Source.FilePath));
+            Assert.Same(resolved, bold.Resolve("Ho", "en"));
+            Assert.Null(bold.Resolve("\U0010FFFD", "en"));
+
+            var any = UnityEngine.ScriptableObject.CreateInstance<UniTextSystemFont>();
+            FontStack stack = Stack(("Serif", new[] { "DejaVuSerif.ttf" }));
+            stack.systemFallback = any;
+            var provider = new UniTextFontProvider(stack);
+            int arabic = provider.ResolveFont(0x0628, 0, 400, false);
+            Assert.Equal(1, arabic);
+            Assert.True(provider.GetFont(arabic).Runtime.TryGetGlyph(0x0628, out _));
+            Assert.Equal(arabic, provider.ResolveFont(0x062A, 0, 400, false));
+        }
+
+        [Fact]
+        public void Fonts_RefuseBytesThatAreNoFontAndARuntimeOnceDestroyed()
+        {
+            Assert.Null(UniTextFont.CreateFontAsset(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, 0, out UniTextFontError error));
+            Assert.Equal(UniTextFontError.InvalidFile, error);
+            Assert.Null(UniTextFont.CreateFontAsset(File.ReadAllBytes(DejaVu + "DejaVuSans.ttf"), 1, out error));
+
+            UniTextFont font = LoadFont("DejaVuSans.ttf");
+            FaceInfo face = font.FaceInfo;
+            Assert.Equal(2048, face.unitsPerEm);
+            Assert.True(face.meanLine > 0 && face.capLine > face.meanLine && face.underlineOffset < 0 && face.descentLine < 0);
+            UnityEngine.Object.DestroyImmediate(font);
+            Assert.Throws<ObjectDisposedException>(() => font.Runtime);
+
+            var slot = new FontRuntimeSlot(() => throw new InvalidDataException());
+            Assert.Throws<InvalidDataException>(() => slot.Runtime);
+            slot.Dispose();
+            Assert.Throws<ObjectDisposedException>(() => slot.Runtime);
+            Assert.Throws<ObjectDisposedException>(() => slot.ReplaceFactory(() => null));
+        }
+
+        [Fact]
+        public void Languages_RegisterWellFormedTagsInOneByteSlots()
+        {
+            byte serbian = LanguageRegistry.Register("sr-Latn-RS");
+            Assert.NotEqual(0, serbian);
+            Assert.Equal(serbian, LanguageRegistry.Register("SR-latn-rs"));
+            Assert.Equal("sr-Latn-RS", LanguageRegistry.Get(serbian));
+            Assert.True(LanguageRegistry.IsWellFormed("zh-Hans") && LanguageRegistry.IsWellFormed("de-CH-1996") && LanguageRegistry.IsWellFormed("x-klingon"));
+            Assert.Equal(0, LanguageRegistry.Register("english!"));
+            Assert.False(LanguageRegistry.IsWellFormed("e") || LanguageRegistry.IsWellFormed("en--US") || LanguageRegistry.IsWellFormed(null));
+        }
+
         static unsafe int Trace(byte[] pixels, int width, int rows, float[] curves, int maxCurves, int[] contours, out int contourCount)
         {
             var types = new int[curves.Length / 8];

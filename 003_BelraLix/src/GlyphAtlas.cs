@@ -155,6 +155,33 @@ namespace BelraLix
         }
 
         /// <summary>
+        /// The tile of a font's glyph, its outline read from the font when it is new. An outline
+        /// font's box takes a tile of tileSize with padEm of the em around it; a pixel font's box
+        /// sits on its pixel grid in the tile PixelGrid.Place sizes for it.
+        /// </summary>
+        internal Entry EnsureGlyph(UniTextFont.Core font, uint glyphIndex, int tileSize, float padEm)
+        {
+            long varHash48 = VarHash48(font.Source.DataHash, 0);
+            if (TryGetEntry(MakeKey(varHash48, glyphIndex), out Entry entry))
+                return entry;
+            font.Curves.TryGetGlyph(glyphIndex, out GlyphCurveCache.GlyphCurveData data,
+                out GlyphCurveCache.Segment[] outline, out GlyphMetrics metrics);
+            float glyphH = data.designHeight / (float)font.UnitsPerEm;
+            float aspect = data.isEmpty ? 1f : data.bboxMaxX - data.bboxMinX;
+            int gridHeight = 0, gridRim = 0;
+            int ppem = font.PixelsPerEm;
+            if (ppem > 0 && !data.isEmpty)
+            {
+                PixelGrid.Place(data.designWidth, data.designHeight, font.UnitsPerEm / (float)ppem, ppem,
+                    out _, out gridHeight, out gridRim, out tileSize);
+                padEm = 0f;
+            }
+            float padNorm = glyphH > 0f ? padEm / glyphH : 0f;
+            return EnsureGlyph(varHash48, glyphIndex, font.Source.DataHash, in data, outline, tileSize, glyphH,
+                aspect, in metrics, gridHeight, gridRim, padNorm);
+        }
+
+        /// <summary>
         /// Where the entry's tile starts on its page, in texels. The glyph's box lies inside the
         /// tile as SdfCore.TileTransform places it.
         /// </summary>
