@@ -41,7 +41,7 @@ namespace BelraLix
 
         private GlyphAtlas(UniTextRenderMode mode) : base(new GpuAtlasConfig
         {
-            PageSize = 1024,
+            PageSize = GlyphAtlas.PageSize,
             Format = mode == UniTextRenderMode.MSDF ? TextureFormat.RGBAHalf : TextureFormat.RHalf,
             Linear = true,
             Filter = FilterMode.Bilinear,
@@ -55,6 +55,9 @@ namespace BelraLix
             this.mode = mode;
             texelBytes = mode == UniTextRenderMode.MSDF ? 4 * sizeof(ushort) : sizeof(ushort);
         }
+
+        /// <summary>The side of an atlas page in texels.</summary>
+        public const int PageSize = 1024;
 
         /// <summary>The largest tile a glyph can take, in texels per side.</summary>
         public static int LargestTileSize => sizes[sizes.Length - 1];

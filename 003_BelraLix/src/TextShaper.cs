@@ -19,19 +19,32 @@ namespace BelraLix
         public static ShapePayload Shape(UniTextFontProvider provider, ReadOnlySpan<int> codepoints,
             ReadOnlySpan<byte> levels, ReadOnlySpan<UnicodeScript> scripts, ReadOnlySpan<int> requestedFonts,
             ReadOnlySpan<byte> languages, int weight, bool italic, int featureSet, hb_variation_t[] variations)
+            => Shape(provider, codepoints, levels, scripts, requestedFonts, languages, default, default, default, weight, italic, featureSet, variations);
+
+        /// <summary>
+        /// As above, with a weight (0 for the default), an italic request and a feature setting per
+        /// code point where those spans are not empty.
+        /// </summary>
+        public static ShapePayload Shape(UniTextFontProvider provider, ReadOnlySpan<int> codepoints,
+            ReadOnlySpan<byte> levels, ReadOnlySpan<UnicodeScript> scripts, ReadOnlySpan<int> requestedFonts,
+            ReadOnlySpan<byte> languages, ReadOnlySpan<short> weights, ReadOnlySpan<bool> italics, ReadOnlySpan<int> featureSets,
+            int weight, bool italic, int featureSet, hb_variation_t[] variations)
         {
             var payload = new ShapePayload { runs = ArrayPool<ShapedRun>.Rent(Math.Max(1, codepoints.Length)) };
-            HarfBuzzSharp.Feature[] features = FontFeatureRegistry.Get(featureSet);
             int runStart = 0, runFont = 0;
             for (int i = 0; i <= codepoints.Length; i++)
             {
-                int font = i < codepoints.Length ? FontOf(provider, codepoints, i, requestedFonts, weight, italic, runFont) : -1;
+                int font = i < codepoints.Length
+                    ? FontOf(provider, codepoints, i, requestedFonts, Weight(weights, i, weight), Italic(italics, i, italic), runFont)
+                    : -1;
                 if (i > runStart && (i == codepoints.Length || font != runFont || levels[i] != levels[runStart]
-                    || scripts[i] != scripts[runStart] || Language(languages, i) != Language(languages, runStart)))
+                    || scripts[i] != scripts[runStart] || Language(languages, i) != Language(languages, runStart)
+                    || Features(featureSets, i, featureSet) != Features(featureSets, runStart, featureSet)))
                 {
                     int glyphStart = payload.glyphCount;
                     payload.glyphCount = provider.GetFont(runFont).Runtime.Shape(codepoints, runStart, i - runStart,
-                        (levels[runStart] & 1) != 0, LanguageRegistry.Get(Language(languages, runStart)), features, variations,
+                        (levels[runStart] & 1) != 0, LanguageRegistry.Get(Language(languages, runStart)),
+                        FontFeatureRegistry.Get(Features(featureSets, runStart, featureSet)), variations,
                         runFont, provider.GetScale(runFont), ref payload.glyphs, payload.glyphCount);
                     payload.runs[payload.runCount++] = new ShapedRun
                     {
@@ -67,5 +80,11 @@ namespace BelraLix
         }
 
         private static byte Language(ReadOnlySpan<byte> languages, int index) => languages.IsEmpty ? (byte)0 : languages[index];
+
+        private static int Weight(ReadOnlySpan<short> weights, int index, int fallback) => weights.IsEmpty || weights[index] == 0 ? fallback : weights[index];
+
+        private static bool Italic(ReadOnlySpan<bool> italics, int index, bool fallback) => italics.IsEmpty ? fallback : italics[index] || fallback;
+
+        private static int Features(ReadOnlySpan<int> featureSets, int index, int fallback) => featureSets.IsEmpty || featureSets[index] == 0 ? fallback : featureSets[index];
     }
 }

@@ -5,9 +5,32 @@ using System;
 
 namespace UnityEngine
 {
+    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+
     public sealed class Canvas : Behaviour
     {
         public delegate void WillRenderCanvases();
+
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+        public float scaleFactor { get; set; } = 1f;
+        public float referencePixelsPerUnit { get; set; } = 100f;
+        public Camera worldCamera { get; set; }
+        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
+
+        /// <summary>The topmost canvas of the hierarchy this one is in.</summary>
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas root = this;
+                for (Transform t = transform.parent; t != null; t = t.parent)
+                {
+                    var canvas = t.GetComponent<Canvas>();
+                    if (canvas) root = canvas;
+                }
+                return root;
+            }
+        }
 
         /// <summary>Raised just before the canvases render each frame.</summary>
         public static event WillRenderCanvases willRenderCanvases;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Sprite, its packing enums and UnityEngine.CanvasRenderer (Unity engine core module);
+// Stand-in for UnityEngine.Sprite and its packing enums (Unity engine core module);
 // written from Unity's documentation and this project's callers, not Unity's code. A sprite keeps the footing
 // it was created with; Sprite.Create makes an unpacked one whose mesh is its rect's quad.
 using System;
@@ -68,6 +68,4 @@ namespace UnityEngine
             return sprite;
         }
     }
-
-    public sealed class CanvasRenderer : Component { }
 }
