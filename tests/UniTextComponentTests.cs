@@ -13,7 +13,8 @@ namespace Tests
     {
         const string DejaVu = "/usr/share/fonts/truetype/dejavu/";
 
-        static readonly FontStack Fonts = new FontStack
+        // Made per test: the host's reset destroys the font assets of the one before.
+        static FontStack Fonts() => new FontStack
         {
             families = new[] { new FontFamily { name = "DejaVu Sans", fonts = new[] { "DejaVuSans.ttf", "DejaVuSans-Bold.ttf" }
                 .Select(f => UniTextFont.CreateFontAsset(File.ReadAllBytes(DejaVu + f), 0, out _)).ToArray() } },
@@ -27,7 +28,7 @@ namespace Tests
             go.transform.SetParent(canvas.transform, false);
             ((RectTransform)go.transform).sizeDelta = new Vector2(width, height);
             var text = go.AddComponent<UniText>();
-            text.FontStack = Fonts;
+            text.FontStack = Fonts();
             text.FontSize = 20f;
             text.StyleList.AddRange(styles);
             text.RefreshStyles();
@@ -88,6 +89,128 @@ namespace Tests
             Assert.True(Quad('P').xMin < Quad('b').xMin && Quad('b').xMin < Quad('r').xMin);
             Assert.Equal(0f, first.left);
             Assert.Equal(0f, second.left);
+        }
+
+        static PositionedGlyph GlyphOf(UniText text, int cluster) => Enumerable.Range(0, text.Buffers.positionedGlyphs.count)
+            .Select(i => text.Buffers.positionedGlyphs.data[i]).First(g => g.cluster == cluster);
+
+        [Fact]
+        public void Alignment_PlacesLinesAtTheStartInTheCentreAndAtTheRight()
+        {
+            UniText text = Label(300f, 200f, Tag("align", new AlignmentModifier()));
+            text.Text = "start\n<align=center>middle</align>\n<align=Right>end</align>";
+            Host.Frame();
+
+            Assert.Equal(3, text.Buffers.lines.count);
+            TextLine start = text.Buffers.lines[0], middle = text.Buffers.lines[1], end = text.Buffers.lines[2];
+            Assert.Equal(0f, start.left);
+            Assert.Equal((300f - middle.width) / 2f, middle.left, 3);
+            Assert.Equal(300f - end.width, end.left, 3);
+            Assert.Equal(end.left, GlyphOf(text, Shown(text).IndexOf("end")).left, 3);
+
+            // The text's own alignment applies where no tag sets one.
+            text.Alignment = HorizontalAlignment.Right;
+            Host.Frame();
+            Assert.Equal(300f - text.Buffers.lines[0].width, text.Buffers.lines[0].left, 3);
+        }
+
+        [Fact]
+        public void Hebrew_LaysOutRightToLeftWithTheLatinWordLeftOfIt()
+        {
+            UniText text = Label(300f, 100f);
+            text.Text = "\u05E9\u05DC\u05D5\u05DD world";
+            Host.Frame();
+
+            TextLine line = text.Buffers.lines[0];
+            Assert.Equal(1, line.level);
+            // Start is the right edge of a right-to-left paragraph.
+            Assert.Equal(300f, line.left + line.width, 3);
+            float[] x = Enumerable.Range(0, 10).Select(c => c == 4 ? 0f : GlyphOf(text, c).left).ToArray();
+            Assert.True(x[0] > x[1] && x[1] > x[2] && x[2] > x[3]);
+            Assert.True(x[5] < x[6] && x[9] < x[3]);
+        }
+
+        [Fact]
+        public void AutoSize_PicksTheLargestStepAtWhichTheTextFitsItsRect()
+        {
+            const string words = "A fitted label shrinks until every line of its words fits inside the rect it was given";
+            UniText text = Label(200f, 60f);
+            text.AutoSize = true;
+            text.MinFontSize = 8f;
+            text.MaxFontSize = 40f;
+            text.Text = words;
+            Host.Frame();
+
+            float size = text.CurrentFontSize;
+            Assert.InRange(size, 8.25f, 39.75f);
+            Assert.True(text.TextProcessor.LayoutBounds.height <= 60f);
+            UniText larger = Label(200f, 60f);
+            larger.FontSize = size + TextProcessor.FitSizeStep;
+            larger.Text = words;
+            Host.Frame();
+            Assert.True(larger.TextProcessor.LayoutBounds.height > 60f);
+
+            // Tightening the letters first lets the text keep a size at least as large.
+            text.FitSteps.Add(new TrackingFitStep());
+            text.SetDirty(UniTextDirty.Layout);
+            Host.Frame();
+            Assert.True(text.CurrentFontSize >= size);
+            Assert.True(text.TextProcessor.LayoutBounds.height <= 60f);
+        }
+
+        [Fact]
+        public void ByRule_SelectsTheMarkupOfTheRuleWithThatIdentity()
+        {
+            var bold = new TagRule("b");
+            var color = new TagRule("color");
+            var selector = new ByRule { Identity = "TAG:b" };
+            var modifier = new BoldModifier();
+            Assert.Equal("tag:b", bold.Identity);
+            Assert.True(selector.Matches(bold, modifier));
+            Assert.False(selector.Matches(color, modifier));
+            Assert.False(selector.Matches(null, modifier));
+            Assert.False(new ByRule().Matches(bold, modifier));
+        }
+
+        [Fact]
+        public void DocumentLoader_ShowsALoadedFileInTheText()
+        {
+            UniText text = Label(300f, 200f, Tag("b", new BoldModifier()));
+            string path = Path.Combine(Application.persistentDataPath, "document.txt");
+            File.WriteAllText(path, "first <b>line</b>\nsecond line");
+            var source = new FileDocumentSource();
+            JsonUtility.FromJsonOverwrite("{\"root\":1,\"path\":\"document.txt\"}", source);
+            var loader = text.gameObject.AddComponent<UniTextDocumentLoader>();
+            Rope loaded = null;
+            loader.Loaded += rope => loaded = rope;
+            loader.Source = source;
+            Host.Frame();
+
+            Assert.Same(loaded, text.Document);
+            Assert.Equal("first line\nsecond line", Shown(text));
+            Assert.Equal(new[] { "first line\n", "second line" }, Lines(text));
+            Assert.Equal(1, GlyphOf(text, 6).fontId);
+
+            // Setting the text again drops the document.
+            text.Text = "plain";
+            Host.Frame();
+            Assert.Null(text.Document);
+            Assert.Equal("plain", Shown(text));
+        }
+
+        [Fact]
+        public void Markup_AnUnclosedTagRunsToTheEndAnEscapedOrUnknownTagStaysText()
+        {
+            UniText text = Label(400f, 100f, Tag("b", new BoldModifier()));
+            text.Text = "\\<b>not bold <u>as is</u> <b>bold to the end";
+            Host.Frame();
+
+            string shown = Shown(text);
+            Assert.Equal("<b>not bold <u>as is</u> bold to the end", shown);
+            Assert.Equal(0, GlyphOf(text, shown.IndexOf("not")).fontId);
+            Assert.Equal(0, GlyphOf(text, shown.IndexOf("as")).fontId);
+            Assert.Equal(1, GlyphOf(text, shown.IndexOf("bold to")).fontId);
+            Assert.Equal(1, GlyphOf(text, shown.IndexOf("end")).fontId);
         }
     }
 }

@@ -32,6 +32,10 @@ namespace BelraLix
         public static ParameterDescriptor<TOwner, TValue> From<TOwner, TValue>(StateAccessor<TOwner, TValue> accessor, int slot)
             => new ParameterDescriptor<TOwner, TValue>(accessor, slot, Parser<TValue>());
 
+        /// <summary>A parameter read by the field's own parser; null reads it as its type.</summary>
+        internal static ParameterDescriptor<TOwner, TValue> From<TOwner, TValue>(StateAccessor<TOwner, TValue> accessor, int slot, TokenParser<TValue> parser)
+            => new ParameterDescriptor<TOwner, TValue>(accessor, slot, parser ?? Parser<TValue>());
+
         public static ParameterDescriptor<TOwner, TEnum> FromEnum<TOwner, TEnum>(StateAccessor<TOwner, TEnum> accessor, int slot)
             where TEnum : struct, Enum
             => new ParameterDescriptor<TOwner, TEnum>(accessor, slot, ParseEnum<TEnum>);

@@ -16,6 +16,8 @@ namespace UnityEngine
         public static event LowMemoryCallback lowMemory;
 
         public static bool isPlaying => true;
+        /// <summary>The stand-in host runs on a desktop.</summary>
+        public static bool isMobilePlatform => false;
         public static int targetFrameRate { get; set; } = -1;
         const string companyName = "DefaultCompany", productName = "Program";
 
