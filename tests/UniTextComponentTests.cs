@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using BelraLix;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -211,6 +213,120 @@ namespace Tests
             Assert.Equal(0, GlyphOf(text, shown.IndexOf("as")).fontId);
             Assert.Equal(1, GlyphOf(text, shown.IndexOf("bold to")).fontId);
             Assert.Equal(1, GlyphOf(text, shown.IndexOf("end")).fontId);
+        }
+
+        // The dropdown as a scene file would hold it: a caption, an inactive list template with a
+        // canvas, group and raycaster around a content rect with one item, and an inactive blocker.
+        // Serialized fields are set before the objects wake, as loading a scene does.
+        static void Serialize(object target, string field, object value) =>
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+
+        static GameObject Ui(string name, Transform parent, Vector2 size, params Type[] components)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            ((RectTransform)go.transform).sizeDelta = size;
+            foreach (Type type in components) go.AddComponent(type);
+            return go;
+        }
+
+        static UniTextDropdown Dropdown(out EventSystem events)
+        {
+            UniText caption = Label(160f, 30f);
+            Transform canvas = caption.transform.parent;
+            ((RectTransform)canvas).sizeDelta = new Vector2(800f, 600f);
+            events = new GameObject("EventSystem").AddComponent<EventSystem>();
+            GameObject root = Ui("Dropdown", canvas, new Vector2(160f, 30f));
+            root.SetActive(false);
+            caption.transform.SetParent(root.transform, false);
+            GameObject template = Ui("Template", root.transform, new Vector2(160f, 150f), typeof(Canvas), typeof(CanvasGroup), typeof(GraphicRaycaster));
+            ((RectTransform)template.transform).anchoredPosition = new Vector2(0f, -90f);
+            template.SetActive(false);
+            GameObject content = Ui("Content", template.transform, new Vector2(160f, 150f));
+            GameObject item = Ui("Item", content.transform, new Vector2(160f, 20f), typeof(Toggle), typeof(UniTextDropdownItem));
+            UniText label = Ui("Item Label", item.transform, new Vector2(160f, 20f), typeof(UniText)).GetComponent<UniText>();
+            label.FontStack = caption.FontStack;
+            Serialize(item.GetComponent<UniTextDropdownItem>(), "text", label);
+            GameObject blocker = Ui("Blocker", canvas, new Vector2(800f, 600f), typeof(Canvas), typeof(GraphicRaycaster), typeof(Image), typeof(Button));
+            blocker.GetComponent<Button>().targetGraphic = blocker.GetComponent<Image>();
+            blocker.SetActive(false);
+
+            var dropdown = root.AddComponent<UniTextDropdown>();
+            Serialize(dropdown, "template", (RectTransform)template.transform);
+            Serialize(dropdown, "blockerTemplate", blocker.GetComponent<Button>());
+            Serialize(dropdown, "captionText", caption);
+            Serialize(dropdown, "fadeDuration", 0.1f);
+            root.SetActive(true);
+            dropdown.AddOptions(new[] { "640 x 480", "1280 x 720", "1920 x 1080" });
+            return dropdown;
+        }
+
+        [Fact]
+        public void Dropdown_APointerClickOnAnItemPicksItsOptionAndClosesTheList()
+        {
+            UniTextDropdown dropdown = Dropdown(out EventSystem events);
+            var calls = new System.Collections.Generic.List<int>();
+            dropdown.OnValueChanged.AddListener(calls.Add);
+            UniText caption = dropdown.GetComponentInChildren<UniText>();
+            Assert.Equal("640 x 480", caption.Text);
+
+            dropdown.Show();
+            Host.Frame();
+            Assert.True(dropdown.IsExpanded);
+            UniTextDropdownItem[] items = dropdown.GetComponentsInChildren<UniTextDropdownItem>().Where(i => i.name.StartsWith("Item ")).ToArray();
+            Assert.Equal(3, items.Length);
+            Assert.Equal("1280 x 720", items[1].GetComponentInChildren<UniText>().Text);
+            Assert.True(items[0].Toggle.isOn);
+            Assert.Same(items[0].gameObject, events.currentSelectedGameObject);
+            // Item 0 sits on top: the items stack downward from it.
+            Assert.True(items[0].transform.position.y > items[2].transform.position.y);
+
+            ExecuteEvents.Execute(items[2].gameObject, new PointerEventData(events), ExecuteEvents.pointerClickHandler);
+            Assert.Equal(2, dropdown.Value);
+            Assert.Equal(new[] { 2 }, calls);
+            Assert.Equal("1920 x 1080", caption.Text);
+            Host.Frames(10, 0.02f);
+            Assert.False(dropdown.IsExpanded);
+            Assert.Same(dropdown.gameObject, events.currentSelectedGameObject);
+
+            // Without notification the caption still follows; an index out of range is clamped.
+            dropdown.SetValueWithoutNotify(1);
+            Assert.Equal("1280 x 720", caption.Text);
+            dropdown.Value = 7;
+            Assert.Equal(2, dropdown.Value);
+            dropdown.Value = -1;
+            Assert.Equal(0, dropdown.Value);
+            Assert.Equal(new[] { 2, 2, 0 }, calls);
+        }
+
+        [Fact]
+        public void Dropdown_CancelHidesTheListWithoutAChange()
+        {
+            UniTextDropdown dropdown = Dropdown(out EventSystem events);
+            var calls = new System.Collections.Generic.List<int>();
+            dropdown.OnValueChanged.AddListener(calls.Add);
+            ExecuteEvents.Execute(dropdown.gameObject, new BaseEventData(events), ExecuteEvents.submitHandler);
+            Assert.True(dropdown.IsExpanded);
+            GameObject item = events.currentSelectedGameObject;
+            ExecuteEvents.Execute(item, new BaseEventData(events), ExecuteEvents.cancelHandler);
+            Host.Frames(10, 0.02f);
+            Assert.False(dropdown.IsExpanded);
+            Assert.Equal(0, dropdown.Value);
+            Assert.Empty(calls);
+
+            // A click outside the list lands on the blocker, which hides it too.
+            dropdown.Show();
+            Button blocker = dropdown.transform.parent.GetComponentsInChildren<Button>().Single(b => b.name.StartsWith("Blocker") && b.gameObject.activeSelf);
+            ExecuteEvents.Execute(blocker.gameObject, new PointerEventData(events), ExecuteEvents.pointerClickHandler);
+            Host.Frames(10, 0.02f);
+            Assert.False(dropdown.IsExpanded);
+            Assert.Empty(calls);
+
+            // Clearing the options leaves nothing to show.
+            dropdown.ClearOptions();
+            Assert.Equal(-1, dropdown.Value);
+            dropdown.Show();
+            Assert.False(dropdown.IsExpanded);
         }
     }
 }

@@ -104,3 +104,9 @@ namespace UnityEngine.UI
         public bool preserveAspect { get; set; }
     }
 }
+
+namespace UnityEngine.UI
+{
+    /// <summary>Stand-in for the raycaster of a canvas's graphics; it finds nothing, as no pointer moves here.</summary>
+    public class GraphicRaycaster : EventSystems.BaseRaycaster { }
+}

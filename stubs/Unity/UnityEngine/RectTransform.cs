@@ -184,6 +184,35 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Stand-in for UnityEngine.RectTransformUtility: layout helpers over rect transforms.</summary>
+    public static class RectTransformUtility
+    {
+        /// <summary>
+        /// Mirrors the rect's layout on the axis: pivot and anchors are reflected about the parent's middle,
+        /// and the anchored position is negated unless keepPositioning; recursive mirrors the children too.
+        /// </summary>
+        public static void FlipLayoutOnAxis(RectTransform rect, int axis, bool keepPositioning, bool recursive)
+        {
+            if (rect == null) return;
+            if (recursive)
+                for (int i = 0; i < rect.childCount; i++)
+                    if (rect.GetChild(i) is RectTransform child) FlipLayoutOnAxis(child, axis, false, true);
+            Vector2 pivot = rect.pivot;
+            pivot[axis] = 1f - pivot[axis];
+            rect.pivot = pivot;
+            if (keepPositioning) return;
+            Vector2 position = rect.anchoredPosition;
+            position[axis] = -position[axis];
+            rect.anchoredPosition = position;
+            Vector2 min = rect.anchorMin, max = rect.anchorMax;
+            float oldMin = min[axis];
+            min[axis] = 1f - max[axis];
+            max[axis] = 1f - oldMin;
+            rect.anchorMin = min;
+            rect.anchorMax = max;
+        }
+    }
+
     /// <summary>Stand-in for UnityEngine.DrivenTransformProperties (flags of what a driver controls).</summary>
     [System.Flags]
     public enum DrivenTransformProperties

@@ -15,6 +15,10 @@ namespace UnityEngine
         public float scaleFactor { get; set; } = 1f;
         public float referencePixelsPerUnit { get; set; } = 100f;
         public Camera worldCamera { get; set; }
+        /// <summary>A nested canvas that sorts on its own, by its layer and order, instead of with its parent.</summary>
+        public bool overrideSorting { get; set; }
+        public int sortingLayerID { get; set; }
+        public int sortingOrder { get; set; }
         public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
 
         /// <summary>The topmost canvas of the hierarchy this one is in.</summary>
