@@ -328,5 +328,38 @@ namespace Tests
             dropdown.Show();
             Assert.False(dropdown.IsExpanded);
         }
+
+        [Fact]
+        public void WholeText_ADashedStrikethroughCrossesTheGlyphsUntilCleared()
+        {
+            UniText text = Label(400f, 100f);
+            text.color = new Color32(10, 200, 30, 255);
+            text.Text = "Locked gun";
+            Host.Frame();
+            int glyphQuads = text.MeshGenerator.QuadCount;
+
+            text.SetWholeText<StrikethroughModifier>("dashed,1px,0,false,inherit,true");
+            Host.Frame();
+            Vector3[] vertices = text.canvasRenderer.GetMesh().vertices;
+            Color32[] colors = text.canvasRenderer.GetMesh().colors32;
+            var dashes = Enumerable.Range(glyphQuads, text.MeshGenerator.QuadCount - glyphQuads).Select(q => q * 4).ToArray();
+            Assert.True(dashes.Length > 3);
+            float baseline = text.MeshGenerator.offsetY - text.Buffers.lines[0].baseline;
+            foreach (int v in dashes)
+            {
+                // Each dash is a 1 px bar (padding around it) above the baseline, in the text's colour.
+                float top = vertices[v + 1].y, bottom = vertices[v].y;
+                Assert.Equal(1.5f, top - bottom, 3);
+                Assert.InRange((top + bottom) / 2f - baseline, 3f, 9f);
+                Assert.Equal(text.color, (Color)colors[v]);
+            }
+            // Dashes 3 px long with 2 px gaps run from the first glyph's pen to the last's.
+            Assert.Equal(5f, vertices[dashes[1]].x - vertices[dashes[0]].x, 3);
+            Assert.Equal(text.MeshGenerator.offsetX + text.Buffers.positionedGlyphs.data[0].left - 0.75f, vertices[dashes[0]].x, 3);
+
+            text.ClearWholeText<StrikethroughModifier>();
+            Host.Frame();
+            Assert.Equal(glyphQuads, text.MeshGenerator.QuadCount);
+        }
     }
 }

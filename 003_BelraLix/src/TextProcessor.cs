@@ -228,7 +228,7 @@ namespace BelraLix
             foreach (UniTextStyle style in styles)
             {
                 if (style?.rule != null || style?.modifiers == null) continue;
-                var whole = new RangeApplyContext(new TextRange(0, count), null, null);
+                var whole = new RangeApplyContext(new TextRange(0, count), style.parameter, null);
                 foreach (BaseModifier modifier in style.modifiers)
                     if (modifier != null && modifier.IsInitialized) modifier.Apply(in whole);
             }

@@ -19,17 +19,48 @@ public class UniText : UniTextBase
     [SerializeField] private List<UniTextStyle> styles = new List<UniTextStyle>();
 
     [NonSerialized] private readonly List<BaseModifier> enabled = new List<BaseModifier>();
+    [NonSerialized] private readonly List<UniTextStyle> wholeText = new List<UniTextStyle>();
+    [NonSerialized] private readonly List<UniTextStyle> all = new List<UniTextStyle>();
 
     /// <summary>The styles in the order their rules parse; call <see cref="RefreshStyles"/> after changing the list.</summary>
     public List<UniTextStyle> StyleList => styles;
 
-    protected override IReadOnlyList<UniTextStyle> Styles => styles;
+    protected override IReadOnlyList<UniTextStyle> Styles
+    {
+        get
+        {
+            all.Clear();
+            all.AddRange(styles);
+            all.AddRange(wholeText);
+            return all;
+        }
+    }
+
+    /// <summary>Applies a TModifier to the whole text with the parameter, replacing the one set before.</summary>
+    public void SetWholeText<TModifier>(string parameter) where TModifier : BaseModifier, new()
+    {
+        UniTextStyle style = wholeText.Find(s => s.modifiers[0] is TModifier);
+        if (style == null)
+        {
+            style = new UniTextStyle(null, new TModifier());
+            wholeText.Add(style);
+        }
+        else if (style.parameter == parameter) return;
+        style.parameter = parameter;
+        RefreshStyles();
+    }
+
+    /// <summary>Removes the TModifier that <see cref="SetWholeText{TModifier}"/> applied, if any.</summary>
+    public void ClearWholeText<TModifier>() where TModifier : BaseModifier
+    {
+        if (wholeText.RemoveAll(s => s.modifiers[0] is TModifier) > 0) RefreshStyles();
+    }
 
     /// <summary>Takes up the modifiers of the current styles and lets go of those no style holds any more.</summary>
     public void RefreshStyles()
     {
         var wanted = new List<BaseModifier>();
-        foreach (UniTextStyle style in styles)
+        foreach (UniTextStyle style in Styles)
             if (style?.modifiers != null)
                 foreach (BaseModifier modifier in style.modifiers)
                     if (modifier != null && !wanted.Contains(modifier)) wanted.Add(modifier);

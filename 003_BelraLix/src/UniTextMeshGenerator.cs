@@ -142,7 +142,6 @@ namespace BelraLix
 
         private void AddQuad(GlyphAtlas atlas, in GlyphAtlas.Entry entry, in PositionedGlyph glyph, float unit, Color32 color)
         {
-            EnsureCapacity(VertexCount + 4, TriangleCount + 6);
             GlyphMetrics metrics = entry.metrics;
             float pad = entry.padNorm * metrics.height * unit;
             float left = offsetX + glyph.left + glyph.offsetX + metrics.bearingX * unit - pad;
@@ -150,9 +149,28 @@ namespace BelraLix
             float top = offsetY - glyph.baseline + glyph.offsetY + metrics.bearingY * unit + pad;
             float bottom = top - metrics.height * unit - 2f * pad;
             float baseline = offsetY - glyph.baseline;
+            float slantBottom = glyph.syntheticItalic ? (bottom - baseline) * SyntheticSlant : 0f;
+            float slantTop = glyph.syntheticItalic ? (top - baseline) * SyntheticSlant : 0f;
+            EmitQuad(atlas, in entry, left, right, bottom, top, slantBottom, slantTop, glyph.syntheticBold ? SyntheticBold : 0f, color, glyph.cluster);
+        }
 
-            // The quad's corners in glyph units (box 0..aspect by 0..1, the padding outside it)
-            // and from there in texels of the tile.
+        /// <summary>
+        /// A shape tile's box stretched over the rect left..right by bottom..top (mesh space), with
+        /// its padding around it: the quad of a decoration such as a text line.
+        /// </summary>
+        internal void AddBox(GlyphAtlas atlas, in GlyphAtlas.Entry entry, float left, float right, float bottom, float top, Color32 color, int cluster)
+        {
+            float padY = entry.padNorm * (top - bottom);
+            float padX = entry.padNorm * (right - left) / entry.aspect;
+            EmitQuad(atlas, in entry, left - padX, right + padX, bottom - padY, top + padY, 0f, 0f, 0f, color, cluster);
+        }
+
+        // The quad's corners in glyph units (box 0..aspect by 0..1, the padding outside it) map to
+        // texels of the tile.
+        private void EmitQuad(GlyphAtlas atlas, in GlyphAtlas.Entry entry, float left, float right, float bottom, float top,
+            float slantBottom, float slantTop, float bold, Color32 color, int cluster)
+        {
+            EnsureCapacity(VertexCount + 4, TriangleCount + 6);
             SdfCore.TileTransform(entry.tileSize, entry.aspect, entry.padNorm, entry.gridHeight, entry.gridRim,
                 out float scale, out float tileOffsetX, out float tileOffsetY);
             atlas.GetTileOrigin(in entry, out int tileX, out int tileY);
@@ -162,11 +180,8 @@ namespace BelraLix
             float v0 = (tileY + (-entry.padNorm + tileOffsetY) * scale) * inverse;
             float v1 = (tileY + (1f + entry.padNorm + tileOffsetY) * scale) * inverse;
             float page = entry.pageIndex;
-            float bold = glyph.syntheticBold ? SyntheticBold : 0f;
 
             int v = VertexCount;
-            float slantBottom = glyph.syntheticItalic ? (bottom - baseline) * SyntheticSlant : 0f;
-            float slantTop = glyph.syntheticItalic ? (top - baseline) * SyntheticSlant : 0f;
             Vertices[v] = new Vector3(left + slantBottom, bottom, 0f);
             Vertices[v + 1] = new Vector3(left + slantTop, top, 0f);
             Vertices[v + 2] = new Vector3(right + slantTop, top, 0f);
@@ -187,7 +202,7 @@ namespace BelraLix
             TriangleCount += 6;
             faceBaseIdx = v;
             if (QuadCount == Quads.Length) Array.Resize(ref Quads, Quads.Length * 2);
-            Quads[QuadCount] = new SdfQuad { baseIdx = v, sequence = QuadCount, cluster = glyph.cluster, blend = LayerBlend.Normal };
+            Quads[QuadCount] = new SdfQuad { baseIdx = v, sequence = QuadCount, cluster = cluster, blend = LayerBlend.Normal };
             QuadCount++;
         }
 
