@@ -62,7 +62,7 @@ namespace Tests
             InputStandIn.Release("Gameplay/Jump");
             Host.Frames(150, 0.02f);
             Assert.True(player.Grounding.IsGrounded);
-            Assert.Empty(log);
+            Assert.True(log.Count == 0, string.Join("\n", log));
         }
 
         [Fact]
@@ -175,7 +175,7 @@ namespace Tests
             Assert.All(RuntimeManager.StandInLiveInstances, i => { i.getPlaybackState(out var state); Assert.Equal(PLAYBACK_STATE.STOPPED, state); });
         }
 
-        static ProjectileActor[] Flying(GameWorld world) => world.Projectiles.GetComponentsInChildren<ProjectileActor>();
+        static ProjectileActor[] Flying(Mirarix.Host.MainScene.World world) => world.Projectiles.GetComponentsInChildren<ProjectileActor>();
 
 
         [Fact]

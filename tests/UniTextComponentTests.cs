@@ -357,6 +357,15 @@ namespace Tests
             Assert.Equal(5f, vertices[dashes[1]].x - vertices[dashes[0]].x, 3);
             Assert.Equal(text.MeshGenerator.offsetX + text.Buffers.positionedGlyphs.data[0].left - 0.75f, vertices[dashes[0]].x, 3);
 
+            // An empty text under the line builds an empty mesh, without an error.
+            var errors = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (message, _, type) => { if (type != LogType.Log) errors.Add(message); };
+            text.Text = "";
+            Host.Frame();
+            Assert.Empty(errors);
+            Assert.Equal(0, text.MeshGenerator.QuadCount);
+
+            text.Text = "Locked gun";
             text.ClearWholeText<StrikethroughModifier>();
             Host.Frame();
             Assert.Equal(glyphQuads, text.MeshGenerator.QuadCount);

@@ -34,7 +34,7 @@ namespace BelraLix
         {
             PooledBuffer.EnsureCapacity(ref buffer, count);
             buffer.count = count;
-            Array.Clear(buffer.data, 0, count);
+            buffer.data.AsSpan(0, count).Clear();
         }
 
         internal void Return() => PooledBuffer.Return(ref buffer);

@@ -73,7 +73,7 @@ namespace BelraLix
             foreach (Action<int> reset in resets) reset(count);
             PooledBuffer.EnsureCapacity(ref fontFeatures, count);
             fontFeatures.count = count;
-            Array.Clear(fontFeatures.data, 0, count);
+            fontFeatures.data.AsSpan(0, count).Clear();
             foreach (AttributeChannel channel in channels.Values) channel.BeginCycle();
         }
 

@@ -111,7 +111,7 @@ namespace UnityEngine
                 RaySphere(origin, direction, b, r, ref best);
                 RayCylinder(origin, direction, a, b, r, ref best);
             }
-            if (!(best <= maxDistance)) return false;
+            if (float.IsInfinity(best) || !(best <= maxDistance)) return false;
             Vector3 at = origin + direction * best;
             Vector3 outward = at - ClosestOnCore(at);
             normal = outward.sqrMagnitude > 1e-12f ? outward.normalized : -direction;
