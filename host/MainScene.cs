@@ -112,6 +112,19 @@ public static class MainScene
         world.WorldSettings = ScriptableObject.CreateInstance<WorldSettings>();
         world.AudioSettings = ScriptableObject.CreateInstance<Mirarix.AudioSettings>();
         world.LightingSettings = ScriptableObject.CreateInstance<Mirarix.LightingSettings>();
+        var player = world.PlayerSettings;
+        player.LevelUpSfx = Sound(1f);
+        player.LandingSfx = Sound(0.3f);
+        player.JumpSfx = Sound(0.3f);
+        player.HomingSfx = Sound(0f, "HomingStop");
+        player.GravitatingSfx = Sound(0f, "GravitatingStop");
+        player.DeathSfx = Sound(1f);
+        player.EnemyTooCloseSfx = Sound(0.5f);
+        var planetSounds = world.WorldSettings;
+        planetSounds.SpawnSound = Sound(1f);
+        planetSounds.DestructionSound = Sound(2f);
+        planetSounds.AliveSound = Sound(0f);
+        planetSounds.CollisionSound = Sound(0.5f);
         world.LightingSettings.CookieCopyShader = Shader.Find("Hidden/MIRARIX/Cookie Copy");
 
         var actions = world.Actions = ScriptableObject.CreateInstance<InputActionAsset>();
@@ -166,6 +179,9 @@ public static class MainScene
             weapon.Projectile = world.Bullet;
             weapon.Muzzle = Child("Muzzle", weapon.transform).transform;
             weapon.Muzzle.localPosition = new Vector3(0.2f, -0.15f, 0.6f);
+            weapon.ShotSound = Sound(0.5f);
+            weapon.DryFireSound = Sound(0.2f);
+            weapon.ReloadSound = Sound(1f);
             weapons.Weapons[slot - 1] = weapon;
         }
 
@@ -195,6 +211,8 @@ public static class MainScene
         var skull = UnityHost.MakeAsset(new GameObject("Skull"));
         skull.layer = 30;
         skull.AddComponent<DamageHitbox>().Receiver = enemies.SkullPrefab = skull.AddComponent<Skull>();
+        enemies.SkullPrefab.AliveSound = Sound(0f);
+        enemies.SkullPrefab.DeathSound = Sound(1f);
 
         world.Projectiles = Child("Projectiles", root).AddComponent<ProjectilePool>();
     }
@@ -227,6 +245,9 @@ public static class MainScene
         var hudObject = Stretch(Ui("HUD", canvasRect, Vector2.zero, Vector2.zero)).gameObject;
         var hud = world.Hud = hudObject.AddComponent<GameHud>();
         var menu = world.Menu = hudObject.AddComponent<MenuManager>();
+        menu.OpenSound = Sound(0.3f);
+        menu.CloseSound = Sound(0.3f);
+        menu.ClickSound = Sound(0.1f);
 
         // Gameplay HUD: shown while playing.
         var gameplay = Stretch(Ui("Gameplay Panel", hudObject.transform, Vector2.zero, Vector2.zero));
@@ -419,6 +440,20 @@ public static class MainScene
     {
         rect.anchorMin = rect.anchorMax = rect.pivot = new Vector2(0f, 0.5f);
         return rect;
+    }
+
+    static int soundCount;
+
+    /// <summary>
+    /// Placeholder audio: a new event of the FMOD bank that plays for length seconds (0: until stopped) and
+    /// has the named parameters, referenced as the Inspector references a bank's event.
+    /// </summary>
+    static FMODUnity.EventReference Sound(float length, params string[] parameters)
+    {
+        var guid = new FMOD.GUID(new Guid(++soundCount, 0, 0, new byte[8]));
+        FMODUnity.RuntimeManager.StandInDeclareEvent(guid, length, parameters
+            .Select((name, i) => (name, new FMOD.Studio.PARAMETER_ID { data1 = (uint)i + 1 }, 0f, default(FMOD.Studio.PARAMETER_FLAGS))).ToArray());
+        return new FMODUnity.EventReference { Guid = guid };
     }
 
     /// <summary>Blank placeholder art: a sprite over a small empty texture.</summary>

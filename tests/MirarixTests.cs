@@ -156,23 +156,27 @@ namespace Tests
             var world = GameWorld.Run();
             var audio = world.Resolve<AudioManager>();
             var sound = new EventReference { Guid = new FMOD.GUID(System.Guid.NewGuid()) };
-            // Nothing else in the scene plays a sound.
+            // The scene's own sounds are counted apart: only this event's instances are made here.
             int Instances() => RuntimeManager.StandInLiveInstances.Count;
+            int others = Instances();
 
             var handles = Enumerable.Range(0, 5).Select(_ => audio.Play(sound)).ToList();
             Assert.All(handles, h => Assert.True(h.IsValid));
             // Four prewarmed instances, and one more when all four are busy.
-            Assert.Equal(5, Instances());
+            Assert.Equal(others + 5, Instances());
+            var made = RuntimeManager.StandInLiveInstances.Skip(others).ToList();
 
             handles[0].Stop();
             Host.Frames(2);
             Assert.False(handles[0].IsValid);
+            // The stopped instance is played again: no new one is made.
+            others = Instances();
             Assert.True(audio.Play(sound).IsValid);
-            Assert.Equal(5, Instances());
+            Assert.Equal(others, Instances());
 
             audio.SetGameplayEnabled(false);
             Assert.All(handles, h => Assert.False(h.IsValid));
-            Assert.All(RuntimeManager.StandInLiveInstances, i => { i.getPlaybackState(out var state); Assert.Equal(PLAYBACK_STATE.STOPPED, state); });
+            Assert.All(made, i => { i.getPlaybackState(out var state); Assert.Equal(PLAYBACK_STATE.STOPPED, state); });
         }
 
         static ProjectileActor[] Flying(Mirarix.Host.MainScene.World world) => world.Projectiles.GetComponentsInChildren<ProjectileActor>();

@@ -37,6 +37,7 @@ namespace UnityEngine
         public static void SetGlobalVector(int nameID, Vector4 value) => s_Globals[nameID] = value;
         public static void SetGlobalFloat(int nameID, float value) => s_Globals[nameID] = value;
         public static void SetGlobalInt(string name, int value) => s_Globals[PropertyToID(name)] = value;
+        public static int GetGlobalInt(string name) => s_Globals.TryGetValue(PropertyToID(name), out object value) && value is int i ? i : 0;
         public static void SetGlobalTexture(int nameID, Texture value) => s_Globals[nameID] = value;
         public static void SetGlobalTexture(string name, Texture value) => s_Globals[PropertyToID(name)] = value;
         public static void SetGlobalBuffer(string name, ComputeBuffer value) => s_Globals[PropertyToID(name)] = value;
