@@ -103,6 +103,7 @@ public static class MainScene
         scope.autoInjectGameObjects.Add(world.Tutorial.gameObject);
         scope.autoInjectGameObjects.Add(world.Experience.gameObject);
         scope.autoInjectGameObjects.Add(world.Progression.gameObject);
+        foreach (var weapon in world.Player.Weapons.Weapons) scope.autoInjectGameObjects.Add(weapon.WeaponLight.gameObject);
         world.Scope = scope;
     }
 
@@ -179,6 +180,10 @@ public static class MainScene
             weapon.Projectile = world.Bullet;
             weapon.Muzzle = Child("Muzzle", weapon.transform).transform;
             weapon.Muzzle.localPosition = new Vector3(0.2f, -0.15f, 0.6f);
+            // The muzzle light, one of the scene's custom lights, dims with the ammo.
+            weapon.WeaponLight = Child("Weapon Light", weapon.Muzzle).AddComponent<Light>();
+            weapon.WeaponLight.type = LightType.Point;
+            weapon.WeaponLight.gameObject.AddComponent<CustomLight>();
             weapon.ShotSound = Sound(0.5f);
             weapon.DryFireSound = Sound(0.2f);
             weapon.ReloadSound = Sound(1f);

@@ -268,6 +268,12 @@ public static class Program
         Console.WriteLine("  skulls " + enemies.Skulls.Count(s => s && s.IsAlive) + ", spawners " + enemies.Spawners.Values.Count(s => s && s.IsAlive)
                           + ", projectiles in flight " + world.Projectiles.GetComponentsInChildren<ProjectileActor>().Length);
         int playing = RuntimeManager.StandInLiveInstances.Count(e => e.getPlaybackState(out var s) == FMOD.RESULT.OK && s != PLAYBACK_STATE.STOPPED);
+        var camera = world.Player.Camera.Cmain;
+        var lens = camera.GetComponent<Blinky.URP.BlinkyCameraEffects>();
+        Console.WriteLine("  camera " + (world.Scene.MenuCamera.gameObject.activeInHierarchy ? "menu" : "gameplay") + ", fov " + Format(camera.fieldOfView)
+                          + ", lens zoom " + (lens ? Format(lens.ZoomScale) : "none"));
+        var lights = Service<LightManager>().TotalRegisteredLights;
+        Console.WriteLine("  custom lights " + lights.Count(l => l && l.Eligible) + " lit of " + lights.Count);
         Console.WriteLine("  timeScale " + Format(Time.timeScale) + ", FMOD events playing " + playing + " of " + RuntimeManager.StandInLiveInstances.Count + " live");
     }
 

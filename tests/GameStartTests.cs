@@ -261,19 +261,19 @@ namespace Tests
         }
 
         [Fact]
-        public void Lights_AnEligibleLightGoesLiveAndIsUploaded()
+        public void Lights_TheDrawnWeaponsLightIsLiveAndUploaded()
         {
-            var world = GameWorld.Run(w =>
-            {
-                var lamp = new GameObject("Lamp", typeof(Light));
-                lamp.transform.SetParent(w.Scene.GameplayRoot, false);
-                lamp.AddComponent<CustomLight>();
-                w.Scope.autoInjectGameObjects.Add(lamp);
-            });
+            var world = GameWorld.Run();
             Host.Frame();
             var lights = world.Resolve<LightManager>();
-            Assert.Single(lights.TotalRegisteredLights);
+            Assert.Equal(3, lights.TotalRegisteredLights.Count);
+            // Only the drawn weapon's light is on; the holstered ones are inactive.
+            Assert.Single(lights.TotalRegisteredLights, l => l.Eligible);
             Assert.Equal(1, Shader.GetGlobalInt("_MirarixLightCount"));
+            world.Resolve<PlayerProgression>().GainSpawnerExperience();
+            Host.Frame();
+            Assert.Single(lights.TotalRegisteredLights, l => l.Eligible);
+            Assert.True(world.Player.Weapons.Weapons[1].WeaponLight.GetComponent<CustomLight>().Eligible);
         }
     }
 }
