@@ -608,6 +608,50 @@ namespace Tests
             Assert.True(ranOnLoop);
         }
 
+        [Fact]
+        public void CanvasScaler_FitsTheReferenceResolutionByItsMatchAndSnapsToItsStep()
+        {
+            Host.Start();
+            Screen.SetResolution(2560, 1080, FullScreenMode.Windowed);
+            var canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
+            var scaler = canvas.gameObject.AddComponent<BelraLixCanvasScaler>();
+            scaler.Mode = CanvasScaleMode.Reference;
+            Host.Frame();
+            // 2560x1080 against 1920x1080 matched half way: (4/3)^0.5 * 1^0.5.
+            Assert.Equal(Mathf.Sqrt(4f / 3f), canvas.scaleFactor, 3);
+
+            scaler.Fit = ReferenceFit.Shrink;
+            Host.Frame();
+            Assert.Equal(4f / 3f, canvas.scaleFactor, 3);
+            scaler.Step = 1f;
+            Host.Frame();
+            Assert.Equal(1f, canvas.scaleFactor);
+            Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
+        }
+
+        [Fact]
+        public void Locale_AnArabicLocaleTurnsTheInterfaceRightToLeftAndMirrorsIt()
+        {
+            Host.RegisterScene("Assets/Scenes/Localized.unity", () =>
+                UnityEngine.Localization.Settings.LocalizationSettings.Instance =
+                    ScriptableObject.CreateInstance<UnityEngine.Localization.Settings.LocalizationSettings>());
+            Host.Start("Assets/Scenes/Localized.unity");
+            var panel = new GameObject("Panel", typeof(RectTransform)).AddComponent<RightToLeftMirror>();
+            Assert.Equal(1f, panel.transform.localScale.x);
+            try
+            {
+                UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocale = UnityEngine.Localization.Locale.CreateLocale("ar-EG");
+                Assert.True(InlineDirection.InterfaceRightToLeft);
+                Assert.Equal(-1f, panel.transform.localScale.x);
+                UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocale = UnityEngine.Localization.Locale.CreateLocale("en");
+                Assert.Equal(1f, panel.transform.localScale.x);
+            }
+            finally
+            {
+                InlineDirection.InterfaceRightToLeft = false;
+            }
+        }
+
         struct Descending : IComparer<int>
         {
             public int Compare(int x, int y) => y.CompareTo(x);

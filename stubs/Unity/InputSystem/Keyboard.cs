@@ -11,6 +11,13 @@ namespace UnityEngine.InputSystem
         readonly KeyControl m_F2 = new KeyControl("f2");
         readonly KeyControl m_F3 = new KeyControl("f3");
         readonly KeyControl m_F4 = new KeyControl("f4");
+        // The navigation keys focus navigation reads through the legacy Input, which reads this keyboard.
+        readonly KeyControl m_Tab = new KeyControl("tab");
+        readonly KeyControl m_LeftShift = new KeyControl("leftShift");
+        readonly KeyControl m_Home = new KeyControl("home");
+        readonly KeyControl m_End = new KeyControl("end");
+        readonly KeyControl m_PageUp = new KeyControl("pageUp");
+        readonly KeyControl m_PageDown = new KeyControl("pageDown");
 
         Keyboard()
         {
@@ -22,8 +29,14 @@ namespace UnityEngine.InputSystem
         public KeyControl f2Key => m_F2;
         public KeyControl f3Key => m_F3;
         public KeyControl f4Key => m_F4;
+        public KeyControl tabKey => m_Tab;
+        public KeyControl leftShiftKey => m_LeftShift;
+        public KeyControl homeKey => m_Home;
+        public KeyControl endKey => m_End;
+        public KeyControl pageUpKey => m_PageUp;
+        public KeyControl pageDownKey => m_PageDown;
 
         /// <summary>The stand-in's keys, by control name ("f2").</summary>
-        internal KeyControl[] allKeys => new[] { m_F2, m_F3, m_F4 };
+        internal KeyControl[] allKeys => new[] { m_F2, m_F3, m_F4, m_Tab, m_LeftShift, m_Home, m_End, m_PageUp, m_PageDown };
     }
 }

@@ -21,8 +21,21 @@ namespace UnityEngine.UI
     {
         static readonly List<ICanvasElement> s_Layout = new List<ICanvasElement>();
         static readonly List<ICanvasElement> s_Graphic = new List<ICanvasElement>();
+        static readonly CanvasUpdateRegistry s_Instance = new CanvasUpdateRegistry();
         static bool s_Hooked;
         static bool s_Performing;
+
+        CanvasUpdateRegistry() { }
+
+        /// <summary>The registry; getting it subscribes its rebuild to Canvas.willRenderCanvases, ahead of later subscribers.</summary>
+        public static CanvasUpdateRegistry instance
+        {
+            get
+            {
+                Hook();
+                return s_Instance;
+            }
+        }
 
         public static bool IsRebuildingGraphics() => s_Performing;
 
@@ -38,13 +51,16 @@ namespace UnityEngine.UI
 
         static void Queue(List<ICanvasElement> queue, ICanvasElement element)
         {
-            if (!s_Hooked)
-            {
-                s_Hooked = true;
-                Canvas.willRenderCanvases += PerformUpdate;
-                StandIn.Host.Resetting += () => { s_Layout.Clear(); s_Graphic.Clear(); };
-            }
+            Hook();
             if (!queue.Contains(element)) queue.Add(element);
+        }
+
+        static void Hook()
+        {
+            if (s_Hooked) return;
+            s_Hooked = true;
+            Canvas.willRenderCanvases += PerformUpdate;
+            StandIn.Host.Resetting += () => { s_Layout.Clear(); s_Graphic.Clear(); };
         }
 
         static void PerformUpdate()

@@ -1,7 +1,10 @@
-// Stand-in for UnityEngine.UI.Graphic, MaskableGraphic and Image (Unity UI package); written from Unity's
-// documentation and this project's callers, not Unity's code. A graphic keeps what is set on it; a change marks it
-// dirty, which queues it with CanvasUpdateRegistry to rebuild before the canvases render. The base rebuild hands
-// an empty mesh to its CanvasRenderer; nothing is drawn.
+// Stand-in for UnityEngine.UI.Graphic, MaskableGraphic, Image and GraphicRegistry (Unity UI package); written from
+// Unity's documentation and this project's callers, not Unity's code. A graphic keeps what is set on it; a change marks
+// it dirty, which queues it with CanvasUpdateRegistry to rebuild before the canvases render. The base rebuild hands
+// an empty mesh to its CanvasRenderer; nothing is drawn. While enabled a graphic is registered with the canvas above
+// it; its depth is its place in the drawing order of its root canvas (hierarchy order), and a raycast asks the
+// raycast filters up the hierarchy.
+using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -28,6 +31,8 @@ namespace UnityEngine.UI
         }
 
         public virtual bool raycastTarget { get; set; } = true;
+        /// <summary>Shrinks the area that takes raycasts: x left, y bottom, z right, w top.</summary>
+        public Vector4 raycastPadding { get; set; }
         public virtual Material material { get; set; }
         public RectTransform rectTransform => transform as RectTransform;
 
@@ -36,14 +41,85 @@ namespace UnityEngine.UI
         /// <summary>The nearest canvas up the hierarchy.</summary>
         public Canvas canvas => GetComponentInParent<Canvas>();
 
+        Canvas m_RegisteredCanvas;
+
+        /// <summary>The graphic's place in the drawing order of its root canvas: the active graphics under it in
+        /// hierarchy order, counted from 0. -1 while the graphic is not drawn (inactive, or under no canvas).</summary>
+        public int depth
+        {
+            get
+            {
+                Canvas own = canvas;
+                if (!IsActive() || own == null) return -1;
+                int index = 0;
+                foreach (Graphic graphic in own.rootCanvas.GetComponentsInChildren<Graphic>())
+                {
+                    if (graphic == this) return index;
+                    if (graphic.IsActive()) index++;
+                }
+                return -1;
+            }
+        }
+
+        /// <summary>
+        /// Whether a raycast at the screen point hits this graphic, the rect test aside: it is active and enabled, and
+        /// no enabled raycast filter from here up rejects the point. The walk skips canvas groups above one that ignores
+        /// parent groups, and stops after a canvas that overrides sorting.
+        /// </summary>
+        public virtual bool Raycast(Vector2 sp, Camera eventCamera)
+        {
+            if (!isActiveAndEnabled) return false;
+            bool ignoreParentGroups = false;
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                bool stop = false;
+                foreach (Component component in t.GetComponents<Component>())
+                {
+                    if (component is Canvas c && c.isActiveAndEnabled && c.overrideSorting) stop = true;
+                    if (component is not ICanvasRaycastFilter filter) continue;
+                    if (component is Behaviour behaviour && !behaviour.isActiveAndEnabled) continue;
+                    if (component is CanvasGroup group)
+                    {
+                        if (ignoreParentGroups) continue;
+                        if (group.ignoreParentGroups) ignoreParentGroups = true;
+                    }
+                    if (!filter.IsRaycastLocationValid(sp, eventCamera)) return false;
+                }
+                if (stop) break;
+            }
+            return true;
+        }
+
         protected override void OnEnable()
         {
             base.OnEnable();
+            Register();
             SetAllDirty();
+        }
+
+        protected override void OnTransformParentChanged()
+        {
+            base.OnTransformParentChanged();
+            if (!IsActive()) return;
+            Unregister();
+            Register();
+        }
+
+        void Register()
+        {
+            m_RegisteredCanvas = canvas;
+            if (m_RegisteredCanvas != null) GraphicRegistry.RegisterGraphicForCanvas(m_RegisteredCanvas, this);
+        }
+
+        void Unregister()
+        {
+            if (!ReferenceEquals(m_RegisteredCanvas, null)) GraphicRegistry.UnregisterGraphicForCanvas(m_RegisteredCanvas, this);
+            m_RegisteredCanvas = null;
         }
 
         protected override void OnDisable()
         {
+            Unregister();
             CanvasUpdateRegistry.UnRegisterCanvasElementForRebuild(this);
             if (m_CanvasRenderer) m_CanvasRenderer.Clear();
             base.OnDisable();
@@ -107,6 +183,28 @@ namespace UnityEngine.UI
 
 namespace UnityEngine.UI
 {
-    /// <summary>Stand-in for the raycaster of a canvas's graphics; it finds nothing, as no pointer moves here.</summary>
-    public class GraphicRaycaster : EventSystems.BaseRaycaster { }
+    /// <summary>The graphics registered with each canvas: those enabled under it.</summary>
+    public class GraphicRegistry
+    {
+        static readonly Dictionary<Canvas, List<Graphic>> s_Graphics = new Dictionary<Canvas, List<Graphic>>(ReferenceEqualityComparer.Instance);
+
+        internal static void RegisterGraphicForCanvas(Canvas c, Graphic graphic)
+        {
+            if (!s_Graphics.TryGetValue(c, out List<Graphic> graphics)) s_Graphics[c] = graphics = new List<Graphic>();
+            if (!graphics.Contains(graphic)) graphics.Add(graphic);
+        }
+
+        internal static void UnregisterGraphicForCanvas(Canvas c, Graphic graphic)
+        {
+            if (!s_Graphics.TryGetValue(c, out List<Graphic> graphics)) return;
+            graphics.Remove(graphic);
+            if (graphics.Count == 0) s_Graphics.Remove(c);
+        }
+
+        /// <summary>The canvas's registered graphics that are raycast targets, in registration order.</summary>
+        public static IList<Graphic> GetRaycastableGraphicsForCanvas(Canvas canvas)
+            => canvas != null && s_Graphics.TryGetValue(canvas, out List<Graphic> graphics)
+                ? graphics.FindAll(g => g != null && g.raycastTarget)
+                : new List<Graphic>();
+    }
 }

@@ -2,7 +2,8 @@
 // SpriteState and AnimationTriggers values (Unity UI package); written from Unity's documentation and this
 // project's callers, not Unity's code. They hold their value and raise their events when set from code or
 // when the event system sends them a pointer click, submit or select (ExecuteEvents); a selectable is
-// interactable while it and the canvas groups above it allow it. Transitions are kept, not drawn.
+// interactable while it and the canvas groups above it allow it, and listed among all selectables while enabled.
+// Transitions are kept, not drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -76,7 +77,21 @@ namespace UnityEngine.UI
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
 
+        /// <summary>The enabled selectables, in the order they were enabled.</summary>
+        static readonly List<Selectable> s_Selectables = new List<Selectable>();
+
         bool m_Interactable = true;
+
+        /// <summary>How many selectables are enabled.</summary>
+        public static int allSelectableCount => s_Selectables.Count;
+
+        /// <summary>Copies the enabled selectables into the array, as many as fit; returns how many it copied.</summary>
+        public static int AllSelectablesNoAlloc(Selectable[] selectables)
+        {
+            int count = Mathf.Min(selectables.Length, s_Selectables.Count);
+            s_Selectables.CopyTo(0, selectables, 0, count);
+            return count;
+        }
 
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
         public Transition transition { get; set; } = Transition.ColorTint;
@@ -150,8 +165,15 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerExit(PointerEventData eventData) => isPointerInside = false;
 
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            s_Selectables.Add(this);
+        }
+
         protected override void OnDisable()
         {
+            s_Selectables.Remove(this);
             isPointerDown = isPointerInside = hasSelection = false;
             base.OnDisable();
         }

@@ -184,9 +184,37 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Stand-in for UnityEngine.RectTransformUtility: layout helpers over rect transforms.</summary>
+    /// <summary>Stand-in for UnityEngine.RectTransformUtility: layout helpers over rect transforms, and the mapping
+    /// between screen points and rects. Without a camera (an overlay canvas) a world point's x and y are its screen
+    /// pixels and a screen point looks along +z.</summary>
     public static class RectTransformUtility
     {
+        /// <summary>Whether the screen point falls in the rect, shrunk by the padding (x left, y bottom, z right, w top).</summary>
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam, Vector4 offset)
+        {
+            if (rect == null || !ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local)) return false;
+            Rect r = rect.rect;
+            return local.x >= r.xMin + offset.x && local.x < r.xMax - offset.z
+                && local.y >= r.yMin + offset.y && local.y < r.yMax - offset.w;
+        }
+
+        /// <summary>Where the screen point's ray meets the rect's plane, in the rect's local space; false when it does not.</summary>
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = Vector2.zero;
+            Ray ray = cam != null ? cam.ScreenPointToRay(screenPoint) : new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
+            Vector3 normal = rect.rotation * Vector3.back;
+            var plane = new Plane(normal, -Vector3.Dot(normal, rect.position));
+            if (!plane.Raycast(ray, out float distance)) return false;
+            Vector3 local = rect.InverseTransformPoint(ray.GetPoint(distance));
+            localPoint = new Vector2(local.x, local.y);
+            return true;
+        }
+
+        /// <summary>The screen pixel of a world point.</summary>
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
+            => cam != null ? (Vector2)cam.WorldToScreenPoint(worldPoint) : new Vector2(worldPoint.x, worldPoint.y);
+
         /// <summary>
         /// Mirrors the rect's layout on the axis: pivot and anchors are reflected about the parent's middle,
         /// and the anchored position is negated unless keepPositioning; recursive mirrors the children too.

@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine.Canvas (Unity UI module); written from Unity's documentation and this project's
-// callers, not Unity's code. It draws nothing; the stand-in host raises willRenderCanvases once a frame, after
-// LateUpdate and the PostLateUpdate callbacks and before the cameras render (StandIn.Host.Frame).
+// callers, not Unity's code. It draws nothing; its render order is worked out from the sorting of the root canvases.
+// The stand-in host raises willRenderCanvases once a frame, after LateUpdate and the PostLateUpdate callbacks and
+// before the cameras render (StandIn.Host.Frame).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -19,6 +21,38 @@ namespace UnityEngine
         public bool overrideSorting { get; set; }
         public int sortingLayerID { get; set; }
         public int sortingOrder { get; set; }
+        /// <summary>The display an overlay canvas draws on.</summary>
+        public int targetDisplay { get; set; }
+        /// <summary>The vertex streams beyond position, colour and the first UV set that the canvas passes to its shaders.</summary>
+        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
+
+        /// <summary>The canvas's screen rect in pixels: the camera's pixel rect for a camera canvas that has a camera,
+        /// the whole screen otherwise.</summary>
+        public Rect pixelRect => renderMode == RenderMode.ScreenSpaceCamera && worldCamera != null
+            ? worldCamera.pixelRect
+            : new Rect(0f, 0f, Screen.width, Screen.height);
+
+        /// <summary>The place of this canvas's root among the active root canvases in the order they are drawn: by
+        /// sorting layer, then sorting order, then hierarchy order.</summary>
+        public int renderOrder
+        {
+            get
+            {
+                Canvas root = rootCanvas;
+                var canvases = new List<Canvas>();
+                World.FindAll(canvases, false);
+                var roots = canvases.FindAll(c => c.isActiveAndEnabled && c.isRootCanvas);
+                var order = new List<Canvas>(roots);
+                order.Sort((a, b) =>
+                {
+                    int byLayer = SortingLayer.GetLayerValueFromID(a.sortingLayerID).CompareTo(SortingLayer.GetLayerValueFromID(b.sortingLayerID));
+                    if (byLayer != 0) return byLayer;
+                    if (a.sortingOrder != b.sortingOrder) return a.sortingOrder.CompareTo(b.sortingOrder);
+                    return roots.IndexOf(a).CompareTo(roots.IndexOf(b));
+                });
+                return order.IndexOf(root);
+            }
+        }
         public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
 
         /// <summary>The topmost canvas of the hierarchy this one is in.</summary>

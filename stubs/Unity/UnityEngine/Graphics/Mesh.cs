@@ -1,7 +1,7 @@
-// Stand-in for UnityEngine.Mesh, MeshFilter, Renderer, MeshRenderer and MeshTopology, and the mesh buffer types of
-// UnityEngine.Rendering (Unity engine core module); written from Unity's documentation and this project's callers,
-// not Unity's code. Meshes keep the data they are given (vertices and colours read back out of a vertex buffer);
-// renderers keep their settings and draw nothing.
+// Stand-in for UnityEngine.Mesh, MeshFilter, Renderer, MeshRenderer, SpriteRenderer and MeshTopology, and the mesh
+// buffer types of UnityEngine.Rendering (Unity engine core module); written from Unity's documentation and this
+// project's callers, not Unity's code. Meshes keep the data they are given (vertices and colours read back out of a
+// vertex buffer); renderers keep their settings and draw nothing.
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -137,7 +137,32 @@ namespace UnityEngine
         public Material sharedMaterial { get; set; }
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
+        public int sortingLayerID { get; set; }
+        public int sortingOrder { get; set; }
+
+        /// <summary>The id of the nearest enabled sorting group above the renderer (SortingGroup), or the invalid id.</summary>
+        internal int sortingGroupID
+        {
+            get
+            {
+                Rendering.SortingGroup group = Rendering.SortingGroup.Above(transform);
+                return group != null ? group.index : Rendering.SortingGroup.invalidSortingGroupID;
+            }
+        }
+
+        /// <summary>The renderer's place among the renderers of its sorting group, in hierarchy order; 0 outside a group.</summary>
+        internal int sortingGroupOrder
+        {
+            get
+            {
+                Rendering.SortingGroup group = Rendering.SortingGroup.Above(transform);
+                return group != null ? System.Array.IndexOf(group.GetComponentsInChildren<Renderer>(), this) : 0;
+            }
+        }
     }
+
+    /// <summary>Stand-in for UnityEngine.SpriteRenderer: the renderer of a sprite; it draws nothing.</summary>
+    public sealed class SpriteRenderer : Renderer { }
 
     public sealed class MeshRenderer : Renderer { }
 

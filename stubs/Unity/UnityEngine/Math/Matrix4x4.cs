@@ -109,6 +109,14 @@ namespace UnityEngine
             m10 * point.x + m11 * point.y + m12 * point.z + m13,
             m20 * point.x + m21 * point.y + m22 * point.z + m23);
 
+        /// <summary>Transforms a point by the whole matrix, dividing by the projected w.</summary>
+        public Vector3 MultiplyPoint(Vector3 point)
+        {
+            Vector3 p = MultiplyPoint3x4(point);
+            float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
+            return w == 0f ? p : p / w;
+        }
+
         /// <summary>Transforms a direction by the upper 3x3 part (no translation).</summary>
         public Vector3 MultiplyVector(Vector3 vector) => new Vector3(
             m00 * vector.x + m01 * vector.y + m02 * vector.z,
