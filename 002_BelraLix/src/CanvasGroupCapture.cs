@@ -701,6 +701,39 @@ namespace BelraLix
 
         private void ReleaseTarget() { surface.Dispose(); }
 
+        /// <summary>
+        /// Fills the batches with this frame's draws, in their bracketed order: each renderer's own materials when
+        /// its bracket opens and its pop materials when it closes, in the presenter's root canvas plane or the plane
+        /// its entry names. Group alphas and masks are taken up to the boundary, where the capture's image is
+        /// presented again and those above it apply once more.
+        /// </summary>
+        private void BuildSurface()
+        {
+            // In a linear colour space project the captured vertex colours are converted to linear, as the canvas
+            // shaders would convert them.
+            bool gamma = QualitySettings.activeColorSpace == ColorSpace.Gamma;
+            int inheritedStencil = InheritedStencil();
+            batches.Begin(texture.width, texture.height);
+            // Every material clone copies its source's properties again, once, for this capture.
+            CanvasCaptureMaterialPool.Instance.BeginCapture();
+            for (int i = 0; i < draws.count; i++)
+            {
+                Draw draw = draws[i];
+                draw.Renderer.Record(batches, boundary, draw.Pop, alphaGroups, inheritedStencil, planes[draw.Plane], gamma);
+            }
+        }
+
+        /// <summary>
+        /// The stencil bits that masks enclosing the boundary own: one per mask between it and its root canvas. Each
+        /// nested mask takes the next bit, so two masks own bits 0 and 1, which is 3. Only eight bits exist.
+        /// </summary>
+        private int InheritedStencil()
+        {
+            Canvas canvas = PresenterCanvas;
+            int depth = canvas != null ? MaskUtilities.GetStencilDepth(boundary, canvas.rootCanvas.transform) : 0;
+            return depth <= 0 ? 0 : (1 << Mathf.Min(depth, 8)) - 1;
+        }
+
         private readonly struct Draw
         {
             internal readonly CanvasCaptureRenderer Renderer;

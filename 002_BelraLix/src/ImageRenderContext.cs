@@ -36,7 +36,7 @@ namespace BelraLix {
                 Vector3.zero, Vector3.up,
                 new Vector3(1.0f, 1.0f), Vector3.right
             };
-            quad.triangles = new[] { 0, 1, 2, 2, 3, 0 };
+            quad.SetTriangles(new[] { 0, 1, 2, 2, 3, 0 }, 0);
             // Passing true drops the CPU-side copy; the quad cannot be read or edited afterwards.
             quad.UploadMeshData(true);
         }

@@ -62,6 +62,33 @@ namespace BelraLix
                 throw new InvalidOperationException("The raster bounds and filtering border exceed representable plane coordinates.");
         }
 
+        /// <summary>The texels the image occupies, from the texture's lower-left corner: Size texels.</summary>
+        public Rect Viewport => new Rect(0f, 0f, Size.x, Size.y);
+
+        /// <summary>
+        /// The viewport inside the border, where the image's content draws; the border around it stays clear, so
+        /// filtering at the image's edge fades to nothing instead of reading past it.
+        /// </summary>
+        public Rect ContentViewport => new Rect(Border, Border, Size.x - 2 * Border, Size.y - 2 * Border);
+
+        /// <summary>
+        /// Maps a plane point to coordinates of the Capacity-sized texture: Bounds' lower-left corner to (0, 0) and
+        /// each further texel by 1 / Capacity. For example, Bounds starting at x 9, density 2 and capacity 304 map
+        /// x 10 to 2 / 304. An empty layout maps every point to the origin.
+        /// </summary>
+        public Matrix4x4 PlaneToTexture => Capacity.x <= 0 || Capacity.y <= 0
+            ? Matrix4x4.zero
+            : Matrix4x4.Scale(new Vector3(Density.x / Capacity.x, Density.y / Capacity.y, 1f)) *
+              Matrix4x4.Translate(new Vector3(-Bounds.x, -Bounds.y, 0f));
+
+        /// <summary>
+        /// The viewport in texture coordinates, from (0, 0) to Size / Capacity: where sampling the image stays inside
+        /// it, since the texels past Size belong to no image. Empty for an empty layout.
+        /// </summary>
+        public Rect UvRect => Capacity.x <= 0 || Capacity.y <= 0
+            ? Rect.zero
+            : new Rect(0f, 0f, (float)Size.x / Capacity.x, (float)Size.y / Capacity.y);
+
         static int Quantize(int size, int limit)
         {
             // Preserve non-power-of-two image extents, but let nearby tube sizes share

@@ -326,6 +326,45 @@ namespace BelraLix
                 }
             }
 
+        /// <summary>
+        /// Draws the collected sources, in sorting order, into the surface laid out over the required input in the
+        /// root's plane, and executes the composition at once. A producer's presenter is read again here, after the
+        /// producer rendered this frame. A frozen snapshot is kept, and an empty input releases the surface.
+        /// </summary>
+        private void Render()
+            {
+            if (HasSnapshot) return;
+            refresh = false;
+            IsReady = false;
+            if (inputBounds.width <= 0f || inputBounds.height <= 0f)
+                {
+                surface.Dispose();
+                return;
+                }
+            // The root's plane is the image plane; the grid starts at its origin, since a world capture takes no
+            // screen grid from its cameras.
+            RasterLayout layout = new RasterLayout(inputBounds, pixelDensity, Vector2.zero, 2);
+            surface.Ensure(layout, false);
+            Rect area = layout.Bounds;
+            Matrix4x4 worldToPlane = root.worldToLocalMatrix;
+            commands.Clear();
+            // The projection maps the laid out area onto the whole viewport; depth along the plane's normal is
+            // kept within a wide slab so nothing in front of or behind the plane is clipped away.
+            surface.BeginPass(commands, Matrix4x4.Ortho(area.xMin, area.xMax, area.yMin, area.yMax, -10000f, 10000f));
+            for (int drawIndex = 0; drawIndex < draws.Count; drawIndex++)
+                {
+                WorldCaptureSource source = draws[drawIndex];
+                if (Producer(source) != null) source.Snapshot();
+                source.Record(commands, worldToPlane, properties);
+                }
+            // Leaves no scissor rect active for what the stream records afterwards.
+            commands.DisableScissorRect();
+            RenderSurface.Execute(commands, surface.Texture.sRGB);
+            // Revision increases only when a new image was drawn.
+            IsReady = true;
+            Revision++;
+            }
+
         private void AccumulateCamera(Camera camera, Rect output, ref Rect visible, ref Vector2 density)
             {
             // Cameras whose culling mask excludes the root's layer add nothing.

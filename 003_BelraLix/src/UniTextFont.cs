@@ -5,6 +5,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using HarfBuzzSharp;
 using HB;
+using Font = HarfBuzzSharp.Font;
 using UnityEngine;
 
 namespace BelraLix

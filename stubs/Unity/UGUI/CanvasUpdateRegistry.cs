@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.UI.CanvasUpdate, ICanvasElement and CanvasUpdateRegistry (Unity UI package); written from
 // Unity's documentation and this project's callers, not Unity's code. Elements queued for a rebuild are rebuilt
 // when the canvases are about to render (Canvas.willRenderCanvases): the layout queue through Prelayout, Layout and
-// PostLayout, then the graphic queue through PreRender and LatePreRender. An element queued twice is rebuilt once.
+// PostLayout, then the clippers of ClipperRegistry clip, then the graphic queue through PreRender and LatePreRender.
+// An element queued twice is rebuilt once.
 using System.Collections.Generic;
 
 namespace UnityEngine.UI
@@ -69,6 +70,7 @@ namespace UnityEngine.UI
             try
             {
                 Run(s_Layout, CanvasUpdate.Prelayout, CanvasUpdate.PostLayout, e => e.LayoutComplete());
+                ClipperRegistry.instance.Cull();
                 Run(s_Graphic, CanvasUpdate.PreRender, CanvasUpdate.LatePreRender, e => e.GraphicUpdateComplete());
             }
             finally { s_Performing = false; }

@@ -3,7 +3,8 @@
 // it dirty, which queues it with CanvasUpdateRegistry to rebuild before the canvases render. The base rebuild hands
 // an empty mesh to its CanvasRenderer; nothing is drawn. While enabled a graphic is registered with the canvas above
 // it; its depth is its place in the drawing order of its root canvas (hierarchy order), and a raycast asks the
-// raycast filters up the hierarchy.
+// raycast filters up the hierarchy. Callbacks registered for dirty vertices run when its vertices are dirtied. The
+// stand-in has no default white texture: a graphic's main texture is the one it has, or none.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -33,7 +34,35 @@ namespace UnityEngine.UI
         public virtual bool raycastTarget { get; set; } = true;
         /// <summary>Shrinks the area that takes raycasts: x left, y bottom, z right, w top.</summary>
         public Vector4 raycastPadding { get; set; }
-        public virtual Material material { get; set; }
+        static Material s_DefaultGraphicMaterial;
+        Material m_Material;
+
+        /// <summary>The material of graphics that set none: the canvas's default UI material.</summary>
+        public static Material defaultGraphicMaterial
+        {
+            get
+            {
+                if (s_DefaultGraphicMaterial == null) s_DefaultGraphicMaterial = Canvas.GetDefaultCanvasMaterial();
+                return s_DefaultGraphicMaterial;
+            }
+        }
+
+        public virtual Material defaultMaterial => defaultGraphicMaterial;
+
+        /// <summary>The material set, else the default one, as Unity's graphics draw.</summary>
+        public virtual Material material
+        {
+            get => m_Material != null ? m_Material : defaultMaterial;
+            set
+            {
+                if (m_Material == value) return;
+                m_Material = value;
+                SetMaterialDirty();
+            }
+        }
+
+        /// <summary>The texture the graphic hands its renderer; none unless a subclass has one.</summary>
+        public virtual Texture mainTexture => null;
         public RectTransform rectTransform => transform as RectTransform;
 
         public CanvasRenderer canvasRenderer => m_CanvasRenderer ? m_CanvasRenderer : m_CanvasRenderer = GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
@@ -43,23 +72,9 @@ namespace UnityEngine.UI
 
         Canvas m_RegisteredCanvas;
 
-        /// <summary>The graphic's place in the drawing order of its root canvas: the active graphics under it in
-        /// hierarchy order, counted from 0. -1 while the graphic is not drawn (inactive, or under no canvas).</summary>
-        public int depth
-        {
-            get
-            {
-                Canvas own = canvas;
-                if (!IsActive() || own == null) return -1;
-                int index = 0;
-                foreach (Graphic graphic in own.rootCanvas.GetComponentsInChildren<Graphic>())
-                {
-                    if (graphic == this) return index;
-                    if (graphic.IsActive()) index++;
-                }
-                return -1;
-            }
-        }
+        /// <summary>The graphic's place in the drawing order of its root canvas: its renderer's absolute depth. -1
+        /// while the graphic is not drawn (inactive, or under no canvas).</summary>
+        public int depth => IsActive() && canvas != null ? canvasRenderer.absoluteDepth : -1;
 
         /// <summary>
         /// Whether a raycast at the screen point hits this graphic, the rect test aside: it is active and enabled, and
@@ -136,7 +151,14 @@ namespace UnityEngine.UI
             if (!IsActive()) return;
             m_VertsDirty = true;
             CanvasUpdateRegistry.RegisterCanvasElementForGraphicRebuild(this);
+            m_OnDirtyVertsCallback?.Invoke();
         }
+
+        Events.UnityAction m_OnDirtyVertsCallback;
+
+        public void RegisterDirtyVerticesCallback(Events.UnityAction action) => m_OnDirtyVertsCallback += action;
+
+        public void UnregisterDirtyVerticesCallback(Events.UnityAction action) => m_OnDirtyVertsCallback -= action;
 
         public virtual void SetMaterialDirty()
         {
@@ -176,8 +198,23 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
+        Sprite m_OverrideSprite;
+
         public Sprite sprite { get; set; }
         public bool preserveAspect { get; set; }
+
+        /// <summary>The sprite shown instead of <see cref="sprite"/> while set; reading it gives the sprite shown.</summary>
+        public Sprite overrideSprite
+        {
+            get => m_OverrideSprite != null ? m_OverrideSprite : sprite;
+            set
+            {
+                m_OverrideSprite = value;
+                SetAllDirty();
+            }
+        }
+
+        public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : null;
     }
 }
 
@@ -206,5 +243,25 @@ namespace UnityEngine.UI
             => canvas != null && s_Graphics.TryGetValue(canvas, out List<Graphic> graphics)
                 ? graphics.FindAll(g => g != null && g.raycastTarget)
                 : new List<Graphic>();
+    }
+}
+
+namespace UnityEngine.UI
+{
+    /// <summary>Stand-in for the UI text graphic: it keeps its font; a new font marks it dirty.</summary>
+    public class Text : MaskableGraphic
+    {
+        Font m_Font;
+
+        public Font font
+        {
+            get => m_Font;
+            set
+            {
+                if (m_Font == value) return;
+                m_Font = value;
+                SetAllDirty();
+            }
+        }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.SystemInfo and UnityEngine.Rendering.GraphicsDeviceType (Unity engine core module);
 // written from Unity's documentation and this project's callers, not Unity's code. The stand-in has no graphics
-// device, as a player started with the null graphics API.
+// device, as a player started with the null graphics API; its textures live in memory, up to the common limit of
+// 16384 texels a side, in the render texture formats the stand-in stores (ARGB32 and ARGBHalf).
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -8,6 +9,12 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static GraphicsDeviceType graphicsDeviceType => GraphicsDeviceType.Null;
+
+        /// <summary>The largest width or height of a texture.</summary>
+        public static int maxTextureSize => 16384;
+
+        public static bool SupportsRenderTextureFormat(RenderTextureFormat format) =>
+            format == RenderTextureFormat.ARGB32 || format == RenderTextureFormat.ARGBHalf || format == RenderTextureFormat.Default;
     }
 }
 

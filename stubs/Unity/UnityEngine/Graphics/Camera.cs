@@ -1,14 +1,45 @@
 // Stand-in for UnityEngine.Camera (Unity engine core module); written from Unity's documentation and this
-// project's callers, not Unity's code. It renders nothing; its matrices follow its transform and settings, and it
-// maps between world, screen and viewport points through them over its pixel rect, the whole screen.
+// project's callers, not Unity's code. Its matrices follow its transform and settings, and it maps between world,
+// screen and viewport points through them over its pixel rect: its target texture, else the whole screen. It draws
+// no scene. It is no stereo camera, so each eye sees what the camera sees. When the cameras render, at the end of
+// the stand-in host's frame (StandIn.Host.Render) and in instance id order, an enabled camera executes the command
+// buffers attached to it in the order of their camera events, or under the Universal pipeline its renderer's passes
+// enqueued that frame (UnityEngine.Rendering.Universal.ScriptableRenderer). The cameras start rendering the frame after
+// the first buffer is attached or the first pass enqueued, behind the host's other render callbacks, where a camera's
+// own render callbacks would have set up its work.
+using System;
 using System.Collections.Generic;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
 
 namespace UnityEngine
 {
+    /// <summary>What a camera renders for.</summary>
+    public enum CameraType { Game = 1, SceneView = 2, Preview = 4, VR = 8, Reflection = 16 }
+
     public sealed class Camera : Behaviour
     {
+        static bool s_Rendering;
+
         float? m_Aspect;
         Matrix4x4? m_Projection;
+        readonly SortedDictionary<CameraEvent, List<CommandBuffer>> m_CommandBuffers = new SortedDictionary<CameraEvent, List<CommandBuffer>>();
+
+        public enum StereoscopicEye { Left = 0, Right = 1 }
+
+        /// <summary>Whether the camera may render into a high dynamic range target.</summary>
+        public bool allowHDR { get; set; } = true;
+
+        /// <summary>The texture the camera renders into; null for the screen.</summary>
+        public RenderTexture targetTexture { get; set; }
+
+        public CameraType cameraType { get; set; } = CameraType.Game;
+
+        /// <summary>Whether the camera renders for two eyes; never, in the stand-in.</summary>
+        public bool stereoEnabled => false;
+
+        public int pixelWidth => (int)pixelRect.width;
+        public int pixelHeight => (int)pixelRect.height;
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
@@ -23,8 +54,89 @@ namespace UnityEngine
         /// <summary>The display the camera renders to.</summary>
         public int targetDisplay { get; set; }
 
-        /// <summary>Where on the screen the camera renders, in pixels: the whole screen.</summary>
-        public Rect pixelRect => new Rect(0f, 0f, Screen.width, Screen.height);
+        /// <summary>Where the camera renders, in pixels: the whole target texture, else the whole screen.</summary>
+        public Rect pixelRect => targetTexture != null
+            ? new Rect(0f, 0f, targetTexture.width, targetTexture.height)
+            : new Rect(0f, 0f, Screen.width, Screen.height);
+
+        /// <summary>The number of enabled cameras.</summary>
+        public static int allCamerasCount
+        {
+            get
+            {
+                int count = 0;
+                foreach (Camera camera in Object.FindObjectsByType<Camera>(FindObjectsSortMode.InstanceID))
+                    if (camera.isActiveAndEnabled) count++;
+                return count;
+            }
+        }
+
+        /// <summary>Fills the array with the enabled cameras, as many as fit, in instance id order; gives how many it wrote.</summary>
+        public static int GetAllCameras(Camera[] cameras)
+        {
+            if (cameras == null) throw new ArgumentNullException(nameof(cameras));
+            int count = 0;
+            foreach (Camera camera in Object.FindObjectsByType<Camera>(FindObjectsSortMode.InstanceID))
+            {
+                if (count == cameras.Length) break;
+                if (camera.isActiveAndEnabled) cameras[count++] = camera;
+            }
+            return count;
+        }
+
+        /// <summary>The projection of one eye; a camera that is no stereo camera gives its own.</summary>
+        public Matrix4x4 GetStereoProjectionMatrix(StereoscopicEye eye) => projectionMatrix;
+
+        /// <summary>The world to eye matrix; a camera that is no stereo camera gives its own world to camera matrix.</summary>
+        public Matrix4x4 GetStereoViewMatrix(StereoscopicEye eye) => worldToCameraMatrix;
+
+        /// <summary>Attaches the buffer to run at the event each time the camera renders (built-in pipeline).</summary>
+        public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer)
+        {
+            if (buffer == null) throw new ArgumentNullException(nameof(buffer));
+            if (!m_CommandBuffers.TryGetValue(evt, out List<CommandBuffer> buffers)) m_CommandBuffers.Add(evt, buffers = new List<CommandBuffer>());
+            buffers.Add(buffer);
+            StartRendering();
+        }
+
+        /// <summary>Detaches the buffer from the event; one that is not attached there is ignored.</summary>
+        public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer)
+        {
+            if (m_CommandBuffers.TryGetValue(evt, out List<CommandBuffer> buffers)) buffers.Remove(buffer);
+        }
+
+        /// <summary>Hooks the cameras' rendering into the host's frame, once.</summary>
+        internal static void StartRendering()
+        {
+            if (s_Rendering) return;
+            s_Rendering = true;
+            StandIn.Host.Render += RenderAll;
+        }
+
+        static void RenderAll()
+        {
+            foreach (Camera camera in Object.FindObjectsByType<Camera>(FindObjectsSortMode.InstanceID))
+            {
+                if (!camera.isActiveAndEnabled) continue;
+                try { camera.RenderFrame(); }
+                catch (Exception e) { Debug.LogException(e, camera); }
+            }
+        }
+
+        void RenderFrame()
+        {
+            // A destroyed asset counts as none, as Unity's == null has it.
+            var universal = GraphicsSettings.currentRenderPipeline as UniversalRenderPipelineAsset;
+            if (universal != null)
+            {
+                UniversalRenderPipelineAsset.RendererOf(this).RenderCamera(this);
+                return;
+            }
+            // The built-in pipeline: the attached buffers in event order, each executed on the camera's target.
+            foreach (KeyValuePair<CameraEvent, List<CommandBuffer>> attached in m_CommandBuffers)
+                foreach (CommandBuffer buffer in attached.Value.ToArray())
+                    buffer.Execute(targetTexture, this);
+        }
 
         /// <summary>The first enabled camera tagged MainCamera, or null.</summary>
         public static Camera main
@@ -39,10 +151,10 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Width over height of the screen, unless set.</summary>
+        /// <summary>Width over height of the pixel rect, unless set.</summary>
         public float aspect
         {
-            get => m_Aspect ?? (float)Screen.width / Screen.height;
+            get => m_Aspect ?? pixelRect.width / pixelRect.height;
             set => m_Aspect = value;
         }
 

@@ -17,6 +17,8 @@ namespace UnityEngine
         public float scaleFactor { get; set; } = 1f;
         public float referencePixelsPerUnit { get; set; } = 100f;
         public Camera worldCamera { get; set; }
+        /// <summary>How far in front of its camera a camera canvas lies.</summary>
+        public float planeDistance { get; set; } = 100f;
         /// <summary>A nested canvas that sorts on its own, by its layer and order, instead of with its parent.</summary>
         public bool overrideSorting { get; set; }
         public int sortingLayerID { get; set; }
@@ -69,6 +71,9 @@ namespace UnityEngine
                 return root;
             }
         }
+
+        /// <summary>The material UI graphics draw with when they set none.</summary>
+        public static Material GetDefaultCanvasMaterial() => new Material(Shader.Find("UI/Default")) { name = "Default UI Material" };
 
         /// <summary>Raised just before the canvases render each frame.</summary>
         public static event WillRenderCanvases willRenderCanvases;

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.ComputeBuffer, ComputeBufferType and Graphics (Unity engine core module); written from
 // Unity's documentation and this project's callers, not Unity's code. A buffer keeps a copy of its data in
-// memory; a blit has no GPU to run on and does nothing, and a region copy moves the textures' device memory.
+// memory; a blit has no GPU to run on and does nothing, and a region copy moves the textures' device memory; an
+// executed command buffer carries out its commands at once (UnityEngine.Rendering.CommandBuffer).
 using System;
 
 namespace UnityEngine
@@ -26,6 +27,13 @@ namespace UnityEngine
 
     public static class Graphics
     {
+        /// <summary>Carries out the buffer's commands now, outside any camera, starting on RenderTexture.active.</summary>
+        public static void ExecuteCommandBuffer(Rendering.CommandBuffer buffer)
+        {
+            if (buffer == null) throw new ArgumentNullException(nameof(buffer));
+            buffer.Execute(RenderTexture.active, null);
+        }
+
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { }
 
         public static void CopyTexture(Texture src, int srcElement, int srcMip, Texture dst, int dstElement, int dstMip) { }

@@ -1,8 +1,12 @@
 // Stand-in for UnityEngine.Texture, Texture2D, Texture2DArray, RenderTexture and their enums (Unity engine core
 // module); written from Unity's documentation and this project's callers, not Unity's code. Textures keep
 // their size and, where the code writes them, their pixels in memory; Apply uploads nothing and nothing is
-// drawn. The stand-in's device copy of a texture, which a native upload path writes, is UnityEngine.StandIn.Gpu.
+// drawn. The stand-in's device copy of a texture, which a native upload path writes, is UnityEngine.StandIn.Gpu;
+// a render texture's texels live there too, where an executed command buffer clears and blits them
+// (UnityEngine.Rendering.CommandBuffer). Temporary render textures come from a pool keyed by their description: a
+// released one is handed out again, texels and all, to the next request that matches it.
 using System;
+using System.Collections.Generic;
 using UnityEngine.Experimental.Rendering;
 using UnityEngine.Rendering;
 
@@ -11,8 +15,12 @@ namespace UnityEngine
     public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
     public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
     public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, RHalf = 15, RGBAHalf = 17, RGBAFloat = 20 }
-    public enum RenderTextureFormat { ARGB32 = 0 }
+    public enum RenderTextureFormat { ARGB32 = 0, ARGBHalf = 2, Default = 7 }
     public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
+
+    /// <summary>Buffers of a render texture that live only in on-chip tile memory and are never stored.</summary>
+    [Flags]
+    public enum RenderTextureMemoryless { None = 0, Color = 1, Depth = 2, MSAA = 4 }
 
     public class Texture : Object
     {
@@ -129,7 +137,15 @@ namespace UnityEngine
 
     public sealed class RenderTexture : Texture
     {
+        /// <summary>Temporary textures handed back by ReleaseTemporary, waiting for a request that matches them.</summary>
+        static readonly List<RenderTexture> s_Released = new List<RenderTexture>();
+
         bool m_Created;
+        bool m_Temporary;
+        (int, int, int, RenderTextureFormat, RenderTextureReadWrite, int, RenderTextureMemoryless) m_Description;
+
+        /// <summary>The draws executed into the texture since its colour was last cleared or blitted over (StandIn.Commands.DrawnInto).</summary>
+        internal readonly List<StandIn.Commands.Draw> m_Draws = new List<StandIn.Commands.Draw>();
 
         public static RenderTexture active { get; set; }
 
@@ -137,11 +153,61 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
+            bool half = format == RenderTextureFormat.ARGBHalf;
+            // The 8-bit format is stored as sRGB when asked for, or by default in a linear colour space project.
+            sRGB = !half && (readWrite == RenderTextureReadWrite.sRGB ||
+                readWrite == RenderTextureReadWrite.Default && QualitySettings.activeColorSpace == ColorSpace.Linear);
+            graphicsFormat = half ? GraphicsFormat.R16G16B16A16_SFloat : sRGB ? GraphicsFormat.R8G8B8A8_SRGB : GraphicsFormat.R8G8B8A8_UNorm;
         }
+
+        /// <summary>Whether the colour buffer is stored in sRGB, so writes convert linear values to it.</summary>
+        public bool sRGB { get; }
 
         public bool Create() => m_Created = true;
         public bool IsCreated() => m_Created;
         public void Release() => m_Created = false;
+
+        /// <summary>
+        /// A created render texture for temporary use: one released earlier with the same description if there is
+        /// one (its texels are what it last held), a new one otherwise. Default asks for ARGB32.
+        /// </summary>
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0,
+            RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default,
+            int antiAliasing = 1, RenderTextureMemoryless memorylessMode = RenderTextureMemoryless.None)
+        {
+            if (width <= 0 || height <= 0)
+                throw new ArgumentException("A render texture needs a width and height of at least 1, not " + width + " by " + height + ".");
+            var description = (width, height, depthBuffer, format, readWrite, antiAliasing, memorylessMode);
+            for (int i = 0; i < s_Released.Count; i++)
+            {
+                RenderTexture released = s_Released[i];
+                if (!released)
+                {
+                    s_Released.RemoveAt(i--);
+                    continue;
+                }
+                if (released.m_Description != description) continue;
+                s_Released.RemoveAt(i);
+                released.m_Temporary = true;
+                released.Create();
+                return released;
+            }
+            var texture = new RenderTexture(width, height, depthBuffer, format, readWrite)
+            {
+                m_Description = description,
+                m_Temporary = true,
+            };
+            texture.Create();
+            return texture;
+        }
+
+        /// <summary>Hands a temporary texture back for reuse; a texture that is not a held temporary one is ignored.</summary>
+        public static void ReleaseTemporary(RenderTexture temp)
+        {
+            if (!temp || !temp.m_Temporary) return;
+            temp.m_Temporary = false;
+            s_Released.Add(temp);
+        }
     }
 }
 

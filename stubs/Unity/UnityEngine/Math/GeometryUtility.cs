@@ -26,6 +26,13 @@ namespace UnityEngine
             planes[5] = FromCoefficients(r3 - r2);
         }
 
+        /// <summary>The six planes of the camera's frustum, from its projection and world to camera matrices.</summary>
+        public static void CalculateFrustumPlanes(Camera camera, Plane[] planes)
+        {
+            if (camera == null) throw new ArgumentNullException(nameof(camera));
+            CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix, planes);
+        }
+
         /// <summary>Plane a*x + b*y + c*z + d = 0 scaled so that (a, b, c) is a unit normal.</summary>
         static Plane FromCoefficients(Vector4 c)
         {
