@@ -38,6 +38,9 @@ namespace Tests
             Assert.Same(shipped, BelraLixCore.Shaders.Find(BelraLixCore.Shaders.Ui));
             // A name the list lacks is looked up among the shaders in the build.
             Assert.Equal(BelraLixCore.Shaders.UiPaint, BelraLixCore.Shaders.Find(BelraLixCore.Shaders.UiPaint).name);
+            // An entry without a name is no lookup key, and a shader nothing finds is refused.
+            Assert.Null(BelraLixCore.Shaders.Find(string.Empty));
+            Assert.Throws<InvalidOperationException>(() => BelraLixCore.Shaders.Require(string.Empty));
         }
 
         [Fact]

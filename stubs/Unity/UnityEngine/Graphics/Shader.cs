@@ -14,9 +14,10 @@ namespace UnityEngine
 
         Shader(string name) => this.name = name;
 
-        /// <summary>Every name finds a shader, since the stand-in has no list of compiled shaders.</summary>
+        /// <summary>Every name finds a shader, since the stand-in has no list of compiled shaders; no name finds none.</summary>
         public static Shader Find(string name)
         {
+            if (string.IsNullOrEmpty(name)) return null;
             if (!s_Found.TryGetValue(name, out var shader) || !shader) s_Found[name] = shader = new Shader(name);
             return shader;
         }
