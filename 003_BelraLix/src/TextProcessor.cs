@@ -13,7 +13,7 @@ namespace BelraLix
     /// (<see cref="Layout"/>). Layout runs again alone when only the size or the box changed, and
     /// the fit members search the size that fits a box.
     /// </summary>
-    public sealed class TextProcessor
+    public sealed partial class TextProcessor
     {
         /// <summary>The step the size search of auto-fit works in, in pixels.</summary>
         public const float FitSizeStep = 0.25f;

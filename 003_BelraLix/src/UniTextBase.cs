@@ -17,7 +17,7 @@ namespace BelraLix
     /// </summary>
     [ExecuteAlways]
     [DisallowMultipleComponent]
-    public abstract class UniTextBase : MaskableGraphic
+    public abstract partial class UniTextBase : MaskableGraphic
     {
         private const UniTextDirty Reshape = UniTextDirty.Text | UniTextDirty.Font | UniTextDirty.Direction;
 

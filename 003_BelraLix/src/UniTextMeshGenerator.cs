@@ -9,7 +9,7 @@ namespace BelraLix
     /// quad's four vertices start at <see cref="faceBaseIdx"/>, and <see cref="onGlyph"/> runs so
     /// modifiers can move or tint it. Vertices run bottom-left, top-left, top-right, bottom-right.
     /// </summary>
-    public sealed class UniTextMeshGenerator
+    public sealed partial class UniTextMeshGenerator
     {
         /// <summary>Room left around a glyph's outline in its tile and quad, in ems.</summary>
         public const float PadEm = 0.125f;
