@@ -352,5 +352,48 @@ namespace Tests
             Assert.False(button.States.Has(InteractionStates.Hovered));
             Assert.Equal(1, clicks);
         }
+        [Fact]
+        public void PointerKind_ComesFromTheModulesDataTheInputSystemsPointerTypeOrTheUguiPointerId()
+        {
+            Canvas canvas = Scene(out BelraLixEventSystem events);
+            var button = Element<Interactable>(canvas.transform, "Button", Vector2.zero, new Vector2(200f, 100f));
+            var kinds = new List<PointerKind>();
+            button.gameObject.AddComponent<BelraLixEventTrigger>().Add(TriggerEvent.PointerDown).Action
+                .AddListener(data => kinds.Add(BelraLixCore.GetPointerKind((PointerEventData)data)));
+            PointAt(10f, 10f);
+            Click();
+            Assert.Equal(new[] { PointerKind.Mouse }, kinds);
+
+            Assert.Equal(PointerKind.Pen, BelraLixCore.GetPointerKind(new ExtendedPointerEventData(events) { pointerType = UIPointerType.MouseOrPen, device = new Pen() }));
+            Assert.Equal(PointerKind.Mouse, BelraLixCore.GetPointerKind(new ExtendedPointerEventData(events) { pointerType = UIPointerType.MouseOrPen }));
+            Assert.Equal(PointerKind.Touch, BelraLixCore.GetPointerKind(new ExtendedPointerEventData(events) { pointerType = UIPointerType.Touch }));
+            Assert.Equal(PointerKind.Touch, BelraLixCore.GetPointerKind(new PointerEventData(events) { pointerId = 0 }));
+            Assert.Equal(PointerKind.Mouse, BelraLixCore.GetPointerKind(new PointerEventData(events) { pointerId = -1 }));
+            Assert.Throws<ArgumentNullException>(() => BelraLixCore.GetPointerKind(null));
+        }
+
+        [Fact]
+        public void PointerForward_AnEventTriggerThatDoesNotAnswerAClickHandsItToItsParent()
+        {
+            Canvas canvas = Scene(out _);
+            var card = Element<Interactable>(canvas.transform, "Card", new Vector2(300f, 200f), new Vector2(400f, 300f));
+            int cardClicks = 0;
+            card.Clicked += _ => cardClicks++;
+            var label = Element<BelraLixEventTrigger>(card.transform, "Label", Vector2.zero, new Vector2(100f, 50f));
+            int entered = 0;
+            label.Add(TriggerEvent.PointerEnter).Action.AddListener(_ => entered++);
+
+            PointAt(300f, 200f);
+            Click();
+            Assert.Equal(1, entered);
+            Assert.Equal(1, cardClicks);
+
+            // Bound to clicks itself, the trigger keeps them.
+            int labelClicks = 0;
+            label.Add(TriggerEvent.PointerClick).Action.AddListener(_ => labelClicks++);
+            Click();
+            Assert.Equal(1, labelClicks);
+            Assert.Equal(1, cardClicks);
+        }
     }
 }
