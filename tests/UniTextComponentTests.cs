@@ -201,6 +201,60 @@ namespace Tests
         }
 
         [Fact]
+        public void DocumentView_WheelScrollbarAndEndMoveTheShownPartAndAnOvershootSpringsBack()
+        {
+            UniText text = Label(200f, 100f);
+            text.Text = string.Join("\n", Enumerable.Range(1, 20).Select(i => "line " + i));
+            var view = new GameObject("View", typeof(RectTransform));
+            view.SetActive(false);
+            view.transform.SetParent(text.canvas.transform, false);
+            ((RectTransform)view.transform).sizeDelta = new Vector2(200f, 100f);
+            text.transform.SetParent(view.transform, false);
+            var bar = Ui("Scrollbar", view.transform, new Vector2(10f, 100f), typeof(Scrollbar)).GetComponent<Scrollbar>();
+            var scroller = view.AddComponent<UniTextDocumentView>();
+            Serialize(scroller, "verticalScrollbar", bar);
+            Serialize(scroller, "scrollSensitivity", 40f);
+            view.SetActive(true);
+            Host.Frame();
+
+            double max = text.MaxDocumentTop;
+            Assert.InRange(max, 300.0, 500.0);
+            Assert.Equal(0.0, text.DocumentTop);
+            Assert.Equal(1f, bar.value);
+            Assert.Equal(100f / (float)(max + 100.0), bar.size, 4);
+            float TopOfFirstLine() => text.canvasRenderer.GetMesh().vertices.Take(4).Max(v => v.y);
+            float atStart = TopOfFirstLine();
+
+            // The end, then a wheel step back toward the start, and the bar half way.
+            scroller.ScrollToEnd();
+            Host.Frame();
+            Assert.Equal(max, text.DocumentTop);
+            Assert.Equal(0f, bar.value);
+            Assert.Equal(atStart + (float)max, TopOfFirstLine(), 3);
+            scroller.OnScroll(new PointerEventData(null) { scrollDelta = new Vector2(0f, 1f) });
+            Assert.Equal(max - 40.0, text.DocumentTop, 3);
+            bar.value = 0.5f;
+            Assert.Equal(max * 0.5, text.DocumentTop, 3);
+
+            // A wheel step past the start overshoots, drawn displaced, and the spring brings it back.
+            scroller.ScrollToStart();
+            scroller.OnScroll(new PointerEventData(null) { scrollDelta = new Vector2(0f, 1f) });
+            Assert.Equal(0.0, text.DocumentTop);
+            Assert.Equal(-40f, text.ScrollDisplacement.y);
+            Host.Frame();
+            Assert.InRange(TopOfFirstLine(), atStart - 40f, atStart - 1f);
+            for (int i = 0; i < 120; i++) Host.Frame();
+            Assert.InRange(text.ScrollDisplacement.magnitude, 0f, 0.01f);
+            Assert.Equal(atStart, TopOfFirstLine(), 1);
+
+            // A new document starts at the top again.
+            scroller.ScrollToEnd();
+            text.SetDocument(Rope.FromChars("one\ntwo".AsSpan()), true);
+            Host.Frame();
+            Assert.Equal(0.0, text.DocumentTop);
+        }
+
+        [Fact]
         public void Markup_AnUnclosedTagRunsToTheEndAnEscapedOrUnknownTagStaysText()
         {
             UniText text = Label(400f, 100f, Tag("b", new BoldModifier()));

@@ -233,6 +233,7 @@ namespace BelraLix
             ownsDocument = rope != null && takeOwnership;
             text = rope?.ToString() ?? string.Empty;
             SetDirty(UniTextDirty.Text);
+            ResetViewPosition();
             DocumentChanged?.Invoke();
         }
 
@@ -324,10 +325,12 @@ namespace BelraLix
             float top = content.yMax;
             if (verticalAlignment == VerticalAlignment.Middle) top -= (content.height - bounds.height) * 0.5f;
             else if (verticalAlignment == VerticalAlignment.Bottom) top -= content.height - bounds.height;
-            MeshGenerator.Generate(Buffers, fonts, renderMode, new Vector2(content.xMin, top), content, color);
+            Vector2 scroll = CommitDocumentGeometry(bounds);
+            top += scroll.y;
+            MeshGenerator.Generate(Buffers, fonts, renderMode, new Vector2(content.xMin + scroll.x, top), content, color);
             GlyphAtlas.Flush();
             HandOnMesh();
-            CommittedContentBounds = new Rect(content.xMin + bounds.x, top - bounds.yMax, bounds.width, bounds.height);
+            CommittedContentBounds = new Rect(content.xMin + scroll.x + bounds.x, top - bounds.yMax, bounds.width, bounds.height);
             HasCommittedLayout = true;
 
             Committed?.Invoke(changes);

@@ -65,6 +65,12 @@ namespace UnityEngine.EventSystems
         public bool dragging { get; set; }
 
         public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
+
+        /// <summary>Whether the event carries a scroll.</summary>
+        public bool IsScrolling() => scrollDelta.sqrMagnitude > 0f;
+
+        /// <summary>The camera of the raycaster that found the pressed object (null for an overlay canvas).</summary>
+        public Camera pressEventCamera => pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null;
     }
 
     /// <summary>The event data of a move (navigation) event.</summary>

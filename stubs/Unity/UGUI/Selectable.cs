@@ -231,6 +231,36 @@ namespace UnityEngine.UI
         internal override void AfterClone() => onValueChanged = new SliderEvent();
     }
 
+    /// <summary>A scrollbar: a value from 0 to 1 and the handle's size as a share of the track.</summary>
+    public class Scrollbar : Selectable
+    {
+        [Serializable] public class ScrollEvent : UnityEvent<float> { }
+
+        float m_Value;
+        float m_Size = 0.2f;
+
+        public ScrollEvent onValueChanged { get; private set; } = new ScrollEvent();
+
+        public float value
+        {
+            get => m_Value;
+            set
+            {
+                float clamped = Mathf.Clamp01(value);
+                if (m_Value == clamped) return;
+                m_Value = clamped;
+                onValueChanged.Invoke(clamped);
+            }
+        }
+
+        public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
+
+        /// <summary>The handle that shows the value and size.</summary>
+        public RectTransform handleRect { get; set; }
+
+        internal override void AfterClone() => onValueChanged = new ScrollEvent();
+    }
+
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
