@@ -27,7 +27,7 @@ namespace BelraLix
         /// <summary>
         /// The length scaled by <paramref name="availableWidth"/> for width fractions, <paramref name="pixel"/> for pixel lengths and <paramref name="emSize"/> otherwise.
         /// </summary>
-        public float Resolve(float emSize, float availableWidth, float pixel)
+        public float Resolve(float emSize, float availableWidth = 0f, float pixel = 1f)
         {
             switch (unit)
             {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using BelraLix;
-using BelraLix.Motion;
 using UnityEngine;
 
 namespace BelraLix {
@@ -151,7 +150,7 @@ public sealed class TableModifier : BaseModifier, IStateOwnershipContainer, ISta
                     continue;
                 }
                 int first = processor.ParagraphAt(cell.start);
-                if (first < 0 || paragraphs[first].cpStart != cell.start) {
+                if (first < 0 || paragraphs[first].startIndex != cell.start) {
                     return false;
                 }
                 int last = processor.ParagraphAt(Math.Max(cell.start, cell.end - 1));
@@ -159,7 +158,7 @@ public sealed class TableModifier : BaseModifier, IStateOwnershipContainer, ISta
                     return false;
                 }
                 cell.frameStart = cell.start;
-                cell.frameEnd = paragraphs[last].CpEnd;
+                cell.frameEnd = paragraphs[last].endIndex + 1;
                 if (i + 1 < cells.count && cells[i + 1].start != cell.frameEnd) {
                     return false;
                 }
@@ -424,8 +423,8 @@ public sealed class TableModifier : BaseModifier, IStateOwnershipContainer, ISta
                 float cellLeft = columnLeft[first] + left;
                 float cellWidth = Math.Max(0f, columnLeft[last] + columnWidth[last] - right - cellLeft);
                 var frame = frames + cell.frame;
-                frame->x = block.rtl ? width - cellLeft - cellWidth : cellLeft;
-                frame->width = cellWidth;
+                frame->left = block.rtl ? width - cellLeft - cellWidth : cellLeft;
+                frame->right = frame->left + cellWidth;
             }
         }
 
@@ -778,7 +777,7 @@ public sealed class TableModifier : BaseModifier, IStateOwnershipContainer, ISta
     protected override void OnApply(in RangeApplyContext context) {
         var payload = context.Payload;
         var segment = context.Segment;
-        if (!payload.TryGet<TableCellSpec>(out var cell)) {
+        if (payload is not TableCellSpec cell) {
             return;
         }
         var range = segment.Range;

@@ -108,6 +108,7 @@ namespace BelraLix
             Color32 baseColor)
         {
             onRebuildStart.Invoke();
+            BeginPass(mode, baseColor);
             VertexCount = TriangleCount = QuadCount = 0;
             offsetX = origin.x;
             offsetY = origin.y;
