@@ -37,6 +37,9 @@ namespace UnityEngine.StandIn
         /// <summary>Set by Application.Quit.</summary>
         public static bool QuitRequested { get; internal set; }
 
+        /// <summary>The addresses Application.OpenURL was asked to open, oldest first; a reset empties it.</summary>
+        public static List<string> OpenedUrls { get; } = new List<string>();
+
         /// <summary>Adds a scene to the build list (build index in registration order); building it runs build.</summary>
         public static void RegisterScene(string path, Action build)
         {
@@ -54,6 +57,7 @@ namespace UnityEngine.StandIn
             Time.Reset();
             Application.Reset();
             QuitRequested = false;
+            OpenedUrls.Clear();
             s_Clock.Restart();
         }
 

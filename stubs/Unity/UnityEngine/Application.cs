@@ -56,8 +56,12 @@ namespace UnityEngine
             PlayerPrefs.SaveIfLoaded();
         }
 
-        /// <summary>Only logs the address: the stand-in has no browser.</summary>
-        public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
+        /// <summary>Records and logs the address: the stand-in has no browser.</summary>
+        public static void OpenURL(string url)
+        {
+            StandIn.Host.OpenedUrls.Add(url);
+            Debug.Log("OpenURL " + url);
+        }
 
         internal static void Log(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
 
