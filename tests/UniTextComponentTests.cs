@@ -16,13 +16,13 @@ namespace Tests
         const string DejaVu = "/usr/share/fonts/truetype/dejavu/";
 
         // Made per test: the host's reset destroys the font assets of the one before.
-        static FontStack Fonts() => new FontStack
+        internal static FontStack Fonts() => new FontStack
         {
             families = new[] { new FontFamily { name = "DejaVu Sans", fonts = new[] { "DejaVuSans.ttf", "DejaVuSans-Bold.ttf" }
                 .Select(f => UniTextFont.CreateFontAsset(File.ReadAllBytes(DejaVu + f), 0, out _)).ToArray() } },
         };
 
-        static UniText Label(float width, float height, params UniTextStyle[] styles)
+        internal static UniText Label(float width, float height, params UniTextStyle[] styles)
         {
             Host.Start();
             var canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
@@ -39,10 +39,10 @@ namespace Tests
 
         static UniTextStyle Tag(string name, BaseModifier modifier) => new UniTextStyle(new TagRule(name), modifier);
 
-        static string Shown(UniText text) =>
+        internal static string Shown(UniText text) =>
             string.Concat(Enumerable.Range(0, text.Buffers.codepoints.count).Select(i => char.ConvertFromUtf32(text.Buffers.codepoints.data[i])));
 
-        static string[] Lines(UniText text) => Enumerable.Range(0, text.Buffers.lines.count)
+        internal static string[] Lines(UniText text) => Enumerable.Range(0, text.Buffers.lines.count)
             .Select(l => text.Buffers.lines[l].range).Select(r => Shown(text).Substring(r.start, r.length)).ToArray();
 
         [Fact]
@@ -93,7 +93,7 @@ namespace Tests
             Assert.Equal(0f, second.left);
         }
 
-        static PositionedGlyph GlyphOf(UniText text, int cluster) => Enumerable.Range(0, text.Buffers.positionedGlyphs.count)
+        internal static PositionedGlyph GlyphOf(UniText text, int cluster) => Enumerable.Range(0, text.Buffers.positionedGlyphs.count)
             .Select(i => text.Buffers.positionedGlyphs.data[i]).First(g => g.cluster == cluster);
 
         [Fact]

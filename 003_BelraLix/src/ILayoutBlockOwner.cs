@@ -10,5 +10,7 @@ namespace BelraLix
         void MeasureBlock(UniTextBuffers buffers, int blockIndex, out float minWidth, out float maxWidth);
 
         void ArrangeBlock(UniTextBuffers buffers, int blockIndex, float availableWidth);
+        /// <summary>Once the frames' lines are laid out: sets each frame's boxY and boxHeight below the block's top, and the block's height.</summary>
+        void PlaceFrames(UniTextBuffers buffers, int blockIndex);
     }
 }

@@ -137,7 +137,8 @@ namespace BelraLix
                 // added.
                 EmitItem(list, level, itemEnd, results);
                 coverStart = itemEnd;
-                cover = ParagraphBreak;
+                // A nested list's \end just before already broke the paragraph here.
+                cover = coverStart == lastBreakEnd ? string.Empty : ParagraphBreak;
             }
             else
             {

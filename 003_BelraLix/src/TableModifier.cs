@@ -428,6 +428,89 @@ public sealed class TableModifier : BaseModifier, IStateOwnershipContainer, ISta
             }
         }
 
+        unsafe public void PlaceFrames(UniTextBuffers buffers, int blockIndex) {
+            int rows = spec.RowCount;
+            float em = buffers.shapingFontSize;
+            EnsureRows(rows, spec.horizontalRules.Length);
+            PlaceRules(em, rows);
+            float stretch = spec.arrayStretch > 0f ? spec.arrayStretch : 1f;
+            for (int r = 0; r < rows; r++) {
+                rowAbove[r] = StrutAbove * em * stretch;
+                rowBelow[r] = StrutBelow * em * stretch;
+                rowExtra[r] = spec.rows[r].extraBelow.Resolve(em);
+            }
+            var frames = buffers.layoutFrames.data;
+            for (int i = 0; i < cells.count; i++) {
+                var cell = cells[i];
+                int row = cell.spec.row;
+                if (cell.frame < 0 || (uint)row >= (uint)rows || cell.spec.rowSpan > 1) {
+                    continue;
+                }
+                CellExtent(in cell, buffers, em, out float anchor, out float height);
+                rowAbove[row] = Math.Max(rowAbove[row], anchor);
+                rowBelow[row] = Math.Max(rowBelow[row], height - anchor);
+            }
+            float y = 0f;
+            for (int r = 0; r < rows; r++) {
+                bandTop[r] = y;
+                y += bandHeight[r];
+                rowTop[r] = y;
+                rowHeight[r] = rowAbove[r] + rowBelow[r] + rowExtra[r];
+                y += rowHeight[r];
+            }
+            bandTop[rows] = y;
+            y += bandHeight[rows];
+            for (int i = 0; i < cells.count; i++) {
+                var cell = cells[i];
+                if (cell.frame < 0) {
+                    continue;
+                }
+                int row = Math.Max(0, Math.Min(rows - 1, cell.spec.row));
+                CellExtent(in cell, buffers, em, out float anchor, out float height);
+                float top;
+                if (cell.spec.rowSpan > 1) {
+                    int last = Math.Min(rows - 1, row + cell.spec.rowSpan - 1);
+                    float spanTop = rowTop[row];
+                    float spanBottom = rowTop[last] + rowHeight[last] - rowExtra[last];
+                    top = cell.spec.rowSpanAlign == TableCellVerticalAlign.Top ? spanTop
+                        : cell.spec.rowSpanAlign == TableCellVerticalAlign.Bottom ? spanBottom - height
+                        : (spanTop + spanBottom - height) * 0.5f;
+                } else {
+                    top = rowTop[row] + rowAbove[row] - anchor;
+                }
+                frames[cell.frame].boxY = top;
+                frames[cell.frame].boxHeight = height;
+            }
+            buffers.layoutBlocks.data[blockIndex].height = y;
+        }
+
+        /// <summary>
+        /// The height of a cell's laid-out lines and how far below their top the row's baseline falls: the
+        /// first line's baseline (top and baseline cells), the last line's (bottom cells), or the math
+        /// axis through their middle (middle cells).
+        /// </summary>
+        unsafe void CellExtent(in CellRef cell, UniTextBuffers buffers, float em, out float anchor, out float height) {
+            ref var frame = ref buffers.layoutFrames.data[cell.frame];
+            anchor = height = 0f;
+            if (frame.lineCount <= 0) {
+                return;
+            }
+            var first = buffers.lines.data[frame.lineStart];
+            var last = buffers.lines.data[frame.lineStart + frame.lineCount - 1];
+            height = last.bottom + last.gapAfter - frame.top;
+            switch (ColumnOf(in cell).verticalAlign) {
+                case TableCellVerticalAlign.Bottom:
+                    anchor = last.baseline - frame.top;
+                    break;
+                case TableCellVerticalAlign.Middle:
+                    anchor = height * 0.5f + MathAxis * em;
+                    break;
+                default:
+                    anchor = first.baseline - frame.top;
+                    break;
+            }
+        }
+
         void Expand(float excess) {
             int columns = spec.ColumnCount;
             for (int i = 0; i < columns; i++) {

@@ -427,6 +427,7 @@ namespace BelraLix
         {
             ref LayoutBlock block = ref buffers.layoutBlocks.data[b];
             block.top = y;
+            block.left = BlockLeft(b, settings);
             float bottom = y;
             for (int f = block.frameStart; f < block.frameStart + block.frameCount; f++)
             {
@@ -436,15 +437,15 @@ namespace BelraLix
                 frame.lineStart = buffers.lines.count;
                 float width = frame.right > frame.left ? frame.right - frame.left : block.width;
                 float frameRight = 0f;
-                float end = LayOutLines(f, frame.cpStart, frame.cpEnd, frame.left, settings.wordWrap ? width : float.PositiveInfinity,
+                float end = LayOutLines(f, frame.cpStart, frame.cpEnd, block.left + frame.left, settings.wordWrap ? width : float.PositiveInfinity,
                     width, frame.top, settings, ref frameRight);
                 frame.lineCount = buffers.lines.count - frame.lineStart;
                 frame.boxHeight = Math.Max(frame.boxHeight, end - frame.top);
                 bottom = Math.Max(bottom, frame.top + frame.boxHeight);
-                right = Math.Max(right, frame.left + frameRight);
+                right = Math.Max(right, block.left + frame.left + frameRight);
             }
             block.height = bottom - y;
-            return bottom;
+            return PlaceFrames(b, y, bottom);
         }
 
         private void ArrangeBlock(int b, float availableWidth)
@@ -474,8 +475,9 @@ namespace BelraLix
             int lineStart = start;
             while (true)
             {
-                int lineEnd = FindLineEnd(lineStart, end, wrapWidth, breaks);
-                y = PlaceLine(frame, lineStart, lineEnd, left, boxWidth, y, settings, ref right);
+                float indent = LineIndent(lineStart, settings.fontSize, out float shift);
+                int lineEnd = FindLineEnd(lineStart, end, wrapWidth - indent, breaks);
+                y = PlaceLine(frame, lineStart, lineEnd, left + shift, boxWidth - indent, y, settings, ref right);
                 if (lineEnd >= end) break;
                 lineStart = lineEnd;
             }
@@ -635,6 +637,7 @@ namespace BelraLix
             OnCalculateLineHeight.Invoke(ref heightContext);
             float lineHeight = Math.Max(heightContext.height, lineIndex < lineReserves.Count ? lineReserves[lineIndex] : 0f);
 
+            buffers.lines.Add(new TextLine { range = new TextRange(start, end - start), frame = frame, paragraph = paragraph, level = level });
             var styleContext = new LineStyleContext { lineIndex = lineIndex, startCluster = start, endCluster = end, alignment = AlignmentAt(start, settings.alignment) };
             OnResolveLineStyle.Invoke(ref styleContext);
 
@@ -698,7 +701,7 @@ namespace BelraLix
                 if (cp == ' ' && justify > 0f && glyph.cluster < contentEnd) x += justify;
             }
             line.glyphCount = buffers.positionedGlyphs.count - line.glyphStart;
-            buffers.lines.Add(line);
+            buffers.lines[lineIndex] = line;
             right = Math.Max(right, line.left - left + contentWidth);
             return line.bottom + line.gapAfter;
         }
