@@ -122,8 +122,8 @@ namespace BelraLix
             return false;
         }
 
-        // Leaves the markup out: each range's markup pieces are cut (the first cut wins where
-        // pieces overlap) and replacements are inserted where their markup was.
+        // Leaves the markup out: each range's markup pieces are cut (where pieces overlap, a later
+        // one cuts what is left past the one before) and replacements are inserted where their markup was.
         private void BuildShownText(ReadOnlySpan<char> source, List<int> ruleOf)
         {
             var cuts = new List<Cut>();
@@ -148,7 +148,7 @@ namespace BelraLix
             int position = 0;
             foreach (Cut cut in cuts)
             {
-                if (cut.start < position) continue;
+                if (cut.end <= position) continue;
                 for (; position < cut.start; position++)
                 {
                     charAt[position] = shown.Length;
