@@ -54,7 +54,7 @@ namespace Tests
             Host.Frame();
 
             Assert.Equal("Plain bold red words and big end", Shown(text));
-            Assert.Equal(new[] { "Plain bold red ", "words and big end" }, Lines(text));
+            Assert.Equal(new[] { "Plain bold red ", "words and big ", "end" }, Lines(text));
 
             // One quad per visible glyph, read back from the mesh the canvas renderer holds.
             Mesh mesh = text.canvasRenderer.GetMesh();

@@ -250,5 +250,38 @@ after";
                 Style(new LatexSizeRule(), new SizeModifier()), Style(new LatexListRule(), new ListModifier()), Style(new LatexSpacingRule(), new LineGapModifier()));
             Assert.Equal(@"\unknown{x} y \foo", Shown(text));
         }
+        [Fact]
+        public void LatexTable_WrappingColumnsRowSpaceMultirowAndClineShapeTheRows()
+        {
+            UniText text = Table(@"\begin{tabular}{|p{3em}|c|}\hline
+a long cell text & x \\[1em]
+\multirow{2}{*}{m} & y \\ \cline{2-2}
+ & zz \\ \hline
+\end{tabular}");
+
+            // The p{3em} column is 60 px wide: its cell wraps a word a line at one left edge, and
+            // its row's other cell sits on the first line's baseline.
+            Assert.Equal(new[] { "a ", "long ", "cell ", "text \u2029", "x \u2029" }, UniTextComponentTests.Lines(text).Take(5));
+            TextLine a = LineOf(text, "a"), cell = LineOf(text, "text"), x = LineOf(text, "x");
+            Assert.Equal(a.left, LineOf(text, "long").left);
+            Assert.Equal(a.left, cell.left);
+            Assert.Equal(a.baseline, x.baseline);
+            // \\[1em] leaves 20 px below the row before the next begins.
+            TextLine y = LineOf(text, "y"), zz = LineOf(text, "zz"), m = LineOf(text, "m");
+            Assert.True(y.top >= cell.bottom + 20f);
+            // The \multirow cell stands in the middle of its two rows.
+            Assert.Equal((y.top + zz.bottom) / 2f, (m.top + m.bottom) / 2f, 0);
+            Assert.True(zz.top >= y.bottom);
+
+            // Two \hline across the table and the \cline under the second column only.
+            Rect[] across = Rules(text).Where(r => r.width > r.height).OrderByDescending(r => r.yMax).ToArray();
+            Assert.Equal(3, across.Length);
+            Assert.Equal(across[0].width, across[2].width, 1);
+            float offsetX = text.MeshGenerator.offsetX, offsetY = text.MeshGenerator.offsetY;
+            Rect cline = across[1];
+            Assert.True(cline.xMin > offsetX + a.left + 60f && cline.xMin < offsetX + y.left);
+            Assert.InRange(cline.xMax, across[0].xMax - 1.5f, across[0].xMax);
+            Assert.True(cline.yMax <= offsetY - y.bottom + 0.5f && cline.yMin >= offsetY - zz.top - 0.5f);
+        }
     }
 }

@@ -145,6 +145,8 @@ namespace BelraLix
             var shown = new StringBuilder(source.Length);
             var charAt = new int[source.Length + 1];
             var replacedAt = new Dictionary<int, (int start, int end)>();
+            // Where a cut's replacement goes: content that ends at a cut ends before its replacement.
+            var beforeCut = new Dictionary<int, int>();
             int position = 0;
             foreach (Cut cut in cuts)
             {
@@ -155,6 +157,7 @@ namespace BelraLix
                     shown.Append(source[position]);
                 }
                 int insertedAt = shown.Length;
+                beforeCut.TryAdd(cut.start, insertedAt);
                 if (!string.IsNullOrEmpty(cut.replacement)) shown.Append(cut.replacement);
                 if (cut.range >= 0) replacedAt[cut.range] = (insertedAt, shown.Length);
                 for (; position < cut.end; position++) charAt[position] = shown.Length;
@@ -185,7 +188,7 @@ namespace BelraLix
             {
                 ref ParsedRange range = ref ranges[i];
                 int style = ruleOf[i];
-                if (style < 0 || rules[style].IsStandalone || !range.HasContent) continue;
+                if (style < 0 || rules[style].IsStandalone || (!range.HasContent && range.payload == null)) continue;
                 int start, end;
                 if (range.selfClosing)
                 {
@@ -194,8 +197,9 @@ namespace BelraLix
                 }
                 else
                 {
-                    start = cpAt[charAt[range.contentStart]];
-                    end = cpAt[charAt[Math.Min(range.contentEnd, source.Length)]];
+                    int contentEnd = Math.Min(range.contentEnd, source.Length);
+                    end = cpAt[beforeCut.TryGetValue(contentEnd, out int before) ? before : charAt[contentEnd]];
+                    start = range.contentStart == range.contentEnd ? end : cpAt[charAt[range.contentStart]];
                 }
                 applied.Add(new AppliedRange { rule = rules[style], sourceStart = range.start, sourceEnd = range.end,
                     range = new TextRange(start, end - start), parameter = range.parameter, payload = range.payload });
@@ -490,7 +494,7 @@ namespace BelraLix
             for (int k = start + 1; k <= end; k++)
             {
                 if (k < end && breaks[k] == LineBreakType.Mandatory) return k;
-                if (k == end) return end;
+                if (k == end) break;
                 if (breaks[k] == LineBreakType.Optional)
                 {
                     if (Width(start, TrimEnd(start, k)) > wrapWidth && candidate > start) return candidate;
