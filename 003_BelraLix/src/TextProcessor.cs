@@ -122,8 +122,8 @@ namespace BelraLix
             return false;
         }
 
-        // Leaves the markup out: each range's markup pieces are cut (the first cut wins where
-        // pieces overlap) and replacements are inserted where their markup was.
+        // Leaves the markup out: each range's markup pieces are cut (where pieces overlap, a later
+        // one cuts what is left past the one before) and replacements are inserted where their markup was.
         private void BuildShownText(ReadOnlySpan<char> source, List<int> ruleOf)
         {
             var cuts = new List<Cut>();
@@ -145,16 +145,19 @@ namespace BelraLix
             var shown = new StringBuilder(source.Length);
             var charAt = new int[source.Length + 1];
             var replacedAt = new Dictionary<int, (int start, int end)>();
+            // Where a cut's replacement goes: content that ends at a cut ends before its replacement.
+            var beforeCut = new Dictionary<int, int>();
             int position = 0;
             foreach (Cut cut in cuts)
             {
-                if (cut.start < position) continue;
+                if (cut.end <= position) continue;
                 for (; position < cut.start; position++)
                 {
                     charAt[position] = shown.Length;
                     shown.Append(source[position]);
                 }
                 int insertedAt = shown.Length;
+                beforeCut.TryAdd(cut.start, insertedAt);
                 if (!string.IsNullOrEmpty(cut.replacement)) shown.Append(cut.replacement);
                 if (cut.range >= 0) replacedAt[cut.range] = (insertedAt, shown.Length);
                 for (; position < cut.end; position++) charAt[position] = shown.Length;
@@ -185,7 +188,7 @@ namespace BelraLix
             {
                 ref ParsedRange range = ref ranges[i];
                 int style = ruleOf[i];
-                if (style < 0 || rules[style].IsStandalone || !range.HasContent) continue;
+                if (style < 0 || rules[style].IsStandalone || (!range.HasContent && range.payload == null)) continue;
                 int start, end;
                 if (range.selfClosing)
                 {
@@ -194,8 +197,9 @@ namespace BelraLix
                 }
                 else
                 {
-                    start = cpAt[charAt[range.contentStart]];
-                    end = cpAt[charAt[Math.Min(range.contentEnd, source.Length)]];
+                    int contentEnd = Math.Min(range.contentEnd, source.Length);
+                    end = cpAt[beforeCut.TryGetValue(contentEnd, out int before) ? before : charAt[contentEnd]];
+                    start = range.contentStart == range.contentEnd ? end : cpAt[charAt[range.contentStart]];
                 }
                 applied.Add(new AppliedRange { rule = rules[style], sourceStart = range.start, sourceEnd = range.end,
                     range = new TextRange(start, end - start), parameter = range.parameter, payload = range.payload });
@@ -427,6 +431,7 @@ namespace BelraLix
         {
             ref LayoutBlock block = ref buffers.layoutBlocks.data[b];
             block.top = y;
+            block.left = BlockLeft(b, settings);
             float bottom = y;
             for (int f = block.frameStart; f < block.frameStart + block.frameCount; f++)
             {
@@ -436,15 +441,15 @@ namespace BelraLix
                 frame.lineStart = buffers.lines.count;
                 float width = frame.right > frame.left ? frame.right - frame.left : block.width;
                 float frameRight = 0f;
-                float end = LayOutLines(f, frame.cpStart, frame.cpEnd, frame.left, settings.wordWrap ? width : float.PositiveInfinity,
+                float end = LayOutLines(f, frame.cpStart, frame.cpEnd, block.left + frame.left, settings.wordWrap ? width : float.PositiveInfinity,
                     width, frame.top, settings, ref frameRight);
                 frame.lineCount = buffers.lines.count - frame.lineStart;
                 frame.boxHeight = Math.Max(frame.boxHeight, end - frame.top);
                 bottom = Math.Max(bottom, frame.top + frame.boxHeight);
-                right = Math.Max(right, frame.left + frameRight);
+                right = Math.Max(right, block.left + frame.left + frameRight);
             }
             block.height = bottom - y;
-            return bottom;
+            return PlaceFrames(b, y, bottom);
         }
 
         private void ArrangeBlock(int b, float availableWidth)
@@ -474,8 +479,9 @@ namespace BelraLix
             int lineStart = start;
             while (true)
             {
-                int lineEnd = FindLineEnd(lineStart, end, wrapWidth, breaks);
-                y = PlaceLine(frame, lineStart, lineEnd, left, boxWidth, y, settings, ref right);
+                float indent = LineIndent(lineStart, settings.fontSize, out float shift);
+                int lineEnd = FindLineEnd(lineStart, end, wrapWidth - indent, breaks);
+                y = PlaceLine(frame, lineStart, lineEnd, left + shift, boxWidth - indent, y, settings, ref right);
                 if (lineEnd >= end) break;
                 lineStart = lineEnd;
             }
@@ -488,7 +494,7 @@ namespace BelraLix
             for (int k = start + 1; k <= end; k++)
             {
                 if (k < end && breaks[k] == LineBreakType.Mandatory) return k;
-                if (k == end) return end;
+                if (k == end) break;
                 if (breaks[k] == LineBreakType.Optional)
                 {
                     if (Width(start, TrimEnd(start, k)) > wrapWidth && candidate > start) return candidate;
@@ -635,6 +641,7 @@ namespace BelraLix
             OnCalculateLineHeight.Invoke(ref heightContext);
             float lineHeight = Math.Max(heightContext.height, lineIndex < lineReserves.Count ? lineReserves[lineIndex] : 0f);
 
+            buffers.lines.Add(new TextLine { range = new TextRange(start, end - start), frame = frame, paragraph = paragraph, level = level });
             var styleContext = new LineStyleContext { lineIndex = lineIndex, startCluster = start, endCluster = end, alignment = AlignmentAt(start, settings.alignment) };
             OnResolveLineStyle.Invoke(ref styleContext);
 
@@ -698,7 +705,7 @@ namespace BelraLix
                 if (cp == ' ' && justify > 0f && glyph.cluster < contentEnd) x += justify;
             }
             line.glyphCount = buffers.positionedGlyphs.count - line.glyphStart;
-            buffers.lines.Add(line);
+            buffers.lines[lineIndex] = line;
             right = Math.Max(right, line.left - left + contentWidth);
             return line.bottom + line.gapAfter;
         }
