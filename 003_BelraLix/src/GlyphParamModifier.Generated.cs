@@ -33,6 +33,8 @@ namespace BelraLix
             public bool StateEquals(GlyphParamModifier<TParams> current) => ReferenceEquals(value, current);
 
             public bool StateEquals(in __LS_ValueSnapshot current) => ReferenceEquals(value, current.value);
+
+            public void CopyFrom(in __LS_ValueSnapshot source) => value = source.value;
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]

@@ -50,7 +50,7 @@ namespace BelraLix
         internal delegate bool TokenParser<TValue>(ReadOnlySpan<char> token, out TValue value);
 
         // Tokens read in the invariant culture: numbers, booleans (true/false/1/0), strings (decoded),
-        // colours (#rgb, #rrggbb, #rrggbbaa or a name), unit values (12, 50%, 1.5em, +2) and markup values.
+        // colours (#rgb, #rrggbb, #rrggbbaa or a name), unit values (12, 50%, 1.5em, +2), vectors (x y) and markup values.
         private static TokenParser<TValue> Parser<TValue>()
         {
             Type type = typeof(TValue);
@@ -60,6 +60,7 @@ namespace BelraLix
             if (type == typeof(string)) return (TokenParser<TValue>)(Delegate)(TokenParser<string>)ParseString;
             if (type == typeof(Color)) return (TokenParser<TValue>)(Delegate)(TokenParser<Color>)ParseColor;
             if (type == typeof(UnitValue)) return (TokenParser<TValue>)(Delegate)(TokenParser<UnitValue>)ParseUnit;
+            if (type == typeof(Vector2)) return (TokenParser<TValue>)(Delegate)(TokenParser<Vector2>)ParseVector2;
             if (type.IsEnum) return ParseEnumBoxed<TValue>;
             if (typeof(IMarkupValue).IsAssignableFrom(type)) return ParseMarkupValue<TValue>;
             throw new NotSupportedException("Parameters of type " + type.Name + " cannot be read from markup.");
@@ -95,6 +96,18 @@ namespace BelraLix
             else if (token[0] == '+' || (token[0] == '-' && token.Length > 1)) kind = UnitKind.Delta;
             if (!ParameterReader.ParseFloat(token, out float number)) return false;
             value = new UnitValue(number, kind);
+            return true;
+        }
+
+        // Two numbers apart by spaces: x then y.
+        private static bool ParseVector2(ReadOnlySpan<char> token, out Vector2 value)
+        {
+            value = default;
+            token = token.Trim();
+            int split = token.IndexOf(' ');
+            if (split < 0 || !ParameterReader.ParseFloat(token.Slice(0, split), out float x)
+                || !ParameterReader.ParseFloat(token.Slice(split + 1).Trim(), out float y)) return false;
+            value = new Vector2(x, y);
             return true;
         }
 

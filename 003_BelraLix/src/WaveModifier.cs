@@ -1,4 +1,3 @@
-using BelraLix.UniText.Attributes;
 using UnityEngine;
 using UnityEngine.Serialization;
 

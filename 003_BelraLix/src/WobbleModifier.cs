@@ -445,11 +445,11 @@ namespace BelraLix
         public static class Param
         {
             [GeneratedCode("BelraLix.UniText.ParamCodeGen", "1.0")]
-            public static readonly ParameterDescriptor<WobbleModifier, float> Angle = ParameterDescriptor.From(StateAccess.Angle, (byte)0, offsetProfile: null);
+            public static readonly ParameterDescriptor<WobbleModifier, float> Angle = ParameterDescriptor.From(StateAccess.Angle, (byte)0);
             [GeneratedCode("BelraLix.UniText.ParamCodeGen", "1.0")]
-            public static readonly ParameterDescriptor<WobbleModifier, float> Frequency = ParameterDescriptor.From(StateAccess.Frequency, (byte)1, offsetProfile: null);
+            public static readonly ParameterDescriptor<WobbleModifier, float> Frequency = ParameterDescriptor.From(StateAccess.Frequency, (byte)1);
             [GeneratedCode("BelraLix.UniText.ParamCodeGen", "1.0")]
-            public static readonly ParameterDescriptor<WobbleModifier, float> Spread = ParameterDescriptor.From(StateAccess.Spread, (byte)2, offsetProfile: null);
+            public static readonly ParameterDescriptor<WobbleModifier, float> Spread = ParameterDescriptor.From(StateAccess.Spread, (byte)2);
             [GeneratedCode("BelraLix.UniText.ParamCodeGen", "1.0")]
             public static readonly ParameterDescriptorSet All = new ParameterDescriptorSet(typeof(WobbleModifier), 3, GlyphParamModifier<WobbleModifier.Params>.Param.All, new ParameterDescriptor[]
             {

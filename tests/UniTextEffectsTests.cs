@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Linq;
+using BelraLix;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>UniText's glyph effects, baseline effects, truncation, marquee and reveal on the stand-in's player loop.</summary>
+    public class UniTextEffectsTests
+    {
+        const string DejaVu = "/usr/share/fonts/truetype/dejavu/";
+
+        static FontStack Fonts() => new FontStack
+        {
+            families = new[] { new FontFamily { name = "DejaVu Sans", fonts = new[] { UniTextFont.CreateFontAsset(File.ReadAllBytes(DejaVu + "DejaVuSans.ttf"), 0, out _) } } },
+        };
+
+        static UniText Label(float width, float height, params UniTextStyle[] styles)
+        {
+            Host.Start();
+            var canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
+            var go = new GameObject("Label", typeof(RectTransform));
+            go.transform.SetParent(canvas.transform, false);
+            ((RectTransform)go.transform).sizeDelta = new Vector2(width, height);
+            var text = go.AddComponent<UniText>();
+            text.FontStack = Fonts();
+            text.FontSize = 20f;
+            text.StyleList.AddRange(styles);
+            text.RefreshStyles();
+            return text;
+        }
+
+        static UniTextStyle Tag(string name, BaseModifier modifier) => new UniTextStyle(new TagRule(name), modifier);
+
+        static string Shown(UniText text) =>
+            string.Concat(Enumerable.Range(0, text.Buffers.codepoints.count).Select(i => char.ConvertFromUtf32(text.Buffers.codepoints.data[i])));
+
+        /// <summary>The mesh's quad of the glyph at the cluster: its four corners, read back from the canvas renderer.</summary>
+        static Vector3[] QuadOf(UniText text, int cluster)
+        {
+            int q = Enumerable.Range(0, text.MeshGenerator.QuadCount).First(i => text.MeshGenerator.Quads[i].cluster == cluster);
+            return text.canvasRenderer.GetMesh().vertices.Skip(q * 4).Take(4).ToArray();
+        }
+
+        static Vector2 CenterOf(Vector3[] quad) => new Vector2(quad.Average(v => v.x), quad.Average(v => v.y));
+
+        [Fact]
+        public void GlyphEffects_WaveAndShakeMoveTheirGlyphsFrameByFrameAndLeaveTheRestStill()
+        {
+            UniText text = Label(400f, 100f, Tag("wave", new WaveModifier()), Tag("shake", new ShakeModifier()),
+                Tag("bounce", new BounceModifier()), Tag("pendulum", new PendulumModifier()));
+            text.Text = "ab <wave>cd</wave> <shake>ef</shake> <pendulum>g</pendulum>";
+            Host.Frame();
+            string shown = Shown(text);
+            int c = shown.IndexOf('c'), d = shown.IndexOf('d'), e = shown.IndexOf('e'), a = shown.IndexOf('a'), g = shown.IndexOf('g');
+            Vector3[] a0 = QuadOf(text, a), c0 = QuadOf(text, c), d0 = QuadOf(text, d), e0 = QuadOf(text, e), g0 = QuadOf(text, g);
+
+            Host.Frames(7);
+            Vector3[] a1 = QuadOf(text, a), c1 = QuadOf(text, c), d1 = QuadOf(text, d), e1 = QuadOf(text, e), g1 = QuadOf(text, g);
+            // Plain glyphs stay; the wave moves its glyphs up or down only, each by its own phase.
+            Assert.Equal(a0, a1);
+            Assert.Equal(c0[0].x, c1[0].x, 3);
+            Assert.NotEqual(c0[0].y, c1[0].y);
+            Assert.NotEqual(c1[0].y - c0[0].y, d1[0].y - d0[0].y, 3);
+            // Wave's y is sin(phase * 3 + cluster * 0.5) * 3 above the glyph's place.
+            float phase = text.PhaseTime;
+            Vector3[] still = QuadOf(Rebuilt(text, "ab cd ef g"), c);
+            Assert.Equal(Mathf.Sin(phase * 3f + c * 0.5f) * 3f, c1[0].y - still[0].y, 3);
+            // Shake jitters the quad; the pendulum turns it about the middle of its top edge.
+            Assert.NotEqual(CenterOf(e0), CenterOf(e1));
+            Assert.NotEqual(g0[0].x, g1[0].x);
+            Assert.Equal((g1[1] - g1[0]).magnitude, (g0[1] - g0[0]).magnitude, 3);
+        }
+
+        // The same label with other text, rebuilt now.
+        static UniText Rebuilt(UniText text, string plain)
+        {
+            text.Text = plain;
+            Host.Frame();
+            return text;
+        }
+
+        [Fact]
+        public void GlyphEffects_StandStillWhileTheGameClockIsPaused()
+        {
+            UniText text = Label(400f, 100f, Tag("wave", new WaveModifier()), Tag("float", new FloatModifier()), Tag("spin", new SpinModifier()));
+            var log = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (m, st, t) => log.Add(t + ": " + m + st);
+            text.Text = "<wave>ab</wave><float>cd</float><spin>ef</spin>";
+            Host.Frames(2);
+            Assert.True(log.Count == 0, string.Join("\n", log));
+            Vector3[] before = text.canvasRenderer.GetMesh().vertices;
+            Time.timeScale = 0f;
+            try
+            {
+                Host.Frames(5);
+                Assert.Equal(before, text.canvasRenderer.GetMesh().vertices);
+            }
+            finally
+            {
+                Time.timeScale = 1f;
+            }
+            Host.Frames(3);
+            Assert.NotEqual(before, text.canvasRenderer.GetMesh().vertices);
+        }
+    }
+}
