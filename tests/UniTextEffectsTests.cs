@@ -106,5 +106,64 @@ namespace Tests
             Host.Frames(3);
             Assert.NotEqual(before, text.canvasRenderer.GetMesh().vertices);
         }
+
+        [Fact]
+        public void Reveal_AtHalfProgressShowsTheFirstGlyphsAndShapesTheOneAppearingThroughItsHandler()
+        {
+            UniText text = Label(400f, 100f);
+            text.Text = "abcdefghij";
+            Host.Frame();
+            Vector3[] whole = text.canvasRenderer.GetMesh().vertices;
+
+            var reveal = text.gameObject.AddComponent<UniTextReveal>();
+            reveal.Clock = PlaybackClock.Paused;
+            reveal.GlyphsPerSecond = 10f;
+            reveal.GlyphDuration = 0.1f;
+            reveal.Handler = new PopRevealHandler();
+            Host.Frame();
+            Assert.Equal(1f, reveal.Duration, 4);
+            Assert.All(text.canvasRenderer.GetMesh().colors32, c => Assert.Equal(0, c.a));
+
+            // At 0.45 s glyphs 0-3 have settled, glyph 4 is half way and the rest wait.
+            reveal.Progress = 0.45f;
+            Host.Frame();
+            Mesh mesh = text.canvasRenderer.GetMesh();
+            byte[] alphas = Enumerable.Range(0, 10).Select(q => mesh.colors32[q * 4].a).ToArray();
+            Assert.Equal(new byte[] { 255, 255, 255, 255, 0, 0, 0, 0, 0 }, alphas.Take(4).Concat(alphas.Skip(5)));
+            Assert.InRange(alphas[4], 126, 129);
+            Assert.Equal(whole.Take(16), mesh.vertices.Take(16));
+            // Pop scales the appearing glyph about its centre by 1 + 2.7 (t - 1)^3 + 1.7 (t - 1)^2 = 1.0875.
+            Vector3[] popped = mesh.vertices.Skip(16).Take(4).ToArray(), rest = whole.Skip(16).Take(4).ToArray();
+            Assert.Equal(1.0875f * (rest[2].x - rest[0].x), popped[2].x - popped[0].x, 2);
+            Assert.Equal(CenterOf(rest).x, CenterOf(popped).x, 3);
+
+            // On the game clock the reveal plays to its end, leaving the text as it was.
+            reveal.Clock = PlaybackClock.Scaled;
+            Host.Frames(40);
+            Assert.True(reveal.IsComplete);
+            Assert.Equal(whole, text.canvasRenderer.GetMesh().vertices);
+            Assert.All(text.canvasRenderer.GetMesh().colors32, c => Assert.Equal(255, c.a));
+        }
+
+        [Fact]
+        public void Reveal_OfATextWithoutGlyphsIsCompleteAndATextChangeReplaysOnPlay()
+        {
+            UniText text = Label(400f, 100f);
+            var errors = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (message, _, type) => { if (type != LogType.Log) errors.Add(message); };
+            text.Text = "   ";
+            var reveal = text.gameObject.AddComponent<UniTextReveal>();
+            Host.Frames(2);
+            Assert.Empty(errors);
+            Assert.Equal(0f, reveal.Duration);
+            Assert.True(reveal.IsComplete);
+            Assert.Equal(1f, reveal.Progress);
+
+            text.Text = "go";
+            reveal.Play();
+            Host.Frame();
+            Assert.False(reveal.IsComplete);
+            Assert.Equal(0, text.canvasRenderer.GetMesh().colors32[4].a);
+        }
     }
 }

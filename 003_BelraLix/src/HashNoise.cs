@@ -18,6 +18,15 @@ namespace BelraLix
             return ToSigned(Mix(h));
         }
 
+        /// <summary>A value in [-1, 1] for a glyph and a channel.</summary>
+        public static float HashSigned(int a, int channel) => HashSigned(a, 0, channel);
+
+        /// <summary>A value in [0, 1] for a glyph and a channel.</summary>
+        public static float Hash01(int a, int channel) => HashSigned(a, 0, channel) * 0.5f + 0.5f;
+
+        /// <summary>A value in [0, 1] for a glyph, a step and a channel.</summary>
+        public static float Hash01(int a, int b, int channel) => HashSigned(a, b, channel) * 0.5f + 0.5f;
+
         /// <summary>
         /// Value noise in [-1, 1] along x: the hashed values at the whole steps either side of x,
         /// blended with a smoothstep, so the result is continuous in x.
