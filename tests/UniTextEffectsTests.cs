@@ -165,5 +165,39 @@ namespace Tests
             Assert.False(reveal.IsComplete);
             Assert.Equal(0, text.canvasRenderer.GetMesh().colors32[4].a);
         }
+
+        [Fact]
+        public void BaselineEffects_CurveLiftsTheMiddleOfItsRangeAndArcBendsTheLineDownAtItsEnds()
+        {
+            UniText text = Label(600f, 200f, Tag("curve", new CurveModifier()), Tag("arc", new ArcModifier()));
+            text.Text = "abcdefghi";
+            Host.Frame();
+            Vector3[] flat = text.canvasRenderer.GetMesh().vertices;
+            float Lift(Vector3[] mesh, int q) => CenterOf(mesh.Skip(q * 4).Take(4).ToArray()).y - CenterOf(flat.Skip(q * 4).Take(4).ToArray()).y;
+
+            // The bulge is 0 at the range's ends and the full height in its middle.
+            text.Text = "<curve=40>abcdefghi</curve>";
+            Host.Frame();
+            Vector3[] curved = text.canvasRenderer.GetMesh().vertices;
+            Assert.InRange(Lift(curved, 4), 36f, 41f);
+            Assert.InRange(Lift(curved, 0), 0f, 12f);
+            Assert.InRange(Lift(curved, 8), 0f, 12f);
+            Assert.True(Lift(curved, 2) > Lift(curved, 0) && Lift(curved, 2) < Lift(curved, 4));
+
+            // An upward arc pinned at the line's start keeps the first glyph near its place and
+            // lowers the later ones ever more, turning them clockwise.
+            text.Text = "<arc=90>abcdefghi</arc>";
+            Host.Frame();
+            Vector3[] arched = text.canvasRenderer.GetMesh().vertices;
+            Assert.InRange(Lift(arched, 0), -2f, 2f);
+            Assert.True(Lift(arched, 8) < Lift(arched, 4) && Lift(arched, 4) < Lift(arched, 1));
+            Vector3 bottomLeft = arched[8 * 4], bottomRight = arched[8 * 4 + 3];
+            Assert.True(bottomRight.y < bottomLeft.y);
+
+            // Zero bends nothing.
+            text.Text = "<curve=0>abcdefghi</curve>";
+            Host.Frame();
+            Assert.Equal(flat, text.canvasRenderer.GetMesh().vertices);
+        }
     }
 }

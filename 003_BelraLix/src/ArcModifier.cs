@@ -250,7 +250,7 @@ namespace BelraLix
         /// </summary>
         static float OriginX(ArcOrigin origin, in BaselineExtent extent)
         {
-            ArcOrigin side = origin != ArcOrigin.Auto ? origin : extent.Alignment switch
+            ArcOrigin side = origin != ArcOrigin.Alignment ? origin : extent.Alignment switch
             {
                 HorizontalAlignment.Left => ArcOrigin.Left,
                 HorizontalAlignment.Right => ArcOrigin.Right,
