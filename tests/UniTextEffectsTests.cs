@@ -199,5 +199,44 @@ namespace Tests
             Host.Frame();
             Assert.Equal(flat, text.canvasRenderer.GetMesh().vertices);
         }
+
+        [Fact]
+        public void Marquee_ScrollsAnOverflowingLineWithinItsClipAndLoopsWithCopiesAGapApart()
+        {
+            var marquee = new MarqueeModifier();
+            UniText text = Label(100f, 40f, Tag("marquee", marquee));
+            text.WordWrap = false;
+            text.Text = "<marquee=60px,Loop,0.5,20px>A line far too long for the box</marquee>";
+            Host.Frame();
+            int glyphs = Shown(text).Count(c => c != ' ');
+            Rect box = text.rectTransform.rect;
+            // The box clips the text, and the mesh holds the line and copies of it a period apart.
+            Assert.True(text.canvasRenderer.hasRectClipping);
+            Assert.Equal(box.xMin, text.canvasRenderer.clipRect.xMin, 3);
+            Assert.Equal(box.xMax, text.canvasRenderer.clipRect.xMax, 3);
+            Assert.True(text.MeshGenerator.QuadCount >= 2 * glyphs);
+            float period = text.CommittedContentBounds.width + 20f;
+            Vector3[] mesh = text.canvasRenderer.GetMesh().vertices;
+            Assert.Equal(period, mesh[glyphs * 4].x - mesh[0].x, 2);
+
+            // It rests for the pause, then runs left at 60 px a second.
+            float home = text.ScrollDisplacement.x;
+            Host.Frames(20);
+            Assert.Equal(home, text.ScrollDisplacement.x, 3);
+            Host.Frames(30);
+            float moved = home - text.ScrollDisplacement.x;
+            Assert.InRange(moved, 60f * (50 / 60f - 0.5f) - 2f, 60f * (50 / 60f - 0.5f) + 2f);
+            Assert.Equal(mesh[0].x - moved, text.canvasRenderer.GetMesh().vertices[0].x, 2);
+
+            // Paused, the line holds where it is authored to be; a line that fits stays still.
+            marquee.Clock = PlaybackClock.Paused;
+            Host.Frames(10);
+            Assert.Equal(home, text.ScrollDisplacement.x, 3);
+            marquee.Clock = PlaybackClock.Scaled;
+            text.Text = "<marquee=60px>Short</marquee>";
+            Host.Frames(80);
+            Assert.Equal(Vector2.zero, text.ScrollDisplacement);
+            Assert.False(text.canvasRenderer.hasRectClipping);
+        }
     }
 }

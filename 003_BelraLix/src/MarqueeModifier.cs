@@ -87,6 +87,8 @@ namespace BelraLix
         [NonSerialized] private Action beforeGenerateMeshCallback;
         [NonSerialized] private Action releaseCallback;
 
+        public bool IsAnimating => scrolling;
+
         protected override void OnEnable()
         {
             // Any other text type is rejected here and leaves host null, which the disable and
