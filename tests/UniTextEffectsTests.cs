@@ -238,5 +238,48 @@ namespace Tests
             Assert.Equal(Vector2.zero, text.ScrollDisplacement);
             Assert.False(text.canvasRenderer.hasRectClipping);
         }
+
+        [Fact]
+        public void Truncation_CutsAnOverflowingLineWithAnEllipsisOrAFadeAndHidesLinesBelowTheBox()
+        {
+            UniText text = Label(120f, 30f, Tag("ellipsis", new EllipsisModifier()));
+            text.WordWrap = false;
+            text.Text = "<ellipsis>Everything must go</ellipsis>";
+            Host.Frame();
+            string shown = Shown(text);
+            var quads = Enumerable.Range(0, text.MeshGenerator.QuadCount).Select(q => text.MeshGenerator.Quads[q]).ToArray();
+            Vector3[] mesh = text.canvasRenderer.GetMesh().vertices;
+            // The glyphs kept end inside the box; the ellipsis follows them, its quad at the box's right edge at most.
+            Assert.True(quads.Length < shown.Count(c => c != ' '));
+            Assert.All(Enumerable.Range(0, quads.Length), q => Assert.InRange(mesh[q * 4 + 2].x, -60f, 60f + 2f));
+            Assert.Equal(quads[^2].cluster + 1, quads[^1].cluster);
+            Assert.True(mesh[(quads.Length - 1) * 4].x > mesh[(quads.Length - 2) * 4].x);
+            Assert.True(mesh[(quads.Length - 1) * 4 + 2].x - mesh[(quads.Length - 1) * 4].x > 10f);
+
+            // Wrapped into lines below a one-line box, the first line ends in the ellipsis and the rest is hidden.
+            text.WordWrap = true;
+            Host.Frame();
+            int firstLineEnd = text.Buffers.lines[0].range.End;
+            quads = Enumerable.Range(0, text.MeshGenerator.QuadCount).Select(q => text.MeshGenerator.Quads[q]).ToArray();
+            Assert.All(quads.Take(quads.Length - 1), q => Assert.True(q.cluster < firstLineEnd));
+            Assert.True(text.Buffers.lines.count > 1);
+
+            // Truncate cuts at the edge with no ellipsis, fading the last glyphs into the cut.
+            var truncate = new TruncateModifier();
+            typeof(TruncateModifier).GetField("fadeLength", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(truncate, UnitValue.Em(1f));
+            text.StyleList.Clear();
+            text.StyleList.Add(Tag("truncate", truncate));
+            text.RefreshStyles();
+            text.WordWrap = false;
+            text.Text = "<truncate>Everything must go</truncate>";
+            Host.Frame();
+            quads = Enumerable.Range(0, text.MeshGenerator.QuadCount).Select(q => text.MeshGenerator.Quads[q]).ToArray();
+            Mesh cut = text.canvasRenderer.GetMesh();
+            Assert.Equal(255, cut.colors32[0].a);
+            Assert.True(cut.colors32[(quads.Length - 1) * 4 + 2].a < 40);
+            Assert.True(cut.vertices[(quads.Length - 1) * 4 + 2].x <= 62f);
+            Assert.True(quads[^1].cluster < shown.Length - 1);
+        }
     }
 }

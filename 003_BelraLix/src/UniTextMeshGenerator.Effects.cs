@@ -47,5 +47,17 @@ namespace BelraLix
                 }
             }
         }
+
+        /// <summary>A quad for a glyph placed outside the layout, such as an ellipsis, built as the laid-out ones are.</summary>
+        internal void AddGlyph(UniTextFontProvider fonts, UniTextRenderMode mode, in PositionedGlyph glyph, UnityEngine.Color32 color)
+        {
+            GlyphAtlas atlas = GlyphAtlas.GetInstance(mode);
+            UniTextFont.Core font = fonts.GetFont(glyph.fontId).Runtime;
+            float unit = glyph.fontSize * fonts.GetScale(glyph.fontId) / font.UnitsPerEm;
+            int tileSize = GlyphAtlas.ClassifyPixelTileSize(System.Math.Max(32, (int)System.Math.Ceiling(glyph.fontSize * 1.5f)));
+            GlyphAtlas.Entry entry = atlas.EnsureGlyph(font, glyph.glyphId, tileSize, PadEm);
+            if (entry.metrics.width <= 0f || entry.metrics.height <= 0f) return;
+            AddQuad(atlas, in entry, in glyph, unit, color);
+        }
     }
 }
