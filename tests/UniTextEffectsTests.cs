@@ -281,5 +281,70 @@ namespace Tests
             Assert.True(cut.vertices[(quads.Length - 1) * 4 + 2].x <= 62f);
             Assert.True(quads[^1].cluster < shown.Length - 1);
         }
+
+        // A glyph quad as the union reads it: corners bottom-left, top-left, top-right, bottom-right
+        // over uv -0.2..1.2 square, em 1, the style record 0 in uv1.z.
+        static void UnionQuad(Vector3[] v, Vector4[] uv0, Vector4[] uv1, Color32[] colors, int q, float x, float size, Color32 color)
+        {
+            int b = q * 4;
+            v[b] = new Vector3(x, 0f); v[b + 1] = new Vector3(x, size); v[b + 2] = new Vector3(x + size, size); v[b + 3] = new Vector3(x + size, 0f);
+            uv0[b] = new Vector4(-0.2f, -0.2f, 5f, 1f); uv0[b + 1] = new Vector4(-0.2f, 1.2f, 5f, 1f);
+            uv0[b + 2] = new Vector4(1.2f, 1.2f, 5f, 1f); uv0[b + 3] = new Vector4(1.2f, -0.2f, 5f, 1f);
+            for (int k = 0; k < 4; k++) { uv1[b + k] = new Vector4(1f, 0f, 0f, 0f); colors[b + k] = color; }
+        }
+
+        [Fact]
+        public unsafe void GlyphUnion_OverlappingQuadsOfOneStyleShareRecordsInTheUnionTable()
+        {
+            // a and b overlap, c stands apart and d overlaps b in another colour.
+            var v = new Vector3[16]; var uv0 = new Vector4[16]; var uv1 = new Vector4[16]; var colors = new Color32[16];
+            Color32 white = new Color32(255, 255, 255, 255);
+            UnionQuad(v, uv0, uv1, colors, 0, 0f, 14f, white);
+            UnionQuad(v, uv0, uv1, colors, 1, 11f, 14f, white);
+            UnionQuad(v, uv0, uv1, colors, 2, 200f, 14f, white);
+            UnionQuad(v, uv0, uv1, colors, 3, 22f, 14f, new Color32(255, 0, 0, 255));
+            byte[] united = { 1 };
+            var candidates = new UnionCandidate[4];
+            int[] links = new int[4 * GlyphUnionBurst.MaxNeighbors], layerOf = new int[4], table = new int[16 * 2];
+            fixed (Vector3* pv = v) fixed (Vector4* p0 = uv0) fixed (Vector4* p1 = uv1) fixed (Color32* pc = colors) fixed (byte* pu = united)
+            fixed (UnionCandidate* pcand = candidates) fixed (int* plinks = links) fixed (int* player = layerOf) fixed (int* ptable = table)
+            {
+                var mesh = new UnionMesh { vertices = pv, uv0 = p0, uv1 = p1, colors = pc, primaryFaces = 4, united = pu, unitedCount = 1 };
+                float extent;
+                int count = GlyphUnionBurst.Gather(&mesh, pcand, &extent);
+                Assert.Equal(4, count);
+                var grid = new UnionGrid();
+                GlyphUnionBurst.Plan(pcand, count, extent, player, ptable, 15, &grid);
+                int[] starts = new int[grid.buckets + 1], entries = new int[grid.entries];
+                fixed (int* pstart = starts) fixed (int* pentries = entries)
+                {
+                    var scratch = new UnionScratch { candidates = pcand, links = plinks, layerOf = player, bucketStart = pstart, bucketEntries = pentries };
+                    int texels = GlyphUnionBurst.Link(&mesh, &scratch, count, extent, &grid);
+                    // a and b link to each other only: one neighbour each.
+                    Assert.Equal(2 * (GlyphUnionBurst.RecordHead + GlyphUnionBurst.NeighborTexels), texels);
+                    Assert.Equal(-1, candidates[2].record);
+                    Assert.Equal(-1, candidates[3].record);
+                    var records = new Vector4[texels];
+                    fixed (Vector4* precords = records)
+                    {
+                        GlyphUnionBurst.Write(&scratch, count, precords);
+                        GlyphUnionBurst.Assign(&mesh, &scratch, count, 64);
+                    }
+                    // a's record holds b as its one neighbour: a's uv maps into b's at the same scale, 11 px (1.1 uv) back.
+                    Vector4 map = records[GlyphUnionBurst.RecordHead];
+                    Assert.Equal(1f, map.x, 4);
+                    Assert.Equal(-11f / 10f, map.z, 4);
+                    Assert.Equal(1f, records[0].w);
+                    GlyphUnionTable.Block block = GlyphUnionTable.Allocate(records, texels);
+                    Assert.True(GlyphUnionTable.Holds(block, records, texels));
+                    GlyphUnionTable.FreeUnpublished(block);
+                }
+            }
+            // The united quads carry their record's table index, negated, in uv0.z; the others keep their handle.
+            Assert.Equal(-(64 + candidates[0].record + 1f), uv0[0].z);
+            Assert.Equal(-(64 + candidates[1].record + 1f), uv0[4].z);
+            Assert.Equal(5f, uv0[8].z);
+            Assert.Equal(5f, uv0[12].z);
+        }
     }
 }
