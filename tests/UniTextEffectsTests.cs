@@ -346,5 +346,79 @@ namespace Tests
             Assert.Equal(5f, uv0[8].z);
             Assert.Equal(5f, uv0[12].z);
         }
+
+        static float QuadHeight(UniText text, int cluster)
+        {
+            Vector3[] quad = QuadOf(text, cluster);
+            return quad.Max(v => v.y) - quad.Min(v => v.y);
+        }
+
+        [Fact]
+        public void FontSizeMatch_ScalesEveryFontOfTheStackToTheTargetXHeightAndFontPicksAFamilyByName()
+        {
+            UniText text = Label(400f, 100f, Tag("font", new FontModifier()), Tag("match", new FontSizeMatchModifier()));
+            text.FontStack = new FontStack
+            {
+                families = new[]
+                {
+                    new FontFamily { name = "Sans", fonts = new[] { UniTextFont.CreateFontAsset(File.ReadAllBytes(DejaVu + "DejaVuSans.ttf"), 0, out _) } },
+                    new FontFamily { name = "Serif", fonts = new[] { UniTextFont.CreateFontAsset(File.ReadAllBytes(DejaVu + "DejaVuSerif.ttf"), 0, out _) } },
+                },
+            };
+            text.Text = "x<font=Serif>x</font>";
+            Host.Frame();
+            PositionedGlyph sans = text.Buffers.positionedGlyphs.data[0], serif = text.Buffers.positionedGlyphs.data[1];
+            Assert.NotEqual(sans.fontId, serif.fontId);
+            Assert.Equal(text.FontProvider.TryGetFontIdByFamilyName("Serif"), serif.fontId);
+            float plain = QuadHeight(text, 0);
+
+            // Matched on an x-height of 0.75 em, the x of either face stands 0.75 of the size tall.
+            text.Text = "<match=XHeight,0.75>x<font=Serif>x</font></match>";
+            Host.Frame();
+            FaceInfo face = text.FontProvider.GetFont(sans.fontId).FaceInfo;
+            Assert.Equal(plain * 0.75f / (face.meanLine / face.unitsPerEm), QuadHeight(text, 0), 1);
+            Assert.Equal(QuadHeight(text, 0), QuadHeight(text, 1), 0);
+
+            // An unknown family leaves the range in the stack's font and says which text asked.
+            var warnings = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (message, _, type) => { if (type == LogType.Warning) warnings.Add(message); };
+            text.Text = "<font=Mono>x</font>";
+            Host.Frame();
+            Assert.Equal(sans.fontId, text.Buffers.positionedGlyphs.data[0].fontId);
+            Assert.Contains(warnings, w => w.Contains("\"Mono\"") && w.Contains("Label"));
+        }
+
+        [Fact]
+        public void Lines_UnderlineAndStrikethroughRunAtTheFontsOffsetsFromTheBaseline()
+        {
+            UniText text = Label(400f, 100f, Tag("u", new UnderlineModifier()), Tag("s", new StrikethroughModifier()));
+            text.Text = "<u>gun</u> <s>gun</s>";
+            Host.Frame();
+            int glyphQuads = Shown(text).Count(c => c != ' ');
+            Assert.Equal(glyphQuads + 2, text.MeshGenerator.QuadCount);
+            Vector3[] mesh = text.canvasRenderer.GetMesh().vertices;
+            FaceInfo face = text.FontProvider.GetFont(0).FaceInfo;
+            float scale = 20f / face.unitsPerEm, baseline = text.MeshGenerator.offsetY - text.Buffers.lines[0].baseline;
+            Vector2 under = CenterOf(mesh.Skip(glyphQuads * 4).Take(4).ToArray()), strike = CenterOf(mesh.Skip(glyphQuads * 4 + 4).Take(4).ToArray());
+            Assert.True(face.underlineOffset < 0);
+            Assert.Equal(face.underlineOffset * scale, under.y - baseline, 2);
+            float strikeOffset = face.strikethroughOffset != 0 ? face.strikethroughOffset : face.meanLine * 0.5f;
+            Assert.Equal(strikeOffset * scale, strike.y - baseline, 2);
+            // Each runs under its own word.
+            Assert.Equal(CenterOf(QuadOf(text, 1)).x, under.x, 0);
+            Assert.Equal(CenterOf(QuadOf(text, 5)).x, strike.x, 0);
+        }
+
+        [Fact]
+        public void Alpha_FadesItsRangeAndLeavesTheRestOpaque()
+        {
+            UniText text = Label(400f, 100f, Tag("alpha", new AlphaModifier()));
+            text.Text = "a<alpha=0.5>b</alpha>c";
+            Host.Frame();
+            Color32[] colors = text.canvasRenderer.GetMesh().colors32;
+            Assert.Equal(255, colors[0].a);
+            Assert.InRange(colors[4].a, 127, 128);
+            Assert.Equal(255, colors[8].a);
+        }
     }
 }
