@@ -11,7 +11,6 @@ namespace BelraLix
         [NonSerialized] private double requestedTop, requestedLeft;
         [NonSerialized] private bool hasViewPosition;
         [NonSerialized] private Rect? declaredWindow;
-        [NonSerialized] private Vector2 scrollDisplacement;
         [NonSerialized] private Vector2 documentExtent;
 
         /// <summary>Raised when the part of the document shown moves.</summary>
@@ -44,18 +43,6 @@ namespace BelraLix
 
         /// <summary>How far unwrapped text scrolls sideways; wrapped text never does.</summary>
         public double MaxDocumentLeft => wordWrap ? 0.0 : Math.Max(0.0, documentExtent.x - (ViewportSize.x - padding.x - padding.z));
-
-        /// <summary>A visual offset of the drawn text, such as an overshoot past either end; it moves no layout.</summary>
-        public Vector2 ScrollDisplacement
-        {
-            get => scrollDisplacement;
-            set
-            {
-                if (scrollDisplacement == value) return;
-                scrollDisplacement = value;
-                SetDirty(UniTextDirty.Positions);
-            }
-        }
 
         /// <summary>Declares the part of the text's rect that is visible, in its local units.</summary>
         public void DeclareVisibleWindow(Rect window)
@@ -121,7 +108,8 @@ namespace BelraLix
             hasViewPosition = false;
         }
 
-        // After a layout: the document's new size, and the offset the shown position draws the text at.
+        // After a layout: the document's new size, and the offset the shown position draws the text at (the
+        // scroll displacement moves the quads after that).
         private Vector2 CommitDocumentGeometry(Rect bounds)
         {
             double shownTop = DocumentTop, shownLeft = DocumentLeft;
@@ -131,7 +119,7 @@ namespace BelraLix
                 DocumentGeometryChanged?.Invoke();
                 if (shownTop != DocumentTop || shownLeft != DocumentLeft) DocumentPositionChanged?.Invoke();
             }
-            return new Vector2((float)-DocumentLeft, (float)DocumentTop) + scrollDisplacement;
+            return new Vector2((float)-DocumentLeft, (float)DocumentTop);
         }
     }
 }
