@@ -6,7 +6,7 @@ using UnityEngine.Serialization;
 namespace BelraLix
 {
     [Serializable]
-    public class InlineObject : InlineMedia
+    public partial class InlineObject : InlineMedia
     {
         [Tooltip("UI object to clone, or a scene object to position in Existing mode.")]
         [SerializeField, FormerlySerializedAs("prefab"), StateProperty]

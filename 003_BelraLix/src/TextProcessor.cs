@@ -132,7 +132,7 @@ namespace BelraLix
                 ref ParsedRange range = ref ranges[i];
                 if (range.contentStart == range.end && range.contentEnd == range.end)
                 {
-                    cuts.Add(new Cut { start = range.start, end = range.end, replacement = range.replacement, range = i });
+                    cuts.Add(new Cut { start = range.start, end = range.end, replacement = ReplacementFor(in range, ruleOf[i]), range = i });
                 }
                 else
                 {

@@ -211,6 +211,18 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>Where the screen point's ray meets the rect's plane, in world space; false when it does not.</summary>
+        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
+        {
+            worldPoint = Vector3.zero;
+            Ray ray = cam != null ? cam.ScreenPointToRay(screenPoint) : new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
+            Vector3 normal = rect.rotation * Vector3.back;
+            var plane = new Plane(normal, -Vector3.Dot(normal, rect.position));
+            if (!plane.Raycast(ray, out float distance)) return false;
+            worldPoint = ray.GetPoint(distance);
+            return true;
+        }
+
         /// <summary>The screen pixel of a world point.</summary>
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
             => cam != null ? (Vector2)cam.WorldToScreenPoint(worldPoint) : new Vector2(worldPoint.x, worldPoint.y);

@@ -1,0 +1,7 @@
+namespace BelraLix
+{
+    /// <summary>Named inline sprites for the <c>&lt;sprite&gt;</c> tag.</summary>
+    public interface ISpriteProvider : INamedCatalog<InlineSprite>
+    {
+    }
+}

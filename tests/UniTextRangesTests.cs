@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BelraLix;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>UniText's interactive ranges, timeline driving, semantics, decorations and inline media on the stand-in host.</summary>
+    public class UniTextRangesTests
+    {
+        const string DejaVu = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
+
+        static UniText Label(float width, float height, params UniTextStyle[] styles)
+        {
+            Host.Start();
+            var canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
+            var go = new GameObject("Label", typeof(RectTransform));
+            go.transform.SetParent(canvas.transform, false);
+            ((RectTransform)go.transform).sizeDelta = new Vector2(width, height);
+            var text = go.AddComponent<UniText>();
+            text.FontStack = new FontStack
+            {
+                families = new[] { new FontFamily { name = "DejaVu Sans", fonts = new[] { UniTextFont.CreateFontAsset(File.ReadAllBytes(DejaVu), 0, out _) } } },
+            };
+            text.FontSize = 20f;
+            text.StyleList.AddRange(styles);
+            text.RefreshStyles();
+            return text;
+        }
+
+        static T Field<T>(object target, string field) =>
+            (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+
+        static float PenOf(UniText text, int cluster) => text.ResultGlyphs.ToArray().First(g => g.cluster == cluster).x;
+
+        // ------------------------------------------------------------------ inline media (job 34)
+
+        static InlineObject Obj(string name, RectTransform source, float advance = 1f)
+        {
+            var entry = new InlineObject { Name = name, Source = source, Advance = advance };
+            return entry;
+        }
+
+        [Fact]
+        public void InlineObject_AClonePlacedAtItsClusterTakesItsAdvanceAndMovesWithTheText()
+        {
+            var modifier = new ObjModifier();
+            UniText text = Label(400f, 100f, new UniTextStyle(new TagRule("obj"), modifier));
+            var prefab = new GameObject("Icon", typeof(RectTransform));
+            Field<InlineObjProvider>(modifier, "provider").Entries.Add(Obj("star", (RectTransform)prefab.transform, 1.5f));
+            text.Text = "ab<obj=star/>cd";
+            Host.Frame();
+
+            // One replacement cluster stands for the object: "ab" then U+FFFC then "cd"; it draws no glyph.
+            Assert.Equal(5, text.Buffers.codepoints.count);
+            Assert.Equal(0xFFFC, text.Buffers.codepoints.data[2]);
+            Assert.DoesNotContain(Enumerable.Range(0, text.MeshGenerator.QuadCount), q => text.MeshGenerator.Quads[q].cluster == 2);
+            // c follows the object by its advance: 1.5 em at 20 px.
+            Assert.Equal(30f, PenOf(text, 3) - PenOf(text, 2), 2);
+
+            // A clone of the source sits under the text, 1 em square, its bottom-left at the pen on the baseline.
+            RectTransform clone = text.transform.Cast<Transform>().OfType<RectTransform>().Single(t => t.name.StartsWith("Icon"));
+            Assert.Equal(new Vector2(20f, 20f), clone.sizeDelta);
+            Assert.Equal(PenOf(text, 2), clone.anchoredPosition.x, 2);
+            float baseline = text.Buffers.lines[0].baseline;
+            Assert.Equal(-baseline, clone.anchoredPosition.y, 2);
+
+            // Text put before it moves the same clone along.
+            float before = clone.anchoredPosition.x;
+            text.Text = "abab<obj=star/>cd";
+            Host.Frame();
+            Assert.True(clone != null);
+            Assert.True(clone.anchoredPosition.x > before + 10f);
+            Assert.Equal(PenOf(text, 4), clone.anchoredPosition.x, 2);
+
+            // Without the tag the clone goes.
+            text.Text = "abcd";
+            Host.Frame();
+            Assert.True(clone == null);
+        }
+
+        [Fact]
+        public void InlineObject_AnUnknownNameIsLeftOutAndAnOverrideResizesItsEntry()
+        {
+            var modifier = new ObjModifier();
+            UniText text = Label(400f, 100f, new UniTextStyle(new TagRule("obj"), modifier));
+            var prefab = new GameObject("Icon", typeof(RectTransform));
+            Field<InlineObjProvider>(modifier, "provider").Entries.Add(Obj("star", (RectTransform)prefab.transform));
+            modifier.Overrides.Add(new InlineObjectOverride { Key = "STAR", Size = new Vector2(2f, float.NaN) });
+            text.Text = "a<obj=moon/>b<obj=star/>c";
+            Host.Frame();
+
+            // moon: no room, no glyph, no object; star (matched ignoring case) is 2 em wide and keeps the entry's 1 em height.
+            Assert.Equal(PenOf(text, 2), PenOf(text, 1), 2);
+            Assert.DoesNotContain(Enumerable.Range(0, text.MeshGenerator.QuadCount), q => text.MeshGenerator.Quads[q].cluster == 1);
+            RectTransform clone = text.transform.Cast<Transform>().OfType<RectTransform>().Single();
+            Assert.Equal(new Vector2(40f, 20f), clone.sizeDelta);
+        }
+    }
+}
