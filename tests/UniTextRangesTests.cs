@@ -100,5 +100,48 @@ namespace Tests
             RectTransform clone = text.transform.Cast<Transform>().OfType<RectTransform>().Single();
             Assert.Equal(new Vector2(40f, 20f), clone.sizeDelta);
         }
+
+        // ------------------------------------------------------------------ semantics (job 33)
+
+        [Fact]
+        public void Semantics_RangesAreRegisteredWithTheirRoleLabelAndStatesForTheScreenReader()
+        {
+            var link = new SemanticModifier { Role = TextSemanticRole.Link, Actions = TextSemanticActions.Activate };
+            UniText text = Label(400f, 100f, new UniTextStyle(new TagRule("a"), link));
+            text.Text = "Read <a>the docs</a> or <a=\"Home page,,Opens the start,en,button,disabled\">home</a>.";
+            Host.Frame();
+
+            Assert.True(UniTextSemantics.TryGet(text, out UniTextSemantics semantics));
+            SemanticApplication[] entries = semantics.Entries.ToArray();
+            Assert.Equal(2, entries.Length);
+            // The first takes the modifier's role and its shown text as the label.
+            Assert.Equal((TextSemanticRole.Link, "the docs", TextSemanticActions.Activate), (entries[0].role, entries[0].label, entries[0].actions));
+            Assert.Equal(new TextRange(5, 8), entries[0].segment.Range);
+            // The second's markup names it, its hint, language, role and state.
+            Assert.Equal(("Home page", "Opens the start", "en", TextSemanticRole.Button, TextSemanticStates.Disabled),
+                (entries[1].label, entries[1].hint, entries[1].language, entries[1].role, entries[1].states));
+        }
+
+        [Fact]
+        public void Semantics_TheHigherPriorityDescribesARangeAndADisabledModifierLeavesTheStructure()
+        {
+            var low = new SemanticModifier { Role = TextSemanticRole.Mention, Priority = 1 };
+            var high = new SemanticModifier { Role = TextSemanticRole.Heading, Priority = 5, DeriveLabelFromText = false };
+            var style = new UniTextStyle(new TagRule("h"), high);
+            style.modifiers.Add(low);
+            UniText text = Label(400f, 100f, style);
+            text.Text = "<h>Title</h> body";
+            Host.Frame();
+
+            UniTextSemantics semantics = UniTextSemantics.For(text);
+            SemanticApplication entry = Assert.Single(semantics.Entries);
+            // Heading wins over the mention; with the label not derived it stays empty.
+            Assert.Equal(TextSemanticRole.Heading, entry.role);
+            Assert.True(string.IsNullOrEmpty(entry.label));
+
+            text.StyleList.Clear();
+            text.RefreshStyles();
+            Assert.Empty(semantics.Entries);
+        }
     }
 }

@@ -17,12 +17,25 @@ namespace BelraLix
         public readonly RangeSegment Segment;
         public readonly RangeParameters Parameters;
         public readonly object Payload;
+        /// <summary>The markup range applied: its place in the source.</summary>
+        public readonly RangeIdentity Identity;
+        /// <summary>The channel the range's source groups it under; null for plain markup.</summary>
+        public readonly RangeChannel Channel;
+        /// <summary>The parse this application belongs to; each new parse counts up.</summary>
+        public readonly int Revision;
 
         public RangeApplyContext(TextRange range, string parameter, object payload)
         {
             Segment = new RangeSegment(range);
             Parameters = new RangeParameters(parameter);
             Payload = payload;
+        }
+
+        public RangeApplyContext(TextRange range, string parameter, object payload, RangeIdentity identity, int revision)
+            : this(range, parameter, payload)
+        {
+            Identity = identity;
+            Revision = revision;
         }
 
         /// <summary>A copy to apply again later, after the pass that gave it.</summary>

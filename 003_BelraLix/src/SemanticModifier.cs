@@ -2,7 +2,6 @@ using System;
 using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using BelraLix.UniText.Internal;
 using UnityEngine;
 
 namespace BelraLix
@@ -89,7 +88,7 @@ namespace BelraLix
                 identity = context.Identity,
                 segment = context.Segment,
                 channel = entityChannel,
-                payload = context.Payload.Value,
+                payload = context.Payload,
                 revision = context.Revision,
                 role = resolvedRole,
                 label = resolvedLabel,

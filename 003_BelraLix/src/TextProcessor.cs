@@ -234,7 +234,7 @@ namespace BelraLix
             }
             foreach (AppliedRange range in applied)
             {
-                var context = new RangeApplyContext(range.range, range.parameter, range.payload);
+                var context = new RangeApplyContext(range.range, range.parameter, range.payload, new RangeIdentity(range.sourceStart, range.sourceEnd), sourceVersion);
                 foreach (UniTextStyle style in styles)
                 {
                     if (style?.rule != range.rule || style.modifiers == null) continue;
