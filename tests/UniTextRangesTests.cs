@@ -84,21 +84,29 @@ namespace Tests
         }
 
         [Fact]
-        public void InlineObject_AnUnknownNameIsLeftOutAndAnOverrideResizesItsEntry()
+        public void InlineSprite_AnUnknownNameIsLeftOutAndAnOverrideResizesAndTintsItsEntry()
         {
-            var modifier = new ObjModifier();
-            UniText text = Label(400f, 100f, new UniTextStyle(new TagRule("obj"), modifier));
-            var prefab = new GameObject("Icon", typeof(RectTransform));
-            Field<InlineObjProvider>(modifier, "provider").Entries.Add(Obj("star", (RectTransform)prefab.transform));
-            modifier.Overrides.Add(new InlineObjectOverride { Key = "STAR", Size = new Vector2(2f, float.NaN) });
-            text.Text = "a<obj=moon/>b<obj=star/>c";
+            var modifier = new SpriteModifier();
+            UniText text = Label(400f, 100f, new UniTextStyle(new TagRule("sprite"), modifier));
+            text.color = new Color(0.2f, 0.4f, 0.6f, 1f);
+            Sprite icon = Sprite.Create(new Texture2D(8, 8, TextureFormat.RGBA32, false, false), new Rect(0, 0, 8, 8), Vector2.zero, 100f);
+            ((InlineSpriteProvider)modifier.Provider).Entries.Add(new InlineSprite { Name = "star", Sprite = icon, Color = new Color(1f, 0f, 0f, 1f) });
+            modifier.Overrides.Add(new InlineSpriteOverride
+            {
+                Key = "STAR", Size = new Vector2(2f, float.NaN), Color = new SpriteColorRef { source = SpriteColorSource.Inherit },
+            });
+            text.Text = "a<sprite=moon/>b<sprite=star/>c";
             Host.Frame();
 
-            // moon: no room, no glyph, no object; star (matched ignoring case) is 2 em wide and keeps the entry's 1 em height.
+            // moon: no room, no glyph, no image; star (matched ignoring case) is 2 em wide, keeps the entry's
+            // 1 em height and takes the text's color instead of its own red.
             Assert.Equal(PenOf(text, 2), PenOf(text, 1), 2);
             Assert.DoesNotContain(Enumerable.Range(0, text.MeshGenerator.QuadCount), q => text.MeshGenerator.Quads[q].cluster == 1);
-            RectTransform clone = text.transform.Cast<Transform>().OfType<RectTransform>().Single();
-            Assert.Equal(new Vector2(40f, 20f), clone.sizeDelta);
+            UnityEngine.UI.Image image = text.GetComponentsInChildren<UnityEngine.UI.Image>().Single();
+            Assert.Same(icon, image.sprite);
+            Assert.Equal(new Vector2(40f, 20f), image.rectTransform.sizeDelta);
+            Assert.Equal(PenOf(text, 3), image.rectTransform.anchoredPosition.x, 2);
+            Assert.Equal(text.color, image.color);
         }
 
         // ------------------------------------------------------------------ semantics (job 33)
