@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using BelraLix;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.UI;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -150,6 +155,172 @@ namespace Tests
             text.StyleList.Clear();
             text.RefreshStyles();
             Assert.Empty(semantics.Entries);
+        }
+
+        // ------------------------------------------------------------------ interactive ranges (job 31)
+
+        /// <summary>A link-like modifier: the ranges of its tag are interactive.</summary>
+        sealed class Link : InteractiveModifierBase
+        {
+        }
+
+        static InputActionReference Action(InputActionMap map, string name, InputActionType type = InputActionType.Value)
+        {
+            var reference = ScriptableObject.CreateInstance<InputActionReference>();
+            reference.Set(map.AddAction(name, type));
+            return reference;
+        }
+
+        /// <summary>A label on an overlay canvas with a raycaster, fed by the BelraLix input module; the link
+        /// style pairs the interactive modifier with a colour modifier the rules change.</summary>
+        static UniText LinkLabel(out Link link, out ColorModifier color, Func<ColorModifier, RangeStateRule[]> rules)
+        {
+            link = new Link();
+            color = new ColorModifier();
+            typeof(InteractiveModifierBase).GetField("rules", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(link, rules(color));
+            var style = new UniTextStyle(new TagRule("link"), link);
+            style.modifiers.Add(color);
+            UniText text = Label(400f, 100f, style);
+            BelraLixSettings.SetInstance(ScriptableObject.CreateInstance<BelraLixSettings>());
+            var events = new GameObject("EventSystem").AddComponent<BelraLixEventSystem>();
+            InputActionMap ui = ScriptableObject.CreateInstance<InputActionAsset>().AddActionMap("UI");
+            var module = events.gameObject.AddComponent<InputSystemUIInputModule>();
+            module.actionsAsset = ui.asset;
+            module.point = Action(ui, "Point");
+            module.leftClick = Action(ui, "Click", InputActionType.Button);
+            module.move = Action(ui, "Navigate");
+            module.submit = Action(ui, "Submit", InputActionType.Button);
+            module.cancel = Action(ui, "Cancel", InputActionType.Button);
+            BelraLixSettings.UseBelraLixInputModule = true;
+            text.canvas.gameObject.AddComponent<GraphicRaycaster>();
+            text.rectTransform.anchoredPosition = new Vector2(400f, 300f);
+            text.color = Color.white;
+            return text;
+        }
+
+        /// <summary>A rule: while the selector holds, the colour modifier's colour eases to the target.</summary>
+        static RangeStateRule Recolour(ColorModifier color, RangeStateSelector selector, RangeStatePlayback playback, Color target)
+        {
+            var change = new ParameterChange();
+            change.SetTarget(color, ColorModifier.Param.Color, target);
+            var rule = new RangeStateRule { Selector = selector, Playback = playback };
+            rule.Changes.ReplaceAll(new[] { change });
+            return rule;
+        }
+
+        static Vector2 ScreenAt(UniText text, int cluster)
+        {
+            PositionedGlyph glyph = Enumerable.Range(0, text.Buffers.positionedGlyphs.count).Select(i => text.Buffers.positionedGlyphs.data[i]).First(g => g.cluster == cluster);
+            TextLine line = text.Buffers.lines[glyph.line];
+            var local = new Vector3(text.MeshGenerator.offsetX + glyph.left + glyph.advance / 2f, text.MeshGenerator.offsetY - (line.top + line.bottom) / 2f, 0f);
+            return text.rectTransform.TransformPoint(local);
+        }
+
+        static void PointAt(Vector2 screen)
+        {
+            InputStandIn.Perform("UI/Point", screen);
+            Host.Frame();
+        }
+
+        static Color32 QuadColour(UniText text, int cluster)
+        {
+            int q = Enumerable.Range(0, text.MeshGenerator.QuadCount).Single(i => text.MeshGenerator.Quads[i].cluster == cluster);
+            return text.canvasRenderer.GetMesh().colors32[q * 4];
+        }
+
+        [Fact]
+        public void Link_APointerHoveringPressingAndLeavingItsRangeRecoloursItOverFramesAndActivatesIt()
+        {
+            var hovered = new InteractionRangeStateSelector { Required = InteractionSignalMask.Hovered };
+            UniText text = LinkLabel(out Link link, out _, color => new[] { Recolour(color, hovered, new TransitionPlayback(), new Color(1f, 0f, 0f, 1f)) });
+            var seen = new List<RangeInteractionKind>();
+            link.Events.Interacted += interaction => seen.Add(interaction.Kind);
+            text.Text = "Go <link=home>home</link> now";
+            Host.Frame();
+            Assert.Equal(new Color32(255, 255, 255, 255), QuadColour(text, 3));
+            Assert.Equal("home", Assert.Single(link.InteractiveRanges.ToArray()).value);
+
+            // Hovering the link starts the 0.12 s transition: part way after two frames, red after ten.
+            PointAt(ScreenAt(text, 4));
+            Host.Frame();
+            Assert.Equal(new[] { RangeInteractionKind.Enter }, seen);
+            Assert.Equal(CursorType.Link, Cursors.Current);
+            Color32 midway = QuadColour(text, 4);
+            Assert.InRange(midway.g, 1, 254);
+            Host.Frames(10);
+            Assert.Equal(new Color32(255, 0, 0, 255), QuadColour(text, 4));
+            // Only the link's range changes; "Go" keeps the text colour.
+            Assert.Equal(new Color32(255, 255, 255, 255), QuadColour(text, 0));
+
+            // A press and release on the range activates it; the hover holds.
+            InputStandIn.Perform("UI/Click");
+            Host.Frame();
+            Assert.Equal(RangeState.Hovered | RangeState.Pressed, link.GetRangeState(link.InteractiveRanges[0]));
+            InputStandIn.Release("UI/Click");
+            Host.Frame();
+            Assert.Equal(new[] { RangeInteractionKind.Enter, RangeInteractionKind.Press, RangeInteractionKind.Release, RangeInteractionKind.Activate }, seen);
+
+            // Leaving eases back to white and gives the cursor back.
+            PointAt(ScreenAt(text, 0));
+            Assert.Equal(RangeInteractionKind.Exit, seen.Last());
+            Assert.Equal(CursorType.Default, Cursors.Current);
+            Host.Frames(10);
+            Assert.Equal(new Color32(255, 255, 255, 255), QuadColour(text, 4));
+        }
+
+        [Fact]
+        public void Selectors_ANotSelectorHoldsOffHoverAndAScalarComparisonMatchesOnlyPastItsThreshold()
+        {
+            Color red = new Color(1f, 0f, 0f, 1f), blue = new Color(0f, 0f, 1f, 1f);
+            var notHovered = new NotRangeStateSelector { Selector = new InteractionRangeStateSelector { Required = InteractionSignalMask.Hovered } };
+            UniText text = LinkLabel(out _, out _, color => new[] { Recolour(color, notHovered, new InstantPlayback(), red) });
+            text.Text = "<link>Read</link> more";
+            Host.Frames(2);
+            // Not hovered: the rule holds from the start.
+            Assert.Equal(new Color32(255, 0, 0, 255), QuadColour(text, 0));
+            PointAt(ScreenAt(text, 1));
+            Host.Frame();
+            Assert.Equal(new Color32(255, 255, 255, 255), QuadColour(text, 0));
+
+            // Long-press progress reaches 1 after 0.5 s: "at least 1" then matches, "more than 1" never does,
+            // though its rule would win on priority.
+            text = LinkLabel(out _, out _, color =>
+            {
+                RangeStateRule atLeast = Recolour(color, new ScalarRangeStateSelector { Signal = BuiltInScalarSignal.LongPress, Comparison = ScalarSignalComparison.GreaterOrEqual, Threshold = 1f }, new InstantPlayback(), red);
+                RangeStateRule past = Recolour(color, new ScalarRangeStateSelector { Signal = BuiltInScalarSignal.LongPress, Comparison = ScalarSignalComparison.Greater, Threshold = 1f }, new InstantPlayback(), blue);
+                past.Priority = 1;
+                return new[] { atLeast, past };
+            });
+            text.Text = "<link>Read</link> more";
+            Host.Frame();
+            PointAt(ScreenAt(text, 1));
+            InputStandIn.Perform("UI/Click");
+            Host.Frames(20);
+            Assert.Equal(new Color32(255, 255, 255, 255), QuadColour(text, 0));
+            Host.Frames(20);
+            Assert.Equal(new Color32(255, 0, 0, 255), QuadColour(text, 0));
+            // Letting go ends the progress and the rule.
+            InputStandIn.Release("UI/Click");
+            Host.Frames(2);
+            Assert.Equal(new Color32(255, 255, 255, 255), QuadColour(text, 0));
+        }
+
+        [Fact]
+        public void Rules_AChangeWithoutATargetIsRefusedWhenTheModifierStartsAndAnEmptyNotFailsItsEvaluation()
+        {
+            var untargeted = new RangeStateRule();
+            untargeted.Changes.ReplaceAll(new[] { new ParameterChange() });
+            var refused = Assert.Throws<InvalidOperationException>(() => LinkLabel(out _, out _, _ => new[] { untargeted }));
+            Assert.Contains("changes no modifier", refused.Message);
+
+            UniText text = LinkLabel(out _, out _, color => new[] { Recolour(color, new NotRangeStateSelector(), new InstantPlayback(), Color.white) });
+            text.Text = "<link>Read</link> more";
+            var errors = new List<string>();
+            Application.LogCallback log = (message, _, type) => { if (type == LogType.Exception) errors.Add(message); };
+            Application.logMessageReceived += log;
+            Exception thrown = Record.Exception(() => Host.Frames(2));
+            Application.logMessageReceived -= log;
+            Assert.Contains("Not selector requires a child.", thrown?.Message ?? string.Join("|", errors));
         }
     }
 }

@@ -10,7 +10,7 @@ namespace BelraLix
     /// parameter gives the value, and an empty slot leaves the field's own value. Every descriptor
     /// has an <see cref="Id"/> unique in the process.
     /// </summary>
-    public abstract class ParameterDescriptor
+    public abstract partial class ParameterDescriptor
     {
         private static int lastId;
 
@@ -118,7 +118,7 @@ namespace BelraLix
     }
 
     /// <summary>A parameter of TOwner's field of type TValue.</summary>
-    public sealed class ParameterDescriptor<TOwner, TValue> : ParameterDescriptor
+    public sealed partial class ParameterDescriptor<TOwner, TValue> : ParameterDescriptor
     {
         private readonly StateAccessor<TOwner, TValue> accessor;
         private readonly TokenParser<TValue> parse;
@@ -130,14 +130,14 @@ namespace BelraLix
         }
 
         /// <summary>Writes and reads the field's value as a property value.</summary>
-        public IPropertyValueAdapter Values => accessor.Values;
+        public PropertyValueAdapter<TValue> Values => (PropertyValueAdapter<TValue>)accessor.Values;
 
         /// <summary>The range's value: its parameter's slot when it holds one that reads, else the field's.</summary>
         public TValue Resolve(TOwner owner, in RangeApplyContext context)
         {
             ParameterReader reader = context.Parameters.GetReader();
-            if (reader.TryGetSlot(Slot, out ReadOnlySpan<char> token) && parse(token, out TValue value)) return value;
-            return accessor.Get(owner);
+            TValue value = reader.TryGetSlot(Slot, out ReadOnlySpan<char> token) && parse(token, out TValue parsed) ? parsed : accessor.Get(owner);
+            return UniTextRanges.Layer(owner, this, in context, value);
         }
     }
 }

@@ -10,6 +10,7 @@ namespace BelraLix
     public ref struct ParameterReader
     {
         private readonly ReadOnlySpan<char> segment;
+        private int next;
 
         public ParameterReader(string parameter)
         {
@@ -35,6 +36,9 @@ namespace BelraLix
         }
 
         /// <summary>A number in the invariant culture ('.' for decimals).</summary>
+        /// <summary>The next slot in order, from slot 0; false when it is empty or past the last.</summary>
+        public bool Next(out ReadOnlySpan<char> token) => TryGetSlot(next++, out token);
+
         public static bool ParseFloat(ReadOnlySpan<char> text, out float value)
         {
             return float.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value);

@@ -1,3 +1,5 @@
+using System;
+
 namespace BelraLix
 {
     /// <summary>The stretch of shown code points a markup range covers, as its modifiers get it.</summary>
@@ -37,6 +39,9 @@ namespace BelraLix
             Identity = identity;
             Revision = revision;
         }
+
+        /// <summary>The parameter's first slot, such as a link's address; null when it is empty.</summary>
+        public string PrimaryValue => Parameters.GetReader().TryGetSlot(0, out ReadOnlySpan<char> token) ? token.ToString() : null;
 
         /// <summary>A copy to apply again later, after the pass that gave it.</summary>
         public RangeApplyMemo Retain() => new RangeApplyMemo(this);

@@ -19,5 +19,9 @@ namespace BelraLix
         public override bool Equals(object obj) => obj is RangeIdentity other && Equals(other);
 
         public override int GetHashCode() => HashCode.Combine(sourceStart, sourceEnd);
+
+        public static bool operator ==(RangeIdentity a, RangeIdentity b) => a.Equals(b);
+
+        public static bool operator !=(RangeIdentity a, RangeIdentity b) => !a.Equals(b);
     }
 }

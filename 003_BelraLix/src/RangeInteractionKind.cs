@@ -1,0 +1,12 @@
+namespace BelraLix
+{
+    /// <summary>What happened to a range.</summary>
+    public enum RangeInteractionKind : byte
+    {
+        Enter,
+        Exit,
+        Press,
+        Release,
+        Activate,
+    }
+}
