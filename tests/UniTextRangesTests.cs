@@ -157,6 +157,49 @@ namespace Tests
             Assert.Empty(semantics.Entries);
         }
 
+        // ------------------------------------------------------------------ timeline driving (job 32)
+
+        [Fact]
+        public void DriverClip_RampsTheParameterAcrossItsRangesWithAStaggerWhileItsSpanLasts()
+        {
+            var color = new ColorModifier();
+            UniText text = Label(400f, 100f, new UniTextStyle(new TagRule("w"), color));
+            text.Text = "<w>ab</w> <w>cd</w> <w>ef</w>";
+            var driver = text.gameObject.AddComponent<UniTextDriver>();
+            driver.Target = text;
+            var clip = new UniTextDriverClip
+            {
+                Start = 1f, MemberDuration = 1f, Stagger = 0.5f,
+                From = ColorModifier.Param.Color.Values.Write(new Color(0f, 0f, 0f, 1f)),
+                To = ColorModifier.Param.Color.Values.Write(new Color(1f, 0f, 0f, 1f)),
+            };
+            clip.SetTarget(color.NodeId, ColorModifier.Param.Color.Id.ToString());
+            driver.Clips.Add(clip);
+            Host.Frame();
+            Color32 At(float time)
+            {
+                driver.Evaluate(time);
+                Host.Frame();
+                return QuadColour(text, 0);
+            }
+            Color32 white = new Color32(255, 255, 255, 255), black = new Color32(0, 0, 0, 255), red = new Color32(255, 0, 0, 255);
+
+            // Before the clip starts the colour is as authored.
+            Assert.Equal(white, At(0.5f));
+            // Half a second in: the first member is half way, the second just starts, the third waits at From.
+            Assert.InRange(At(1.5f).r, 120, 135);
+            Assert.Equal(black, QuadColour(text, 3));
+            Assert.Equal(black, QuadColour(text, 6));
+            // At the end of its 2 s span (1 s ramp + 2 staggers) every member is at To; past it the parameter is free again.
+            At(3f);
+            Assert.Equal(new[] { red, red, red }, new[] { QuadColour(text, 0), QuadColour(text, 3), QuadColour(text, 6) });
+            Assert.Equal(white, At(3.5f));
+
+            // A clip whose target modifier is gone drives nothing.
+            clip.SetTarget(new ColorModifier().NodeId, ColorModifier.Param.Color.Id.ToString());
+            Assert.Equal(white, At(2f));
+        }
+
         // ------------------------------------------------------------------ interactive ranges (job 31)
 
         /// <summary>A link-like modifier: the ranges of its tag are interactive.</summary>

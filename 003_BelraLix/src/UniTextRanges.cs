@@ -12,7 +12,8 @@ namespace BelraLix
     /// matching enters or exits through its playback, which moves the rule instance's weight. While an
     /// instance contributes, its changes layer onto the parameters of the modifiers they target, on that
     /// range only: a parameter resolves to its markup or authored value, then each contributing change
-    /// (lowest rule priority first) replaces, adds to or multiplies it by the instance's weight.
+    /// (lowest rule priority first) replaces, adds to or multiplies it by the instance's weight. Values a
+    /// driver drives on a range (<see cref="UniTextDriver"/>) layer in the same order by their priority.
     /// </summary>
     public sealed class UniTextRanges
     {
@@ -25,6 +26,7 @@ namespace BelraLix
             new Dictionary<(RangeStateRule, InteractiveModifierBase, RangeIdentity), RangeRuleInstance>();
         private readonly HashSet<InteractiveModifierBase> evaluated = new HashSet<InteractiveModifierBase>();
         private readonly List<RangeRuleInstance> contributing = new List<RangeRuleInstance>();
+        private readonly List<Driven> driven = new List<Driven>();
         private readonly Action tick;
 
         private UniTextRanges(UniText owner)
@@ -155,12 +157,42 @@ namespace BelraLix
             return gone.Count > 0;
         }
 
+        // ------------------------------------------------------------------ driven values
+
+        /// <summary>A value something outside the rules drives on one range: progress 0 gives from, 1 gives to.</summary>
+        private struct Driven
+        {
+            public object owner;
+            public StateNodeId node;
+            public string parameterId;
+            public RangeIdentity identity;
+            public PropertyValue from;
+            public PropertyValue to;
+            public float progress;
+            public ParameterComposition composition;
+            public int priority;
+        }
+
+        /// <summary>Drives the target's parameter on the range between from and to, until the owner clears what it drives.</summary>
+        internal void Drive(object owner, StateNodeId node, string parameterId, RangeIdentity identity, PropertyValue from, PropertyValue to,
+            float progress, ParameterComposition composition, int priority)
+        {
+            driven.Add(new Driven
+            {
+                owner = owner, node = node, parameterId = parameterId, identity = identity, from = from, to = to,
+                progress = progress, composition = composition, priority = priority,
+            });
+        }
+
+        internal void ClearDriven(object owner) => driven.RemoveAll(d => ReferenceEquals(d.owner, owner));
+
         // ------------------------------------------------------------------ parameter layers
 
         /// <summary>The parameter's value on the range with the contributing rules' changes layered on.</summary>
         internal static TValue Layer<TOwner, TValue>(TOwner owner, ParameterDescriptor<TOwner, TValue> parameter, in RangeApplyContext context, TValue value)
         {
-            if (owner is not BaseModifier modifier || modifier.uniText == null || !TryGet(modifier.uniText, out UniTextRanges ranges) || ranges.instances.Count == 0)
+            if (owner is not BaseModifier modifier || modifier.uniText == null || !TryGet(modifier.uniText, out UniTextRanges ranges)
+                || ranges.instances.Count == 0 && ranges.driven.Count == 0)
                 return value;
             return ranges.Compose(modifier, parameter, context.Identity, value);
         }
@@ -170,18 +202,40 @@ namespace BelraLix
             contributing.Clear();
             foreach (var pair in instances)
                 if (pair.Key.identity == identity && pair.Value.Contributes) contributing.Add(pair.Value);
-            if (contributing.Count == 0) return value;
             contributing.Sort((a, b) => a.Rule.Priority.CompareTo(b.Rule.Priority));
             PropertyValueAdapter<TValue> values = parameter.Values;
-            foreach (RangeRuleInstance instance in contributing)
+            // Driven values come first among equal priorities; rules of a lower priority go before them.
+            int next = 0;
+            foreach (Driven drive in DrivenOn(modifier, parameter, identity))
             {
-                StateList<ParameterChange> changes = instance.Rule.Changes;
-                for (int c = 0; c < changes.Count; c++)
-                {
-                    ParameterChange change = changes[c];
-                    if (change == null || change.TargetValue == null || change.TargetNode != modifier.NodeId || !Names(change.ParameterId, parameter)) continue;
-                    value = Combine(change.Composition, value, values.Read(change.TargetValue), instance.Weight, values);
-                }
+                for (; next < contributing.Count && contributing[next].Rule.Priority < drive.priority; next++) value = Apply(contributing[next], modifier, parameter, value, values);
+                TValue target = values.Lerp != null ? values.Lerp(values.Read(drive.from), values.Read(drive.to), drive.progress)
+                    : values.Read(drive.progress >= 1f ? drive.to : drive.from);
+                value = Combine(drive.composition, value, target, 1f, values);
+            }
+            for (; next < contributing.Count; next++) value = Apply(contributing[next], modifier, parameter, value, values);
+            return value;
+        }
+
+        private List<Driven> DrivenOn(BaseModifier modifier, ParameterDescriptor parameter, RangeIdentity identity)
+        {
+            var on = new List<Driven>();
+            foreach (Driven drive in driven)
+                if (drive.identity == identity && drive.node == modifier.NodeId && drive.from != null && drive.to != null && Names(drive.parameterId, parameter))
+                    on.Add(drive);
+            on.Sort((a, b) => a.priority.CompareTo(b.priority));
+            return on;
+        }
+
+        private static TValue Apply<TOwner, TValue>(RangeRuleInstance instance, BaseModifier modifier, ParameterDescriptor<TOwner, TValue> parameter, TValue value,
+            PropertyValueAdapter<TValue> values)
+        {
+            StateList<ParameterChange> changes = instance.Rule.Changes;
+            for (int c = 0; c < changes.Count; c++)
+            {
+                ParameterChange change = changes[c];
+                if (change == null || change.TargetValue == null || change.TargetNode != modifier.NodeId || !Names(change.ParameterId, parameter)) continue;
+                value = Combine(change.Composition, value, values.Read(change.TargetValue), instance.Weight, values);
             }
             return value;
         }

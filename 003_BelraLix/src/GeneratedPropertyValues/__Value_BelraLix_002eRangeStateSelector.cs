@@ -1,82 +1,65 @@
+// Copy of __Value_BelraLix_002eRangeStateSelector from UniText.Runtime.BelraLix.Generated.cs, which is not in the build yet: drop this file when that one comes in.
+using System;
+using System.CodeDom.Compiler;
+using BelraLix;
+using UnityEngine;
+
 namespace BelraLix.GeneratedPropertyValues
 {
-    using System;
-    using System.CodeDom.Compiler;
-
     [Serializable]
-    internal sealed class __Value_BelraLix_002eRangeStateSelector : global::BelraLix.PropertyValue<global::BelraLix.RangeStateSelector>, global::BelraLix.IStateOwnershipContainer, global::BelraLix.IStateMemberReplay, global::BelraLix.IStateLinkGraph, global::BelraLix.IStateCopyable
+    #pragma warning disable CS0618
+    internal sealed class __Value_BelraLix_002eRangeStateSelector : PropertyValue<RangeStateSelector>, IStateOwnershipContainer, IStateMemberReplay, IStateLinkGraph, IStateCopyable
     {
-        [global::UnityEngine.SerializeReference, global::BelraLix.TypeSelector(), global::BelraLix.StateField, global::BelraLix.StateLink]
-        private global::BelraLix.RangeStateSelector value;
+        public static readonly PropertyValueAdapter<RangeStateSelector> Adapter = PropertyValueAdapters.Define(
+            (RangeStateSelector value) => new __Value_BelraLix_002eRangeStateSelector { Value = value });
 
+        public static class Members
+        {
+            public static readonly StateMember Value = StateMember.Create<__Value_BelraLix_002eRangeStateSelector>(1);
+        }
         [NonSerialized]
-        private global::BelraLix.IStateChangeSource __lsStateLinkSource_value;
-
+        private IStateChangeSource __lsStateLinkSource_value;
         [NonSerialized]
-        private global::BelraLix.StateChangedHandler __lsStateLinkHandler_value;
-
+        private StateChangedHandler __lsStateLinkHandler_value;
         [NonSerialized]
         private int __lsStateLinkRetainCount;
-
         [NonSerialized]
         private bool __lsStateLinkTraversalActive;
-
-        public static readonly global::BelraLix.PropertyValueAdapter<global::BelraLix.RangeStateSelector> Adapter = global::BelraLix.PropertyValueAdapters.Define<global::BelraLix.RangeStateSelector>(value => new __Value_BelraLix_002eRangeStateSelector { Value = value });
-
-        public __Value_BelraLix_002eRangeStateSelector()
+        [SerializeReference]
+        [TypeSelector]
+        [StateField]
+        [StateLink]
+        private RangeStateSelector value;
+        public override RangeStateSelector Value
         {
+            get { return this.value; }
+            set { this.SetValueState(value); }
         }
-
-        public override global::BelraLix.RangeStateSelector Value
+        private void SetValueState(RangeStateSelector candidate)
         {
-            get => value;
-            set => SetValueState(value);
+            this.__LS_Set_value(candidate);
         }
-
-        private void SetValueState(global::BelraLix.RangeStateSelector candidate)
+        private void __LS_Set_value(RangeStateSelector candidate)
         {
-            __LS_Set_value(candidate);
-        }
-
-        private void __LS_Set_value(global::BelraLix.RangeStateSelector candidate)
-        {
-            if (ReferenceEquals(value, candidate))
-            {
-                value = candidate;
-                return;
-            }
-
-            global::BelraLix.RangeStateSelector previousValue = value;
+            if (object.ReferenceEquals(value, candidate)) { value = candidate; return; }
+            var __previous = value;
             value = candidate;
-            try
-            {
-                __LS_SetStateLink_value(__LS_StateLinksRetained);
-                PublishStateChange(Members.Value);
-            }
+            try { this.__LS_SetStateLink_value(this.__LS_StateLinksRetained); this.PublishStateChange(__Value_BelraLix_002eRangeStateSelector.Members.Value); }
             catch (Exception exception)
             {
                 _ = this.value;
-                value = previousValue;
-                try
-                {
-                    __LS_SetStateLink_value(__LS_StateLinksRetained);
-                    PublishStateChange(Members.Value);
-                }
-                catch (Exception rollbackException)
-                {
-                    throw new AggregateException("State transition failed and its rollback also failed.", exception, rollbackException);
-                }
-
+                value = __previous;
+                try { this.__LS_SetStateLink_value(this.__LS_StateLinksRetained); this.PublishStateChange(__Value_BelraLix_002eRangeStateSelector.Members.Value); }
+                catch (Exception rollbackException) { throw new AggregateException("State transition failed and its rollback also failed.", exception, rollbackException); }
                 throw;
             }
         }
-
         private void __LS_InitializeOwnedStateCore()
         {
-            global::BelraLix.StateOwnership.Initialize(this);
+            StateOwnership.Initialize(this);
         }
 
-        private void __LS_VisitOwnedStateCore(global::BelraLix.IStateOwnershipVisitor visitor)
+        private void __LS_VisitOwnedStateCore(IStateOwnershipVisitor visitor)
         {
         }
 
@@ -87,275 +70,171 @@ namespace BelraLix.GeneratedPropertyValues
         private void __LS_ValidateDeserializedStateCore()
         {
         }
-
-        void global::BelraLix.IStateOwnershipContainer.VisitOwnedState(global::BelraLix.IStateOwnershipVisitor visitor)
+        private void __LS_OnStateLink_value(IStateChangeSource source, in StateChange change)
         {
-            __LS_VisitOwnedStateCore(visitor);
+            this.PublishStateChange(source, in change);
         }
-
-        private void __LS_OnStateLink_value(global::BelraLix.IStateChangeSource source, in global::BelraLix.StateChange change)
-        {
-            PublishStateChange(source, in change);
-        }
-
         private void __LS_SetStateLink_value(bool retained)
         {
-            global::BelraLix.IStateChangeSource target = retained ? value as global::BelraLix.IStateChangeSource : null;
-            if (ReferenceEquals(__lsStateLinkSource_value, target))
-            {
+            IStateChangeSource __source = retained ? this.value as IStateChangeSource : null;
+            if (object.ReferenceEquals(this.__lsStateLinkSource_value, __source))
                 return;
-            }
 
-            global::BelraLix.IStateChangeSource previousSource = __lsStateLinkSource_value;
-            if (previousSource is not null)
+            IStateChangeSource __previous = this.__lsStateLinkSource_value;
+            if (__previous is not null)
             {
-                previousSource.Changed -= __lsStateLinkHandler_value;
-                if (previousSource is global::BelraLix.IStateLinkGraph previousLinkGraph)
-                {
-                    previousLinkGraph.ReleaseStateLinks();
-                }
+                __previous.Changed -= this.__lsStateLinkHandler_value;
+                if (__previous is IStateLinkGraph __previousGraph)
+                    __previousGraph.ReleaseStateLinks();
             }
-
-            __lsStateLinkSource_value = null;
-            if (target is null)
-            {
+            this.__lsStateLinkSource_value = null;
+            if (__source is null)
                 return;
-            }
 
-            if (target is global::BelraLix.IStateLinkGraph linkGraph)
-            {
-                linkGraph.RetainStateLinks();
-            }
-
-            __lsStateLinkSource_value = target;
-            __lsStateLinkHandler_value ??= new global::BelraLix.StateChangedHandler(__LS_OnStateLink_value);
-            target.Changed += __lsStateLinkHandler_value;
+            if (__source is IStateLinkGraph __graph)
+                __graph.RetainStateLinks();
+            this.__lsStateLinkSource_value = __source;
+            if (this.__lsStateLinkHandler_value is null)
+                this.__lsStateLinkHandler_value = this.__LS_OnStateLink_value;
+            __source.Changed += this.__lsStateLinkHandler_value;
         }
 
         private void __LS_SetStateLinksRetainedCore(bool retained)
         {
-            __LS_SetStateLink_value(retained);
+            this.__LS_SetStateLink_value(retained);
         }
 
-        void global::BelraLix.IStateLinkGraph.RetainStateLinks()
+        private int __LS_FindStateGraphTargetsCore(IStateLinkGraph sourceRoot, IStateChangeSource source, ref IStateMemberReplay target)
         {
-            if (__lsStateLinkTraversalActive)
+            var found = 0;
+            if (sourceRoot is __Value_BelraLix_002eRangeStateSelector typedSource)
             {
-                throw new InvalidOperationException("State link graphs must be acyclic and cannot be traversed reentrantly.");
-            }
-
-            __lsStateLinkRetainCount = checked(__lsStateLinkRetainCount + 1);
-            if (__lsStateLinkRetainCount != 1)
-            {
-                return;
-            }
-
-            __lsStateLinkTraversalActive = true;
-            try
-            {
-                __LS_SetStateLinksRetainedCore(true);
-            }
-            catch (Exception exception)
-            {
-                try
+                var originalRoot = typedSource.value as IStateChangeSource;
+                var copiedRoot = this.value as IStateChangeSource;
+                if (originalRoot is IStateLinkGraph originalGraph && copiedRoot is IStateLinkGraph copiedGraph)
                 {
-                    try
-                    {
-                        __LS_SetStateLinksRetainedCore(false);
-                    }
-                    catch (Exception rollbackException)
-                    {
-                        throw new AggregateException("State link retention failed and its rollback also failed.", exception, rollbackException);
-                    }
+                    found += copiedGraph.FindStateGraphTargets(originalGraph, source, ref target);
                 }
-                finally
+                else if (ReferenceEquals(originalRoot, source) && originalRoot is IStateMemberReplay && copiedRoot is IStateMemberReplay copiedTarget)
                 {
-                    __lsStateLinkRetainCount = 0;
+                    target = copiedTarget;
+                    found++;
                 }
-
-                throw;
             }
-            finally
-            {
-                __lsStateLinkTraversalActive = false;
-            }
+            return found;
         }
-
-        void global::BelraLix.IStateLinkGraph.ReleaseStateLinks()
-        {
-            if (__lsStateLinkTraversalActive)
-            {
-                throw new InvalidOperationException("State link graphs must be acyclic and cannot be traversed reentrantly.");
-            }
-
-            if (__lsStateLinkRetainCount == 0)
-            {
-                throw new InvalidOperationException("State links cannot be released without a matching retain.");
-            }
-
-            if (__lsStateLinkRetainCount != 1)
-            {
-                __lsStateLinkRetainCount--;
-                return;
-            }
-
-            __lsStateLinkTraversalActive = true;
-            try
-            {
-                __LS_SetStateLinksRetainedCore(false);
-                __lsStateLinkRetainCount = 0;
-            }
-            finally
-            {
-                __lsStateLinkTraversalActive = false;
-            }
-        }
-
-        private int __LS_FindStateGraphTargetsCore(global::BelraLix.IStateLinkGraph sourceRoot, global::BelraLix.IStateChangeSource source, ref global::BelraLix.IStateMemberReplay target)
-        {
-            int targets = 0;
-            if (sourceRoot is __Value_BelraLix_002eRangeStateSelector sourceRootTyped)
-            {
-                global::BelraLix.IStateChangeSource previousSource = sourceRootTyped.value as global::BelraLix.IStateChangeSource;
-                global::BelraLix.IStateChangeSource currentSource = value as global::BelraLix.IStateChangeSource;
-                if (previousSource is global::BelraLix.IStateLinkGraph previousLinkGraph && currentSource is global::BelraLix.IStateLinkGraph currentLinkGraph)
-                {
-                    targets += currentLinkGraph.FindStateGraphTargets(previousLinkGraph, source, ref target);
-                }
-                else if (ReferenceEquals(previousSource, source) && previousSource is global::BelraLix.IStateMemberReplay && currentSource is global::BelraLix.IStateMemberReplay currentTarget)
-                {
-                    target = currentTarget;
-                    targets++;
-                }
-            }
-            return targets;
-        }
-
-        int global::BelraLix.IStateLinkGraph.FindStateGraphTargets(global::BelraLix.IStateLinkGraph sourceRoot, global::BelraLix.IStateChangeSource source, ref global::BelraLix.IStateMemberReplay target)
-        {
-            if (__lsStateLinkTraversalActive)
-            {
-                throw new InvalidOperationException("State link graphs must be acyclic and cannot be traversed reentrantly.");
-            }
-
-            __lsStateLinkTraversalActive = true;
-            try
-            {
-                int targets = 0;
-                if (sourceRoot is __Value_BelraLix_002eRangeStateSelector sourceRootSelf && ReferenceEquals(sourceRootSelf, source))
-                {
-                    target = this;
-                    targets = 1;
-                }
-                return targets + __LS_FindStateGraphTargetsCore(sourceRoot, source, ref target);
-            }
-            finally
-            {
-                __lsStateLinkTraversalActive = false;
-            }
-        }
-
-        private bool __LS_ReplayStateMemberCore(global::BelraLix.IStateMemberReplay source, global::BelraLix.StateMember member)
+        private bool __LS_ReplayStateMemberCore(IStateMemberReplay source, StateMember member)
         {
             return false;
         }
-
-        bool global::BelraLix.IStateMemberReplay.ReplayStateMember(global::BelraLix.IStateMemberReplay source, global::BelraLix.StateMember member)
+        void IStateOwnershipContainer.VisitOwnedState(IStateOwnershipVisitor visitor) { this.__LS_VisitOwnedStateCore(visitor); }
+        bool IStateMemberReplay.ReplayStateMember(IStateMemberReplay source, StateMember member) 
         {
-            if (source is null)
-            {
-                throw new ArgumentNullException(nameof(source));
-            }
-            if (!member.IsValid)
-            {
-                throw new ArgumentException("A generated member token is required.", nameof(member));
-            }
-
-            return __LS_ReplayStateMemberCore(source, member);
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (!member.IsValid) throw new ArgumentException("A generated member token is required.", nameof(member));
+            return this.__LS_ReplayStateMemberCore(source, member);
         }
-
-        private bool __LS_StateLinksRetained => __lsStateLinkRetainCount != 0;
 
         [GeneratedCode("BelraLix.StateCodeGen", "1.0")]
         private void CaptureStateAfterDeserialize()
         {
-            __LS_ValidateDeserializedStateCore();
-            __LS_InitializeOwnedStateCore();
-            __LS_BindStateCollectionsCore();
+            this.__LS_ValidateDeserializedStateCore();
+            this.__LS_InitializeOwnedStateCore();
+            this.__LS_BindStateCollectionsCore();
+            
         }
 
-        object global::BelraLix.IStateCopyable.CreateStateCopy(global::BelraLix.StateCopyContext context)
+        private bool __LS_StateLinksRetained => this.__lsStateLinkRetainCount != 0;
+        void IStateLinkGraph.RetainStateLinks()
         {
-            if (context is null)
+            if (this.__lsStateLinkTraversalActive) throw new InvalidOperationException("State link graphs must be acyclic and cannot be traversed reentrantly.");
+            this.__lsStateLinkRetainCount = checked(this.__lsStateLinkRetainCount + 1);
+            if (this.__lsStateLinkRetainCount != 1)
+                return;
+            this.__lsStateLinkTraversalActive = true;
+            try { this.__LS_SetStateLinksRetainedCore(true); }
+            catch (Exception exception)
             {
-                throw new ArgumentNullException(nameof(context));
+                try
+                {
+                    try { this.__LS_SetStateLinksRetainedCore(false); }
+                    catch (Exception rollbackException) { throw new AggregateException("State link retention failed and its rollback also failed.", exception, rollbackException); }
+                }
+                finally { this.__lsStateLinkRetainCount = 0; }
+                throw;
             }
-
-            __Value_BelraLix_002eRangeStateSelector copy = __LS_CreateStateCopyCore();
-            if (copy is not null && copy.GetType() == GetType())
+            finally { this.__lsStateLinkTraversalActive = false; }
+        }
+        void IStateLinkGraph.ReleaseStateLinks()
+        {
+            if (this.__lsStateLinkTraversalActive) throw new InvalidOperationException("State link graphs must be acyclic and cannot be traversed reentrantly.");
+            if (this.__lsStateLinkRetainCount == 0) throw new InvalidOperationException("State links cannot be released without a matching retain.");
+            if (this.__lsStateLinkRetainCount != 1)
+            {
+                this.__lsStateLinkRetainCount--;
+                return;
+            }
+            this.__lsStateLinkTraversalActive = true;
+            try { this.__LS_SetStateLinksRetainedCore(false); this.__lsStateLinkRetainCount = 0; }
+            finally { this.__lsStateLinkTraversalActive = false; }
+        }
+        int IStateLinkGraph.FindStateGraphTargets(IStateLinkGraph sourceRoot, IStateChangeSource source, ref IStateMemberReplay target)
+        {
+            if (this.__lsStateLinkTraversalActive) throw new InvalidOperationException("State link graphs must be acyclic and cannot be traversed reentrantly.");
+            this.__lsStateLinkTraversalActive = true;
+            try
+            {
+                var found = 0;
+                if (sourceRoot is __Value_BelraLix_002eRangeStateSelector typedRoot && ReferenceEquals(typedRoot, source) && typedRoot is IStateMemberReplay copiedTarget)
+                {
+                    target = this;
+                    found++;
+                }
+                return found + this.__LS_FindStateGraphTargetsCore(sourceRoot, source, ref target);
+            }
+            finally { this.__lsStateLinkTraversalActive = false; }
+        }
+        object IStateCopyable.CreateStateCopy(StateCopyContext context)
+        {
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            var copy = this.__LS_CreateStateCopyCore();
+            if (copy is not null && copy.GetType() == this.GetType())
             {
                 context.Register(this, copy);
                 copy.__LS_CopyStateCore(this, context);
             }
-            else
-            {
-                copy = (__Value_BelraLix_002eRangeStateSelector)global::BelraLix.StateCopy.CopyByReflection(this, context);
-            }
-
+            else copy = (__Value_BelraLix_002eRangeStateSelector)StateCopy.CopyByReflection(this, context);
             copy.__LS_FinishStateCopyCore();
             return copy;
         }
 
-        void global::BelraLix.IStateCopyable.CopyStateFrom(object source, global::BelraLix.StateCopyContext context)
+        void IStateCopyable.CopyStateFrom(object source, StateCopyContext context)
         {
-            if (source is null)
-            {
-                throw new ArgumentNullException(nameof(source));
-            }
-
-            if (context is null)
-            {
-                throw new ArgumentNullException(nameof(context));
-            }
-
-            if (source.GetType() != GetType())
-            {
-                throw new ArgumentException("A state replay requires a source of the same runtime type.", nameof(source));
-            }
-
-            __LS_ReplayStateCore(source, context);
+            if (source is null) throw new ArgumentNullException(nameof(source));
+            if (context is null) throw new ArgumentNullException(nameof(context));
+            if (source.GetType() != this.GetType()) throw new ArgumentException("A state replay requires a source of the same runtime type.", nameof(source));
+            this.__LS_ReplayStateCore(source, context);
         }
 
-        private __Value_BelraLix_002eRangeStateSelector __LS_CreateStateCopyCore()
+        private __Value_BelraLix_002eRangeStateSelector __LS_CreateStateCopyCore() { return new __Value_BelraLix_002eRangeStateSelector(); }
+
+        private void __LS_CopyStateCore(object source, StateCopyContext context)
         {
-            return new __Value_BelraLix_002eRangeStateSelector();
+            var __typed = (__Value_BelraLix_002eRangeStateSelector)source;
+            value = context.Copy(__typed.value);
         }
 
-        private void __LS_CopyStateCore(object source, global::BelraLix.StateCopyContext context)
+        private void __LS_ReplayStateCore(object source, StateCopyContext context)
         {
-            __Value_BelraLix_002eRangeStateSelector typedSource = (__Value_BelraLix_002eRangeStateSelector)source;
-            value = context.Copy<global::BelraLix.RangeStateSelector>(typedSource.value);
-        }
-
-        private void __LS_ReplayStateCore(object source, global::BelraLix.StateCopyContext context)
-        {
-            __Value_BelraLix_002eRangeStateSelector typedSource = (__Value_BelraLix_002eRangeStateSelector)source;
-
-            if (!context.TryReplay<global::BelraLix.RangeStateSelector>(value, typedSource.value))
-            {
-                __LS_Set_value(context.Copy<global::BelraLix.RangeStateSelector>(typedSource.value));
-            }
+            var __typed = (__Value_BelraLix_002eRangeStateSelector)source;
+            if (!context.TryReplay(this.value, __typed.value))
+                this.__LS_Set_value(context.Copy(__typed.value));
         }
 
         private void __LS_FinishStateCopyCore()
         {
-            __LS_InitializeOwnedStateCore();
-            __LS_BindStateCollectionsCore();
-        }
-
-        public static class Members
-        {
-            public static readonly global::BelraLix.StateMember Value = global::BelraLix.StateMember.Create<__Value_BelraLix_002eRangeStateSelector>(1);
+            this.__LS_InitializeOwnedStateCore();
+            this.__LS_BindStateCollectionsCore();
         }
     }
 }
