@@ -132,7 +132,7 @@ namespace BelraLix
                 ref ParsedRange range = ref ranges[i];
                 if (range.contentStart == range.end && range.contentEnd == range.end)
                 {
-                    cuts.Add(new Cut { start = range.start, end = range.end, replacement = range.replacement, range = i });
+                    cuts.Add(new Cut { start = range.start, end = range.end, replacement = ReplacementFor(in range, ruleOf[i]), range = i });
                 }
                 else
                 {
@@ -238,7 +238,7 @@ namespace BelraLix
             }
             foreach (AppliedRange range in applied)
             {
-                var context = new RangeApplyContext(range.range, range.parameter, range.payload);
+                var context = new RangeApplyContext(range.range, range.parameter, range.payload, new RangeIdentity(range.sourceStart, range.sourceEnd), sourceVersion);
                 foreach (UniTextStyle style in styles)
                 {
                     if (style?.rule != range.rule || style.modifiers == null) continue;
