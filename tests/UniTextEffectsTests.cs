@@ -420,5 +420,17 @@ namespace Tests
             Assert.InRange(colors[4].a, 127, 128);
             Assert.Equal(255, colors[8].a);
         }
+
+        [Fact]
+        public void FontFeatures_TurnOffTheLigaturesOfTheirRangeOnly()
+        {
+            UniText text = Label(400f, 100f, Tag("feat", new FontFeatureModifier()));
+            text.Text = "fi <feat=-liga>fi</feat>";
+            Host.Frame();
+            var clusters = Enumerable.Range(0, text.Buffers.positionedGlyphs.count).Select(g => text.Buffers.positionedGlyphs.data[g].cluster).ToArray();
+            // The first fi is one ligature glyph; the second stays two glyphs.
+            Assert.Equal(1, clusters.Count(c => c < 2));
+            Assert.Equal(2, clusters.Count(c => c >= 3));
+        }
     }
 }
