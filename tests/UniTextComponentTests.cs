@@ -16,7 +16,7 @@ namespace Tests
         const string DejaVu = "/usr/share/fonts/truetype/dejavu/";
 
         // Made per test: the host's reset destroys the font assets of the one before.
-        static FontStack Fonts() => new FontStack
+        internal static FontStack Fonts() => new FontStack
         {
             families = new[] { new FontFamily { name = "DejaVu Sans", fonts = new[] { "DejaVuSans.ttf", "DejaVuSans-Bold.ttf" }
                 .Select(f => UniTextFont.CreateFontAsset(File.ReadAllBytes(DejaVu + f), 0, out _)).ToArray() } },

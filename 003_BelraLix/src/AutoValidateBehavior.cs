@@ -17,7 +17,7 @@ namespace BelraLix {
 
         protected override void OnEnable() {
             // On change -> re-check
-            if (mode == AutoValidateMode.OnChange || mode == AutoValidateMode.Always)
+            if (mode == AutoValidateMode.OnValueChanged || mode == AutoValidateMode.Always)
                 editable.ValueChanged += OnValueChanged;
             // On focus loss -> check
             if (mode == AutoValidateMode.OnUnfocus)

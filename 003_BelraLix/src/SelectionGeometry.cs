@@ -6,12 +6,12 @@ namespace BelraLix
         /// <summary>
         /// ThreadStatic gives each thread its own scratch buffer.
         /// </summary>
-        [ThreadStatic] static PooledBuffer<LineRangeEntry> entryScratch;
+        [System.ThreadStatic] static PooledBuffer<LineRangeEntry> entryScratch;
 
         /// <summary>Visual left edge of the line's contents for a highlight row (glyphs outer extent, selection-independent): the visual start of an RTL line excludes its hanging trailing whitespace</summary>
         internal static unsafe float ContentLeft(UniTextBase text, in TextLine line, System.ReadOnlySpan<PositionedGlyph> glyphs, int firstG, int lastG) {
             if (line.IsRtl && !text.MeasureTrailingWhitespace && line.trailingWhitespace > 0f) {
-                int* codepoints = text.Buffers.codepoints.data; int codepoints_count = text.Buffers.codepoints.count;
+                int[] codepoints = text.Buffers.codepoints.data; int codepoints_count = text.Buffers.codepoints.count;
                 for (int g = firstG; g < lastG; g++) {
                     int c = glyphs[g].cluster;
                     // The unsigned cast rejects negative and too-large clusters in one test. Such

@@ -9,7 +9,7 @@ namespace BelraLix
     /// laid-out blocks, frames and lines, the positioned glyphs, and the values the modifiers keep
     /// per code point under their attribute keys.
     /// </summary>
-    public sealed class UniTextBuffers : IDisposable
+    public sealed partial class UniTextBuffers : IDisposable
     {
         public PooledBuffer<int> codepoints;
         internal PooledBuffer<BidiParagraph> paragraphs;

@@ -18,6 +18,7 @@ namespace UnityEngine.InputSystem
             internal object value;
             internal KeyControl key;
             internal bool pressed;
+            internal string text;
         }
 
         static readonly List<Fed> s_Queue = new List<Fed>();
@@ -48,6 +49,9 @@ namespace UnityEngine.InputSystem
 
         /// <summary>Releases a key of Keyboard.current by control name ("f2"): wasReleasedThisFrame is true in the next frame only.</summary>
         public static void ReleaseKey(string key) => s_Queue.Add(new Fed { key = Key(key), pressed = false });
+
+        /// <summary>Types text on Keyboard.current: its onTextInput hears each character at the start of the next frame.</summary>
+        public static void TypeText(string text) => s_Queue.Add(new Fed { text = text ?? throw new ArgumentNullException(nameof(text)) });
 
         static KeyControl Key(string name)
         {
@@ -96,6 +100,7 @@ namespace UnityEngine.InputSystem
             foreach (var input in batch)
             {
                 if (input.key != null) { input.key.SetPressed(input.pressed); continue; }
+                if (input.text != null) { foreach (char c in input.text) Keyboard.current.SendText(c); continue; }
                 // The latest change wins for every action it reaches: "Move" also replaces a held "Gameplay/Move".
                 s_Held.RemoveAll(h => string.Equals(h.action, input.action, StringComparison.OrdinalIgnoreCase)
                                       && (h.map == null || input.map == null || string.Equals(h.map, input.map, StringComparison.OrdinalIgnoreCase)));

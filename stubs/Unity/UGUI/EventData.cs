@@ -57,6 +57,8 @@ namespace UnityEngine.EventSystems
 
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
+        /// <summary>The camera of the raycaster that found the press, null for a screen-space overlay.</summary>
+        public Camera pressEventCamera => pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null;
 
         public bool eligibleForClick { get; set; }
         public int clickCount { get; set; }

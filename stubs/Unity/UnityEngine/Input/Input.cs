@@ -42,7 +42,17 @@ namespace UnityEngine
                 case KeyCode.F2: return keyboard.f2Key;
                 case KeyCode.F3: return keyboard.f3Key;
                 case KeyCode.F4: return keyboard.f4Key;
-                default: return null;
+                case KeyCode.Return: return keyboard.FindKey("enter");
+                case KeyCode.KeypadEnter: return keyboard.FindKey("numpadEnter");
+                case KeyCode.LeftControl: return keyboard.FindKey("leftCtrl");
+                case KeyCode.RightControl: return keyboard.FindKey("rightCtrl");
+                case KeyCode.LeftCommand: return keyboard.FindKey("leftMeta");
+                case KeyCode.RightCommand: return keyboard.FindKey("rightMeta");
+                case KeyCode.Menu: return keyboard.FindKey("contextMenu");
+                default:
+                    // The other keys by their name in camel case: Backspace "backspace", LeftArrow "leftArrow", A "a".
+                    string name = key.ToString();
+                    return keyboard.FindKey(char.ToLowerInvariant(name[0]) + name.Substring(1));
             }
         }
 

@@ -12,6 +12,7 @@ namespace UnityEngine
         Pause = 19,
         Escape = 27,
         Space = 32,
+        Backslash = 92,
         Delete = 127,
         Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52,
         Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57,

@@ -1,0 +1,453 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+namespace BelraLix
+{
+    /// <summary>
+    /// Makes the text beside it an input field. While focused it takes typed text from the Input
+    /// System keyboard's text input and keys through the legacy Input: each key goes through the
+    /// <see cref="KeyResolver"/> (behaviors turn it into an action), each edit through the
+    /// <see cref="InputFilter"/> (behaviors change or reject it) before it is applied to the
+    /// text, with undo and redo. Positions are code points of the text's source.
+    /// </summary>
+    [AddComponentMenu("BelraLix/UniText/UniText Editable")]
+    [RequireComponent(typeof(UniTextSelectable))]
+    public class UniTextEditable : MonoBehaviour, IInputBehaviorChangeSink
+    {
+        // The keys a field reads each frame it is focused.
+        private static readonly KeyCode[] EditingKeys =
+        {
+            KeyCode.Backspace, KeyCode.Delete, KeyCode.Return, KeyCode.KeypadEnter, KeyCode.Tab, KeyCode.Escape,
+            KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.Home, KeyCode.End,
+            KeyCode.PageUp, KeyCode.PageDown, KeyCode.Insert, KeyCode.Backslash, KeyCode.F10, KeyCode.Menu,
+            KeyCode.A, KeyCode.B, KeyCode.C, KeyCode.I, KeyCode.U, KeyCode.V, KeyCode.X, KeyCode.Y, KeyCode.Z,
+        };
+
+        [SerializeField, Tooltip("Refuses every edit; the text can still be selected and copied.")] private bool readOnly;
+        [SerializeField, Tooltip("Enter breaks the line instead of submitting.")] private bool multiLine;
+        [SerializeField, Tooltip("Most code points the text may hold; 0 for no limit.")] private int characterLimit;
+        [SerializeField, Tooltip("Most edits kept for undo.")] private int undoLimit = 100;
+        [SerializeReference, Tooltip("Behaviors: keys, filters, validation and formatting.")] private List<InputBehavior> behaviors = new List<InputBehavior>();
+
+        [NonSerialized] private UniTextSelectable selectable;
+        [NonSerialized] private readonly List<Edit> undo = new List<Edit>();
+        [NonSerialized] private readonly List<Edit> redo = new List<Edit>();
+        [NonSerialized] private readonly List<InputBehavior> attached = new List<InputBehavior>();
+        [NonSerialized] private ValidationState validation = ValidationState.Valid();
+        [NonSerialized] private EditingEndReason? ending;
+        [NonSerialized] private bool defocusAfterSubmit;
+
+        private struct Edit
+        {
+            public int start;
+            public string removed, inserted;
+            public TextSelection before, after;
+        }
+
+        public static UniTextEditable ActiveEditor { get; private set; }
+        public static event Action<UniTextEditable> ActiveEditorChanged;
+
+        /// <summary>Turns keys into actions, in order; a resolver sees the action those before it set.</summary>
+        public OrderedEvent<KeyResolve> KeyResolver { get; } = new OrderedEvent<KeyResolve>();
+        /// <summary>Changes or rejects edits before they are applied, in order.</summary>
+        public OrderedEvent<InputEdit> InputFilter { get; } = new OrderedEvent<InputEdit>();
+
+        public event Action TextChanged;
+        public event Action CaretContextChanged;
+        public event Action<string> ValueChanged;
+        public event Action<EditingEndReason> Defocused;
+        public event Action<string> Submitted;
+        public event Action Cancelled;
+        public event Action<float> FrameTicked;
+
+        public MarkupVisibility MarkupVisibility { get; set; }
+        public bool RichPaste { get; set; } = true;
+        public PlainTextPastePolicy PlainTextPaste { get; set; }
+        public TypingMarkupPolicy TypingMarkup { get; set; }
+        public bool ArrowKeyEscapesFormatting { get; set; } = true;
+
+        public UniTextSelectable Selectable
+        {
+            get
+            {
+                if (selectable == null)
+                {
+                    selectable = GetComponent<UniTextSelectable>();
+                    selectable.editable = this;
+                }
+                return selectable;
+            }
+        }
+
+        public string Text
+        {
+            get => Selectable.Text.Text;
+            set => SetText(value ?? string.Empty, notify: true);
+        }
+
+        /// <summary>Counts the edits applied; a capture of the selection holds while it is unchanged.</summary>
+        public int Version { get; private set; }
+
+        public bool ReadOnly { get => readOnly; set => readOnly = value; }
+        public bool MultiLine { get => multiLine; set => multiLine = value; }
+        public int CharacterLimit { get => characterLimit; set => characterLimit = Math.Max(0, value); }
+        public bool IsFocused => ActiveEditor == this;
+        public int Caret => Selectable.Selection.End;
+        public ValidationState Validation => validation;
+        public List<InputBehavior> Behaviors => behaviors;
+        public bool CanUndo => undo.Count > 0 && !readOnly;
+        public bool CanRedo => redo.Count > 0 && !readOnly;
+
+        public FieldState State => new FieldState(Text.Length == 0, IsFocused, false,
+            new LengthLimit(Selectable.CodepointCount, characterLimit), validation);
+
+        /// <summary>The keyboard the first filter asks for.</summary>
+        public KeyboardType KeyboardType
+        {
+            get
+            {
+                foreach (InputBehavior behavior in attached)
+                    if (behavior.IsEnabled && behavior is InputFilterBase filter) return filter.PreferredKeyboardType;
+                return KeyboardType.Default;
+            }
+        }
+
+        public bool IsCopyAllowed() => true;
+
+        /// <summary>Adds the enabled behaviors of type T to the list.</summary>
+        public void GetBehaviors<T>(List<T> results) where T : class
+        {
+            foreach (InputBehavior behavior in attached)
+                if (behavior.IsEnabled && behavior is T match) results.Add(match);
+        }
+
+        public void AddBehavior(InputBehavior behavior)
+        {
+            if (behavior == null) throw new ArgumentNullException(nameof(behavior));
+            if (behaviors.Contains(behavior)) return;
+            behaviors.Add(behavior);
+            if (isActiveAndEnabled) Attach(behavior);
+        }
+
+        public void RemoveBehavior(InputBehavior behavior)
+        {
+            if (!behaviors.Remove(behavior)) return;
+            if (attached.Remove(behavior)) behavior.Detach();
+        }
+
+        public void SetValidation(ValidationState state)
+        {
+            validation = state;
+            CaretContextChanged?.Invoke();
+        }
+
+        /// <summary>Takes the keyboard: the field becomes the active editor.</summary>
+        public void Focus()
+        {
+            if (ActiveEditor == this || !isActiveAndEnabled) return;
+            if (ActiveEditor != null) ActiveEditor.EndEditing(EditingEndReason.Unfocused);
+            ActiveEditor = this;
+            Keyboard.current.onTextInput += OnTextInput;
+            ActiveEditorChanged?.Invoke(this);
+        }
+
+        /// <summary>Lets go of the keyboard, for the reason editing is ending (a plain unfocus otherwise).</summary>
+        public void Defocus() => EndEditing(ending ?? EditingEndReason.Unfocused);
+
+        /// <summary>Asked while Submitted runs: the field lets go of the keyboard once the submit is done.</summary>
+        public void RequestDefocusAfterSubmit() => defocusAfterSubmit = true;
+
+        private void EndEditing(EditingEndReason reason)
+        {
+            if (ActiveEditor != this) return;
+            ActiveEditor = null;
+            Keyboard.current.onTextInput -= OnTextInput;
+            Defocused?.Invoke(reason);
+            ActiveEditorChanged?.Invoke(null);
+        }
+
+        public void Select(int anchor, int caret) => Selectable.Select(anchor, caret, "select");
+
+        public void SelectAll() => Selectable.SelectAll();
+
+        /// <summary>Types text at the caret over the selection, as the keyboard or an input method does.</summary>
+        public bool InsertText(string text) => ReplaceSelection(text, "input.type");
+
+        public bool DeleteSelection(string userEvent = "input.delete")
+            => !Selectable.Selection.IsCollapsed && ReplaceSelection(string.Empty, userEvent);
+
+        public void Cut()
+        {
+            if (readOnly || Selectable.Selection.IsCollapsed) return;
+            Selectable.CopyToClipboard();
+            DeleteSelection("input.cut");
+        }
+
+        public void Paste() => ReplaceSelection(GUIUtility.systemCopyBuffer, "input.paste");
+
+        /// <summary>Reparses the text so a change of markup policies shows.</summary>
+        public void RefreshMarkup() => Selectable.Text.SetDirty(UniTextDirty.Text);
+
+        public bool Undo()
+        {
+            if (!CanUndo) return false;
+            Edit edit = undo[undo.Count - 1];
+            undo.RemoveAt(undo.Count - 1);
+            Splice(edit.start, edit.inserted, edit.removed);
+            redo.Add(edit);
+            Selectable.Select(edit.before.Start, edit.before.End, "history.undo");
+            Changed();
+            return true;
+        }
+
+        public bool Redo()
+        {
+            if (!CanRedo) return false;
+            Edit edit = redo[redo.Count - 1];
+            redo.RemoveAt(redo.Count - 1);
+            Splice(edit.start, edit.removed, edit.inserted);
+            undo.Add(edit);
+            Selectable.Select(edit.after.Start, edit.after.End, "history.redo");
+            Changed();
+            return true;
+        }
+
+        /// <summary>Runs a key through the resolvers and does what they settle on.</summary>
+        public void ProcessKey(NativeKeyCode key, NativeModifiers modifiers)
+        {
+            var resolve = new KeyResolve
+            {
+                key = key, modifiers = modifiers,
+                action = key is NativeKeyCode.Return or NativeKeyCode.KeypadEnter or NativeKeyCode.Tab ? EditAction.Insert : EditAction.None,
+            };
+            KeyResolver.Invoke(ref resolve);
+            switch (resolve.action)
+            {
+                case EditAction.Ignore: return;
+                case EditAction.Submit: Submit(); return;
+                case EditAction.InsertNewline: ReplaceSelection("\n", "input.type"); return;
+                case EditAction.InsertTab: ReplaceSelection("\t", "input.type"); return;
+                case EditAction.Insert:
+                    if (key == NativeKeyCode.Tab) return;
+                    if (multiLine) ReplaceSelection("\n", "input.type");
+                    else Submit();
+                    return;
+            }
+            HandleKey(key, modifiers);
+        }
+
+        // The field's own keys: deletion, caret moves (Shift extends), Escape and the shortcuts.
+        private void HandleKey(NativeKeyCode key, NativeModifiers modifiers)
+        {
+            TextSelection selection = Selectable.Selection;
+            bool shift = (modifiers & NativeModifiers.Shift) != 0;
+            bool primary = (modifiers & PlatformKeySemantics.PrimaryModifier) != 0;
+            int count = Selectable.CodepointCount;
+            switch (key)
+            {
+                case NativeKeyCode.Backspace:
+                case NativeKeyCode.Delete:
+                    bool backward = key == NativeKeyCode.Backspace;
+                    string reason = backward ? "input.delete.backward" : "input.delete.forward";
+                    if (!selection.IsCollapsed) { ReplaceSelection(string.Empty, reason); return; }
+                    int at = backward ? selection.End - 1 : selection.End;
+                    if (at < 0 || at >= count) return;
+                    Apply(string.Empty, at, 1, reason);
+                    return;
+                case NativeKeyCode.LeftArrow:
+                case NativeKeyCode.RightArrow:
+                    int step = key == NativeKeyCode.LeftArrow ? -1 : 1;
+                    int caret = !shift && !selection.IsCollapsed
+                        ? (step < 0 ? selection.Min : selection.Max)
+                        : Mathf.Clamp(selection.End + step, 0, count);
+                    Selectable.Select(shift ? selection.Start : caret, caret, "select.keyboard");
+                    return;
+                case NativeKeyCode.Home:
+                case NativeKeyCode.UpArrow:
+                case NativeKeyCode.PageUp:
+                    Selectable.Select(shift ? selection.Start : 0, 0, "select.keyboard");
+                    return;
+                case NativeKeyCode.End:
+                case NativeKeyCode.DownArrow:
+                case NativeKeyCode.PageDown:
+                    Selectable.Select(shift ? selection.Start : count, count, "select.keyboard");
+                    return;
+                case NativeKeyCode.Escape:
+                    ending = EditingEndReason.Cancelled;
+                    try { Cancelled?.Invoke(); }
+                    finally { ending = null; }
+                    return;
+            }
+            if (!primary) return;
+            switch (key)
+            {
+                case NativeKeyCode.A: Selectable.SelectAll(); return;
+                case NativeKeyCode.C: Selectable.CopyToClipboard(); return;
+                case NativeKeyCode.X: Cut(); return;
+                case NativeKeyCode.V: Paste(); return;
+                case NativeKeyCode.Z: if (shift) Redo(); else Undo(); return;
+                case NativeKeyCode.Y: Redo(); return;
+            }
+        }
+
+        private void Submit()
+        {
+            defocusAfterSubmit = false;
+            ending = EditingEndReason.Submitted;
+            try { Submitted?.Invoke(Text); }
+            finally { ending = null; }
+            if (defocusAfterSubmit)
+            {
+                defocusAfterSubmit = false;
+                EndEditing(EditingEndReason.Submitted);
+            }
+        }
+
+        private bool ReplaceSelection(string text, string reason)
+        {
+            TextSelection selection = Selectable.Selection;
+            return Apply(text ?? string.Empty, selection.Min, selection.Length, reason);
+        }
+
+        /// <summary>
+        /// Hands the edit through the filters, fits it to the length limit and applies it: false
+        /// when read-only, rejected, or left without effect.
+        /// </summary>
+        private bool Apply(string text, int start, int replaced, string reason)
+        {
+            if (readOnly) return false;
+            string source = Text;
+            var edit = new InputEdit
+            {
+                text = text, insertCodepointIndex = start, replacedCodepoints = replaced,
+                document = new StringDocument(source), caret = -1, Reason = reason,
+            };
+            InputFilter.Invoke(ref edit);
+            if (edit.Rejected) return false;
+            string inserted = edit.text ?? string.Empty;
+            int insertedCount = UniTextSelectable.CountCodepoints(inserted);
+            if (characterLimit > 0)
+            {
+                int room = characterLimit - (edit.document.CodepointCount - edit.replacedCodepoints);
+                if (insertedCount > room)
+                {
+                    // Past the limit the insertion is cut to the room left; with none left it is refused.
+                    if (room <= 0 && insertedCount > 0 && edit.replacedCodepoints == 0) return false;
+                    insertedCount = Math.Max(0, room);
+                    inserted = inserted.Substring(0, UniTextSelectable.CharIndex(inserted, insertedCount));
+                }
+            }
+            int removeStart = UniTextSelectable.CharIndex(source, edit.insertCodepointIndex);
+            string removed = source.Substring(removeStart, UniTextSelectable.CharIndex(source, edit.insertCodepointIndex + edit.replacedCodepoints) - removeStart);
+            if (removed.Length == 0 && inserted.Length == 0) return false;
+            int caret = edit.insertCodepointIndex + (edit.caret >= 0 ? Math.Min(edit.caret, insertedCount) : insertedCount);
+            var record = new Edit
+            {
+                start = edit.insertCodepointIndex, removed = removed, inserted = inserted,
+                before = Selectable.Selection, after = new TextSelection(caret, caret),
+            };
+            Splice(record.start, removed, inserted);
+            undo.Add(record);
+            if (undo.Count > undoLimit && undoLimit > 0) undo.RemoveAt(0);
+            redo.Clear();
+            Selectable.Select(caret, caret, reason);
+            Changed();
+            return true;
+        }
+
+        // Replaces the removed text at the code point start with the inserted one.
+        private void Splice(int start, string removed, string inserted)
+        {
+            string source = Text;
+            int at = UniTextSelectable.CharIndex(source, start);
+            SetText(source.Substring(0, at) + inserted + source.Substring(at + removed.Length), notify: false);
+        }
+
+        private void SetText(string value, bool notify)
+        {
+            UniTextBase text = Selectable.Text;
+            if (text.Text == value) return;
+            text.Text = value;
+            Version++;
+            if (!notify) return;
+            // A text set from code starts a new history and keeps the caret inside it.
+            undo.Clear();
+            redo.Clear();
+            int count = Selectable.CodepointCount;
+            TextSelection selection = Selectable.Selection;
+            Selectable.Select(Math.Min(selection.Start, count), Math.Min(selection.End, count), "set");
+            Changed();
+        }
+
+        private void Changed()
+        {
+            TextChanged?.Invoke();
+            ValueChanged?.Invoke(Text);
+        }
+
+        private void OnTextInput(char character)
+        {
+            // Control characters come as keys (Enter, Tab, Backspace), not as text.
+            if (char.IsControl(character)) return;
+            ReplaceSelection(character.ToString(), "input.type");
+        }
+
+        protected virtual void OnEnable()
+        {
+            _ = Selectable;
+            foreach (InputBehavior behavior in behaviors)
+                if (behavior != null) Attach(behavior);
+        }
+
+        protected virtual void OnDisable()
+        {
+            EndEditing(EditingEndReason.Unfocused);
+            foreach (InputBehavior behavior in attached) behavior.Detach();
+            attached.Clear();
+        }
+
+        private void Attach(InputBehavior behavior)
+        {
+            attached.Add(behavior);
+            behavior.Attach(this, this);
+        }
+
+        protected virtual void Update()
+        {
+            if (ActiveEditor != this) return;
+            FrameTicked?.Invoke(Time.deltaTime);
+            NativeModifiers modifiers = NativeModifiers.None;
+            if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift)) modifiers |= NativeModifiers.Shift;
+            if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)) modifiers |= NativeModifiers.Ctrl;
+            if (Input.GetKey(KeyCode.LeftCommand) || Input.GetKey(KeyCode.RightCommand)) modifiers |= NativeModifiers.Cmd;
+            foreach (KeyCode code in EditingKeys)
+            {
+                if (ActiveEditor != this) return;
+                if (Input.GetKeyDown(code) && NativeKeyCodeExtensions.TryFromUnity(code, out NativeKeyCode key)) ProcessKey(key, modifiers);
+            }
+        }
+
+        void IInputBehaviorChangeSink.BehaviorChanged(InputBehavior behavior, StateMember member) => CaretContextChanged?.Invoke();
+        void IInputBehaviorChangeSink.BehaviorStructureChanged(InputBehavior behavior, StateMember member) => CaretContextChanged?.Invoke();
+        void IInputBehaviorChangeSink.BehaviorNestedChanged(InputBehavior behavior, object nested, StateMember member) => CaretContextChanged?.Invoke();
+
+        /// <summary>The text as a document of code points, for the filters.</summary>
+        private sealed class StringDocument : ITextDocument
+        {
+            private readonly int[] codepoints;
+
+            public StringDocument(string text)
+            {
+                var list = new List<int>(text.Length);
+                for (int i = 0; i < text.Length; i += char.IsSurrogatePair(text, i) ? 2 : 1)
+                    list.Add(char.IsSurrogatePair(text, i) ? char.ConvertToUtf32(text[i], text[i + 1]) : text[i]);
+                codepoints = list.ToArray();
+            }
+
+            public int CodepointCount => codepoints.Length;
+            public int GetCodepointAt(int codepointIndex) => (uint)codepointIndex < (uint)codepoints.Length ? codepoints[codepointIndex] : 0;
+        }
+    }
+}

@@ -1,0 +1,335 @@
+using System.Collections.Generic;
+using System.Globalization;
+using BelraLix;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>UniText's input field on the stand-in host: typing, keys, behaviors, filters, selection and key mapping.</summary>
+    public class UniTextEditingTests
+    {
+        static UniTextEditable Field(params InputBehavior[] behaviors)
+        {
+            Host.Start();
+            var canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
+            var go = new GameObject("Field", typeof(RectTransform));
+            go.transform.SetParent(canvas.transform, false);
+            ((RectTransform)go.transform).sizeDelta = new Vector2(400f, 40f);
+            var text = go.AddComponent<UniText>();
+            text.FontStack = UniTextComponentTests.Fonts();
+            text.FontSize = 20f;
+            go.AddComponent<UniTextSelectable>();
+            var field = go.AddComponent<UniTextEditable>();
+            foreach (InputBehavior behavior in behaviors) field.AddBehavior(behavior);
+            field.Focus();
+            return field;
+        }
+
+        static void Type(string text)
+        {
+            InputStandIn.TypeText(text);
+            Host.Frame();
+        }
+
+        // Taps the keys together: all go down in one frame and up in the next.
+        static void Keys(params string[] keys)
+        {
+            foreach (string key in keys) InputStandIn.PressKey(key);
+            Host.Frame();
+            foreach (string key in keys) InputStandIn.ReleaseKey(key);
+            Host.Frame();
+        }
+
+        static EditProposal Proposal(string document, string inserted, int start = -1, int replaced = 0)
+        {
+            var rope = Rope.FromChars(document);
+            return new EditProposal(rope, inserted, new TextRange(start < 0 ? rope.CodepointCount : start, replaced));
+        }
+
+        [Fact]
+        public void Typing_TheKeyboardsTextReachesTheTextCaretAndValueChanged_BackspaceDeletes()
+        {
+            UniTextEditable field = Field();
+            var values = new List<string>();
+            field.ValueChanged += values.Add;
+
+            Type("Hi!");
+            Assert.Equal("Hi!", field.Text);
+            Assert.Equal("Hi!", field.Selectable.Text.Text);
+            Assert.Equal(3, field.Caret);
+            Assert.Equal(new[] { "H", "Hi", "Hi!" }, values);
+
+            Keys("backspace");
+            Assert.Equal("Hi", field.Text);
+            Assert.Equal(2, field.Caret);
+        }
+
+        [Fact]
+        public void Keys_ShiftArrowsSelectAndCtrlZYUndoAndRedo()
+        {
+            UniTextEditable field = Field();
+            Type("hello");
+            Keys("leftShift", "leftArrow");
+            Keys("leftShift", "leftArrow");
+            Assert.Equal(new TextSelection(5, 3), field.Selectable.Selection);
+            Assert.Equal("lo", field.Selectable.GetSelectedText());
+
+            Type("p");
+            Assert.Equal("help", field.Text);
+            Keys("leftCtrl", "z");
+            Assert.Equal("hello", field.Text);
+            Assert.Equal("lo", field.Selectable.GetSelectedText());
+            Keys("leftCtrl", "y");
+            Assert.Equal("help", field.Text);
+            Assert.False(field.CanRedo);
+
+            // A plain arrow collapses a selection to its edge.
+            Keys("leftCtrl", "a");
+            Keys("leftArrow");
+            Assert.Equal(new TextSelection(0, 0), field.Selectable.Selection);
+        }
+
+        [Fact]
+        public void SubmitKey_EnterSubmitsAndReleasesFocus_ModifierEnterBreaksTheLineOnAPlainEnter()
+        {
+            var submit = new SubmitKeyBehavior { KeepFocusOnSubmit = false };
+            UniTextEditable field = Field(submit);
+            var submitted = new List<string>();
+            var ended = new List<EditingEndReason>();
+            field.Submitted += submitted.Add;
+            field.Defocused += ended.Add;
+            Type("go");
+            Keys("enter");
+            Assert.Equal(new[] { "go" }, submitted);
+            Assert.Equal(new[] { EditingEndReason.Submitted }, ended);
+            Assert.False(field.IsFocused);
+
+            submit.Submit = SubmitKey.ModifierEnter;
+            submit.KeepFocusOnSubmit = true;
+            field.Focus();
+            Keys("enter");
+            Assert.Equal("go\n", field.Text);
+            Keys("leftCtrl", "enter");
+            Assert.Equal(new[] { "go", "go\n" }, submitted);
+            Assert.True(field.IsFocused);
+        }
+
+        [Fact]
+        public void TabAndCancel_TabInsertsATab_EscapeReleasesFocusAsCancelled()
+        {
+            UniTextEditable field = Field(new TabKeyBehavior(), new DefocusOnCancelBehavior());
+            var ended = new List<EditingEndReason>();
+            field.Defocused += ended.Add;
+            Type("a");
+            Keys("tab");
+            Assert.Equal("a\t", field.Text);
+            Keys("leftShift", "tab");
+            Assert.Equal("a\t", field.Text);
+            Keys("escape");
+            Assert.Equal(new[] { EditingEndReason.Cancelled }, ended);
+            Type("b");
+            Assert.Equal("a\t", field.Text);
+        }
+
+        [Fact]
+        public void IntegerFilter_AFieldRefusesALetterAndTakesOnlyALeadingMinus()
+        {
+            var filter = new IntegerFilter();
+            UniTextEditable field = Field(filter);
+            Type("4x2-");
+            Assert.Equal("42", field.Text);
+            Assert.Equal(KeyboardType.NumberPad, field.KeyboardType);
+
+            filter.AllowNegative = true;
+            Keys("home");
+            Type("-");
+            Type("-");
+            Assert.Equal("-42", field.Text);
+            Assert.Equal(KeyboardType.NumbersAndPunctuation, field.KeyboardType);
+        }
+
+        [Fact]
+        public void Filters_AcceptAndRefuseByTheirRules()
+        {
+            var integer = new IntegerFilter { AllowNegative = true };
+            Assert.True(integer.Allows(Proposal("12", "-", 0)));
+            Assert.False(integer.Allows(Proposal("12", "-", 1)));
+            Assert.False(integer.Allows(Proposal("-12", "-", 0)));
+            Assert.True(integer.Allows(Proposal("-12", "-", 0, 1)));
+            Assert.False(integer.Allows(Proposal("1", "٣")));
+            Assert.True(integer.Allows(Proposal("12", "", 0, 2)));
+
+            var email = new EmailFilter();
+            Assert.True(email.Allows(Proposal("", "a.b+c@d-e.org")));
+            Assert.False(email.Allows(Proposal("", "@a")));
+            Assert.False(email.Allows(Proposal("a@b", "@")));
+            Assert.False(email.Allows(Proposal("a@", ".")));
+            Assert.False(email.Allows(Proposal("", "a b")));
+
+            var name = new NameFilter();
+            Assert.True(name.Allows(Proposal("", "Anne-Marie O'Neil Ёлкин")));
+            Assert.False(name.Allows(Proposal("", "R2")));
+        }
+
+        [Fact]
+        public void DecimalFilter_TakesOneSeparator_PeriodCommaOrTheCulturesOwn()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("fr-FR");
+                var filter = new DecimalFilter();
+                Assert.True(filter.Allows(Proposal("3", ",5")));
+                Assert.True(filter.Allows(Proposal("3", ".5")));
+                Assert.False(filter.Allows(Proposal("3,1", ".")));
+                Assert.False(filter.Allows(Proposal("", "1.2.3")));
+                Assert.False(filter.Allows(Proposal("", "-1")));
+                Assert.Equal(KeyboardType.DecimalPad, filter.PreferredKeyboardType);
+
+                CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("ar-SA");
+                string separator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+                Assert.True(filter.Allows(Proposal("1", separator)));
+                Assert.False(filter.Allows(Proposal("1" + separator, ".")));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void InputMask_FormatsTypedDigitsAsAPhoneNumberAndBackspaceSkipsLiterals()
+        {
+            UniTextEditable field = Field(new InputMaskBehavior());
+            Type("2085551234");
+            Assert.Equal("(208) 555-1234", field.Text);
+            Assert.Equal(14, field.Caret);
+
+            field.Text = "";
+            Type("208");
+            Assert.Equal("(208) ", field.Text);
+            Keys("backspace");
+            Assert.Equal("(20", field.Text);
+        }
+
+        [Fact]
+        public void CaseTransform_UpperAndTitleCaseTypedText()
+        {
+            var transform = new CaseTransformBehavior();
+            UniTextEditable field = Field(transform);
+            Type("straße");
+            Assert.Equal("STRAßE", field.Text);
+
+            field.Text = "";
+            Serialize(transform, "case", LetterCase.Title);
+            Type("ada lovelace-byron");
+            Assert.Equal("Ada Lovelace-Byron", field.Text);
+        }
+
+        sealed class NotEmpty : InputValidatorBase
+        {
+            public override ValidationState Validate(UniTextEditable editable) =>
+                editable.Text.Length > 0 ? ValidationState.Valid() : ValidationState.Invalid("required");
+        }
+
+        [Fact]
+        public void AutoValidate_RerunsTheValidatorsWhenTheFieldLosesFocus()
+        {
+            UniTextEditable field = Field(new NotEmpty(), new AutoValidateBehavior());
+            field.Defocus();
+            Assert.False(field.State.Validation.IsValid);
+            Assert.Equal("required", field.Validation.Message);
+
+            field.Focus();
+            Type("x");
+            Assert.False(field.Validation.IsValid);
+            field.Defocus();
+            Assert.True(field.Validation.IsValid);
+        }
+
+        [Fact]
+        public void Selection_ADragAcrossTheLaidOutGlyphsSelectsTheirText()
+        {
+            UniTextEditable field = Field();
+            field.Text = "drag me here";
+            Host.Frame();
+            UniTextBase text = field.Selectable.Text;
+
+            var events = new GameObject("EventSystem").AddComponent<EventSystem>();
+            var data = new PointerEventData(events) { button = PointerEventData.InputButton.Left };
+            data.position = ScreenPointBefore(text, 5);
+            ((IPointerDownHandler)field.Selectable).OnPointerDown(data);
+            data.position = ScreenPointBefore(text, 7);
+            ((IDragHandler)field.Selectable).OnDrag(data);
+
+            Assert.Equal("me", field.Selectable.GetSelectedText());
+            field.Selectable.SelectAll();
+            field.Selectable.CopyToClipboard();
+            Assert.Equal("drag me here", GUIUtility.systemCopyBuffer);
+            field.Selectable.ClearSelection();
+            Assert.True(field.Selectable.Selection.IsCollapsed);
+        }
+
+        // A screen point a little inside the left half of the glyph of the cluster.
+        static Vector2 ScreenPointBefore(UniTextBase text, int cluster)
+        {
+            UniTextBuffers buffers = text.Buffers;
+            for (int g = 0; g < buffers.positionedGlyphs.count; g++)
+            {
+                PositionedGlyph glyph = buffers.positionedGlyphs[g];
+                if (glyph.cluster != cluster) continue;
+                TextLine line = buffers.lines[glyph.line];
+                var local = new Vector2(text.MeshGenerator.offsetX + glyph.left + 1f, text.MeshGenerator.offsetY - (line.top + line.bottom) * 0.5f);
+                return text.rectTransform.TransformPoint(local);
+            }
+            throw new System.InvalidOperationException("no glyph for cluster " + cluster);
+        }
+
+        [Fact]
+        public void KeyMapping_UnityKeysMapToNativeKeysAndClassify()
+        {
+            Assert.True(NativeKeyCodeExtensions.TryFromUnity(KeyCode.Backslash, out NativeKeyCode key));
+            Assert.Equal(NativeKeyCode.Backslash, key);
+            Assert.True(NativeKeyCodeExtensions.TryFromUnity(KeyCode.Menu, out key));
+            Assert.Equal(NativeKeyCodeExtensions.MaxDelivered, key);
+            Assert.False(NativeKeyCodeExtensions.TryFromUnity(KeyCode.Alpha1, out key));
+            Assert.Equal(NativeKeyCode.None, key);
+
+            for (KeyCode letter = KeyCode.A; letter <= KeyCode.Z; letter++)
+            {
+                Assert.True(NativeKeyCodeExtensions.TryFromUnity(letter, out key));
+                Assert.True(NativeKeyCodeExtensions.IsLetter(key), letter.ToString());
+                Assert.True(NativeKeyCodeExtensions.IsDeliverable((int)key));
+            }
+            Assert.False(NativeKeyCodeExtensions.IsLetter(NativeKeyCode.Backslash));
+            Assert.False(NativeKeyCodeExtensions.IsDeliverable((int)NativeKeyCode.None));
+            Assert.False(NativeKeyCodeExtensions.IsDeliverable(45));
+        }
+
+        [Fact]
+        public void Errors_AnEditPastTheLengthLimitIsCutOrRefused_AReadOnlyFieldRefusesTyping()
+        {
+            UniTextEditable field = Field();
+            field.CharacterLimit = 4;
+            Type("abcdef");
+            Assert.Equal("abcd", field.Text);
+            Assert.False(field.InsertText("x"));
+            field.Select(0, 4);
+            Assert.True(field.InsertText("xyz!?"));
+            Assert.Equal("xyz!", field.Text);
+
+            field.ReadOnly = true;
+            Type("q");
+            Keys("backspace");
+            Assert.Equal("xyz!", field.Text);
+            Assert.False(field.CanUndo);
+        }
+
+        static void Serialize(object target, string field, object value) =>
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+    }
+}
