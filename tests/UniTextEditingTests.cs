@@ -290,6 +290,37 @@ namespace Tests
         }
 
         [Fact]
+        public void SelectionUI_TouchHandlesComeOncePerRootCanvasAndReportDragsButNotDragEndsAsTaps()
+        {
+            UniTextEditable field = Field();
+            Canvas canvas = field.GetComponentInParent<Canvas>();
+            var prefab = new GameObject("Handle", typeof(RectTransform)).AddComponent<SelectionHandleDragger>();
+            SelectionHandleDragger handle = TouchPresentation<SelectionHandleDragger>.Resolve(null, prefab, canvas);
+            Assert.NotSame(prefab, handle);
+            Assert.Same(canvas.transform, handle.transform.parent);
+            Assert.Same(handle, TouchPresentation<SelectionHandleDragger>.Resolve(prefab, null, canvas));
+            Assert.Null(TouchPresentation<SelectionHandleDragger>.Resolve(null, null, canvas));
+
+            var taps = 0;
+            var drags = new List<Vector2>();
+            handle.onTapped += () => taps++;
+            handle.onDragged += drags.Add;
+            var data = new PointerEventData(new GameObject("EventSystem").AddComponent<EventSystem>())
+            { pressPosition = new Vector2(4f, -3f), position = new Vector2(10f, 10f) };
+            ((IBeginDragHandler)handle).OnBeginDrag(data);
+            data.dragging = true;
+            ((IDragHandler)handle).OnDrag(data);
+            ((IEndDragHandler)handle).OnEndDrag(data);
+            ((IPointerClickHandler)handle).OnPointerClick(data);
+            data.dragging = false;
+            ((IPointerClickHandler)handle).OnPointerClick(data);
+            // The handle sits at the origin: the grab offset keeps it where it was grabbed.
+            Assert.Equal(new[] { new Vector2(6f, 13f) }, drags);
+            Assert.Equal(1, taps);
+            Assert.False(handle.IsDragging);
+        }
+
+        [Fact]
         public void KeyMapping_UnityKeysMapToNativeKeysAndClassify()
         {
             Assert.True(NativeKeyCodeExtensions.TryFromUnity(KeyCode.Backslash, out NativeKeyCode key));
