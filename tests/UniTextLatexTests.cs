@@ -283,5 +283,29 @@ a long cell text & x \\[1em]
             Assert.InRange(cline.xMax, across[0].xMax - 1.5f, across[0].xMax);
             Assert.True(cline.yMax <= offsetY - y.bottom + 0.5f && cline.yMin >= offsetY - zz.top - 0.5f);
         }
+
+        [Fact]
+        public void LatexTable_ACaptionIsCentredAboveItsTableAndBooktabsRulesKeepTheirWeights()
+        {
+            UniText text = Table(@"before \begin{table}\caption{Numbers}\begin{tabular}{l|l}a & b\end{tabular}\end{table} after");
+
+            Assert.Equal("before \u2029Table 1: Numbers\u2029a \u2029b\u2029after", Shown(text));
+            TextLine caption = LineOf(text, "Table 1: Numbers");
+            Assert.Equal((400f - caption.width) / 2f, caption.left, 3);
+            // Half an em between the caption and its table.
+            Assert.Equal(10f, caption.gapAfter, 3);
+            Assert.True(LineOf(text, "a").top >= caption.bottom + 10f);
+
+            // @{} takes the padding off the outer edges; \toprule and \bottomrule are heavier than \midrule.
+            text = Table(@"\begin{tabular}{@{}lr@{}}\toprule x & y \\ \midrule long text & z \\ \bottomrule\end{tabular}");
+            TextLine x = LineOf(text, "x"), z = LineOf(text, "z");
+            Assert.Equal(0f, x.left);
+            Rect[] rules = Rules(text).OrderByDescending(r => r.yMax).ToArray();
+            Assert.Equal(3, rules.Length);
+            Assert.Equal(new[] { 2f, 1f, 2f }, rules.Select(r => (float)Math.Round(r.height)).ToArray());
+            Assert.Equal(z.left + z.width, rules[0].xMax - text.MeshGenerator.offsetX, 0);
+            // Space above and below \midrule separates the rows.
+            Assert.True(LineOf(text, "long text").top - x.bottom > rules[1].height + 5f);
+        }
     }
 }

@@ -145,7 +145,8 @@ namespace BelraLix
             var shown = new StringBuilder(source.Length);
             var charAt = new int[source.Length + 1];
             var replacedAt = new Dictionary<int, (int start, int end)>();
-            // Where a cut's replacement goes: content that ends at a cut ends before its replacement.
+            // Where a cut's replacement goes: content that starts at a cut holds its replacement, and
+            // content that ends at one ends before it.
             var beforeCut = new Dictionary<int, int>();
             int position = 0;
             foreach (Cut cut in cuts)
@@ -198,8 +199,8 @@ namespace BelraLix
                 else
                 {
                     int contentEnd = Math.Min(range.contentEnd, source.Length);
-                    end = cpAt[beforeCut.TryGetValue(contentEnd, out int before) ? before : charAt[contentEnd]];
-                    start = range.contentStart == range.contentEnd ? end : cpAt[charAt[range.contentStart]];
+                    start = cpAt[beforeCut.TryGetValue(range.contentStart, out int before) ? before : charAt[range.contentStart]];
+                    end = cpAt[beforeCut.TryGetValue(contentEnd, out before) ? before : charAt[contentEnd]];
                 }
                 applied.Add(new AppliedRange { rule = rules[style], sourceStart = range.start, sourceEnd = range.end,
                     range = new TextRange(start, end - start), parameter = range.parameter, payload = range.payload });
