@@ -9,13 +9,13 @@ namespace Tests
     public class UniTextCommandTests
     {
         [Fact]
-        public void Clipboard_KeepsEveryRenderingWhileTheSystemBufferHoldsItsPlainText()
+        public async System.Threading.Tasks.Task Clipboard_KeepsEveryRenderingWhileTheSystemBufferHoldsItsPlainText()
         {
             Host.Start();
             UniTextClipboard.SetText("copied");
             Assert.Equal("copied", GUIUtility.systemCopyBuffer);
             Assert.True(UniTextClipboard.HasText());
-            Assert.Equal("copied", UniTextClipboard.GetTextAsync().Result);
+            Assert.Equal("copied", await UniTextClipboard.GetTextAsync());
 
             // Without a plain rendering the markdown stands in for it; the html is offered beside it.
             UniTextClipboard.Write(new[]
