@@ -230,6 +230,41 @@ namespace Tests
             Assert.Equal("Ada Lovelace-Byron", field.Text);
         }
 
+        [Fact]
+        public void TextFormatting_CtrlBWrapsTheSelectionInBoldMarkupAndTogglesItOff_CtrlBackslashClears()
+        {
+            UniTextEditable field = Field(new TextFormattingBehavior());
+            var text = (UniText)field.Selectable.Text;
+            text.StyleList.Add(new UniTextStyle(new TagRule("b"), new BoldModifier()));
+            text.StyleList.Add(new UniTextStyle(new TagRule("i"), new ItalicModifier()));
+            text.RefreshStyles();
+            Type("make bold");
+            field.Select(5, 9);
+
+            Keys("leftCtrl", "b");
+            Assert.Equal("make <b>bold</b>", field.Text);
+            Assert.Equal("<b>bold</b>", field.Selectable.GetSelectedText());
+            Host.Frame();
+            Assert.Equal(9, text.Buffers.codepoints.count);
+
+            Keys("leftCtrl", "b");
+            Assert.Equal("make bold", field.Text);
+            Assert.Equal("bold", field.Selectable.GetSelectedText());
+
+            // The wrap is one edit: undo takes it back whole.
+            Keys("leftCtrl", "i");
+            Assert.Equal("make <i>bold</i>", field.Text);
+            Keys("leftCtrl", "z");
+            Assert.Equal("make bold", field.Text);
+
+            Keys("leftCtrl", "u");
+            Assert.Equal("make bold", field.Text);
+            field.Text = "<b>a</b> <i>b</i>";
+            field.SelectAll();
+            Keys("leftCtrl", "backslash");
+            Assert.Equal("a b", field.Text);
+        }
+
         sealed class NotEmpty : InputValidatorBase
         {
             public override ValidationState Validate(UniTextEditable editable) =>

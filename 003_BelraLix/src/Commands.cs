@@ -11,6 +11,12 @@ namespace BelraLix
 	/// </summary>
 	public readonly struct TextCommandContext
 	{
+		public TextCommandContext(UniTextSelectable selectable)
+		{
+			Selectable = selectable ?? throw new ArgumentNullException(nameof(selectable));
+			Editable = selectable.editable;
+		}
+
 		/// <summary>The selectable parent: selection and geometry for any control, not only a field.</summary>
 		public UniTextSelectable Selectable { get; }
 

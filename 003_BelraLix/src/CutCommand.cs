@@ -150,7 +150,7 @@ namespace BelraLix
     /// </summary>
     [Serializable]
     [TypeDescription("Toggle one of the field's styles on the selection (bold by default)")]
-    public class ToggleStyleCommand : TextCommand
+    public partial class ToggleStyleCommand : TextCommand
     {
         /// <summary>
         /// Assigning this field goes through ApplyStyleChange, which moves the Changed subscription

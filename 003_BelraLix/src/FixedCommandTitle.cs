@@ -4,7 +4,7 @@ namespace BelraLix
 {
     [Serializable]
     [TypeDescription("Text, the same in every language")]
-    public sealed class FixedCommandTitle : ICommandTitle, IStateOwnershipContainer
+    public sealed partial class FixedCommandTitle : ICommandTitle, IStateOwnershipContainer
     {
         [StateProperty("NotifyChanged")]
         [UnityEngine.Tooltip("The title, the same in every language. Empty shows the command's default title.")]

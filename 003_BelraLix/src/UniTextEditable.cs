@@ -67,6 +67,8 @@ namespace BelraLix
         public PlainTextPastePolicy PlainTextPaste { get; set; }
         public TypingMarkupPolicy TypingMarkup { get; set; }
         public bool ArrowKeyEscapesFormatting { get; set; } = true;
+        /// <summary>How visible markup characters show; behaviors add and remove their rules.</summary>
+        public List<ChromeRule> MarkupChrome { get; } = new List<ChromeRule>();
 
         public UniTextSelectable Selectable
         {
@@ -185,7 +187,40 @@ namespace BelraLix
             DeleteSelection("input.cut");
         }
 
-        public void Paste() => ReplaceSelection(GUIUtility.systemCopyBuffer, "input.paste");
+        public void Paste() => DispatchPaste(false);
+
+        /// <summary>Pastes the clipboard over the selection; its plain text, which is all a paste here takes.</summary>
+        public void DispatchPaste(bool plainText)
+        {
+            string text = UniTextClipboard.GetText();
+            if (!string.IsNullOrEmpty(text)) ReplaceSelection(text, "input.paste");
+        }
+
+        /// <summary>Pastes the plain rendering of the items over the selection.</summary>
+        public void PasteFromItems(ClipboardItem[] items)
+        {
+            ClipboardWrite write = ClipboardWrite.Partition(items ?? Array.Empty<ClipboardItem>());
+            if (write.HasPlain) ReplaceSelection(write.Plain.Text, "input.paste");
+        }
+
+        /// <summary>Whether the clipboard holds a formatted rendering a rich paste could take.</summary>
+        public bool ClipboardOffersFormatting()
+            => RichPaste && (UniTextClipboard.Provider.HasFormat(ClipboardFormat.Html) || UniTextClipboard.Provider.HasFormat(ClipboardFormat.Markdown));
+
+        /// <summary>Replaces the selection with its shown text: the markup of the text's styles is taken off.</summary>
+        public void ClearFormatting()
+        {
+            TextSelection selection = Selectable.Selection;
+            if (readOnly || selection.IsCollapsed || !(Selectable.Text is UniText text)) return;
+            using var buffers = new UniTextBuffers();
+            var processor = new TextProcessor(buffers);
+            processor.Parse(Selectable.GetSelectedText().AsSpan(), text.StyleList);
+            var shown = new System.Text.StringBuilder();
+            for (int i = 0; i < buffers.codepoints.count; i++) shown.Append(char.ConvertFromUtf32(buffers.codepoints.data[i]));
+            int start = selection.Min;
+            if (ReplaceSelection(shown.ToString(), "format.clear"))
+                Selectable.Select(start, start + UniTextSelectable.CountCodepoints(shown.ToString()), "format.clear");
+        }
 
         /// <summary>Reparses the text so a change of markup policies shows.</summary>
         public void RefreshMarkup() => Selectable.Text.SetDirty(UniTextDirty.Text);
@@ -305,7 +340,7 @@ namespace BelraLix
             }
         }
 
-        private bool ReplaceSelection(string text, string reason)
+        internal bool ReplaceSelection(string text, string reason)
         {
             TextSelection selection = Selectable.Selection;
             return Apply(text ?? string.Empty, selection.Min, selection.Length, reason);

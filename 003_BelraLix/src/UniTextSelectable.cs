@@ -50,7 +50,7 @@ namespace BelraLix
         public void CopyToClipboard()
         {
             if (selection.IsCollapsed || (editable != null && !editable.IsCopyAllowed())) return;
-            GUIUtility.systemCopyBuffer = GetSelectedText();
+            UniTextClipboard.SetText(GetSelectedText());
         }
 
         /// <summary>The caret position under a screen point.</summary>
