@@ -4,6 +4,8 @@ using BelraLix;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.Localization;
+using UnityEngine.Localization.Settings;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -263,6 +265,36 @@ namespace Tests
             field.SelectAll();
             Keys("leftCtrl", "backslash");
             Assert.Equal("a b", field.Text);
+        }
+
+        [Fact]
+        public void CommandTitles_ALocalizedTitleReadsTheSelectedLocalesEntryAndTellsOfItsChange()
+        {
+            Host.Start();
+            LocalizationSettings.Instance = ScriptableObject.CreateInstance<LocalizationSettings>();
+            try
+            {
+                LocalizationSettings.SelectedLocale = Locale.CreateLocale("en");
+                LocalizedString.SetEntry("Menu", "cut", "en", "Cut out");
+                LocalizedString.SetEntry("Menu", "cut", "de", "Ausschneiden");
+                var command = new CutCommand();
+                Assert.Equal("Cut", command.Title);
+
+                var title = new LocalizedCommandTitle { Entry = new LocalizedString("Menu", "cut") };
+                typeof(TextCommand).GetField("title", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(command, title);
+                Assert.Equal("Cut out", command.Title);
+                var changes = 0;
+                title.Changed += () => changes++;
+                LocalizationSettings.SelectedLocale = Locale.CreateLocale("de");
+                Assert.Equal("Ausschneiden", command.Title);
+                Assert.True(changes > 0);
+
+                Assert.Throws<System.ArgumentNullException>(() => title.Entry = null);
+            }
+            finally
+            {
+                LocalizationSettings.Instance = null;
+            }
         }
 
         sealed class NotEmpty : InputValidatorBase

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using UnityEngine;
 using UnityEngine.Localization;
-using UnityEngine.Localization.SmartFormat.PersistentVariables;
 namespace BelraLix
 {
     /// <summary>Entry of a Unity Localization string table</summary>

@@ -38,5 +38,21 @@ namespace BelraLix
             }
             return caret;
         }
+    
+        /// <summary>The screen rectangle of the laid-out line under a screen position; false before any layout.</summary>
+        public bool TryGetLineScreenRect(Vector2 screenPosition, out Rect lineRect)
+        {
+            lineRect = default;
+            UniTextBuffers buffers = Buffers;
+            if (!buffers.HasLineGeometry) return false;
+            Canvas root = canvas;
+            Camera camera = root != null && root.renderMode != UnityEngine.RenderMode.ScreenSpaceOverlay ? root.worldCamera : null;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, screenPosition, camera, out Vector2 local);
+            ref TextLine line = ref buffers.lines[SelectionHitTest.FindLineAt(local.x - MeshGenerator.offsetX, MeshGenerator.offsetY - local.y, buffers)];
+            Vector2 min = RectTransformUtility.WorldToScreenPoint(camera, rectTransform.TransformPoint(new Vector3(MeshGenerator.offsetX + line.left, MeshGenerator.offsetY - line.bottom)));
+            Vector2 max = RectTransformUtility.WorldToScreenPoint(camera, rectTransform.TransformPoint(new Vector3(MeshGenerator.offsetX + line.left + line.width, MeshGenerator.offsetY - line.top)));
+            lineRect = Rect.MinMaxRect(Mathf.Min(min.x, max.x), Mathf.Min(min.y, max.y), Mathf.Max(min.x, max.x), Mathf.Max(min.y, max.y));
+            return true;
+        }
     }
 }
