@@ -268,6 +268,37 @@ namespace Tests
         }
 
         [Fact]
+        public void MarkupPolicies_TheFormattingBehaviorShowsTagsRawWhileEnabledAndGivesTheFieldsOwnBack()
+        {
+            var formatting = new TextFormattingBehavior { MarkupVisibility = MarkupVisibility.Raw, RichPaste = false, TypingMarkup = TypingMarkupPolicy.Literal };
+            UniTextEditable field = Field();
+            var text = (UniText)field.Selectable.Text;
+            text.StyleList.Add(new UniTextStyle(new TagRule("b"), new BoldModifier()));
+            text.RefreshStyles();
+            field.Text = "a <b>b</b>";
+            Host.Frame();
+            Assert.Equal(3, text.Buffers.codepoints.count);
+
+            field.AddBehavior(formatting);
+            Assert.Equal(MarkupVisibility.Raw, field.MarkupVisibility);
+            Assert.False(field.RichPaste);
+            Assert.Equal(TypingMarkupPolicy.Literal, field.TypingMarkup);
+            Host.Frame();
+            Assert.Equal(10, text.Buffers.codepoints.count);
+
+            // A change of the behavior's setting reaches the field while it is enabled.
+            formatting.MarkupVisibility = MarkupVisibility.Hidden;
+            Assert.Equal(MarkupVisibility.Hidden, field.MarkupVisibility);
+
+            formatting.Enabled = false;
+            Assert.Equal(MarkupVisibility.Hidden, field.MarkupVisibility);
+            Assert.True(field.RichPaste);
+            Assert.Equal(TypingMarkupPolicy.Parse, field.TypingMarkup);
+            Host.Frame();
+            Assert.Equal(3, text.Buffers.codepoints.count);
+        }
+
+        [Fact]
         public void CommandTitles_ALocalizedTitleReadsTheSelectedLocalesEntryAndTellsOfItsChange()
         {
             Host.Start();

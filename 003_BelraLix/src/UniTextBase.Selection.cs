@@ -11,6 +11,12 @@ namespace BelraLix
         public bool MeasureTrailingWhitespace => false;
 
         /// <summary>
+        /// Whether the markup shows as typed: the styles' rules parse nothing (set by an input
+        /// field whose markup visibility is Raw).
+        /// </summary>
+        public bool MarkupShownRaw { get; set; }
+
+        /// <summary>
         /// The caret position (a shown code point index) nearest the local point, by the last
         /// layout: the line under the point, then the glyph whose half the point falls in.
         /// </summary>

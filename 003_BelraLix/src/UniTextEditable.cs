@@ -222,8 +222,14 @@ namespace BelraLix
                 Selectable.Select(start, start + UniTextSelectable.CountCodepoints(shown.ToString()), "format.clear");
         }
 
-        /// <summary>Reparses the text so a change of markup policies shows.</summary>
-        public void RefreshMarkup() => Selectable.Text.SetDirty(UniTextDirty.Text);
+        /// <summary>Shows the markup as the visibility says (Raw shows the tags as typed) and reparses the text.</summary>
+        public void RefreshMarkup()
+        {
+            UniTextBase text = Selectable.Text;
+            text.MarkupShownRaw = MarkupVisibility == MarkupVisibility.Raw;
+            if (text is UniText styled) styled.RefreshStyles();
+            else text.SetDirty(UniTextDirty.Text);
+        }
 
         public bool Undo()
         {
