@@ -4,6 +4,8 @@ using BelraLix;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.Localization;
+using UnityEngine.Localization.Settings;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -228,6 +230,102 @@ namespace Tests
             Serialize(transform, "case", LetterCase.Title);
             Type("ada lovelace-byron");
             Assert.Equal("Ada Lovelace-Byron", field.Text);
+        }
+
+        [Fact]
+        public void TextFormatting_CtrlBWrapsTheSelectionInBoldMarkupAndTogglesItOff_CtrlBackslashClears()
+        {
+            UniTextEditable field = Field(new TextFormattingBehavior());
+            var text = (UniText)field.Selectable.Text;
+            text.StyleList.Add(new UniTextStyle(new TagRule("b"), new BoldModifier()));
+            text.StyleList.Add(new UniTextStyle(new TagRule("i"), new ItalicModifier()));
+            text.RefreshStyles();
+            Type("make bold");
+            field.Select(5, 9);
+
+            Keys("leftCtrl", "b");
+            Assert.Equal("make <b>bold</b>", field.Text);
+            Assert.Equal("<b>bold</b>", field.Selectable.GetSelectedText());
+            Host.Frame();
+            Assert.Equal(9, text.Buffers.codepoints.count);
+
+            Keys("leftCtrl", "b");
+            Assert.Equal("make bold", field.Text);
+            Assert.Equal("bold", field.Selectable.GetSelectedText());
+
+            // The wrap is one edit: undo takes it back whole.
+            Keys("leftCtrl", "i");
+            Assert.Equal("make <i>bold</i>", field.Text);
+            Keys("leftCtrl", "z");
+            Assert.Equal("make bold", field.Text);
+
+            Keys("leftCtrl", "u");
+            Assert.Equal("make bold", field.Text);
+            field.Text = "<b>a</b> <i>b</i>";
+            field.SelectAll();
+            Keys("leftCtrl", "backslash");
+            Assert.Equal("a b", field.Text);
+        }
+
+        [Fact]
+        public void MarkupPolicies_TheFormattingBehaviorShowsTagsRawWhileEnabledAndGivesTheFieldsOwnBack()
+        {
+            var formatting = new TextFormattingBehavior { MarkupVisibility = MarkupVisibility.Raw, RichPaste = false, TypingMarkup = TypingMarkupPolicy.Literal };
+            UniTextEditable field = Field();
+            var text = (UniText)field.Selectable.Text;
+            text.StyleList.Add(new UniTextStyle(new TagRule("b"), new BoldModifier()));
+            text.RefreshStyles();
+            field.Text = "a <b>b</b>";
+            Host.Frame();
+            Assert.Equal(3, text.Buffers.codepoints.count);
+
+            field.AddBehavior(formatting);
+            Assert.Equal(MarkupVisibility.Raw, field.MarkupVisibility);
+            Assert.False(field.RichPaste);
+            Assert.Equal(TypingMarkupPolicy.Literal, field.TypingMarkup);
+            Host.Frame();
+            Assert.Equal(10, text.Buffers.codepoints.count);
+
+            // A change of the behavior's setting reaches the field while it is enabled.
+            formatting.MarkupVisibility = MarkupVisibility.Hidden;
+            Assert.Equal(MarkupVisibility.Hidden, field.MarkupVisibility);
+
+            formatting.Enabled = false;
+            Assert.Equal(MarkupVisibility.Hidden, field.MarkupVisibility);
+            Assert.True(field.RichPaste);
+            Assert.Equal(TypingMarkupPolicy.Parse, field.TypingMarkup);
+            Host.Frame();
+            Assert.Equal(3, text.Buffers.codepoints.count);
+        }
+
+        [Fact]
+        public void CommandTitles_ALocalizedTitleReadsTheSelectedLocalesEntryAndTellsOfItsChange()
+        {
+            Host.Start();
+            LocalizationSettings.Instance = ScriptableObject.CreateInstance<LocalizationSettings>();
+            try
+            {
+                LocalizationSettings.SelectedLocale = Locale.CreateLocale("en");
+                LocalizedString.SetEntry("Menu", "cut", "en", "Cut out");
+                LocalizedString.SetEntry("Menu", "cut", "de", "Ausschneiden");
+                var command = new CutCommand();
+                Assert.Equal("Cut", command.Title);
+
+                var title = new LocalizedCommandTitle { Entry = new LocalizedString("Menu", "cut") };
+                typeof(TextCommand).GetField("title", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(command, title);
+                Assert.Equal("Cut out", command.Title);
+                var changes = 0;
+                title.Changed += () => changes++;
+                LocalizationSettings.SelectedLocale = Locale.CreateLocale("de");
+                Assert.Equal("Ausschneiden", command.Title);
+                Assert.True(changes > 0);
+
+                Assert.Throws<System.ArgumentNullException>(() => title.Entry = null);
+            }
+            finally
+            {
+                LocalizationSettings.Instance = null;
+            }
         }
 
         sealed class NotEmpty : InputValidatorBase
