@@ -1,6 +1,10 @@
+using System;
+using System.Linq;
 using BelraLix;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -34,6 +38,107 @@ namespace Tests
             UniTextClipboard.Write(new[] { new ClipboardItem(new ClipboardFormat("image/png"), new byte[] { 1, 2 }) });
             Assert.False(UniTextClipboard.HasText());
             Assert.True(UniTextClipboard.HasContent());
+        }
+        /// <summary>A field showing the text, its menu (a template item: a button with a label, under a focus
+        /// guard) and the project's settings with their default commands.</summary>
+        static UniTextEditable Field(string value, out UniTextContextMenu menu)
+        {
+            UniTextEditable field = UniTextEditingTests.Field();
+            UniTextSettings.SetInstance(ScriptableObject.CreateInstance<UniTextSettings>());
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            field.GetComponent<UniText>().Text = value;
+            Transform canvas = field.transform.parent;
+            UniTextSelectable selectable = field.Selectable;
+
+            var menuObject = new GameObject("Menu", typeof(RectTransform));
+            menuObject.transform.SetParent(canvas, false);
+            var item = new GameObject("Item", typeof(RectTransform), typeof(Button));
+            item.transform.SetParent(menuObject.transform, false);
+            var label = new GameObject("Label", typeof(RectTransform));
+            label.transform.SetParent(item.transform, false);
+            label.AddComponent<UniText>().FontStack = UniTextComponentTests.Fonts();
+            menu = menuObject.AddComponent<UniTextContextMenu>();
+            menu.Items.ReplaceAll(new[] { new ContextMenuItem { Target = item, Label = label.GetComponent<UniText>() } });
+            selectable.ContextMenu = menu;
+            Host.Frame();
+            field.Focus();
+            return field;
+        }
+
+        static string[] Shown(UniTextContextMenu menu) => menu.GetComponentsInChildren<Button>()
+            .Select(button => button.GetComponentInChildren<UniText>().Text).ToArray();
+
+        [Fact]
+        public void ContextMenu_OffersTheProjectCommandsThatApplyAndRunsTheChosenOneOnTheField()
+        {
+            UniTextEditable field = Field("hello world", out UniTextContextMenu menu);
+            UniTextSelectable selectable = field.Selectable;
+            selectable.Select(6, 11);
+
+            // The menu key opens it with the first entry highlighted; Paste is left out while the clipboard is empty.
+            field.ProcessKey(NativeKeyCode.ContextMenu, NativeModifiers.None);
+            Assert.True(menu.IsVisible);
+            Assert.Equal(new[] { "Cut", "Copy", "Select all" }, Shown(menu));
+            field.ProcessKey(NativeKeyCode.DownArrow, NativeModifiers.None);
+            field.ProcessKey(NativeKeyCode.Return, NativeModifiers.None);
+            Assert.False(menu.IsVisible);
+            Assert.Equal("world", UniTextClipboard.GetText());
+
+            // A secondary press opens it again, now with Paste; a click on it pastes over the selection.
+            selectable.Select(0, 5);
+            ExecuteEvents.Execute(field.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
+            Assert.Equal(new[] { "Cut", "Copy", "Paste", "Select all" }, Shown(menu));
+            GameObject paste = menu.GetComponentsInChildren<Button>().Single(b => b.GetComponentInChildren<UniText>().Text == "Paste").gameObject;
+            var click = new PointerEventData(EventSystem.current) { pointerPressRaycast = new RaycastResult { gameObject = paste } };
+            ExecuteEvents.Execute(menu.gameObject, click, ExecuteEvents.pointerClickHandler);
+            Assert.Equal("world world", field.Text);
+            Assert.False(menu.IsVisible);
+
+            // Escape hides the menu and leaves the field editing; a press on the menu, under its focus guard, keeps it so.
+            field.ProcessKey(NativeKeyCode.ContextMenu, NativeModifiers.None);
+            field.ProcessKey(NativeKeyCode.Escape, NativeModifiers.None);
+            Assert.False(menu.IsVisible);
+            Assert.True(field.IsFocused);
+            EventSystem.current.SetSelectedGameObject(paste, new PointerEventData(EventSystem.current) { pointerCurrentRaycast = new RaycastResult { gameObject = paste } });
+            Assert.True(field.IsFocused);
+            EventSystem.current.SetSelectedGameObject(null, new PointerEventData(EventSystem.current));
+            field.Focus();
+            EventSystem.current.SetSelectedGameObject(null, new PointerEventData(EventSystem.current));
+            Assert.False(field.IsFocused);
+        }
+
+        [Fact]
+        public void SearchWeb_OpensItsAddressWithTheSelectionEscapedAndShareDoesNotApplyOnADesktop()
+        {
+            UniTextEditable field = Field("two words & more", out _);
+            field.Selectable.Select(0, 9);
+            var context = new TextCommandContext(field.Selectable);
+            var search = new SearchWebCommand("Search", "https://search.invalid/?q={0}");
+            Assert.True(search.IsApplicable(context));
+            search.Execute(context);
+            Assert.Equal(new[] { "https://search.invalid/?q=two%20words" }, Host.OpenedUrls);
+            Assert.Throws<ArgumentException>(() => new SearchWebCommand("Search", "https://search.invalid/"));
+            Assert.False(new ShareCommand().IsApplicable(context));
+        }
+        [Fact]
+        public void CommandButton_FollowsTheFieldBeingEditedAndIsInteractableWhileItsCommandApplies()
+        {
+            UniTextEditable field = Field("copy me", out _);
+            var go = new GameObject("CopyButton", typeof(RectTransform), typeof(Button));
+            var button = go.AddComponent<TextCommandButton>();
+            button.Command = new CopyCommand();
+            Button control = go.GetComponent<Button>();
+            Assert.NotNull(go.GetComponent<FocusGuard>());
+            Assert.False(control.interactable);
+
+            field.Selectable.Select(0, 4);
+            Assert.True(control.interactable);
+            control.onClick.Invoke();
+            Assert.Equal("copy", UniTextClipboard.GetText());
+
+            // The field letting go of the keyboard leaves the button nothing to act on.
+            field.Defocus();
+            Assert.False(control.interactable);
         }
     }
 }

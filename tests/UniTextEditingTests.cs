@@ -14,7 +14,7 @@ namespace Tests
     /// <summary>UniText's input field on the stand-in host: typing, keys, behaviors, filters, selection and key mapping.</summary>
     public class UniTextEditingTests
     {
-        static UniTextEditable Field(params InputBehavior[] behaviors)
+        internal static UniTextEditable Field(params InputBehavior[] behaviors)
         {
             Host.Start();
             var canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();

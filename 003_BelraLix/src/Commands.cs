@@ -111,6 +111,10 @@ namespace BelraLix
 			IsEnabled = isEnabled;
 		}
 
+		/// <summary>An entry of a source that is no system command: enabled, not active, closing the menu.</summary>
+		internal TextMenuEntry(TextCommandSource source, int variant, string title)
+			: this(source, variant, title, null, keepsMenu: false, isActive: false, isEnabled: true) { }
+
 		/// <summary>The command that contributed this entry.</summary>
 		public TextCommandSource Source { get; }
 

@@ -7,7 +7,7 @@ namespace BelraLix
     /// Serializable lets Unity store this item inline inside whichever object holds it.
     /// </summary>
     [Serializable, StateSource]
-    public sealed class ContextMenuItem
+    public sealed partial class ContextMenuItem
     {
         [SerializeField, StateProperty, Tooltip("Object of the menu's layout the item shows. Its Button or Toggle runs the command; an object with neither runs it on a click anywhere inside it.")]
         GameObject target;

@@ -50,7 +50,7 @@ namespace BelraLix
         {
             // Settings changes that leave the command list alone are ignored.
             if (!BelraLixSettingsAsset<UniTextSettings>.Affects(
-                    ref change, UniTextSettings.Members.Commands))
+                    in change, UniTextSettings.Members.Commands))
                 return;
 
             // Rebound before raising, so listeners already see the new commands observed.

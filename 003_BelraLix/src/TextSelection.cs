@@ -16,5 +16,10 @@ namespace BelraLix
         public int Min => Start < End ? Start : End;
         public int Max => Start < End ? End : Start;
         public int Length => Max - Min;
+
+        public static bool operator ==(TextSelection a, TextSelection b) => a.Start == b.Start && a.End == b.End;
+        public static bool operator !=(TextSelection a, TextSelection b) => !(a == b);
+        public override bool Equals(object obj) => obj is TextSelection other && this == other;
+        public override int GetHashCode() => (Start * 397) ^ End;
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 
 namespace BelraLix
@@ -14,7 +15,7 @@ namespace BelraLix
     /// </summary>
     [AddComponentMenu("BelraLix/UniText/UniText Editable")]
     [RequireComponent(typeof(UniTextSelectable))]
-    public class UniTextEditable : MonoBehaviour, IInputBehaviorChangeSink
+    public class UniTextEditable : MonoBehaviour, IInputBehaviorChangeSink, ISelectHandler, IDeselectHandler
     {
         // The keys a field reads each frame it is focused.
         private static readonly KeyCode[] EditingKeys =
@@ -47,7 +48,7 @@ namespace BelraLix
         }
 
         public static UniTextEditable ActiveEditor { get; private set; }
-        public static event Action<UniTextEditable> ActiveEditorChanged;
+        public static event Action ActiveEditorChanged;
 
         /// <summary>Turns keys into actions, in order; a resolver sees the action those before it set.</summary>
         public OrderedEvent<KeyResolve> KeyResolver { get; } = new OrderedEvent<KeyResolve>();
@@ -55,7 +56,7 @@ namespace BelraLix
         public OrderedEvent<InputEdit> InputFilter { get; } = new OrderedEvent<InputEdit>();
 
         public event Action TextChanged;
-        public event Action CaretContextChanged;
+        public event Action<CaretContext> CaretContextChanged;
         public event Action<string> ValueChanged;
         public event Action<EditingEndReason> Defocused;
         public event Action<string> Submitted;
@@ -142,18 +143,35 @@ namespace BelraLix
         public void SetValidation(ValidationState state)
         {
             validation = state;
-            CaretContextChanged?.Invoke();
+            RaiseCaretContextChanged();
         }
 
         /// <summary>Takes the keyboard: the field becomes the active editor.</summary>
         public void Focus()
         {
-            if (ActiveEditor == this || !isActiveAndEnabled) return;
-            if (ActiveEditor != null) ActiveEditor.EndEditing(EditingEndReason.Unfocused);
-            ActiveEditor = this;
-            Keyboard.current.onTextInput += OnTextInput;
-            ActiveEditorChanged?.Invoke(this);
+            if (!isActiveAndEnabled) return;
+            if (ActiveEditor != this)
+            {
+                if (ActiveEditor != null) ActiveEditor.EndEditing(EditingEndReason.Unfocused);
+                ActiveEditor = this;
+                Keyboard.current.onTextInput += OnTextInput;
+                ActiveEditorChanged?.Invoke();
+            }
+            // Selected in the event system, a press or a move of the selection elsewhere ends the editing.
+            EventSystem events = EventSystem.current;
+            if (events != null && events.currentSelectedGameObject != gameObject) events.SetSelectedGameObject(gameObject);
         }
+
+        void ISelectHandler.OnSelect(BaseEventData eventData) => Focus();
+
+        void IDeselectHandler.OnDeselect(BaseEventData eventData)
+        {
+            // A press under a focus guard (a command button, the context menu) leaves the field editing.
+            if (eventData is PointerEventData pointer && FocusGuard.Guards(pointer.pointerCurrentRaycast.gameObject)) return;
+            EndEditing(EditingEndReason.Unfocused);
+        }
+
+        private void RaiseCaretContextChanged() => CaretContextChanged?.Invoke(new CaretContext(Selectable.Selection, validation));
 
         /// <summary>Lets go of the keyboard, for the reason editing is ending (a plain unfocus otherwise).</summary>
         public void Defocus() => EndEditing(ending ?? EditingEndReason.Unfocused);
@@ -167,7 +185,7 @@ namespace BelraLix
             ActiveEditor = null;
             Keyboard.current.onTextInput -= OnTextInput;
             Defocused?.Invoke(reason);
-            ActiveEditorChanged?.Invoke(null);
+            ActiveEditorChanged?.Invoke();
         }
 
         public void Select(int anchor, int caret) => Selectable.Select(anchor, caret, "select");
@@ -258,6 +276,19 @@ namespace BelraLix
         /// <summary>Runs a key through the resolvers and does what they settle on.</summary>
         public void ProcessKey(NativeKeyCode key, NativeModifiers modifiers)
         {
+            // The command menu takes the keys while it shows; Escape hides it. The menu key (or Shift+F10) opens it.
+            if (Selectable.IsContextMenuShown)
+            {
+                if (key == NativeKeyCode.Escape) Selectable.HideContextMenu();
+                else Selectable.ContextMenu.HandleKey(key, modifiers);
+                return;
+            }
+            if (key == NativeKeyCode.ContextMenu || (key == NativeKeyCode.F10 && (modifiers & NativeModifiers.Shift) != 0))
+            {
+                if (Selectable.TryGetContextMenuScreenRect(out Rect caret))
+                    Selectable.ShowContextMenu(TextMenuTrigger.Keyboard, new Vector2(caret.xMin, caret.yMin));
+                return;
+            }
             var resolve = new KeyResolve
             {
                 key = key, modifiers = modifiers,
@@ -470,9 +501,9 @@ namespace BelraLix
             }
         }
 
-        void IInputBehaviorChangeSink.BehaviorChanged(InputBehavior behavior, StateMember member) => CaretContextChanged?.Invoke();
-        void IInputBehaviorChangeSink.BehaviorStructureChanged(InputBehavior behavior, StateMember member) => CaretContextChanged?.Invoke();
-        void IInputBehaviorChangeSink.BehaviorNestedChanged(InputBehavior behavior, object nested, StateMember member) => CaretContextChanged?.Invoke();
+        void IInputBehaviorChangeSink.BehaviorChanged(InputBehavior behavior, StateMember member) => RaiseCaretContextChanged();
+        void IInputBehaviorChangeSink.BehaviorStructureChanged(InputBehavior behavior, StateMember member) => RaiseCaretContextChanged();
+        void IInputBehaviorChangeSink.BehaviorNestedChanged(InputBehavior behavior, object nested, StateMember member) => RaiseCaretContextChanged();
 
         /// <summary>The text as a document of code points, for the filters.</summary>
         private sealed class StringDocument : ITextDocument

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -11,9 +12,15 @@ namespace BelraLix
     /// </summary>
     [AddComponentMenu("BelraLix/UniText/UniText Selectable")]
     [RequireComponent(typeof(UniTextBase))]
-    public class UniTextSelectable : MonoBehaviour, IPointerDownHandler, IBeginDragHandler, IDragHandler
+    public class UniTextSelectable : MonoBehaviour, IPointerDownHandler, IBeginDragHandler, IDragHandler, IPointerClickHandler
     {
+        [SerializeReference, Tooltip("What the command menu offers, in order; by default the project's commands.")]
+        private List<TextCommandSource> commands = new List<TextCommandSource> { new ProjectCommands() };
+        [SerializeField, Tooltip("The menu a secondary press or the context menu key opens; none opens no menu.")]
+        private TextContextMenu contextMenu;
+
         [NonSerialized] internal UniTextEditable editable;
+        [NonSerialized] private readonly TextMenuEntries menuEntries = new TextMenuEntries();
         [NonSerialized] private UniTextBase text;
         [NonSerialized] private TextSelection selection;
 
@@ -53,6 +60,85 @@ namespace BelraLix
             UniTextClipboard.SetText(GetSelectedText());
         }
 
+        /// <summary>The sources of the command menu's entries, in order.</summary>
+        public List<TextCommandSource> Commands => commands;
+
+        public TextContextMenu ContextMenu { get => contextMenu; set => contextMenu = value; }
+
+        /// <summary>Whether this text's command menu is showing.</summary>
+        public bool IsContextMenuShown => contextMenu != null && contextMenu.IsVisible && ReferenceEquals(contextMenu.PresentationOwner, this);
+
+        /// <summary>
+        /// Opens the command menu at a screen point with the entries the commands contribute now; choosing one runs
+        /// its command on this text. False when there is no menu or no entry.
+        /// </summary>
+        public bool ShowContextMenu(TextMenuTrigger trigger, Vector2 screenPoint)
+        {
+            if (contextMenu == null) return false;
+            var context = new TextCommandContext(this);
+            menuEntries.Clear();
+            foreach (TextCommandSource source in commands)
+                source?.AddEntries(in context, menuEntries);
+            if (menuEntries.Items.Count == 0) return false;
+            bool hasTarget = TryGetContextMenuScreenRect(out Rect target);
+            TextMenuEntry[] entries = menuEntries.Items.ToArray();
+            contextMenu.PresentationOwner = this;
+            contextMenu.Show(new TextMenuPlacement(screenPoint, target, hasTarget, trigger), entries, index =>
+            {
+                var now = new TextCommandContext(this);
+                entries[index].Source.RunEntry(in now, entries[index].Variant);
+                // An entry that keeps the menu shows it again, with the entries as they are after the run.
+                if (entries[index].KeepsMenu && isActiveAndEnabled) ShowContextMenu(trigger, screenPoint);
+            });
+            return IsContextMenuShown;
+        }
+
+        /// <summary>Hides the command menu when it shows this text's commands.</summary>
+        public void HideContextMenu()
+        {
+            if (IsContextMenuShown) contextMenu.Hide();
+        }
+
+        /// <summary>The screen rectangle of the selection (of the caret's line at the caret, when collapsed); false before any layout.</summary>
+        public bool TryGetContextMenuScreenRect(out Rect rect)
+        {
+            rect = default;
+            UniTextBase text = Text;
+            UniTextBuffers buffers = text.Buffers;
+            if (!buffers.HasLineGeometry) return false;
+            float xMin = float.PositiveInfinity, xMax = float.NegativeInfinity, yMin = float.PositiveInfinity, yMax = float.NegativeInfinity;
+            for (int l = 0; l < buffers.lines.count; l++)
+            {
+                ref TextLine line = ref buffers.lines[l];
+                for (int g = line.glyphStart; g < line.glyphStart + line.glyphCount; g++)
+                {
+                    ref PositionedGlyph glyph = ref buffers.positionedGlyphs[g];
+                    bool inside = selection.IsCollapsed ? glyph.cluster == selection.End : glyph.cluster >= selection.Min && glyph.cluster < selection.Max;
+                    if (!inside) continue;
+                    xMin = Mathf.Min(xMin, glyph.left);
+                    xMax = Mathf.Max(xMax, selection.IsCollapsed ? glyph.left : glyph.left + glyph.advance);
+                    yMin = Mathf.Min(yMin, line.top);
+                    yMax = Mathf.Max(yMax, line.bottom);
+                }
+            }
+            if (xMin > xMax)
+            {
+                // A caret past the last glyph stands at the end of the last line.
+                if (!selection.IsCollapsed || buffers.lines.count == 0) return false;
+                ref TextLine last = ref buffers.lines[buffers.lines.count - 1];
+                xMin = xMax = last.left + last.width;
+                yMin = last.top;
+                yMax = last.bottom;
+            }
+            Canvas root = text.canvas;
+            Camera camera = root != null && root.renderMode != RenderMode.ScreenSpaceOverlay ? root.worldCamera : null;
+            UniTextMeshGenerator mesh = text.MeshGenerator;
+            Vector2 a = RectTransformUtility.WorldToScreenPoint(camera, text.rectTransform.TransformPoint(new Vector3(mesh.offsetX + xMin, mesh.offsetY - yMax)));
+            Vector2 b = RectTransformUtility.WorldToScreenPoint(camera, text.rectTransform.TransformPoint(new Vector3(mesh.offsetX + xMax, mesh.offsetY - yMin)));
+            rect = Rect.MinMaxRect(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y));
+            return true;
+        }
+
         /// <summary>The caret position under a screen point.</summary>
         public int HitTest(Vector2 screenPosition, Camera eventCamera)
         {
@@ -67,6 +153,11 @@ namespace BelraLix
             int caret = HitTest(eventData.position, eventData.pressEventCamera);
             bool extend = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
             Select(extend ? selection.Start : caret, caret, "select.pointer");
+        }
+
+        void IPointerClickHandler.OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Right) ShowContextMenu(TextMenuTrigger.Pointer, eventData.position);
         }
 
         void IBeginDragHandler.OnBeginDrag(PointerEventData eventData) { }

@@ -9,5 +9,8 @@ namespace UnityEngine.UI
 
         /// <summary>Finds no layout root above the rect, as none exists in the stand-in, so nothing is queued.</summary>
         public static void MarkLayoutForRebuild(RectTransform rect) { }
+
+        /// <summary>Has no layout groups or fitters to run, as none exists in the stand-in: the rect keeps its size.</summary>
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
     }
 }
