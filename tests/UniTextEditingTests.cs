@@ -370,6 +370,19 @@ namespace Tests
             Assert.Equal("drag me here", GUIUtility.systemCopyBuffer);
             field.Selectable.ClearSelection();
             Assert.True(field.Selectable.Selection.IsCollapsed);
+
+            // Under markup the selection counts the source's code points: the drag over the shown "me" selects it
+            // past the bold tags.
+            ((UniText)text).StyleList.Add(new UniTextStyle(new TagRule("b"), new BoldModifier()));
+            ((UniText)text).RefreshStyles();
+            field.Text = "<b>drag</b> me here";
+            Host.Frame();
+            data.position = ScreenPointBefore(text, 5);
+            ((IPointerDownHandler)field.Selectable).OnPointerDown(data);
+            data.position = ScreenPointBefore(text, 7);
+            ((IDragHandler)field.Selectable).OnDrag(data);
+            Assert.Equal(new TextSelection(12, 14), field.Selectable.Selection);
+            Assert.Equal("me", field.Selectable.GetSelectedText());
         }
 
         // A screen point a little inside the left half of the glyph of the cluster.

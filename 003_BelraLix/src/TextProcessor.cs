@@ -184,6 +184,7 @@ namespace BelraLix
                 i += length;
             }
             cpAt[text.Length] = buffers.codepoints.count;
+            MapSource(source, charAt, cpAt);
 
             for (int i = 0; i < ranges.Count; i++)
             {

@@ -8,7 +8,7 @@ namespace BelraLix
     /// <summary>
     /// Lets the text of the <see cref="UniTextBase"/> beside it be selected: a press places the
     /// caret, a drag (Shift+press) extends the selection, through the last layout. Positions are
-    /// code points of the text's source.
+    /// code points of the text's source (its markup included), mapped to the shown text by the text processor.
     /// </summary>
     [AddComponentMenu("BelraLix/UniText/UniText Selectable")]
     [RequireComponent(typeof(UniTextBase))]
@@ -106,6 +106,9 @@ namespace BelraLix
             UniTextBase text = Text;
             UniTextBuffers buffers = text.Buffers;
             if (!buffers.HasLineGeometry) return false;
+            // The selection counts source code points, the glyphs shown ones.
+            int min = text.TextProcessor.ShownCodepointOf(selection.Min), max = text.TextProcessor.ShownCodepointOf(selection.Max);
+            int caret = text.TextProcessor.ShownCodepointOf(selection.End);
             float xMin = float.PositiveInfinity, xMax = float.NegativeInfinity, yMin = float.PositiveInfinity, yMax = float.NegativeInfinity;
             for (int l = 0; l < buffers.lines.count; l++)
             {
@@ -113,7 +116,7 @@ namespace BelraLix
                 for (int g = line.glyphStart; g < line.glyphStart + line.glyphCount; g++)
                 {
                     ref PositionedGlyph glyph = ref buffers.positionedGlyphs[g];
-                    bool inside = selection.IsCollapsed ? glyph.cluster == selection.End : glyph.cluster >= selection.Min && glyph.cluster < selection.Max;
+                    bool inside = selection.IsCollapsed ? glyph.cluster == caret : glyph.cluster >= min && glyph.cluster < max;
                     if (!inside) continue;
                     xMin = Mathf.Min(xMin, glyph.left);
                     xMax = Mathf.Max(xMax, selection.IsCollapsed ? glyph.left : glyph.left + glyph.advance);
@@ -143,7 +146,7 @@ namespace BelraLix
         public int HitTest(Vector2 screenPosition, Camera eventCamera)
         {
             RectTransformUtility.ScreenPointToLocalPointInRectangle(Text.rectTransform, screenPosition, eventCamera, out Vector2 local);
-            return Mathf.Clamp(Text.GetCaretAtLocalPoint(local), 0, CodepointCount);
+            return Mathf.Clamp(Text.TextProcessor.SourceCodepointOf(Text.GetCaretAtLocalPoint(local)), 0, CodepointCount);
         }
 
         void IPointerDownHandler.OnPointerDown(PointerEventData eventData)
