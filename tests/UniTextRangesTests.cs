@@ -157,6 +157,46 @@ namespace Tests
             Assert.Empty(semantics.Entries);
         }
 
+        // ------------------------------------------------------------------ decorations
+
+        static Rect[] DecorationQuads(UniText text)
+        {
+            Transform decorations = text.transform.Cast<Transform>().Single(t => t.name == "Decorations Above");
+            Vector3[] vertices = decorations.GetComponent<CanvasRenderer>().GetMesh().vertices;
+            return Enumerable.Range(0, vertices.Length / 4).Select(q => Rect.MinMaxRect(vertices[q * 4].x, vertices[q * 4].y, vertices[q * 4 + 2].x, vertices[q * 4 + 2].y)).ToArray();
+        }
+
+        [Fact]
+        public void CompositionUnderline_DrawsEachClauseUnderItsGlyphsTheTargetClauseTwiceAsThickAndGoesWhenDisposed()
+        {
+            UniText text = Label(400f, 100f);
+            text.Text = "Hello wor";
+            Host.Frame();
+            var layer = new CompositionUnderlineLayer(text);
+            var overlay = new CompositionOverlay
+            {
+                textBuffer = "wor".ToCharArray(), textLength = 3, codepointCount = 3, clauseCount = 2,
+                clauses = new[] { new CompositionClause(0, 1, CompositionClauseStyle.Converted), new CompositionClause(1, 3, CompositionClauseStyle.TargetConverted) },
+            };
+            layer.Render(6, overlay);
+
+            // "w" gets a 1 px bar (20 px × 0.05), "or" a 2 px one; both hang 0.08 em plus half a px under the baseline.
+            Rect[] bars = DecorationQuads(text);
+            Assert.Equal(2, bars.Length);
+            float Pen(int cluster) => text.MeshGenerator.offsetX + PenOf(text, cluster);
+            float baseline = text.MeshGenerator.offsetY - text.Buffers.lines[0].baseline;
+            Assert.Equal((Pen(6), Pen(7), 1f), (bars[0].xMin, bars[0].xMax, bars[0].height));
+            Assert.Equal((Pen(7), 2f), (bars[1].xMin, bars[1].height));
+            Assert.Equal(baseline - 1.6f - 0.5f, bars[0].yMax, 3);
+
+            // Without clauses one bar spans the composition; disposing the layer leaves no bar.
+            layer.Render(6, new CompositionOverlay { textBuffer = "wor".ToCharArray(), textLength = 3, codepointCount = 3 });
+            Rect whole = Assert.Single(DecorationQuads(text));
+            Assert.Equal((Pen(6), baseline - 1.6f), (whole.xMin, whole.yMax));
+            layer.Dispose();
+            Assert.Empty(DecorationQuads(text));
+        }
+
         // ------------------------------------------------------------------ timeline driving (job 32)
 
         [Fact]

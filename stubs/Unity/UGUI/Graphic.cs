@@ -12,7 +12,7 @@ namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
     [RequireComponent(typeof(CanvasRenderer))]
-    public abstract class Graphic : UIBehaviour, ICanvasElement
+    public abstract partial class Graphic : UIBehaviour, ICanvasElement
     {
         static Mesh s_Mesh;
         Color m_Color = Color.white;
@@ -181,6 +181,7 @@ namespace UnityEngine.UI
         {
             if (s_Mesh == null) s_Mesh = new Mesh();
             s_Mesh.Clear();
+            PopulateAndModify(s_Mesh);
             canvasRenderer.SetMesh(s_Mesh);
         }
 
@@ -191,7 +192,7 @@ namespace UnityEngine.UI
         public bool IsDestroyed() => this == null;
     }
 
-    public abstract class MaskableGraphic : Graphic
+    public abstract partial class MaskableGraphic : Graphic
     {
         public bool maskable { get; set; } = true;
     }
