@@ -37,9 +37,6 @@ namespace Tests
             return text;
         }
 
-        static T Field<T>(object target, string field) =>
-            (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-
         static float PenOf(UniText text, int cluster) => text.ResultGlyphs.ToArray().First(g => g.cluster == cluster).x;
 
         // ------------------------------------------------------------------ inline media (job 34)
@@ -56,7 +53,7 @@ namespace Tests
             var modifier = new ObjModifier();
             UniText text = Label(400f, 100f, new UniTextStyle(new TagRule("obj"), modifier));
             var prefab = new GameObject("Icon", typeof(RectTransform));
-            Field<InlineObjProvider>(modifier, "provider").Entries.Add(Obj("star", (RectTransform)prefab.transform, 1.5f));
+            ((InlineObjProvider)modifier.Provider).Entries.Add(Obj("star", (RectTransform)prefab.transform, 1.5f));
             text.Text = "ab<obj=star/>cd";
             Host.Frame();
 

@@ -19,7 +19,7 @@ namespace BelraLix
     [Serializable]
     [TypeDescription("Embeds an inline object (image, icon) within text.")]
     [TypeGroup("Inline", 5)]
-    public sealed class ObjModifier : InlineObjectModifier<InlineObject, ObjectMediaWrapper, InlineObjectOverride>
+    public sealed partial class ObjModifier : InlineObjectModifier<InlineObject, ObjectMediaWrapper, InlineObjectOverride>
     {
         [SerializeReference, TypeSelector, StateProperty(nameof(ApplyProviderChange)), StateLink(nameof(OnProviderStateChanged)), Tooltip("Source of named inline objects for <obj=name> tags handled by this modifier.")]
         private IObjProvider provider = new InlineObjProvider();
