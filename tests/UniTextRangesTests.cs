@@ -316,7 +316,7 @@ namespace Tests
             var seen = new List<RangeInteractionKind>();
             link.Events.Interacted += interaction => seen.Add(interaction.Kind);
             text.Text = "Go <link=home>home</link> now";
-            Host.Frame();
+            Host.Frames(2);
             Assert.Equal(new Color32(255, 255, 255, 255), QuadColour(text, 3));
             Assert.Equal("home", Assert.Single(link.InteractiveRanges.ToArray()).value);
 
@@ -353,13 +353,16 @@ namespace Tests
         {
             Color red = new Color(1f, 0f, 0f, 1f), blue = new Color(0f, 0f, 1f, 1f);
             var notHovered = new NotRangeStateSelector { Selector = new InteractionRangeStateSelector { Required = InteractionSignalMask.Hovered } };
-            UniText text = LinkLabel(out _, out _, color => new[] { Recolour(color, notHovered, new InstantPlayback(), red) });
+            UniText text = LinkLabel(out _, out _, color => new[] { Recolour(color, notHovered, new TransitionPlayback(), red) });
             text.Text = "<link>Read</link> more";
             Host.Frames(2);
-            // Not hovered: the rule holds from the start.
+            // Not hovered: the rule holds from the range's first evaluation, where the transition snaps.
             Assert.Equal(new Color32(255, 0, 0, 255), QuadColour(text, 0));
+            // Hovered, it eases out over 0.1 s.
             PointAt(ScreenAt(text, 1));
             Host.Frame();
+            Assert.InRange(QuadColour(text, 0).g, 1, 254);
+            Host.Frames(8);
             Assert.Equal(new Color32(255, 255, 255, 255), QuadColour(text, 0));
 
             // Long-press progress reaches 1 after 0.5 s: "at least 1" then matches, "more than 1" never does,

@@ -24,7 +24,8 @@ namespace BelraLix
             new List<(InteractiveModifierBase, IReadOnlyList<RangeStateRule>)>();
         private readonly Dictionary<(RangeStateRule rule, InteractiveModifierBase modifier, RangeIdentity identity), RangeRuleInstance> instances =
             new Dictionary<(RangeStateRule, InteractiveModifierBase, RangeIdentity), RangeRuleInstance>();
-        private readonly HashSet<InteractiveModifierBase> evaluated = new HashSet<InteractiveModifierBase>();
+        // The ranges evaluated before: a range's first evaluation is its initial one.
+        private readonly HashSet<(InteractiveModifierBase modifier, RangeIdentity identity)> evaluated = new HashSet<(InteractiveModifierBase, RangeIdentity)>();
         private readonly List<RangeRuleInstance> contributing = new List<RangeRuleInstance>();
         private readonly List<Driven> driven = new List<Driven>();
         private readonly Action tick;
@@ -62,7 +63,7 @@ namespace BelraLix
             int at = registrations.FindIndex(r => ReferenceEquals(r.modifier, modifier));
             if (at < 0) return;
             registrations.RemoveAt(at);
-            evaluated.Remove(modifier);
+            evaluated.RemoveWhere(seen => ReferenceEquals(seen.modifier, modifier));
             if (DropInstances(key => ReferenceEquals(key.modifier, modifier))) owner.SetDirty(UniTextDirty.Text);
             if (registrations.Count == 0) owner.FrameUpdated -= tick;
         }
@@ -75,6 +76,7 @@ namespace BelraLix
             foreach (var pair in instances)
                 if (ReferenceEquals(pair.Key.modifier, modifier) && live.TryGetValue(pair.Key.identity, out InteractiveRange range)) pair.Value.Range = range;
             DropInstances(key => ReferenceEquals(key.modifier, modifier) && !live.ContainsKey(key.identity));
+            evaluated.RemoveWhere(seen => ReferenceEquals(seen.modifier, modifier) && !live.ContainsKey(seen.identity));
         }
 
         /// <summary>A one-shot event on a range: the rules listening for it play their trigger.</summary>
@@ -98,10 +100,9 @@ namespace BelraLix
             bool changed = false;
             foreach (var (modifier, rules) in registrations.ToArray())
             {
-                bool initial = evaluated.Add(modifier);
                 foreach (InteractiveRange range in modifier.InteractiveRanges)
                 {
-                    RangeRuleContext context = Context(modifier, in range, initial);
+                    RangeRuleContext context = Context(modifier, in range, evaluated.Add((modifier, range.identity)));
                     foreach (RangeStateRule rule in rules)
                     {
                         if (rule == null) continue;
