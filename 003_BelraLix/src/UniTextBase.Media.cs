@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace BelraLix
 {
-    /// <summary>The last pass's glyph positions and the transform data that inline media and effects place by.</summary>
+    /// <summary>The last pass's glyph positions and the object inline media are placed in.</summary>
     public abstract partial class UniTextBase
     {
         /// <summary>A laid-out glyph: its cluster, its pen x and its baseline y, measured right and down from the content box's top-left corner.</summary>
@@ -14,35 +14,10 @@ namespace BelraLix
             public float y;
         }
 
-        /// <summary>The copies a repeating text draws, First to End; copy j sits Offset(j) to the right. A plain text draws copy 0 only.</summary>
-        public struct RepeatCopies
-        {
-            public int First;
-            public int End;
-            public float Period;
-
-            public float Offset(int copy) => copy * Period;
-        }
-
-        /// <summary>What the text's transform was when the pass ran.</summary>
-        public struct TransformData
-        {
-            public string name;
-            public Rect rect;
-            public RepeatCopies repeat;
-        }
-
         [NonSerialized] private ResultGlyph[] resultGlyphs = Array.Empty<ResultGlyph>();
 
         /// <summary>The object media instances are made under and positioned in.</summary>
         public RectTransform RenderRoot => rectTransform;
-
-        public TransformData cachedTransformData => new TransformData
-        {
-            name = name,
-            rect = rectTransform != null ? rectTransform.rect : default,
-            repeat = new RepeatCopies { First = 0, End = 1 },
-        };
 
         /// <summary>The positioned glyphs of the last layout, in the order the lines hold them.</summary>
         public ReadOnlySpan<ResultGlyph> ResultGlyphs
