@@ -37,9 +37,6 @@ namespace Tests
             return text;
         }
 
-        static T Field<T>(object target, string field) =>
-            (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-
         static float PenOf(UniText text, int cluster) => text.ResultGlyphs.ToArray().First(g => g.cluster == cluster).x;
 
         // ------------------------------------------------------------------ inline media (job 34)
@@ -56,7 +53,7 @@ namespace Tests
             var modifier = new ObjModifier();
             UniText text = Label(400f, 100f, new UniTextStyle(new TagRule("obj"), modifier));
             var prefab = new GameObject("Icon", typeof(RectTransform));
-            Field<InlineObjProvider>(modifier, "provider").Entries.Add(Obj("star", (RectTransform)prefab.transform, 1.5f));
+            ((InlineObjProvider)modifier.Provider).Entries.Add(Obj("star", (RectTransform)prefab.transform, 1.5f));
             text.Text = "ab<obj=star/>cd";
             Host.Frame();
 
@@ -155,6 +152,46 @@ namespace Tests
             text.StyleList.Clear();
             text.RefreshStyles();
             Assert.Empty(semantics.Entries);
+        }
+
+        // ------------------------------------------------------------------ decorations
+
+        static Rect[] DecorationQuads(UniText text)
+        {
+            Transform decorations = text.transform.Cast<Transform>().Single(t => t.name == "Decorations Above");
+            Vector3[] vertices = decorations.GetComponent<CanvasRenderer>().GetMesh().vertices;
+            return Enumerable.Range(0, vertices.Length / 4).Select(q => Rect.MinMaxRect(vertices[q * 4].x, vertices[q * 4].y, vertices[q * 4 + 2].x, vertices[q * 4 + 2].y)).ToArray();
+        }
+
+        [Fact]
+        public void CompositionUnderline_DrawsEachClauseUnderItsGlyphsTheTargetClauseTwiceAsThickAndGoesWhenDisposed()
+        {
+            UniText text = Label(400f, 100f);
+            text.Text = "Hello wor";
+            Host.Frame();
+            var layer = new CompositionUnderlineLayer(text);
+            var overlay = new CompositionOverlay
+            {
+                textBuffer = "wor".ToCharArray(), textLength = 3, codepointCount = 3, clauseCount = 2,
+                clauses = new[] { new CompositionClause(0, 1, CompositionClauseStyle.Converted), new CompositionClause(1, 3, CompositionClauseStyle.TargetConverted) },
+            };
+            layer.Render(6, overlay);
+
+            // "w" gets a 1 px bar (20 px × 0.05), "or" a 2 px one; both hang 0.08 em plus half a px under the baseline.
+            Rect[] bars = DecorationQuads(text);
+            Assert.Equal(2, bars.Length);
+            float Pen(int cluster) => text.MeshGenerator.offsetX + PenOf(text, cluster);
+            float baseline = text.MeshGenerator.offsetY - text.Buffers.lines[0].baseline;
+            Assert.Equal((Pen(6), Pen(7), 1f), (bars[0].xMin, bars[0].xMax, bars[0].height));
+            Assert.Equal((Pen(7), 2f), (bars[1].xMin, bars[1].height));
+            Assert.Equal(baseline - 1.6f - 0.5f, bars[0].yMax, 3);
+
+            // Without clauses one bar spans the composition; disposing the layer leaves no bar.
+            layer.Render(6, new CompositionOverlay { textBuffer = "wor".ToCharArray(), textLength = 3, codepointCount = 3 });
+            Rect whole = Assert.Single(DecorationQuads(text));
+            Assert.Equal((Pen(6), baseline - 1.6f), (whole.xMin, whole.yMax));
+            layer.Dispose();
+            Assert.Empty(DecorationQuads(text));
         }
 
         // ------------------------------------------------------------------ timeline driving (job 32)
@@ -279,7 +316,7 @@ namespace Tests
             var seen = new List<RangeInteractionKind>();
             link.Events.Interacted += interaction => seen.Add(interaction.Kind);
             text.Text = "Go <link=home>home</link> now";
-            Host.Frame();
+            Host.Frames(2);
             Assert.Equal(new Color32(255, 255, 255, 255), QuadColour(text, 3));
             Assert.Equal("home", Assert.Single(link.InteractiveRanges.ToArray()).value);
 
@@ -316,13 +353,16 @@ namespace Tests
         {
             Color red = new Color(1f, 0f, 0f, 1f), blue = new Color(0f, 0f, 1f, 1f);
             var notHovered = new NotRangeStateSelector { Selector = new InteractionRangeStateSelector { Required = InteractionSignalMask.Hovered } };
-            UniText text = LinkLabel(out _, out _, color => new[] { Recolour(color, notHovered, new InstantPlayback(), red) });
+            UniText text = LinkLabel(out _, out _, color => new[] { Recolour(color, notHovered, new TransitionPlayback(), red) });
             text.Text = "<link>Read</link> more";
             Host.Frames(2);
-            // Not hovered: the rule holds from the start.
+            // Not hovered: the rule holds from the range's first evaluation, where the transition snaps.
             Assert.Equal(new Color32(255, 0, 0, 255), QuadColour(text, 0));
+            // Hovered, it eases out over 0.1 s.
             PointAt(ScreenAt(text, 1));
             Host.Frame();
+            Assert.InRange(QuadColour(text, 0).g, 1, 254);
+            Host.Frames(8);
             Assert.Equal(new Color32(255, 255, 255, 255), QuadColour(text, 0));
 
             // Long-press progress reaches 1 after 0.5 s: "at least 1" then matches, "more than 1" never does,

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace BelraLix
 {
-    /// <summary>The last pass's glyph positions that inline media place by.</summary>
+    /// <summary>The last pass's glyph positions and the object inline media are placed in.</summary>
     public abstract partial class UniTextBase
     {
         /// <summary>A laid-out glyph: its cluster, its pen x and its baseline y, measured right and down from the content box's top-left corner.</summary>
