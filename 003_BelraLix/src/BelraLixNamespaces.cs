@@ -5,3 +5,4 @@ namespace BelraLix.Collections { }
 namespace BelraLix.EditorBridge { }
 namespace BelraLix.LSUnsafe { }
 namespace BelraLix.Memory { }
+namespace BelraLix.Rich { }

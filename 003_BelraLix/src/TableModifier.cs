@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using BelraLix;
+using BelraLix.Motion;
 using UnityEngine;
 
 namespace BelraLix {
