@@ -296,6 +296,20 @@ namespace Tests
             Assert.Equal(TypingMarkupPolicy.Parse, field.TypingMarkup);
             Host.Frame();
             Assert.Equal(3, text.Buffers.codepoints.count);
+
+            // Pasted plain text stays text while the tags are hidden (escaped for the tag rule), unless the policy
+            // parses it; typed markup stays text under the literal typing policy.
+            field.Text = "";
+            UniTextClipboard.SetText("<b>x</b>");
+            field.Paste();
+            Assert.Equal("\\<b>x\\</b>", field.Text);
+            field.Text = "";
+            field.PlainTextPaste = PlainTextPastePolicy.Parse;
+            field.Paste();
+            Assert.Equal("<b>x</b>", field.Text);
+            field.TypingMarkup = TypingMarkupPolicy.Literal;
+            Type("<");
+            Assert.Equal("<b>x</b>\\<", field.Text);
         }
 
         [Fact]

@@ -211,14 +211,14 @@ namespace BelraLix
         public void DispatchPaste(bool plainText)
         {
             string text = UniTextClipboard.GetText();
-            if (!string.IsNullOrEmpty(text)) ReplaceSelection(text, "input.paste");
+            if (!string.IsNullOrEmpty(text)) ReplaceSelection(PastedPlainText(text), "input.paste");
         }
 
         /// <summary>Pastes the plain rendering of the items over the selection.</summary>
         public void PasteFromItems(ClipboardItem[] items)
         {
             ClipboardWrite write = ClipboardWrite.Partition(items ?? Array.Empty<ClipboardItem>());
-            if (write.HasPlain) ReplaceSelection(write.Plain.Text, "input.paste");
+            if (write.HasPlain) ReplaceSelection(PastedPlainText(write.Plain.Text), "input.paste");
         }
 
         /// <summary>Whether the clipboard holds a formatted rendering a rich paste could take.</summary>
@@ -463,7 +463,37 @@ namespace BelraLix
         {
             // Control characters come as keys (Enter, Tab, Backspace), not as text.
             if (char.IsControl(character)) return;
-            ReplaceSelection(character.ToString(), "input.type");
+            string typed = character.ToString();
+            ReplaceSelection(TypingMarkup == TypingMarkupPolicy.Literal ? AsLiteral(typed, typing: true) : typed, "input.type");
+        }
+
+        // Pasted plain text by the policy: Auto parses it while the tags show Raw and keeps it literal otherwise.
+        private string PastedPlainText(string text)
+        {
+            bool parse = PlainTextPaste == PlainTextPastePolicy.Parse
+                || (PlainTextPaste == PlainTextPastePolicy.Auto && MarkupVisibility == MarkupVisibility.Raw);
+            return parse ? text : AsLiteral(text, typing: false);
+        }
+
+        // The text as it reads: a char that could start markup of the text's style rules (typed: complete it) gets
+        // the rule's escape prefix, where the rule has one for it, so it stays text.
+        private string AsLiteral(string text, bool typing)
+        {
+            if (!(Selectable.Text is UniText styled)) return text;
+            var literal = new System.Text.StringBuilder(text.Length);
+            foreach (char c in text)
+            {
+                foreach (UniTextStyle style in styled.StyleList)
+                {
+                    ParseRule rule = style?.rule;
+                    string triggers = rule == null ? null : typing ? rule.TypingTriggers : rule.MarkupTriggers;
+                    if (triggers == null || triggers.IndexOf(c) < 0 || !rule.ProvidesLiteralEscape || !rule.IsEscapable(c)) continue;
+                    literal.Append(rule.EscapePrefix);
+                    break;
+                }
+                literal.Append(c);
+            }
+            return literal.ToString();
         }
 
         protected virtual void OnEnable()
