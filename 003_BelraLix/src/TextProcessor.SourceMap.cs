@@ -20,11 +20,9 @@ namespace BelraLix
         // point of every shown char.
         private void MapSource(ReadOnlySpan<char> source, int[] charAt, int[] cpAt)
         {
-            int sourceCount = 0;
-            for (int i = 0; i < source.Length; i += char.IsHighSurrogate(source[i]) && i + 1 < source.Length && char.IsLowSurrogate(source[i + 1]) ? 2 : 1)
-                sourceCount++;
             int shownCount = buffers.codepoints.count;
-            shownOfSource = new int[sourceCount + 1];
+            // Sized for one code point a char, and cut to the count once the source is read.
+            shownOfSource = new int[source.Length + 1];
             sourceOfShown = new int[shownCount + 1];
             Array.Fill(sourceOfShown, -1);
             int cp = 0;
@@ -34,10 +32,12 @@ namespace BelraLix
                 shownOfSource[cp] = shown;
                 // The last source code point to reach a shown one is the shown character itself, after any markup.
                 sourceOfShown[shown] = cp;
-                i += char.IsHighSurrogate(source[i]) && i + 1 < source.Length && char.IsLowSurrogate(source[i + 1]) ? 2 : 1;
+                UnicodeData.DecodeAt(source, i, out int length);
+                i += length;
             }
-            shownOfSource[sourceCount] = shownCount;
-            sourceOfShown[shownCount] = sourceCount;
+            shownOfSource[cp] = shownCount;
+            Array.Resize(ref shownOfSource, cp + 1);
+            sourceOfShown[shownCount] = cp;
             // Shown text no source code point reached (a replacement inserted for markup) stands where the text after it does.
             for (int s = shownCount - 1; s >= 0; s--)
                 if (sourceOfShown[s] < 0) sourceOfShown[s] = sourceOfShown[s + 1];
