@@ -51,14 +51,29 @@ namespace BelraLix
             lineRect = default;
             UniTextBuffers buffers = Buffers;
             if (!buffers.HasLineGeometry) return false;
-            Canvas root = canvas;
-            Camera camera = root != null && root.renderMode != UnityEngine.RenderMode.ScreenSpaceOverlay ? root.worldCamera : null;
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, screenPosition, camera, out Vector2 local);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, screenPosition, ScreenCamera, out Vector2 local);
             ref TextLine line = ref buffers.lines[SelectionHitTest.FindLineAt(local.x - MeshGenerator.offsetX, MeshGenerator.offsetY - local.y, buffers)];
-            Vector2 min = RectTransformUtility.WorldToScreenPoint(camera, rectTransform.TransformPoint(new Vector3(MeshGenerator.offsetX + line.left, MeshGenerator.offsetY - line.bottom)));
-            Vector2 max = RectTransformUtility.WorldToScreenPoint(camera, rectTransform.TransformPoint(new Vector3(MeshGenerator.offsetX + line.left + line.width, MeshGenerator.offsetY - line.top)));
-            lineRect = Rect.MinMaxRect(Mathf.Min(min.x, max.x), Mathf.Min(min.y, max.y), Mathf.Max(min.x, max.x), Mathf.Max(min.y, max.y));
+            lineRect = LayoutRectToScreen(line.left, line.top, line.left + line.width, line.bottom);
             return true;
+        }
+
+        // The camera the text's canvas is seen through; none for an overlay canvas.
+        private Camera ScreenCamera
+        {
+            get
+            {
+                Canvas root = canvas;
+                return root != null && root.renderMode != UnityEngine.RenderMode.ScreenSpaceOverlay ? root.worldCamera : null;
+            }
+        }
+
+        /// <summary>The screen rectangle of a box of the last layout, given right and down from its origin.</summary>
+        internal Rect LayoutRectToScreen(float left, float top, float right, float bottom)
+        {
+            Camera camera = ScreenCamera;
+            Vector2 a = RectTransformUtility.WorldToScreenPoint(camera, rectTransform.TransformPoint(new Vector3(MeshGenerator.offsetX + left, MeshGenerator.offsetY - bottom)));
+            Vector2 b = RectTransformUtility.WorldToScreenPoint(camera, rectTransform.TransformPoint(new Vector3(MeshGenerator.offsetX + right, MeshGenerator.offsetY - top)));
+            return Rect.MinMaxRect(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y));
         }
     }
 }

@@ -133,12 +133,7 @@ namespace BelraLix
                 yMin = last.top;
                 yMax = last.bottom;
             }
-            Canvas root = text.canvas;
-            Camera camera = root != null && root.renderMode != RenderMode.ScreenSpaceOverlay ? root.worldCamera : null;
-            UniTextMeshGenerator mesh = text.MeshGenerator;
-            Vector2 a = RectTransformUtility.WorldToScreenPoint(camera, text.rectTransform.TransformPoint(new Vector3(mesh.offsetX + xMin, mesh.offsetY - yMax)));
-            Vector2 b = RectTransformUtility.WorldToScreenPoint(camera, text.rectTransform.TransformPoint(new Vector3(mesh.offsetX + xMax, mesh.offsetY - yMin)));
-            rect = Rect.MinMaxRect(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y));
+            rect = text.LayoutRectToScreen(xMin, yMin, xMax, yMax);
             return true;
         }
 

@@ -111,7 +111,7 @@ namespace Examples
             var rect = (RectTransform)go.transform;
             rect.anchoredPosition = at;
             rect.sizeDelta = size;
-            return go as T ?? go.GetComponent<T>() ?? go.AddComponent<T>();
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
         }
     }
 }
