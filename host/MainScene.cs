@@ -227,7 +227,14 @@ public static class MainScene
         planet.layer = 9;
         planet.AddComponent<MeshFilter>();
         planet.AddComponent<MeshRenderer>();
-        return planet.AddComponent<PlanetActor>();
+        var actor = planet.AddComponent<PlanetActor>();
+        // The flash of a destroyed planet, one of the scene's custom lights; the settings drive its
+        // intensity, its range is a placeholder.
+        actor.ExplosionLight = Child("Explosion Light", planet.transform).AddComponent<Light>();
+        actor.ExplosionLight.type = LightType.Point;
+        actor.ExplosionLight.range = 60f;
+        actor.ExplosionLight.gameObject.AddComponent<CustomLight>();
+        return actor;
     }
 
     static GameObject Child(string name, Transform parent)

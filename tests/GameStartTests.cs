@@ -158,6 +158,22 @@ namespace Tests
         }
 
         [Fact]
+        public void Destroying_APlanetFlashesItsExplosionLightForItsDuration()
+        {
+            var world = GameWorld.Run();
+            var planet = world.Planets.TutorialPlanet;
+            var flash = planet.ExplosionLight.GetComponent<CustomLight>();
+            Assert.False(flash.Eligible);
+            planet.DestroyPlanet();
+            Host.Frame();
+            Assert.True(flash.Eligible);
+            Assert.True(planet.ExplosionLight.intensity > 0f);
+            Assert.Contains(flash, world.Resolve<LightManager>().TotalRegisteredLights);
+            Host.Frames(Mathf.CeilToInt(world.WorldSettings.ExplosionLightDuration * 60f) + 2);
+            Assert.False(flash.Eligible);
+        }
+
+        [Fact]
         public void Homing_DashesTowardsThePlanetInViewAndEndsOnItsSurface()
         {
             var world = GameWorld.Run();
@@ -266,7 +282,8 @@ namespace Tests
             var world = GameWorld.Run();
             Host.Frame();
             var lights = world.Resolve<LightManager>();
-            Assert.Equal(3, lights.TotalRegisteredLights.Count);
+            // The three weapons' lights and every pooled planet's explosion light.
+            Assert.Equal(3 + world.Planets.TotalCapacity, lights.TotalRegisteredLights.Count);
             // Only the drawn weapon's light is on; the holstered ones are inactive.
             Assert.Single(lights.TotalRegisteredLights, l => l.Eligible);
             Assert.Equal(1, Shader.GetGlobalInt("_MirarixLightCount"));
