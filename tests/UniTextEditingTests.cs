@@ -400,7 +400,7 @@ namespace Tests
         }
 
         // A screen point a little inside the left half of the glyph of the cluster.
-        static Vector2 ScreenPointBefore(UniTextBase text, int cluster)
+        internal static Vector2 ScreenPointBefore(UniTextBase text, int cluster)
         {
             UniTextBuffers buffers = text.Buffers;
             for (int g = 0; g < buffers.positionedGlyphs.count; g++)

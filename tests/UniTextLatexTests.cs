@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BelraLix;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -147,6 +148,19 @@ namespace Tests
         }
 
         [Fact]
+        public void LatexLists_ANestedListEndingBeforeTheNextItemLeavesNoEmptyLine()
+        {
+            // Compact, and written on lines with the nested list indented.
+            foreach (string source in new[]
+            {
+                @"\begin{itemize}\item one\begin{itemize}\item inner\end{itemize}\item two\end{itemize}",
+                "\\begin{itemize}\n\\item one\n  \\begin{itemize}\n  \\item inner\n  \\end{itemize}\n\\item two\n\\end{itemize}",
+            })
+                Assert.Equal(new[] { "one", "inner", "two" },
+                    UniTextComponentTests.Lines(Show(source, 400f, Style(new LatexListRule(), new ListModifier()))).Select(l => l.TrimEnd('\n', '\u2029')));
+        }
+
+        [Fact]
         public void LatexSpacing_ABreakWithALengthAddsThatSpaceBelowItsLine()
         {
             UniText text = Show(@"one\\[1em]two\\three \vspace{10px}", 400f, Style(new LatexSpacingRule(), new LineGapModifier()), Style(new LatexTextRule(), null));
@@ -215,10 +229,24 @@ after";
         {
             UniText text = Table("\\begin{center}" + Tabular.Replace("after", "") + "\\end{center}");
 
-            LayoutBlock block = text.Buffers.layoutBlocks[1];
+            LayoutBlock block = text.Buffers.layoutBlocks[0];
             Assert.Equal((400f - block.width) / 2f, block.left, 3);
+            // The first cell keeps its column's alignment, not the centre around the table.
+            Assert.Equal(LineOf(text, "aaaa").left, LineOf(text, "a").left, 3);
             Rect[] rules = Rules(text).Where(r => r.width > r.height).ToArray();
             Assert.Equal(text.MeshGenerator.offsetX + block.left, rules[0].xMin, 0);
+        }
+
+        [Fact]
+        public void LatexTable_AClickOnALineBelowTheTableSetsTheCaretInThatLine()
+        {
+            string source = Tabular + "\nlast";
+            UniText text = Table(source);
+            UniTextSelectable selectable = text.gameObject.AddComponent<UniTextSelectable>();
+            var data = new PointerEventData(new GameObject("EventSystem").AddComponent<EventSystem>()) { button = PointerEventData.InputButton.Left };
+            data.position = UniTextEditingTests.ScreenPointBefore(text, Shown(text).IndexOf("ast", StringComparison.Ordinal));
+            ((IPointerDownHandler)selectable).OnPointerDown(data);
+            Assert.Equal(new TextSelection(source.IndexOf("ast"), source.IndexOf("ast")), selectable.Selection);
         }
 
         static List<string> WarningsOf(UniText text) => Enumerable.Range(0, text.TextProcessor.RangeCount)

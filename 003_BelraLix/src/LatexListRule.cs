@@ -137,8 +137,8 @@ namespace BelraLix
                 // added.
                 EmitItem(list, level, itemEnd, results);
                 coverStart = itemEnd;
-                // A nested list's \end just before already broke the paragraph here.
-                cover = coverStart == lastBreakEnd ? string.Empty : ParagraphBreak;
+                // A nested list's \end between the item's text and this \item already broke the paragraph.
+                cover = coverStart <= lastBreakEnd ? string.Empty : ParagraphBreak;
             }
             else
             {

@@ -3,7 +3,7 @@ namespace BelraLix
     /// <summary>
     /// A stretch of text laid out as a unit of its own, such as a table: the code points it
     /// holds, its box in layout space, its frames' slice of the frames, its direction and line
-    /// alignment, and the owner that sizes and arranges its frames. Block 0 is the whole text.
+    /// alignment, and the owner that sizes and arranges its frames. The text's own lines are in no block.
     /// </summary>
     public struct LayoutBlock
     {

@@ -947,7 +947,7 @@ public sealed class TableModifier : BaseModifier, IStateOwnershipContainer, ISta
             return;
         }
         int frame = lines.data[context.lineIndex].frame;
-        if (frame > 0) {
+        if (frame >= 0) {
             if (buffers.layoutBlocks.data[buffers.layoutFrames.data[frame].block].owner is TableLayout layout && layout.modifier == this) {
                 context.alignment = layout.AlignmentOfFrame(frame, paragraphAlignment);
             }

@@ -336,10 +336,6 @@ namespace BelraLix
         {
             buffers.layoutBlocks.count = 0;
             buffers.layoutFrames.Clear();
-            int count = buffers.codepoints.count;
-            bool rtl = buffers.paragraphs.count > 0 && (buffers.paragraphs.data[0].baseLevel & 1) != 0;
-            PooledBuffer.Add(ref buffers.layoutBlocks, new LayoutBlock { cpStart = 0, cpEnd = count, frameStart = 0, frameCount = 1, rtl = rtl });
-            buffers.layoutFrames.Add(new LayoutFrame { block = 0, cpStart = 0, cpEnd = count });
         }
 
         /// <summary>
@@ -400,32 +396,23 @@ namespace BelraLix
 
             float wrapWidth = settings.wordWrap && settings.width > 0f ? settings.width : float.PositiveInfinity;
             float y = 0f, right = 0f;
-            for (int b = 1; b < buffers.layoutBlocks.count; b++) ArrangeBlock(b, settings.width);
+            for (int b = 0; b < buffers.layoutBlocks.count; b++) ArrangeBlock(b, settings.width);
 
-            // The root frame flows around the nested blocks in code point order.
-            ref LayoutFrame root = ref buffers.layoutFrames[0];
-            root.left = 0f;
-            root.right = settings.width;
-            root.y = root.top = root.boxY = 0f;
-            root.lineStart = 0;
+            // The text's own lines, in no frame (-1), flow around the blocks in code point order.
+            var root = new ParagraphBox(ParagraphBox.Root.frame, settings.width, 0f);
             int position = 0, count = buffers.codepoints.count;
-            int nextBlock = 1;
+            int nextBlock = 0;
             while (true)
             {
                 int stop = nextBlock < buffers.layoutBlocks.count ? buffers.layoutBlocks.data[nextBlock].cpStart : count;
                 if (position < stop || (position == 0 && count == 0))
-                    y = LayOutLines(0, position, stop, 0f, wrapWidth, settings.width, y, settings, ref right);
+                    y = LayOutLines(in root, position, stop, 0f, wrapWidth, y, settings, ref right);
                 if (nextBlock >= buffers.layoutBlocks.count) break;
                 y = LayOutBlock(nextBlock, y, settings, ref right);
                 position = Math.Max(stop, buffers.layoutBlocks.data[nextBlock].cpEnd);
                 nextBlock++;
                 if (position >= count && nextBlock >= buffers.layoutBlocks.count) break;
             }
-            root.lineCount = buffers.lines.count;
-            root.boxHeight = y;
-            ref LayoutBlock rootBlock = ref buffers.layoutBlocks.data[0];
-            rootBlock.width = settings.width;
-            rootBlock.height = y;
             LayoutBounds = new Rect(0f, 0f, right, y);
         }
 
@@ -443,8 +430,8 @@ namespace BelraLix
                 frame.lineStart = buffers.lines.count;
                 float width = frame.right > frame.left ? frame.right - frame.left : block.width;
                 float frameRight = 0f;
-                float end = LayOutLines(f, frame.cpStart, frame.cpEnd, block.left + frame.left, settings.wordWrap ? width : float.PositiveInfinity,
-                    width, frame.top, settings, ref frameRight);
+                float end = LayOutLines(new ParagraphBox(f, width, frame.top), frame.cpStart, frame.cpEnd, block.left + frame.left,
+                    settings.wordWrap ? width : float.PositiveInfinity, frame.top, settings, ref frameRight);
                 frame.lineCount = buffers.lines.count - frame.lineStart;
                 frame.boxHeight = Math.Max(frame.boxHeight, end - frame.top);
                 bottom = Math.Max(bottom, frame.top + frame.boxHeight);
@@ -472,9 +459,9 @@ namespace BelraLix
             block.owner.ArrangeBlock(buffers, b, availableWidth);
         }
 
-        // Lays the code points start..end out as lines of the frame at the box's left edge and
+        // Lays the code points start..end out as lines of the box's frame at its left edge and
         // returns the y below the last.
-        private float LayOutLines(int frame, int start, int end, float left, float wrapWidth, float boxWidth, float y,
+        private float LayOutLines(in ParagraphBox box, int start, int end, float left, float wrapWidth, float y,
             in TextProcessSettings settings, ref float right)
         {
             LineBreakType[] breaks = buffers.breaks.data;
@@ -483,7 +470,7 @@ namespace BelraLix
             {
                 float indent = LineIndent(lineStart, settings.fontSize, out float shift);
                 int lineEnd = FindLineEnd(lineStart, end, wrapWidth - indent, breaks);
-                y = PlaceLine(frame, lineStart, lineEnd, left + shift, boxWidth - indent, y, settings, ref right);
+                y = PlaceLine(box.frame, lineStart, lineEnd, left + shift, box.width - indent, y, settings, ref right);
                 if (lineEnd >= end) break;
                 lineStart = lineEnd;
             }
