@@ -410,6 +410,30 @@ namespace Tests
         }
 
         [Fact]
+        public void Lines_AWavyLineIsWavePeriodsAlongItsRunWhileASolidOrUnknownStyleIsOneBar()
+        {
+            UniText text = Label(400f, 100f, Tag("u", new UnderlineModifier()));
+            text.Text = "<u=wavy>gun</u> <u>gun</u> <u=zigzag>gun</u>";
+            Host.Frame();
+            int glyphQuads = Shown(text).Count(c => c != ' ');
+            FaceInfo face = text.FontProvider.GetFont(0).FaceInfo;
+            // A band of three underline thicknesses; a period every PeriodWidth bands along the first run.
+            float step = WaveField.PeriodWidth * WaveField.BandHeight * face.underlineThickness * 20f / face.unitsPerEm;
+            PositionedGlyph[] glyphs = text.Buffers.positionedGlyphs.data;
+            int periods = (int)Math.Ceiling((glyphs[2].left + glyphs[2].advance - glyphs[0].left) / step);
+            Assert.True(periods > 1);
+            Assert.Equal(glyphQuads + periods + 2, text.MeshGenerator.QuadCount);
+            Vector3[] mesh = text.canvasRenderer.GetMesh().vertices;
+            Vector2 Centre(int quad) => CenterOf(mesh.Skip(quad * 4).Take(4).ToArray());
+            Assert.Equal(step, Centre(glyphQuads + 1).x - Centre(glyphQuads).x, 3);
+            Assert.Equal(Centre(glyphQuads + periods).y, Centre(glyphQuads).y, 3);
+            // The periods take the wave's tile, the two bars the rule's.
+            Vector4[] uv = text.MeshGenerator.Uv0;
+            Assert.NotEqual(uv[(glyphQuads + periods) * 4], uv[glyphQuads * 4]);
+            Assert.Equal(uv[(glyphQuads + periods) * 4], uv[(glyphQuads + periods + 1) * 4]);
+        }
+
+        [Fact]
         public void Alpha_FadesItsRangeAndLeavesTheRestOpaque()
         {
             UniText text = Label(400f, 100f, Tag("alpha", new AlphaModifier()));

@@ -7,9 +7,9 @@ namespace BelraLix
     /// <summary>
     /// A line drawn along the glyphs of its ranges, such as an underline or a strikethrough: one
     /// line per run of marked glyphs on a text line, at the height <see cref="GetLineOffset"/>
-    /// gives above the baseline. Its parameter is <c>style,thickness,offset,_,color</c>: solid or
-    /// dashed; the thickness (0 takes the font's underline thickness); an offset upward; and a
-    /// colour, or <c>inherit</c> for the glyphs' own.
+    /// gives above the baseline. Its parameter is <c>style,thickness,offset,_,color</c>: solid,
+    /// dashed or wavy (an unknown style draws solid); the thickness (0 takes the font's underline
+    /// thickness); an offset upward; and a colour, or <c>inherit</c> for the glyphs' own.
     /// </summary>
     [Serializable]
     [GenerateParameters]
@@ -19,6 +19,7 @@ namespace BelraLix
         {
             Solid = 0,
             Dashed = 1,
+            Wavy = 2,
         }
 
         private const uint RuleIndex = 1;
@@ -28,7 +29,7 @@ namespace BelraLix
         [NonSerialized] private readonly List<Line> ranges = new List<Line>();
         [NonSerialized] private Action drawCallback;
 
-        [StateProperty(nameof(MarkMeshDirty)), Tooltip("Solid or dashed."), Parameter, Essential]
+        [StateProperty(nameof(MarkMeshDirty)), Tooltip("Solid, dashed or wavy."), Parameter, Essential]
         [SerializeField] LineStyle style;
         [StateProperty(nameof(MarkMeshDirty)), Tooltip("Thickness of the line; 0 takes the font's underline thickness."), Parameter]
         [SerializeField] UnitValue thickness;
@@ -120,12 +121,29 @@ namespace BelraLix
                 ? colors != null && head.cluster < colors.Count && colors[head.cluster].HasValue ? colors[head.cluster].Value : (Color32)uniText.color
                 : (Color32)settings.color;
 
+            float x0 = generator.offsetX + left, x1 = generator.offsetX + right;
+            if (settings.style == LineStyle.Wavy && DrawWave(generator, fonts.GetFont(head.fontId).FontDataHash, face.unitsPerEm, stroke / scale,
+                    x0, x1, centre, stroke, tint, head.cluster)) return;
             GlyphAtlas atlas = GlyphAtlas.GetInstance(uniText.RenderMode);
             GlyphAtlas.Entry entry = EnsureRule(atlas);
-            float x0 = generator.offsetX + left, x1 = generator.offsetX + right;
             float dash = settings.style == LineStyle.Dashed ? 3f * stroke : x1 - x0, gap = 2f * stroke;
             for (float x = x0; x < x1; x += dash + gap)
                 generator.AddBox(atlas, in entry, x, Math.Min(x1, x + dash), centre - stroke * 0.5f, centre + stroke * 0.5f, tint, head.cluster);
+        }
+
+        // WaveField's period tile, baked for the font in the SDF atlas, laid along the line a period
+        // apart: its band is BandHeight line thicknesses high and centred on the line. False when the
+        // font gives no tile, and the line is drawn solid.
+        private static bool DrawWave(UniTextMeshGenerator generator, int fontDataHash, float unitsPerEm, float thicknessDesign,
+            float x0, float x1, float centre, float stroke, Color32 tint, int cluster)
+        {
+            WaveField.Ensure(fontDataHash, thicknessDesign, unitsPerEm);
+            GlyphAtlas atlas = GlyphAtlas.GetInstance(UniTextRenderMode.SDF);
+            if (!atlas.TryGetEntry(WaveField.Key(fontDataHash), out GlyphAtlas.Entry wave)) return false;
+            float band = WaveField.BandHeight * stroke, lead = WaveField.PeriodStart * band;
+            for (float x = x0; x < x1; x += WaveField.PeriodWidth * band)
+                generator.AddBox(atlas, in wave, x - lead, x - lead + WaveField.Aspect * band, centre - band * 0.5f, centre + band * 0.5f, tint, cluster);
+            return true;
         }
 
         private static float Pixels(UnitValue value, float fontSize) => value.unit switch
