@@ -178,6 +178,14 @@ namespace Tests
         }
 
         [Fact]
+        public void NameFilter_ACharacterOutsideTheBmpTypedAsTwoUnitsReachesTheFilterWhole()
+        {
+            UniTextEditable field = Field(new NameFilter());
+            Type("𠮷田");
+            Assert.Equal("𠮷田", field.Text);
+        }
+
+        [Fact]
         public void DecimalFilter_TakesOneSeparator_PeriodCommaOrTheCulturesOwn()
         {
             CultureInfo culture = CultureInfo.CurrentCulture;

@@ -39,6 +39,7 @@ namespace BelraLix
         [NonSerialized] private ValidationState validation = ValidationState.Valid();
         [NonSerialized] private EditingEndReason? ending;
         [NonSerialized] private bool defocusAfterSubmit;
+        [NonSerialized] private char pendingHighSurrogate;
 
         private struct Edit
         {
@@ -461,9 +462,13 @@ namespace BelraLix
 
         private void OnTextInput(char character)
         {
-            // Control characters come as keys (Enter, Tab, Backspace), not as text.
+            // Control characters come as keys (Enter, Tab, Backspace), not as text. A character outside the BMP comes
+            // as two calls: the high surrogate waits for its low one, so the filters see the pair as one insertion.
             if (char.IsControl(character)) return;
-            string typed = character.ToString();
+            if (char.IsHighSurrogate(character)) { pendingHighSurrogate = character; return; }
+            string typed = char.IsLowSurrogate(character) && pendingHighSurrogate != '\0'
+                ? new string(new[] { pendingHighSurrogate, character }) : character.ToString();
+            pendingHighSurrogate = '\0';
             ReplaceSelection(TypingMarkup == TypingMarkupPolicy.Literal ? AsLiteral(typed, typing: true) : typed, "input.type");
         }
 
