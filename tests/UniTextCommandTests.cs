@@ -121,6 +121,35 @@ namespace Tests
             Assert.False(new ShareCommand().IsApplicable(context));
         }
         [Fact]
+        public void CopyAndSearchWeb_TakeTheShownTextOfStyledText_PasteKeepsItsMarkupAndPastePlainDoesNot()
+        {
+            UniTextEditable field = Field("<b>bold</b> word", out _);
+            var text = field.GetComponent<UniText>();
+            text.StyleList.Add(new UniTextStyle(new TagRule("b"), new BoldModifier()));
+            text.RefreshStyles();
+            // From the shown "b" (past the opening tag) to the end: the copy's markup gets the opening tag back.
+            field.Select(3, 16);
+            field.ProcessKey(NativeKeyCode.C, NativeModifiers.Ctrl);
+            Assert.Equal("bold word", GUIUtility.systemCopyBuffer);
+            Assert.Equal("<b>bold</b> word", UniTextClipboard.Provider.GetText(ClipboardFormat.UniText));
+            new SearchWebCommand("Search", "https://search.invalid/?q={0}").Execute(new TextCommandContext(field.Selectable));
+            Assert.Equal(new[] { "https://search.invalid/?q=bold%20word" }, Host.OpenedUrls);
+
+            UniTextEditable other = UnityEngine.Object.Instantiate(field.gameObject, field.transform.parent).GetComponent<UniTextEditable>();
+            other.Text = "";
+            other.Focus();
+            other.ProcessKey(NativeKeyCode.V, NativeModifiers.Ctrl);
+            Assert.Equal("<b>bold</b> word", other.Text);
+            other.Text = "";
+            new PastePlainCommand().Execute(new TextCommandContext(other.Selectable));
+            Assert.Equal("bold word", other.Text);
+            other.Text = "";
+            other.RichPaste = false;
+            other.Paste();
+            Assert.Equal("bold word", other.Text);
+        }
+
+        [Fact]
         public void CommandButton_FollowsTheFieldBeingEditedAndIsInteractableWhileItsCommandApplies()
         {
             UniTextEditable field = Field("copy me", out _);

@@ -253,7 +253,7 @@ namespace Tests
 
             Keys("leftCtrl", "b");
             Assert.Equal("make <b>bold</b>", field.Text);
-            Assert.Equal("<b>bold</b>", field.Selectable.GetSelectedText());
+            Assert.Equal(new TextSelection(5, 16), field.Selectable.Selection);
             Host.Frame();
             Assert.Equal(9, text.Buffers.codepoints.count);
 

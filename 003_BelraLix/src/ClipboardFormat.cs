@@ -10,6 +10,8 @@ namespace BelraLix
         public static readonly ClipboardFormat PlainText = new ClipboardFormat("text/plain");
         public static readonly ClipboardFormat Html = new ClipboardFormat("text/html");
         public static readonly ClipboardFormat Markdown = new ClipboardFormat("text/markdown");
+        /// <summary>A field's copy with the markup of its styles, which a field's rich paste takes as it is.</summary>
+        public static readonly ClipboardFormat UniText = new ClipboardFormat("application/x-unitext");
 
         public readonly string MimeType;
 

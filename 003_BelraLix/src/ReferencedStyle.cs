@@ -47,7 +47,7 @@ namespace BelraLix
                 editable.Select(start, start + UniTextSelectable.CountCodepoints(inner));
                 return true;
             }
-            string selected = editable.Selectable.GetSelectedText();
+            string selected = editable.Selectable.GetSelectedSource();
             string wrapped = style.rule.Apply(selected.AsSpan(), null);
             if (!editable.ReplaceSelection(wrapped, "format.toggle")) return false;
             editable.Select(selection.Min, selection.Min + UniTextSelectable.CountCodepoints(wrapped));

@@ -208,9 +208,18 @@ namespace BelraLix
 
         public void Paste() => DispatchPaste(false);
 
-        /// <summary>Pastes the clipboard over the selection; its plain text, which is all a paste here takes.</summary>
+        /// <summary>
+        /// Pastes the clipboard over the selection: a field's copied markup as it is, with RichPaste unless plain text is
+        /// asked; else the plain text (html and markdown too are taken as plain text: nothing here converts them).
+        /// </summary>
         public void DispatchPaste(bool plainText)
         {
+            string markup = RichPaste && !plainText ? UniTextClipboard.Provider.GetText(ClipboardFormat.UniText) : null;
+            if (!string.IsNullOrEmpty(markup))
+            {
+                ReplaceSelection(markup, "input.paste");
+                return;
+            }
             string text = UniTextClipboard.GetText();
             if (!string.IsNullOrEmpty(text)) ReplaceSelection(PastedPlainText(text), "input.paste");
         }
@@ -224,7 +233,8 @@ namespace BelraLix
 
         /// <summary>Whether the clipboard holds a formatted rendering a rich paste could take.</summary>
         public bool ClipboardOffersFormatting()
-            => RichPaste && (UniTextClipboard.Provider.HasFormat(ClipboardFormat.Html) || UniTextClipboard.Provider.HasFormat(ClipboardFormat.Markdown));
+            => RichPaste && (UniTextClipboard.Provider.HasFormat(ClipboardFormat.Html) || UniTextClipboard.Provider.HasFormat(ClipboardFormat.Markdown)
+                || UniTextClipboard.Provider.HasFormat(ClipboardFormat.UniText));
 
         /// <summary>Replaces the selection with its shown text: the markup of the text's styles is taken off.</summary>
         public void ClearFormatting()
@@ -233,12 +243,11 @@ namespace BelraLix
             if (readOnly || selection.IsCollapsed || !(Selectable.Text is UniText text)) return;
             using var buffers = new UniTextBuffers();
             var processor = new TextProcessor(buffers);
-            processor.Parse(Selectable.GetSelectedText().AsSpan(), text.StyleList);
-            var shown = new System.Text.StringBuilder();
-            for (int i = 0; i < buffers.codepoints.count; i++) shown.Append(char.ConvertFromUtf32(buffers.codepoints.data[i]));
+            processor.Parse(Selectable.GetSelectedSource().AsSpan(), text.StyleList);
+            string shown = UniTextSelectable.ShownText(buffers, 0, buffers.codepoints.count);
             int start = selection.Min;
-            if (ReplaceSelection(shown.ToString(), "format.clear"))
-                Selectable.Select(start, start + UniTextSelectable.CountCodepoints(shown.ToString()), "format.clear");
+            if (ReplaceSelection(shown, "format.clear"))
+                Selectable.Select(start, start + UniTextSelectable.CountCodepoints(shown), "format.clear");
         }
 
         /// <summary>Shows the markup as the visibility says (Raw shows the tags as typed) and reparses the text.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -32,11 +33,51 @@ namespace BelraLix
 
         public int CodepointCount => CountCodepoints(Text.Text);
 
-        public string GetSelectedText()
+        /// <summary>The selection's text as the user sees it: the markup of the text's styles left out, unless it shows raw.</summary>
+        public string GetSelectedText() => Text.MarkupShownRaw ? GetSelectedSource() : ReadSelection(out _);
+
+        /// <summary>The selection's source, its markup included.</summary>
+        internal string GetSelectedSource()
         {
             string source = Text.Text;
             int start = CharIndex(source, selection.Min);
             return source.Substring(start, CharIndex(source, selection.Max) - start);
+        }
+
+        // Parses the whole source: gives the selection's shown text (its markup left out) and its markup, the source
+        // with the opening markup of the ranges its start cuts put before it and the closing of those its end cuts
+        // after it, so it parses alone as it shows.
+        private string ReadSelection(out string markup)
+        {
+            string source = Text.Text;
+            int min = CharIndex(source, selection.Min), max = CharIndex(source, selection.Max);
+            using var buffers = new UniTextBuffers();
+            var processor = new TextProcessor(buffers);
+            processor.Parse(source.AsSpan(), Text is UniText styled ? styled.StyleList : Array.Empty<UniTextStyle>());
+            var cut = new List<ParsedRange>();
+            for (int i = 0; i < processor.RangeCount; i++)
+            {
+                ParsedRange range = processor.GetRange(i);
+                if (range.contentStart < max && range.contentEnd > min && (range.contentStart <= min || range.contentEnd >= max)) cut.Add(range);
+            }
+            // Outer ranges first: their opening markup comes first and their closing last.
+            cut.Sort((a, b) => a.start != b.start ? a.start.CompareTo(b.start) : b.end.CompareTo(a.end));
+            var text = new StringBuilder();
+            foreach (ParsedRange range in cut)
+                if (range.contentStart <= min) text.Append(source, range.start, range.contentStart - range.start);
+            text.Append(source, min, max - min);
+            for (int i = cut.Count - 1; i >= 0; i--)
+                if (cut[i].contentEnd >= max) text.Append(source, cut[i].contentEnd, cut[i].end - cut[i].contentEnd);
+            markup = text.ToString();
+            return ShownText(buffers, processor.ShownCodepointOf(selection.Min), processor.ShownCodepointOf(selection.Max));
+        }
+
+        /// <summary>The shown code points start..end of the buffers' last parse, as text.</summary>
+        internal static string ShownText(UniTextBuffers buffers, int start, int end)
+        {
+            var shown = new StringBuilder();
+            for (int i = start; i < end; i++) shown.Append(char.ConvertFromUtf32(buffers.codepoints.data[i]));
+            return shown.ToString();
         }
 
         public void SelectAll() => Select(0, CodepointCount, "select.all");
@@ -57,7 +98,10 @@ namespace BelraLix
         public void CopyToClipboard()
         {
             if (selection.IsCollapsed || (editable != null && !editable.IsCopyAllowed())) return;
-            UniTextClipboard.SetText(GetSelectedText());
+            // The shown text as plain text and, where the selection holds markup, its markup for a field's rich paste.
+            string shown = ReadSelection(out string markup);
+            var plain = new ClipboardItem(ClipboardFormat.PlainText, Text.MarkupShownRaw ? GetSelectedSource() : shown);
+            UniTextClipboard.Write(markup == shown ? new[] { plain } : new[] { plain, new ClipboardItem(ClipboardFormat.UniText, markup) });
         }
 
         /// <summary>The sources of the command menu's entries, in order.</summary>
