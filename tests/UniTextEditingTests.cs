@@ -321,6 +321,35 @@ namespace Tests
         }
 
         [Fact]
+        public void RevealActiveRange_ShowsTheTagsAroundTheCaretInTheMostSpecificChromeColourAndHidesTheOthers()
+        {
+            Color grey = new Color(0.5f, 0.5f, 0.5f, 1f), red = new Color(1f, 0f, 0f, 1f);
+            var formatting = new TextFormattingBehavior { MarkupVisibility = MarkupVisibility.RevealActiveRange };
+            formatting.MarkupChrome.ReplaceAll(new[]
+            {
+                new ChromeRule { Color = grey }, new ChromeRule { Selector = new ByRule { Identity = "tag:b" }, Color = red },
+            });
+            UniTextEditable field = Field(formatting);
+            var text = (UniText)field.Selectable.Text;
+            text.StyleList.Add(new UniTextStyle(new TagRule("b"), new BoldModifier()));
+            text.StyleList.Add(new UniTextStyle(new TagRule("i"), new ItalicModifier()));
+            text.RefreshStyles();
+            field.Text = "<b>ab</b> <i>cd</i>";
+            Color32? Colour(int shown) => text.Buffers.GetAttributeData<PooledArrayAttribute<Color32?>>(AttributeKeys.Color)[shown];
+
+            field.Select(4, 4);
+            Host.Frame();
+            Assert.Equal("<b>ab</b> cd".Length, text.Buffers.codepoints.count);
+            Assert.Equal((Color32)red, Colour(0));
+            Assert.Null(Colour(3));
+
+            field.Select(14, 14);
+            Host.Frame();
+            Assert.Equal("ab <i>cd</i>".Length, text.Buffers.codepoints.count);
+            Assert.Equal((Color32)grey, Colour(3));
+        }
+
+        [Fact]
         public void CommandTitles_ALocalizedTitleReadsTheSelectedLocalesEntryAndTellsOfItsChange()
         {
             Host.Start();

@@ -24,6 +24,7 @@ namespace BelraLix
         private readonly List<ParseRule> rules = new List<ParseRule>();
         private readonly List<float> lineGaps = new List<float>();
         private readonly List<float> lineReserves = new List<float>();
+        private readonly List<(int start, int end, Color32 color)> chromed = new List<(int start, int end, Color32 color)>();
         private IReadOnlyList<UniTextStyle> styles;
         private UniTextFontProvider fonts;
         private FitBudgets budgets = FitBudgets.Identity;
@@ -59,9 +60,11 @@ namespace BelraLix
         /// <summary>
         /// Finds the markup of the styles' rules in the source and keeps the shown code points:
         /// markup is left out, a markup range's replacement shows in its place, and a backslash
-        /// before a char a rule can escape shows that char as text.
+        /// before a char a rule can escape shows that char as text. The markup ranges reaching into the source chars
+        /// revealed keep their markup in the shown text, coloured by the most specific chrome rule matching it.
         /// </summary>
-        public void Parse(ReadOnlySpan<char> source, IReadOnlyList<UniTextStyle> styles)
+        public void Parse(ReadOnlySpan<char> source, IReadOnlyList<UniTextStyle> styles, (int start, int end)? revealed = null,
+            IReadOnlyList<ChromeRule> chrome = null)
         {
             this.styles = styles ?? Array.Empty<UniTextStyle>();
             ranges.FakeClear();
@@ -106,7 +109,7 @@ namespace BelraLix
                 rules[r].Finalize(source, ranges);
                 while (ruleOf.Count < ranges.Count) ruleOf.Add(r);
             }
-            BuildShownText(source, ruleOf);
+            BuildShownText(source, ruleOf, revealed, chrome);
         }
 
         private bool TryEscape(ReadOnlySpan<char> source, int i, List<int> order, List<int> ruleOf)
@@ -123,13 +126,16 @@ namespace BelraLix
         }
 
         // Leaves the markup out: each range's markup pieces are cut (where pieces overlap, a later
-        // one cuts what is left past the one before) and replacements are inserted where their markup was.
-        private void BuildShownText(ReadOnlySpan<char> source, List<int> ruleOf)
+        // one cuts what is left past the one before) and replacements are inserted where their markup was. A revealed
+        // range keeps its markup, which its chrome colours.
+        private void BuildShownText(ReadOnlySpan<char> source, List<int> ruleOf, (int start, int end)? revealed, IReadOnlyList<ChromeRule> chrome)
         {
+            bool Shows(in ParsedRange range) => revealed is (int from, int to) && range.start <= to && range.end >= from;
             var cuts = new List<Cut>();
             for (int i = 0; i < ranges.Count; i++)
             {
                 ref ParsedRange range = ref ranges[i];
+                if (Shows(in range)) continue;
                 if (range.contentStart == range.end && range.contentEnd == range.end)
                 {
                     cuts.Add(new Cut { start = range.start, end = range.end, replacement = ReplacementFor(in range, ruleOf[i]), range = i });
@@ -185,6 +191,15 @@ namespace BelraLix
             }
             cpAt[text.Length] = buffers.codepoints.count;
             MapSource(source, charAt, cpAt);
+            chromed.Clear();
+            for (int i = 0; i < ranges.Count && chrome != null; i++)
+            {
+                ref ParsedRange range = ref ranges[i];
+                ChromeRule rule = Shows(in range) ? ChromeRule.MostSpecific(chrome, ruleOf[i] < 0 ? null : rules[ruleOf[i]], this.styles) : null;
+                if (rule == null) continue;
+                chromed.Add((cpAt[charAt[range.start]], cpAt[charAt[range.contentStart]], rule.Color));
+                chromed.Add((cpAt[charAt[range.contentEnd]], cpAt[charAt[range.end]], rule.Color));
+            }
 
             for (int i = 0; i < ranges.Count; i++)
             {
@@ -224,6 +239,8 @@ namespace BelraLix
         public void ApplyModifiers()
         {
             int count = buffers.codepoints.count;
+            // Made before the cycle starts, so the colours of shown markup have a value per code point.
+            PooledArrayAttribute<Color32?> colors = chromed.Count > 0 ? buffers.GetOrCreateAttributeData<PooledArrayAttribute<Color32?>>(AttributeKeys.Color) : null;
             buffers.BeginCycle(count);
             foreach (UniTextStyle style in styles)
             {
@@ -248,6 +265,7 @@ namespace BelraLix
                         if (modifier != null && modifier.IsInitialized) modifier.Apply(in context);
                 }
             }
+            foreach ((int start, int end, Color32 color) in chromed) colors.FillRange(new TextRange(start, end - start), color);
         }
 
         // ------------------------------------------------------------------ analysis and shaping

@@ -30,7 +30,7 @@ public class UniText : UniTextBase
         get
         {
             all.Clear();
-            foreach (UniTextStyle style in styles) if (!MarkupShownRaw || style?.rule == null) all.Add(style);
+            all.AddRange(styles);
             all.AddRange(wholeText);
             return all;
         }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace BelraLix
@@ -11,10 +12,23 @@ namespace BelraLix
         public bool MeasureTrailingWhitespace => false;
 
         /// <summary>
-        /// Whether the markup shows as typed: the styles' rules parse nothing (set by an input
+        /// Whether the markup shows as typed: every markup range keeps its markup in the shown text (set by an input
         /// field whose markup visibility is Raw).
         /// </summary>
         public bool MarkupShownRaw { get; set; }
+
+        /// <summary>
+        /// The source code points (min, max) whose markup ranges show their markup as typed, the others hidden (set by
+        /// an input field whose markup visibility is RevealActiveRange, to its selection); null for none.
+        /// </summary>
+        public (int min, int max)? MarkupRevealed { get; set; }
+
+        /// <summary>The rules colouring the markup that shows: the most specific matching a range's markup colours it.</summary>
+        public IReadOnlyList<ChromeRule> MarkupChrome { get; set; }
+
+        // The source chars whose markup ranges show: all of them when raw.
+        private (int start, int end)? RevealedChars => MarkupShownRaw ? (0, text.Length)
+            : MarkupRevealed is (int min, int max) ? (UniTextSelectable.CharIndex(text, min), UniTextSelectable.CharIndex(text, max)) : null;
 
         /// <summary>
         /// The caret position (a shown code point index) nearest the local point, by the last

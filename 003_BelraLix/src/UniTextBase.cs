@@ -305,7 +305,7 @@ namespace BelraLix
             Rect rect = rectTransform != null ? rectTransform.rect : default;
             if ((dirty & Reshape) != 0)
             {
-                TextProcessor.Parse(text.AsSpan(), Styles);
+                TextProcessor.Parse(text.AsSpan(), Styles, RevealedChars, MarkupChrome);
                 TextProcessor.ApplyModifiers();
                 TextProcessor.Shape(fonts, 2);
                 changes |= UniTextCommitChanges.Content;

@@ -250,13 +250,24 @@ namespace BelraLix
                 Selectable.Select(start, start + UniTextSelectable.CountCodepoints(shown), "format.clear");
         }
 
-        /// <summary>Shows the markup as the visibility says (Raw shows the tags as typed) and reparses the text.</summary>
+        /// <summary>
+        /// Shows the markup as the visibility says (Raw shows every tag as typed, RevealActiveRange those of the markup
+        /// around the caret or the selection), coloured by the chrome rules, and reparses the text.
+        /// </summary>
         public void RefreshMarkup()
         {
             UniTextBase text = Selectable.Text;
+            TextSelection selection = Selectable.Selection;
             text.MarkupShownRaw = MarkupVisibility == MarkupVisibility.Raw;
-            if (text is UniText styled) styled.RefreshStyles();
-            else text.SetDirty(UniTextDirty.Text);
+            text.MarkupRevealed = MarkupVisibility == MarkupVisibility.RevealActiveRange ? (selection.Min, selection.Max) : null;
+            text.MarkupChrome = MarkupChrome;
+            text.SetDirty(UniTextDirty.Text);
+        }
+
+        // The tags shown around the caret follow it.
+        private void OnSelectionChanged(SelectionChangedArgs args)
+        {
+            if (MarkupVisibility == MarkupVisibility.RevealActiveRange) RefreshMarkup();
         }
 
         public bool Undo()
@@ -512,7 +523,7 @@ namespace BelraLix
 
         protected virtual void OnEnable()
         {
-            _ = Selectable;
+            Selectable.SelectionChanged += OnSelectionChanged;
             foreach (InputBehavior behavior in behaviors)
                 if (behavior != null) Attach(behavior);
         }
@@ -520,6 +531,7 @@ namespace BelraLix
         protected virtual void OnDisable()
         {
             EndEditing(EditingEndReason.Unfocused);
+            Selectable.SelectionChanged -= OnSelectionChanged;
             foreach (InputBehavior behavior in attached) behavior.Detach();
             attached.Clear();
         }
