@@ -178,6 +178,14 @@ namespace Tests
         }
 
         [Fact]
+        public void NameFilter_ACharacterOutsideTheBmpTypedAsTwoUnitsReachesTheFilterWhole()
+        {
+            UniTextEditable field = Field(new NameFilter());
+            Type("𠮷田");
+            Assert.Equal("𠮷田", field.Text);
+        }
+
+        [Fact]
         public void DecimalFilter_TakesOneSeparator_PeriodCommaOrTheCulturesOwn()
         {
             CultureInfo culture = CultureInfo.CurrentCulture;
@@ -245,7 +253,7 @@ namespace Tests
 
             Keys("leftCtrl", "b");
             Assert.Equal("make <b>bold</b>", field.Text);
-            Assert.Equal("<b>bold</b>", field.Selectable.GetSelectedText());
+            Assert.Equal(new TextSelection(5, 16), field.Selectable.Selection);
             Host.Frame();
             Assert.Equal(9, text.Buffers.codepoints.count);
 
@@ -310,6 +318,35 @@ namespace Tests
             field.TypingMarkup = TypingMarkupPolicy.Literal;
             Type("<");
             Assert.Equal("<b>x</b>\\<", field.Text);
+        }
+
+        [Fact]
+        public void RevealActiveRange_ShowsTheTagsAroundTheCaretInTheMostSpecificChromeColourAndHidesTheOthers()
+        {
+            Color grey = new Color(0.5f, 0.5f, 0.5f, 1f), red = new Color(1f, 0f, 0f, 1f);
+            var formatting = new TextFormattingBehavior { MarkupVisibility = MarkupVisibility.RevealActiveRange };
+            formatting.MarkupChrome.ReplaceAll(new[]
+            {
+                new ChromeRule { Color = grey }, new ChromeRule { Selector = new ByRule { Identity = "tag:b" }, Color = red },
+            });
+            UniTextEditable field = Field(formatting);
+            var text = (UniText)field.Selectable.Text;
+            text.StyleList.Add(new UniTextStyle(new TagRule("b"), new BoldModifier()));
+            text.StyleList.Add(new UniTextStyle(new TagRule("i"), new ItalicModifier()));
+            text.RefreshStyles();
+            field.Text = "<b>ab</b> <i>cd</i>";
+            Color32? Colour(int shown) => text.Buffers.GetAttributeData<PooledArrayAttribute<Color32?>>(AttributeKeys.Color)[shown];
+
+            field.Select(4, 4);
+            Host.Frame();
+            Assert.Equal("<b>ab</b> cd".Length, text.Buffers.codepoints.count);
+            Assert.Equal((Color32)red, Colour(0));
+            Assert.Null(Colour(3));
+
+            field.Select(14, 14);
+            Host.Frame();
+            Assert.Equal("ab <i>cd</i>".Length, text.Buffers.codepoints.count);
+            Assert.Equal((Color32)grey, Colour(3));
         }
 
         [Fact]

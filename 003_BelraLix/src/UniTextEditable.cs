@@ -39,6 +39,7 @@ namespace BelraLix
         [NonSerialized] private ValidationState validation = ValidationState.Valid();
         [NonSerialized] private EditingEndReason? ending;
         [NonSerialized] private bool defocusAfterSubmit;
+        [NonSerialized] private char pendingHighSurrogate;
 
         private struct Edit
         {
@@ -207,9 +208,18 @@ namespace BelraLix
 
         public void Paste() => DispatchPaste(false);
 
-        /// <summary>Pastes the clipboard over the selection; its plain text, which is all a paste here takes.</summary>
+        /// <summary>
+        /// Pastes the clipboard over the selection: a field's copied markup as it is, with RichPaste unless plain text is
+        /// asked; else the plain text (html and markdown too are taken as plain text: nothing here converts them).
+        /// </summary>
         public void DispatchPaste(bool plainText)
         {
+            string markup = RichPaste && !plainText ? UniTextClipboard.Provider.GetText(ClipboardFormat.UniText) : null;
+            if (!string.IsNullOrEmpty(markup))
+            {
+                ReplaceSelection(markup, "input.paste");
+                return;
+            }
             string text = UniTextClipboard.GetText();
             if (!string.IsNullOrEmpty(text)) ReplaceSelection(PastedPlainText(text), "input.paste");
         }
@@ -223,7 +233,8 @@ namespace BelraLix
 
         /// <summary>Whether the clipboard holds a formatted rendering a rich paste could take.</summary>
         public bool ClipboardOffersFormatting()
-            => RichPaste && (UniTextClipboard.Provider.HasFormat(ClipboardFormat.Html) || UniTextClipboard.Provider.HasFormat(ClipboardFormat.Markdown));
+            => RichPaste && (UniTextClipboard.Provider.HasFormat(ClipboardFormat.Html) || UniTextClipboard.Provider.HasFormat(ClipboardFormat.Markdown)
+                || UniTextClipboard.Provider.HasFormat(ClipboardFormat.UniText));
 
         /// <summary>Replaces the selection with its shown text: the markup of the text's styles is taken off.</summary>
         public void ClearFormatting()
@@ -232,21 +243,31 @@ namespace BelraLix
             if (readOnly || selection.IsCollapsed || !(Selectable.Text is UniText text)) return;
             using var buffers = new UniTextBuffers();
             var processor = new TextProcessor(buffers);
-            processor.Parse(Selectable.GetSelectedText().AsSpan(), text.StyleList);
-            var shown = new System.Text.StringBuilder();
-            for (int i = 0; i < buffers.codepoints.count; i++) shown.Append(char.ConvertFromUtf32(buffers.codepoints.data[i]));
+            processor.Parse(Selectable.GetSelectedSource().AsSpan(), text.StyleList);
+            string shown = UniTextSelectable.ShownText(buffers, 0, buffers.codepoints.count);
             int start = selection.Min;
-            if (ReplaceSelection(shown.ToString(), "format.clear"))
-                Selectable.Select(start, start + UniTextSelectable.CountCodepoints(shown.ToString()), "format.clear");
+            if (ReplaceSelection(shown, "format.clear"))
+                Selectable.Select(start, start + UniTextSelectable.CountCodepoints(shown), "format.clear");
         }
 
-        /// <summary>Shows the markup as the visibility says (Raw shows the tags as typed) and reparses the text.</summary>
+        /// <summary>
+        /// Shows the markup as the visibility says (Raw shows every tag as typed, RevealActiveRange those of the markup
+        /// around the caret or the selection), coloured by the chrome rules, and reparses the text.
+        /// </summary>
         public void RefreshMarkup()
         {
             UniTextBase text = Selectable.Text;
+            TextSelection selection = Selectable.Selection;
             text.MarkupShownRaw = MarkupVisibility == MarkupVisibility.Raw;
-            if (text is UniText styled) styled.RefreshStyles();
-            else text.SetDirty(UniTextDirty.Text);
+            text.MarkupRevealed = MarkupVisibility == MarkupVisibility.RevealActiveRange ? (selection.Min, selection.Max) : null;
+            text.MarkupChrome = MarkupChrome;
+            text.SetDirty(UniTextDirty.Text);
+        }
+
+        // The tags shown around the caret follow it.
+        private void OnSelectionChanged(SelectionChangedArgs args)
+        {
+            if (MarkupVisibility == MarkupVisibility.RevealActiveRange) RefreshMarkup();
         }
 
         public bool Undo()
@@ -461,9 +482,13 @@ namespace BelraLix
 
         private void OnTextInput(char character)
         {
-            // Control characters come as keys (Enter, Tab, Backspace), not as text.
+            // Control characters come as keys (Enter, Tab, Backspace), not as text. A character outside the BMP comes
+            // as two calls: the high surrogate waits for its low one, so the filters see the pair as one insertion.
             if (char.IsControl(character)) return;
-            string typed = character.ToString();
+            if (char.IsHighSurrogate(character)) { pendingHighSurrogate = character; return; }
+            string typed = char.IsLowSurrogate(character) && pendingHighSurrogate != '\0'
+                ? new string(new[] { pendingHighSurrogate, character }) : character.ToString();
+            pendingHighSurrogate = '\0';
             ReplaceSelection(TypingMarkup == TypingMarkupPolicy.Literal ? AsLiteral(typed, typing: true) : typed, "input.type");
         }
 
@@ -498,7 +523,7 @@ namespace BelraLix
 
         protected virtual void OnEnable()
         {
-            _ = Selectable;
+            Selectable.SelectionChanged += OnSelectionChanged;
             foreach (InputBehavior behavior in behaviors)
                 if (behavior != null) Attach(behavior);
         }
@@ -506,6 +531,7 @@ namespace BelraLix
         protected virtual void OnDisable()
         {
             EndEditing(EditingEndReason.Unfocused);
+            Selectable.SelectionChanged -= OnSelectionChanged;
             foreach (InputBehavior behavior in attached) behavior.Detach();
             attached.Clear();
         }
