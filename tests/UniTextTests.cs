@@ -92,6 +92,36 @@ namespace Tests
             Assert.True(skipped <= 33, skipped + " cases skipped");
         }
 
+        /// <summary>The lines of a UAX #29 test file (Unicode 15.0, as the blob) the segmenter gets wrong, and the count read.</summary>
+        static List<string> SegmentationFailures(string file, bool words, out int cases)
+        {
+            cases = 0;
+            var failures = new List<string>();
+            foreach (string line in File.ReadLines(Ucd + "auxiliary/" + file))
+            {
+                if (!line.StartsWith("÷")) continue;
+                string[] tokens = line.Split('#')[0].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                int[] cps = tokens.Where((_, i) => i % 2 == 1).Select(h => Convert.ToInt32(h, 16)).ToArray();
+                cases++;
+                if (!tokens.Where((_, i) => i % 2 == 0).Select(m => m == "÷").SequenceEqual(TextProcessor.Boundaries(cps, words))) failures.Add(line);
+            }
+            return failures;
+        }
+
+        [Fact]
+        public void GraphemeClusters_ConformToGraphemeBreakTest()
+        {
+            List<string> failures = SegmentationFailures("GraphemeBreakTest.txt", false, out int cases);
+            Assert.True(cases > 600 && failures.Count == 0, failures.Count + " of " + cases + " failed:\n" + string.Join("\n", failures.Take(20)));
+        }
+
+        [Fact]
+        public void WordBoundaries_ConformToWordBreakTest()
+        {
+            List<string> failures = SegmentationFailures("WordBreakTest.txt", true, out int cases);
+            Assert.True(cases > 1800 && failures.Count == 0, failures.Count + " of " + cases + " failed:\n" + string.Join("\n", failures.Take(20)));
+        }
+
         /// <summary>
         /// The test data is Unicode 15.0's, and it tailors numbers (UAX #14 Example 7). The breaker
         /// follows the rules of Unicode 15.1/16.0 where they changed, and keeps IS × NU as the

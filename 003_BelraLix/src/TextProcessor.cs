@@ -8,8 +8,8 @@ namespace BelraLix
     /// <summary>
     /// A text's engine. A pass parses the source with the styles' rules into markup ranges and the
     /// shown code points (<see cref="Parse"/>), applies the modifiers to the ranges
-    /// (<see cref="ApplyModifiers"/>), analyses the code points (bidi levels, scripts, break
-    /// opportunities) and shapes them (<see cref="Shape"/>), then lays the glyphs out in lines
+    /// (<see cref="ApplyModifiers"/>), analyses the code points paragraph by paragraph (bidi levels, scripts, break
+    /// opportunities, grapheme and word boundaries) and shapes them (<see cref="Shape"/>), then lays the glyphs out in lines
     /// (<see cref="Layout"/>). Layout runs again alone when only the size or the box changed, and
     /// the fit members search the size that fits a box.
     /// </summary>
@@ -254,10 +254,10 @@ namespace BelraLix
 
         /// <summary>
         /// Resolves bidi levels and paragraphs in the direction asked (0 left to right, 1 right to
-        /// left, 2 detected), scripts and break opportunities, then shapes the code points with
+        /// left, 2 detected), scripts, break opportunities and grapheme and word boundaries, then shapes the code points with
         /// the fonts, taking the weight, slant, font, language and features the modifiers set.
         /// </summary>
-        public unsafe void Shape(UniTextFontProvider fonts, int direction)
+        public void Shape(UniTextFontProvider fonts, int direction)
         {
             this.fonts = fonts ?? throw new ArgumentNullException(nameof(fonts));
             int count = buffers.codepoints.count;
@@ -265,33 +265,20 @@ namespace BelraLix
             PooledBuffer.EnsureCapacity(ref buffers.levels, count);
             PooledBuffer.EnsureCapacity(ref buffers.scripts, count);
             PooledBuffer.EnsureCapacity(ref buffers.breaks, count + 1);
+            PooledBuffer.EnsureCapacity(ref buffers.graphemes, count + 1);
+            PooledBuffer.EnsureCapacity(ref buffers.words, count + 1);
             buffers.levels.count = buffers.scripts.count = count;
-            buffers.breaks.count = count + 1;
+            buffers.breaks.count = buffers.graphemes.count = buffers.words.count = count + 1;
             buffers.paragraphs.count = 0;
             if (count > 0)
             {
-                BidiScratch s = BidiScratch.Get(count);
-                int paragraphCount;
-                fixed (int* c = cps) fixed (byte* classes = s.bidiClasses) fixed (byte* original = s.originalClasses)
-                fixed (int* toPdi = s.isolateToPdi) fixed (int* toIsolate = s.pdiToIsolate) fixed (int* stack = s.isolateStack)
-                fixed (BidiLevelRun* levelRuns = s.levelRuns) fixed (int* runIndex = s.runIndexByPosition) fixed (int* indices = s.sequenceIndices)
-                fixed (BidiIsoSeq* sequences = s.sequences) fixed (BidiBracketPair* pairs = s.bracketPairs)
-                fixed (byte* levels = buffers.levels.data) fixed (BidiParagraph* paragraphs = s.paragraphsOut)
-                fixed (LineBreakType* breaks = buffers.breaks.data)
-                {
-                    UniTextBidiBurst.Resolve(c, count, direction, UnicodeData.Provider.Tables, classes, original, toPdi, toIsolate, stack,
-                        levelRuns, runIndex, indices, sequences, pairs, levels, paragraphs, &paragraphCount);
-                    UniTextLineBreakBurst.Resolve(c, count, UnicodeData.Provider.Tables, (byte*)breaks);
-                }
-                for (int p = 0; p < paragraphCount; p++) PooledBuffer.Add(ref buffers.paragraphs, s.paragraphsOut[p]);
-                var scripts = new UnicodeScript[count];
-                new ScriptAnalyzer(UnicodeData.Provider).Analyze(cps.AsSpan(0, count), scripts);
-                scripts.CopyTo(buffers.scripts.data, 0);
+                Analyze(cps, count, direction);
             }
             else
             {
                 PooledBuffer.Add(ref buffers.paragraphs, new BidiParagraph(0, -1, (byte)(direction == 1 ? 1 : 0)));
                 buffers.breaks.data[0] = LineBreakType.Mandatory;
+                buffers.graphemes.data[0] = buffers.words.data[0] = true;
             }
 
             // Weight, slant, font and language per code point, from the modifiers' attributes.

@@ -5,7 +5,7 @@ namespace BelraLix
 {
     /// <summary>
     /// Everything a text's pass produces and its modifiers read: the shown code points with their
-    /// bidi paragraphs, levels, scripts and break opportunities, the shaped runs and glyphs, the
+    /// bidi paragraphs, levels, scripts, break opportunities and grapheme and word boundaries, the shaped runs and glyphs, the
     /// laid-out blocks, frames and lines, the positioned glyphs, and the values the modifiers keep
     /// per code point under their attribute keys.
     /// </summary>
@@ -16,6 +16,9 @@ namespace BelraLix
         public PooledBuffer<byte> levels;
         internal PooledBuffer<UnicodeScript> scripts;
         internal PooledBuffer<LineBreakType> breaks;
+        /// <summary>Per code point and past the last, whether a grapheme cluster (a word) starts there.</summary>
+        internal PooledBuffer<bool> graphemes;
+        internal PooledBuffer<bool> words;
         internal PooledBuffer<ShapedRun> runs;
         internal PooledBuffer<ShapedGlyph> shapedGlyphs;
         /// <summary>The font feature setting (<see cref="FontFeatureRegistry"/>) per code point, 0 for none.</summary>
@@ -104,6 +107,8 @@ namespace BelraLix
             PooledBuffer.Return(ref levels);
             PooledBuffer.Return(ref scripts);
             PooledBuffer.Return(ref breaks);
+            PooledBuffer.Return(ref graphemes);
+            PooledBuffer.Return(ref words);
             PooledBuffer.Return(ref runs);
             PooledBuffer.Return(ref shapedGlyphs);
             PooledBuffer.Return(ref fontFeatures);
