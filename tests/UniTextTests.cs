@@ -593,6 +593,26 @@ namespace Tests
         }
 
         [Fact]
+        public void EmojiClusters_ShapeWholeWithTheSystemsEmojiFont_TextPresentationStaysOnTheTextFont()
+        {
+            UniText text = UniTextComponentTests.Label(400f, 40f);
+            FontStack stack = UniTextComponentTests.Fonts();
+            stack.systemFallback = UnityEngine.ScriptableObject.CreateInstance<UniTextSystemFont>();
+            stack.systemFallback.Windows = new UniTextSystemFont.PlatformConfig { family = "", weight = 400, emojiFamily = "Symbola" };
+            text.FontStack = stack;
+            // a, thumbs up with a skin tone, a ZWJ family, a flag, and a smiley asked as emoji (U+FE0F) and as text (U+FE0E),
+            // which the text font has.
+            text.Text = "a\U0001F44D\U0001F3FD\U0001F468\u200D\U0001F469\u200D\U0001F467\U0001F1E9\U0001F1EA\u263A\uFE0F\u263A\uFE0E";
+            UnityEngine.StandIn.Host.Frame();
+
+            ShapedGlyph[] glyphs = text.Buffers.shapedGlyphs.AsSpan().ToArray();
+            Assert.Equal(new[] { 0, 1, 3, 8, 10, 12 }, glyphs.Select(g => g.cluster).Distinct());
+            string FileOf(int cluster) => Path.GetFileName(text.TextProcessor.Fonts.GetFont(glyphs.First(g => g.cluster == cluster).fontId).Source.FilePath);
+            Assert.All(new[] { 1, 3, 8, 10 }, cluster => Assert.Equal("Symbola_hint.ttf", FileOf(cluster)));
+            Assert.Equal(0, glyphs.First(g => g.cluster == 12).fontId);
+        }
+
+        [Fact]
         public void Fonts_RefuseBytesThatAreNoFontAndARuntimeOnceDestroyed()
         {
             Assert.Null(UniTextFont.CreateFontAsset(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, 0, out UniTextFontError error));

@@ -14,6 +14,7 @@ namespace BelraLix
         private const int LoadNoScale = 1 << 0;
         private const int LoadRender = 1 << 2;
         private const long FaceFlagScalable = 1 << 0;
+        private const long FaceFlagColor = 1 << 14;
         private const long StyleFlagItalic = 1 << 0;
         private const long StyleFlagBold = 1 << 1;
         /// <summary>FT_GLYPH_FORMAT_OUTLINE, the tag 'outl'.</summary>
@@ -32,6 +33,8 @@ namespace BelraLix
             public int numFixedSizes;
             public int unitsPerEm;
             public bool isScalable;
+            /// <summary>The face has colour glyphs (colour strikes or layers).</summary>
+            public bool hasColor;
             public bool isBold;
             public bool isItalic;
             public string familyName;
@@ -228,6 +231,7 @@ namespace BelraLix
                 numFixedSizes = rec->numFixedSizes,
                 unitsPerEm = rec->unitsPerEm,
                 isScalable = (rec->faceFlags & FaceFlagScalable) != 0,
+                hasColor = (rec->faceFlags & FaceFlagColor) != 0,
                 isBold = (rec->styleFlags & StyleFlagBold) != 0,
                 isItalic = (rec->styleFlags & StyleFlagItalic) != 0,
                 familyName = Marshal.PtrToStringUTF8((IntPtr)rec->familyName),

@@ -295,7 +295,8 @@ namespace BelraLix
             ReadOnlySpan<byte> languages = Values(buffers.GetAttributeData<PooledArrayAttribute<byte>>(AttributeKeys.Language), count);
 
             ShapePayload shaped = TextShaper.Shape(fonts, cps.AsSpan(0, count), buffers.levels.AsSpan(), buffers.scripts.AsSpan(),
-                requested, languages, weights, italics, buffers.fontFeatures.AsSpan().Slice(0, Math.Min(count, buffers.fontFeatures.count)), 400, false, 0, null);
+                requested, languages, weights, italics, buffers.fontFeatures.AsSpan().Slice(0, Math.Min(count, buffers.fontFeatures.count)),
+                buffers.graphemes.AsSpan(), 400, false, 0, null);
             buffers.runs.count = 0;
             buffers.shapedGlyphs.count = 0;
             PooledBuffer.AddRange(ref buffers.runs, shaped.runs.AsSpan(0, shaped.runCount));

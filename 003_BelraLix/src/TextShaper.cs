@@ -6,8 +6,8 @@ namespace BelraLix
     /// <summary>
     /// Shapes a paragraph: splits its code points into runs of one font, bidi level, script and
     /// language, picking each code point's font through the provider's fallback (a mark, joiner
-    /// or variation selector stays with the font of what it follows), and shapes every run with
-    /// HarfBuzz with the whole paragraph as context.
+    /// or variation selector stays with the font of what it follows; an emoji cluster takes the
+    /// emoji font whole), and shapes every run with HarfBuzz with the whole paragraph as context.
     /// </summary>
     internal static class TextShaper
     {
@@ -19,24 +19,36 @@ namespace BelraLix
         public static ShapePayload Shape(UniTextFontProvider provider, ReadOnlySpan<int> codepoints,
             ReadOnlySpan<byte> levels, ReadOnlySpan<UnicodeScript> scripts, ReadOnlySpan<int> requestedFonts,
             ReadOnlySpan<byte> languages, int weight, bool italic, int featureSet, hb_variation_t[] variations)
-            => Shape(provider, codepoints, levels, scripts, requestedFonts, languages, default, default, default, weight, italic, featureSet, variations);
+            => Shape(provider, codepoints, levels, scripts, requestedFonts, languages, default, default, default, default, weight, italic, featureSet, variations);
 
         /// <summary>
         /// As above, with a weight (0 for the default), an italic request and a feature setting per
-        /// code point where those spans are not empty.
+        /// code point where those spans are not empty, and the grapheme cluster starts (one slot
+        /// a code point and one past the last; empty: every code point starts one).
         /// </summary>
         public static ShapePayload Shape(UniTextFontProvider provider, ReadOnlySpan<int> codepoints,
             ReadOnlySpan<byte> levels, ReadOnlySpan<UnicodeScript> scripts, ReadOnlySpan<int> requestedFonts,
             ReadOnlySpan<byte> languages, ReadOnlySpan<short> weights, ReadOnlySpan<bool> italics, ReadOnlySpan<int> featureSets,
-            int weight, bool italic, int featureSet, hb_variation_t[] variations)
+            ReadOnlySpan<bool> graphemes, int weight, bool italic, int featureSet, hb_variation_t[] variations)
         {
             var payload = new ShapePayload { runs = ArrayPool<ShapedRun>.Rent(Math.Max(1, codepoints.Length)) };
-            int runStart = 0, runFont = 0;
+            int runStart = 0, runFont = 0, clusterEnd = 0;
+            bool emoji = false;
             for (int i = 0; i <= codepoints.Length; i++)
             {
-                int font = i < codepoints.Length
-                    ? FontOf(provider, codepoints, i, requestedFonts, Weight(weights, i, weight), Italic(italics, i, italic), runFont)
-                    : -1;
+                int font = -1;
+                if (i < codepoints.Length && i >= clusterEnd)
+                {
+                    // An emoji cluster goes whole to the emoji font, where the system has one.
+                    clusterEnd = i + 1;
+                    while (clusterEnd < codepoints.Length && !graphemes.IsEmpty && !graphemes[clusterEnd]) clusterEnd++;
+                    emoji = EmojiSequenceClassifier.IsEmojiCluster(codepoints.Slice(i, clusterEnd - i));
+                    font = emoji ? provider.ResolveEmojiFont(codepoints.Slice(i, clusterEnd - i)) : -1;
+                    emoji &= font >= 0;
+                }
+                else if (emoji && i < codepoints.Length) font = runFont;
+                if (font < 0 && i < codepoints.Length)
+                    font = FontOf(provider, codepoints, i, requestedFonts, Weight(weights, i, weight), Italic(italics, i, italic), runFont);
                 if (i > runStart && (i == codepoints.Length || font != runFont || levels[i] != levels[runStart]
                     || scripts[i] != scripts[runStart] || Language(languages, i) != Language(languages, runStart)
                     || Features(featureSets, i, featureSet) != Features(featureSets, runStart, featureSet)))

@@ -77,6 +77,24 @@ namespace BelraLix
             return fonts.Count - 1;
         }
 
+        /// <summary>
+        /// The platform's emoji font for a whole emoji cluster: the font of the emoji family (else
+        /// any) the system fallback finds for the cluster's text, taking an id after the stack's;
+        /// -1 when there is none.
+        /// </summary>
+        public int ResolveEmojiFont(ReadOnlySpan<int> cluster)
+        {
+            var text = new System.Text.StringBuilder(cluster.Length * 2);
+            foreach (int codepoint in cluster) text.Append(char.ConvertFromUtf32(codepoint));
+            UniTextFont system = systemFallback != null ? systemFallback.Resolve(text.ToString(), null, emoji: true) : null;
+            if (system == null) return -1;
+            int id = fonts.IndexOf(system);
+            if (id >= 0) return id;
+            fonts.Add(system);
+            familyOfFont.Add(-1);
+            return fonts.Count - 1;
+        }
+
         // The family's face nearest in weight with the asked slant (slant counts more than any
         // weight gap); with a code point, only faces that have it. -1 when none qualifies.
         private int ClosestFace(int family, int weight, bool italic, int codepoint)

@@ -19,9 +19,11 @@ namespace BelraLix
             public string family;
             [Range(1, 1000)] public int weight;
             public bool italic;
+            /// <summary>The family of the platform's emoji font, asked for whole emoji clusters.</summary>
+            public string emojiFamily;
         }
 
-        [SerializeField] private PlatformConfig windows = new PlatformConfig { family = "", weight = 400 };
+        [SerializeField] private PlatformConfig windows = new PlatformConfig { family = "", weight = 400, emojiFamily = "Segoe UI Emoji" };
 
         [NonSerialized] private readonly Dictionary<string, UniTextFont> loaded = new Dictionary<string, UniTextFont>(StringComparer.Ordinal);
 
@@ -31,10 +33,10 @@ namespace BelraLix
             set => windows = value;
         }
 
-        /// <summary>The installed font that draws the text best, or null when none does.</summary>
-        public UniTextFont Resolve(string text, string language)
+        /// <summary>The installed font that draws the text best (an emoji cluster: of the emoji family), or null when none does.</summary>
+        public UniTextFont Resolve(string text, string language, bool emoji = false)
         {
-            if (!WindowsFontBackend.TryResolve(text, language, windows.family, windows.weight, windows.italic, out SystemFontSourceMatch match))
+            if (!WindowsFontBackend.TryResolve(text, language, emoji ? windows.emojiFamily : windows.family, windows.weight, windows.italic, out SystemFontSourceMatch match))
                 return null;
             lock (loaded)
             {

@@ -2,8 +2,9 @@
 // installed font for runs of text; the plugin is not here. Written from its callers
 // (003_BelraLix/src/WindowsFontBackend.cs), not the plugin's code: it reads the machine's installed
 // fonts with FreeType and picks, per run, a face by family, italic, width and weight among those
-// with glyphs for all of the run's code points. Compiled into the UniText assembly, whose
-// SystemFontSourceMatch it fills.
+// with glyphs for all of the run's code points. Like Windows' fallback, which maps text to outline
+// fonts, it takes a face of colour bitmaps alone (Linux's Noto Color Emoji) only when no other has the glyphs.
+// Compiled into the UniText assembly, whose SystemFontSourceMatch it fills.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,6 +27,7 @@ namespace BelraLix
             public int weight;
             public int width;
             public bool italic;
+            public bool colourStrikes;
         }
 
         /// <summary>
@@ -74,7 +76,7 @@ namespace BelraLix
                 InstalledFace face = faces[i];
                 bool otherFamily = !string.IsNullOrEmpty(family) && !string.Equals(face.family, family, StringComparison.OrdinalIgnoreCase);
                 // Weight differences stay below 1000, width differences below 9.
-                int rank = (otherFamily ? 100_000_000 : 0) + (face.italic != italic ? 10_000_000 : 0)
+                int rank = (face.colourStrikes ? 1_000_000_000 : 0) + (otherFamily ? 100_000_000 : 0) + (face.italic != italic ? 10_000_000 : 0)
                     + Math.Abs(face.width - NormalWidth) * 1000 + Math.Abs(face.weight - weight);
                 ranked.Add((rank, i, face));
             }
@@ -159,6 +161,7 @@ namespace BelraLix
                             weight = weight > 0 ? weight : info.isBold ? 700 : 400,
                             width = width > 0 ? width : NormalWidth,
                             italic = info.isItalic,
+                            colourStrikes = info.hasColor && info.numFixedSizes > 0,
                         });
                     }
                 }
