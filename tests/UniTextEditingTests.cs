@@ -96,6 +96,33 @@ namespace Tests
         }
 
         [Fact]
+        public void Keys_StepAndDeleteWholeGraphemeClusters_CtrlStepsAndDeletesToWordBoundaries()
+        {
+            UniTextEditable field = Field();
+            Type("ae\u0301b \U0001F44D\U0001F3FD");
+            Keys("backspace");
+            Assert.Equal("ae\u0301b ", field.Text);
+            Keys("leftArrow");
+            Keys("leftArrow");
+            Assert.Equal(3, field.Caret);
+            Keys("leftArrow");
+            Assert.Equal(1, field.Caret);
+            Keys("leftShift", "rightArrow");
+            Assert.Equal("e\u0301", field.Selectable.GetSelectedText());
+
+            Keys("rightArrow");
+            Keys("leftCtrl", "rightArrow");
+            Assert.Equal(4, field.Caret);
+            Keys("leftCtrl", "backspace");
+            Assert.Equal(" ", field.Text);
+
+            // Before the text is analysed again, the field steps by the segmenter over its source.
+            field.Text = "\U0001F1E9\U0001F1EAx";
+            field.ProcessKey(NativeKeyCode.Delete, NativeModifiers.None);
+            Assert.Equal("x", field.Text);
+        }
+
+        [Fact]
         public void SubmitKey_EnterSubmitsAndReleasesFocus_ModifierEnterBreaksTheLineOnAPlainEnter()
         {
             var submit = new SubmitKeyBehavior { KeepFocusOnSubmit = false };

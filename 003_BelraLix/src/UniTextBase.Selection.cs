@@ -16,6 +16,9 @@ namespace BelraLix
         /// </summary>
         public bool MarkupShownRaw { get; set; }
 
+        /// <summary>Whether the text processor's analysis (and its source map) is of the text as it is now.</summary>
+        internal bool IsAnalysed => (dirty & Reshape) == 0;
+
         /// <summary>
         /// The caret position (a shown code point index) nearest the local point, by the last
         /// layout: the line under the point, then the glyph whose half the point falls in.

@@ -324,16 +324,16 @@ namespace BelraLix
                     bool backward = key == NativeKeyCode.Backspace;
                     string reason = backward ? "input.delete.backward" : "input.delete.forward";
                     if (!selection.IsCollapsed) { ReplaceSelection(string.Empty, reason); return; }
-                    int at = backward ? selection.End - 1 : selection.End;
-                    if (at < 0 || at >= count) return;
-                    Apply(string.Empty, at, 1, reason);
+                    // A whole grapheme cluster, or with the primary modifier the text to the word boundary.
+                    TextRange removed = Selectable.Step(selection.End, !backward, primary).passed;
+                    if (removed.length > 0) Apply(string.Empty, removed.start, removed.length, reason);
                     return;
                 case NativeKeyCode.LeftArrow:
                 case NativeKeyCode.RightArrow:
-                    int step = key == NativeKeyCode.LeftArrow ? -1 : 1;
+                    bool right = key == NativeKeyCode.RightArrow;
                     int caret = !shift && !selection.IsCollapsed
-                        ? (step < 0 ? selection.Min : selection.Max)
-                        : Mathf.Clamp(selection.End + step, 0, count);
+                        ? (right ? selection.Max : selection.Min)
+                        : Selectable.Step(selection.End, right, primary).caret;
                     Selectable.Select(shift ? selection.Start : caret, caret, "select.keyboard");
                     return;
                 case NativeKeyCode.Home:

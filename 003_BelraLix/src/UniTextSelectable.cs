@@ -137,11 +137,54 @@ namespace BelraLix
             return true;
         }
 
-        /// <summary>The caret position under a screen point.</summary>
+        /// <summary>The caret position under a screen point, at the start of the grapheme cluster there.</summary>
         public int HitTest(Vector2 screenPosition, Camera eventCamera)
         {
             RectTransformUtility.ScreenPointToLocalPointInRectangle(Text.rectTransform, screenPosition, eventCamera, out Vector2 local);
-            return Mathf.Clamp(Text.TextProcessor.SourceCodepointOf(Text.GetCaretAtLocalPoint(local)), 0, CodepointCount);
+            int shown = Text.GetCaretAtLocalPoint(local);
+            PooledBuffer<bool> clusters = Text.Buffers.graphemes;
+            while (Text.IsAnalysed && shown > 0 && shown < clusters.count - 1 && !clusters.data[shown]) shown--;
+            return Mathf.Clamp(Text.TextProcessor.SourceCodepointOf(shown), 0, CodepointCount);
+        }
+
+        /// <summary>
+        /// A caret step from a source position, back or forward, over a grapheme cluster or, with word, to the
+        /// next word boundary past white space: where the caret stops, and the source code points passed (what
+        /// Backspace and Delete remove; markup around them stays). By the text's analysis while it is current,
+        /// else by the segmenter over the source; past the last shown cluster the caret goes to the source's edge.
+        /// </summary>
+        internal (int caret, TextRange passed) Step(int source, bool forward, bool word)
+        {
+            UniTextBase text = Text;
+            bool analysed = text.IsAnalysed;
+            int[] cps = analysed ? text.Buffers.codepoints.data : Codepoints(text.Text);
+            int count = analysed ? text.Buffers.codepoints.count : cps.Length;
+            bool[] boundaries = analysed ? (word ? text.Buffers.words : text.Buffers.graphemes).data : TextProcessor.Boundaries(cps, word);
+            int from = analysed ? text.TextProcessor.ShownCodepointOf(source) : source, at = from;
+            while (forward ? at < count : at > 0)
+            {
+                int start = at;
+                do at += forward ? 1 : -1;
+                while (at > 0 && at < count && !boundaries[at]);
+                if (!word || UniTextWordBurst.ClassOf(cps[Math.Min(start, at)]) != WordCharClass.Whitespace) break;
+            }
+            int min = Math.Min(from, at), max = Math.Max(from, at);
+            if (min == max) return (forward ? CodepointCount : 0, new TextRange(source, 0));
+            if (!analysed) return (at, new TextRange(min, max - min));
+            TextProcessor map = text.TextProcessor;
+            int passedStart = map.SourceCodepointOf(min);
+            return (map.SourceCodepointOf(at), new TextRange(passedStart, map.SourceCodepointOf(max - 1) + 1 - passedStart));
+        }
+
+        private static int[] Codepoints(string source)
+        {
+            var cps = new List<int>(source.Length);
+            for (int i = 0; i < source.Length;)
+            {
+                cps.Add((int)UnicodeData.DecodeAt(source, i, out int length));
+                i += length;
+            }
+            return cps.ToArray();
         }
 
         void IPointerDownHandler.OnPointerDown(PointerEventData eventData)
