@@ -92,6 +92,36 @@ namespace Tests
             Assert.True(skipped <= 33, skipped + " cases skipped");
         }
 
+        /// <summary>The lines of a UAX #29 test file (Unicode 15.0, as the blob) the segmenter gets wrong, and the count read.</summary>
+        static List<string> SegmentationFailures(string file, bool words, out int cases)
+        {
+            cases = 0;
+            var failures = new List<string>();
+            foreach (string line in File.ReadLines(Ucd + "auxiliary/" + file))
+            {
+                if (!line.StartsWith("÷")) continue;
+                string[] tokens = line.Split('#')[0].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                int[] cps = tokens.Where((_, i) => i % 2 == 1).Select(h => Convert.ToInt32(h, 16)).ToArray();
+                cases++;
+                if (!tokens.Where((_, i) => i % 2 == 0).Select(m => m == "÷").SequenceEqual(TextProcessor.Boundaries(cps, words))) failures.Add(line);
+            }
+            return failures;
+        }
+
+        [Fact]
+        public void GraphemeClusters_ConformToGraphemeBreakTest()
+        {
+            List<string> failures = SegmentationFailures("GraphemeBreakTest.txt", false, out int cases);
+            Assert.True(cases > 600 && failures.Count == 0, failures.Count + " of " + cases + " failed:\n" + string.Join("\n", failures.Take(20)));
+        }
+
+        [Fact]
+        public void WordBoundaries_ConformToWordBreakTest()
+        {
+            List<string> failures = SegmentationFailures("WordBreakTest.txt", true, out int cases);
+            Assert.True(cases > 1800 && failures.Count == 0, failures.Count + " of " + cases + " failed:\n" + string.Join("\n", failures.Take(20)));
+        }
+
         /// <summary>
         /// The test data is Unicode 15.0's, and it tailors numbers (UAX #14 Example 7). The breaker
         /// follows the rules of Unicode 15.1/16.0 where they changed, and keeps IS × NU as the
@@ -560,6 +590,26 @@ namespace Tests
             Assert.Equal(1, arabic);
             Assert.True(provider.GetFont(arabic).Runtime.TryGetGlyph(0x0628, out _));
             Assert.Equal(arabic, provider.ResolveFont(0x062A, 0, 400, false));
+        }
+
+        [Fact]
+        public void EmojiClusters_ShapeWholeWithTheSystemsEmojiFont_TextPresentationStaysOnTheTextFont()
+        {
+            UniText text = UniTextComponentTests.Label(400f, 40f);
+            FontStack stack = UniTextComponentTests.Fonts();
+            stack.systemFallback = UnityEngine.ScriptableObject.CreateInstance<UniTextSystemFont>();
+            stack.systemFallback.Windows = new UniTextSystemFont.PlatformConfig { family = "", weight = 400, emojiFamily = "Symbola" };
+            text.FontStack = stack;
+            // a, thumbs up with a skin tone, a ZWJ family, a flag, and a smiley asked as emoji (U+FE0F) and as text (U+FE0E),
+            // which the text font has.
+            text.Text = "a\U0001F44D\U0001F3FD\U0001F468\u200D\U0001F469\u200D\U0001F467\U0001F1E9\U0001F1EA\u263A\uFE0F\u263A\uFE0E";
+            UnityEngine.StandIn.Host.Frame();
+
+            ShapedGlyph[] glyphs = text.Buffers.shapedGlyphs.AsSpan().ToArray();
+            Assert.Equal(new[] { 0, 1, 3, 8, 10, 12 }, glyphs.Select(g => g.cluster).Distinct());
+            string FileOf(int cluster) => Path.GetFileName(text.TextProcessor.Fonts.GetFont(glyphs.First(g => g.cluster == cluster).fontId).Source.FilePath);
+            Assert.All(new[] { 1, 3, 8, 10 }, cluster => Assert.Equal("Symbola_hint.ttf", FileOf(cluster)));
+            Assert.Equal(0, glyphs.First(g => g.cluster == 12).fontId);
         }
 
         [Fact]

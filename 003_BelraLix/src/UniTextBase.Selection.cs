@@ -17,6 +17,9 @@ namespace BelraLix
         /// </summary>
         public bool MarkupShownRaw { get; set; }
 
+        /// <summary>Whether the text processor's analysis (and its source map) is of the text as it is now.</summary>
+        internal bool IsAnalysed => (dirty & Reshape) == 0;
+
         /// <summary>
         /// The source code points (min, max) whose markup ranges show their markup as typed, the others hidden (set by
         /// an input field whose markup visibility is RevealActiveRange, to its selection); null for none.
