@@ -249,6 +249,21 @@ after";
             Assert.Equal(new TextSelection(source.IndexOf("ast"), source.IndexOf("ast")), selectable.Selection);
         }
 
+        [Fact]
+        public void LatexTable_AClickOnAGlyphOfACellOfACentredTableSetsTheCaretAtThatGlyph()
+        {
+            string source = "top\n\\begin{center}\\begin{tabular}{|l|r|}\\hline\nox & qz \\\\\njy & wv \\\\ \\hline\n\\end{tabular}\\end{center}";
+            UniText text = Table(source);
+            UniTextSelectable selectable = text.gameObject.AddComponent<UniTextSelectable>();
+            var data = new PointerEventData(new GameObject("EventSystem").AddComponent<EventSystem>()) { button = PointerEventData.InputButton.Left };
+            foreach (string glyph in new[] { "x", "z", "y", "v" })
+            {
+                data.position = UniTextEditingTests.ScreenPointBefore(text, Shown(text).IndexOf(glyph, StringComparison.Ordinal));
+                ((IPointerDownHandler)selectable).OnPointerDown(data);
+                Assert.Equal(new TextSelection(source.IndexOf(glyph), source.IndexOf(glyph)), selectable.Selection);
+            }
+        }
+
         static List<string> WarningsOf(UniText text) => Enumerable.Range(0, text.TextProcessor.RangeCount)
             .Select(i => text.TextProcessor.GetRange(i).payload).OfType<TableCellSpec>().First().table.warnings;
 

@@ -426,16 +426,18 @@ namespace BelraLix
             {
                 ref LayoutFrame frame = ref buffers.layoutFrames[f];
                 frame.top = y + frame.boxY;
-                frame.y = frame.top;
+                frame.y = frame.boxY;
                 frame.lineStart = buffers.lines.count;
                 float width = frame.right > frame.left ? frame.right - frame.left : block.width;
+                frame.left += block.left;
+                frame.right += block.left;
                 float frameRight = 0f;
-                float end = LayOutLines(new ParagraphBox(f, width, frame.top), frame.cpStart, frame.cpEnd, block.left + frame.left,
+                float end = LayOutLines(new ParagraphBox(f, width, frame.top), frame.cpStart, frame.cpEnd, frame.left,
                     settings.wordWrap ? width : float.PositiveInfinity, frame.top, settings, ref frameRight);
                 frame.lineCount = buffers.lines.count - frame.lineStart;
                 frame.boxHeight = Math.Max(frame.boxHeight, end - frame.top);
                 bottom = Math.Max(bottom, frame.top + frame.boxHeight);
-                right = Math.Max(right, block.left + frame.left + frameRight);
+                right = Math.Max(right, frame.left + frameRight);
             }
             block.height = bottom - y;
             return PlaceFrames(b, y, bottom);
