@@ -143,6 +143,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ResolutionList_DrawsItsItemLabelsInGlyphs()
+        {
+            var world = GameWorld.Load();
+            Click(world.Menu.MainOptions);
+            world.Menu.Resolution.Show();
+            Host.Frame();
+            // The item labels, cloned with an empty font stack, draw in the settings' default fonts: a quad per glyph but spaces.
+            var labels = world.Menu.Resolution.GetComponentsInChildren<UniTextDropdownItem>().Where(i => i.name.StartsWith("Item "))
+                .Select(i => i.GetComponentInChildren<UniText>()).ToArray();
+            Assert.Equal("1280 × 720", labels[0].Text);
+            Assert.All(labels, l => Assert.Equal(l.Text.Replace(" ", "").Length, l.MeshGenerator.QuadCount));
+        }
+
+        [Fact]
         public void Destroying_ThePlanetStartsTheNextWaveWithASpawnerOnEachPlanetAndHidesTheTutorial()
         {
             var world = GameWorld.Run();

@@ -175,12 +175,12 @@ namespace BelraLix
 
         public UniTextMeshGenerator MeshGenerator => meshGenerator ??= new UniTextMeshGenerator();
 
-        /// <summary>The fonts of the stack, or of the settings' default stack when none is set; null without fonts.</summary>
+        /// <summary>The fonts of the stack, or of the settings' default stack when none is set or it has no family; null without fonts.</summary>
         public UniTextFontProvider FontProvider
         {
             get
             {
-                FontStack stack = fontStack ?? UniTextSettings.DefaultFontStack;
+                FontStack stack = fontStack?.families?.Length > 0 ? fontStack : UniTextSettings.DefaultFontStack;
                 if (stack != providerStack)
                 {
                     providerStack = stack;
