@@ -424,5 +424,28 @@ namespace Tests
             Host.Frame();
             Assert.Equal(glyphQuads, text.MeshGenerator.QuadCount);
         }
-    }
+    
+        [Fact]
+        public void BitmapStrikeFont_DrawsAtItsStrikesPixelSizeFromTilesWithItsPixels()
+        {
+            UniText text = Label(200f, 40f);
+            text.FontStack = new FontStack { families = new[] { new FontFamily { name = "Terminus",
+                fonts = new[] { UniTextFont.CreateFontAsset(File.ReadAllBytes("/usr/share/fonts/opentype/terminus/terminus-normal.otb"), 0, out _) } } } };
+            text.FontSize = 12f;
+            text.Text = "H";
+            Host.Frame();
+
+            // Terminus's 12 px strike draws 'H' 5 by 8 pixels: two stems of 8 and a bar of 3 between them.
+            Vector3[] v = text.canvasRenderer.GetMesh().vertices;
+            Assert.Equal((5f, 8f), (v[2].x - v[0].x, v[2].y - v[0].y));
+            UniTextFont.Core font = text.FontProvider.GetFont(0).Runtime;
+            GlyphAtlas atlas = GlyphAtlas.GetInstance(UniTextRenderMode.SDF);
+            GlyphAtlas.Entry entry = atlas.EnsureGlyph(font, text.Buffers.positionedGlyphs.data[0].glyphId, 32, 0f);
+            // Its tile holds those 19 pixels inside the edge (above 0.5; 1 is the clear value around the glyph).
+            int inked = 0;
+            for (int y = 0; y < entry.tileSize; y++)
+                for (int x = 0; x < entry.tileSize; x++) inked += UniTextTests.TileTexel(atlas, entry, x, y)[0] is > 0.5f and < 1f ? 1 : 0;
+            Assert.Equal(19, inked);
+        }
+}
 }

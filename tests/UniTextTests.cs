@@ -686,7 +686,7 @@ namespace Tests
         }
 
         /// <summary>The channels of a tile texel, read back from the atlas texture's device memory.</summary>
-        static float[] TileTexel(GlyphAtlas atlas, in GlyphAtlas.Entry entry, int x, int y)
+        internal static float[] TileTexel(GlyphAtlas atlas, in GlyphAtlas.Entry entry, int x, int y)
         {
             atlas.GetTileOrigin(in entry, out int tileX, out int tileY);
             UnityEngine.Texture texture = atlas.PublishedTexture;

@@ -76,13 +76,17 @@ namespace BelraLix
             public GlyphMetrics metrics;
         }
 
-        /// <summary>Throws InvalidDataException when the source has no face <paramref name="faceIndex"/>.</summary>
-        public GlyphCurveCache(FontSource source, int faceIndex)
+        /// <summary>
+        /// Throws InvalidDataException when the source has no face <paramref name="faceIndex"/>.
+        /// unitsPerEm is the em of a face FreeType gives none (a bitmap-only one), as the shaper
+        /// reads it; 0 keeps one unit per pixel of its strike.
+        /// </summary>
+        public GlyphCurveCache(FontSource source, int faceIndex, int unitsPerEm = 0)
         {
             face = FreeTypeFace.TryCreate(source, faceIndex)
                 ?? throw new InvalidDataException("The font source has no face " + faceIndex + ".");
             FT.FaceInfo info = FT.GetFaceInfo(face.Pointer);
-            UnitsPerEm = info.unitsPerEm;
+            UnitsPerEm = info.unitsPerEm > 0 ? info.unitsPerEm : unitsPerEm;
             if (info.isScalable)
             {
                 return;
@@ -100,7 +104,7 @@ namespace BelraLix
             }
             if (smallest > 0)
             {
-                // A bitmap format without an em in units (BDF, PCF) gets one unit per pixel.
+                // Without an em in units (BDF, PCF, or none given) one unit is a pixel.
                 if (UnitsPerEm <= 0)
                 {
                     UnitsPerEm = smallest;
@@ -109,7 +113,7 @@ namespace BelraLix
             }
         }
 
-        /// <summary>Design units per em; for a bitmap font without one, its strike's pixels per em.</summary>
+        /// <summary>Design units per em; for a bitmap font without one given, its strike's pixels per em.</summary>
         public int UnitsPerEm { get; }
 
         /// <summary>The glyph the face maps a code point to, 0 for none.</summary>

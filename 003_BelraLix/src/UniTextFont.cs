@@ -116,7 +116,7 @@ namespace BelraLix
                 {
                     lock (variationFonts)
                     {
-                        return curves ??= new GlyphCurveCache(Source, FaceIndex);
+                        return curves ??= new GlyphCurveCache(Source, FaceIndex, UnitsPerEm);
                     }
                 }
             }
