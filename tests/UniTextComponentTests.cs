@@ -426,6 +426,18 @@ namespace Tests
         }
     
         [Fact]
+        public void GlyphAtlas_PagesAreBoundAsAGlobalTextureWithItsTexelSize()
+        {
+            UniText text = Label(200f, 40f);
+            text.Text = "Pages";
+            Host.Frame();
+            Texture pages = GlyphAtlas.GetInstance(UniTextRenderMode.SDF).PublishedTexture;
+            Assert.NotNull(pages);
+            Assert.Same(pages, Shader.GetGlobalTexture(ShaderIds.GlyphAtlas[(int)UniTextRenderMode.SDF]));
+            Assert.Equal(new Vector4(1f / 1024f, 1f / 1024f, 1024f, 1024f), Shader.GetGlobalVector(ShaderIds.GlyphAtlasTexelSize[(int)UniTextRenderMode.SDF]));
+        }
+
+        [Fact]
         public void BitmapStrikeFont_DrawsAtItsStrikesPixelSizeFromTilesWithItsPixels()
         {
             UniText text = Label(200f, 40f);

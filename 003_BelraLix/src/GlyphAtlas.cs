@@ -64,13 +64,17 @@ namespace BelraLix
 
         /// <summary>
         /// The atlas of a render mode: SDF rasterizes one channel through SdfJob, MSDF four through
-        /// MsdfJob.
+        /// MsdfJob. Its published pages are bound globally under the mode's ShaderIds.GlyphAtlas.
         /// </summary>
         public static GlyphAtlas GetInstance(UniTextRenderMode mode)
         {
             if ((uint)mode >= (uint)instances.Length)
                 throw new ArgumentOutOfRangeException(nameof(mode), mode, "Not a glyph render mode.");
-            return instances[(int)mode] ??= new GlyphAtlas(mode);
+            if (instances[(int)mode] != null) return instances[(int)mode];
+            instances[(int)mode] = new GlyphAtlas(mode);
+            new AtlasGlobalBinding(ShaderIds.GlyphAtlas[(int)mode], ShaderIds.GlyphAtlasTexelSize[(int)mode])
+                .EnsureSubscription(instances[(int)mode]);
+            return instances[(int)mode];
         }
 
         /// <summary>
