@@ -347,6 +347,34 @@ namespace Tests
             Assert.Equal(5f, uv0[12].z);
         }
 
+        [Fact]
+        public void GlyphUnion_JoinedArabicLettersAreLinkedAndTheirVerticesNameTheirRecords()
+        {
+            UniText text = Label(200f, 60f);
+            text.Text = "\u0628\u0628";
+            Host.Frame();
+            // The two joined letters' quads overlap: each carries its record's table index, negated and less one, in uv0.z.
+            var uv0 = new System.Collections.Generic.List<Vector4>();
+            text.canvasRenderer.GetMesh().GetUVs(0, uv0);
+            Assert.Equal(8, uv0.Count);
+            Assert.All(uv0, uv => Assert.True(uv.z < 0f));
+            Assert.NotEqual(uv0[0].z, uv0[4].z);
+            // Each record, read from the union table's texture, holds the quad's page and one neighbour: the other
+            // quad's page and its em scale, the 20 px font size.
+            Texture table = Shader.GetGlobalTexture(ShaderIds.GlyphTable.Union);
+            Vector4 Texel(int index) => System.Runtime.InteropServices.MemoryMarshal.Cast<byte, Vector4>(Gpu.Memory(table))[index];
+            int a = (int)-uv0[0].z - 1, b = (int)-uv0[4].z - 1, neighbour = GlyphUnionBurst.RecordHead + 1;
+            Assert.Equal((1f, 1f), (Texel(a).w, Texel(b).w));
+            Assert.Equal((Texel(b).z, Texel(a).z), (Texel(a + neighbour).x, Texel(b + neighbour).x));
+            Assert.Equal(20f, Texel(a + neighbour).y, 3);
+
+            // Overlapping Latin letters stay apart: their vertices keep the atlas page.
+            text.Text = "AV";
+            Host.Frame();
+            text.canvasRenderer.GetMesh().GetUVs(0, uv0);
+            Assert.All(uv0, uv => Assert.True(uv.z >= 0f));
+        }
+
         static float QuadHeight(UniText text, int cluster)
         {
             Vector3[] quad = QuadOf(text, cluster);

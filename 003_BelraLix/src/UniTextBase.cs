@@ -279,6 +279,7 @@ namespace BelraLix
             ReleaseDocument();
             buffers?.Dispose();
             buffers = null;
+            meshGenerator?.ReleaseUnion();
             textProcessor = null;
             base.OnDestroy();
         }
@@ -329,6 +330,8 @@ namespace BelraLix
             top += scroll.y;
             MeshGenerator.Generate(Buffers, fonts, renderMode, new Vector2(content.xMin + scroll.x, top), content, color);
             GlyphAtlas.Flush();
+            GlyphUnionTable.CommitDeferredFrees();
+            GlyphUnionTable.Flush();
             HandOnMesh();
             CommittedContentBounds = new Rect(content.xMin + scroll.x + bounds.x, top - bounds.yMax, bounds.width, bounds.height);
             HasCommittedLayout = true;
@@ -372,8 +375,9 @@ namespace BelraLix
             TextProcessor.Layout(in settings);
         }
 
-        // Packs the generator's quads into the mesh: position, colour and uv0 (atlas u, v, page,
-        // synthetic bold) in one stream, 16-bit indices while they fit.
+        // Packs the generator's quads into the mesh: position, colour, uv0 (atlas u, v, page or union
+        // record, ems per uv) and uv1 (frame width, synthetic bold, cluster) in one stream, 16-bit
+        // indices while they fit.
         private unsafe void HandOnMesh()
         {
             UniTextMeshGenerator generator = MeshGenerator;
@@ -385,15 +389,17 @@ namespace BelraLix
                 mesh.SetVertexBufferParams(vertices,
                     new VertexAttributeDescriptor(VertexAttribute.Position, VertexAttributeFormat.Float32, 3),
                     new VertexAttributeDescriptor(VertexAttribute.Color, VertexAttributeFormat.UNorm8, 4),
-                    new VertexAttributeDescriptor(VertexAttribute.TexCoord0, VertexAttributeFormat.Float32, 4));
-                var packed = new NativeArray<byte>(vertices * 32, Allocator.Temp);
+                    new VertexAttributeDescriptor(VertexAttribute.TexCoord0, VertexAttributeFormat.Float32, 4),
+                    new VertexAttributeDescriptor(VertexAttribute.TexCoord1, VertexAttributeFormat.Float32, 4));
+                var packed = new NativeArray<byte>(vertices * 48, Allocator.Temp);
                 try
                 {
                     fixed (Vector3* positions = generator.Vertices)
                     fixed (Color32* colors = generator.ColorData)
                     fixed (Vector4* uv0 = generator.Uv0)
+                    fixed (Vector4* uv1 = generator.Uv1)
                     {
-                        mesh.bounds = CanvasMeshBurst.Pack(positions, colors, uv0, null, null, null, vertices,
+                        mesh.bounds = CanvasMeshBurst.Pack(positions, colors, uv0, uv1, null, null, vertices,
                             (byte*)NativeArrayUnsafeUtility.GetUnsafePtr(packed));
                     }
                     mesh.SetVertexBufferData(packed, 0, 0, packed.Length);

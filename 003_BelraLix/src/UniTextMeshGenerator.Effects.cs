@@ -31,6 +31,7 @@ namespace BelraLix
                         Vertices[v + k].x += dx;
                         ColorData[v + k] = ColorData[quad.baseIdx + k];
                         Uv0[v + k] = Uv0[quad.baseIdx + k];
+                        Uv1[v + k] = Uv1[quad.baseIdx + k];
                     }
                     int t = TriangleCount;
                     Triangles[t] = v;
@@ -42,7 +43,7 @@ namespace BelraLix
                     VertexCount += 4;
                     TriangleCount += 6;
                     if (QuadCount == Quads.Length) System.Array.Resize(ref Quads, Quads.Length * 2);
-                    Quads[QuadCount] = new SdfQuad { baseIdx = v, sequence = QuadCount, cluster = quad.cluster, blend = quad.blend };
+                    Quads[QuadCount] = new SdfQuad { baseIdx = v, sequence = quad.sequence, cluster = quad.cluster, blend = quad.blend };
                     QuadCount++;
                 }
             }

@@ -27,8 +27,13 @@ namespace BelraLix
 
         public Vector3[] Vertices = new Vector3[64];
         public Color32[] ColorData = new Color32[64];
-        /// <summary>Per vertex: the atlas texture coordinates, the atlas page and the outline thickening.</summary>
+        /// <summary>
+        /// Per vertex: the atlas texture coordinates, the atlas page (the union record, negated and
+        /// less one, on a united quad) and the ems one unit of those coordinates spans.
+        /// </summary>
         public Vector4[] Uv0 = new Vector4[64];
+        /// <summary>Per vertex: the uv frame's width (the page's 1), the outline thickening, the cluster and 0.</summary>
+        public Vector4[] Uv1 = new Vector4[64];
         public int[] Triangles = new int[96];
         public int VertexCount;
         public int TriangleCount;
@@ -58,7 +63,7 @@ namespace BelraLix
         public SdfQuad[] Quads = new SdfQuad[16];
         public int QuadCount;
 
-        /// <summary>What one quad is: its first vertex, the order it was made in and how it blends.</summary>
+        /// <summary>What one quad is: its first vertex, its paint sequence (the union links quads of one; a pass paints 0) and how it blends.</summary>
         public struct SdfQuad
         {
             public int baseIdx;
@@ -138,6 +143,7 @@ namespace BelraLix
                 onGlyph.Invoke();
             }
             onMainPassComplete.Invoke();
+            Unite(buffers);
             onRebuildEnd.Invoke();
         }
 
@@ -181,17 +187,22 @@ namespace BelraLix
             float v0 = (tileY + (-entry.padNorm + tileOffsetY) * scale) * inverse;
             float v1 = (tileY + (1f + entry.padNorm + tileOffsetY) * scale) * inverse;
             float page = entry.pageIndex;
+            float ems = entry.glyphH * GlyphAtlas.PageSize / scale;
 
             int v = VertexCount;
             Vertices[v] = new Vector3(left + slantBottom, bottom, 0f);
             Vertices[v + 1] = new Vector3(left + slantTop, top, 0f);
             Vertices[v + 2] = new Vector3(right + slantTop, top, 0f);
             Vertices[v + 3] = new Vector3(right + slantBottom, bottom, 0f);
-            Uv0[v] = new Vector4(u0, v0, page, bold);
-            Uv0[v + 1] = new Vector4(u0, v1, page, bold);
-            Uv0[v + 2] = new Vector4(u1, v1, page, bold);
-            Uv0[v + 3] = new Vector4(u1, v0, page, bold);
-            for (int i = 0; i < 4; i++) ColorData[v + i] = color;
+            Uv0[v] = new Vector4(u0, v0, page, ems);
+            Uv0[v + 1] = new Vector4(u0, v1, page, ems);
+            Uv0[v + 2] = new Vector4(u1, v1, page, ems);
+            Uv0[v + 3] = new Vector4(u1, v0, page, ems);
+            for (int i = 0; i < 4; i++)
+            {
+                ColorData[v + i] = color;
+                Uv1[v + i] = new Vector4(1f, bold, cluster, 0f);
+            }
             int t = TriangleCount;
             Triangles[t] = v;
             Triangles[t + 1] = v + 1;
@@ -203,7 +214,7 @@ namespace BelraLix
             TriangleCount += 6;
             faceBaseIdx = v;
             if (QuadCount == Quads.Length) Array.Resize(ref Quads, Quads.Length * 2);
-            Quads[QuadCount] = new SdfQuad { baseIdx = v, sequence = QuadCount, cluster = cluster, blend = LayerBlend.Normal };
+            Quads[QuadCount] = new SdfQuad { baseIdx = v, sequence = 0, cluster = cluster, blend = LayerBlend.Normal };
             QuadCount++;
         }
 
@@ -215,6 +226,7 @@ namespace BelraLix
                 Array.Resize(ref Vertices, size);
                 Array.Resize(ref ColorData, size);
                 Array.Resize(ref Uv0, size);
+                Array.Resize(ref Uv1, size);
             }
             if (Triangles.Length < triangles) Array.Resize(ref Triangles, Math.Max(triangles, Triangles.Length * 2));
         }

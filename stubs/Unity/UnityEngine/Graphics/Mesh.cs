@@ -112,10 +112,13 @@ namespace UnityEngine
         public void SetUVs(int channel, System.Collections.Generic.List<Vector4> uvs) => m_UVs[Channel(channel)] = Checked(uvs.ToArray());
         public void SetUVs(int channel, Unity.Collections.NativeArray<Vector4> uvs, int start, int length) => m_UVs[Channel(channel)] = Checked(Copy(uvs, start, length));
 
+        /// <summary>A channel's values: those set here, or read out of a vertex buffer that holds it as four Float32.</summary>
         public void GetUVs(int channel, System.Collections.Generic.List<Vector4> uvs)
         {
             uvs.Clear();
-            uvs.AddRange(m_UVs[Channel(channel)]);
+            uvs.AddRange(m_Layout.Length > 0 ? ReadAttribute(VertexAttribute.TexCoord0 + Channel(channel), (data, at) => new Vector4(
+                System.BitConverter.ToSingle(data, at), System.BitConverter.ToSingle(data, at + 4),
+                System.BitConverter.ToSingle(data, at + 8), System.BitConverter.ToSingle(data, at + 12))) : m_UVs[Channel(channel)]);
         }
 
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds = true, int baseVertex = 0)
