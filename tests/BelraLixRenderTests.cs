@@ -230,8 +230,8 @@ namespace Tests
             CameraStage stage = CameraStage.Resolve(canvas);
             stage.Enqueue(commands => commands.DrawMesh(quad, Matrix4x4.identity, material), readsImage: true);
             CameraStage.EndPlanning();
-            // The stage joins the camera's rendering in the first frame and is rendered from the next on.
-            Host.Frames(2);
+            // The camera's beginCameraRendering publishes the stage, which it then renders in the same frame.
+            Host.Frame();
             return stage.Texture;
         }
 

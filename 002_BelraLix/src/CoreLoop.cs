@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.StandIn;
-using Object = UnityEngine.Object;
+using UnityEngine.LowLevel;
+using UnityEngine.PlayerLoop;
+using UnityEngine.Rendering;
 
 namespace BelraLix
 {
@@ -10,8 +12,9 @@ namespace BelraLix
     /// start, Updating before the behaviours' Update, then, where the frame is rendered,
     /// CanvasScaling and CanvasPreRendering before canvases render (before
     /// Canvas.willRenderCanvases) and Rendering once for each camera, with
-    /// <see cref="RenderingCamera"/> set to it. The player loop drives it; here that is the
-    /// stand-in host's loop, whose cameras render after the canvases' event.
+    /// <see cref="RenderingCamera"/> set to it. Its systems sit in the player loop: Maintaining
+    /// first in Initialization, Updating first in Update, the canvas phases in PostLateUpdate
+    /// before PlayerUpdateCanvases; Rendering runs on the pipeline's beginCameraRendering.
     /// </summary>
     public static class CoreLoop
     {
@@ -30,10 +33,26 @@ namespace BelraLix
         static CoreLoop()
         {
             // The static constructor runs once, so each phase is driven once per frame.
-            Host.Initialization += BeginFrame;
-            Host.Update += Updating.Tick;
-            Host.PostLateUpdate += PrepareCanvases;
-            Host.Render += Render;
+            Insert(typeof(Initialization), null, BeginFrame);
+            Insert(typeof(Update), null, Updating.Tick);
+            Insert(typeof(PostLateUpdate), typeof(PostLateUpdate.PlayerUpdateCanvases), PrepareCanvases);
+            RenderPipelineManager.beginCameraRendering += Render;
+        }
+
+        /// <summary>
+        /// Adds a system running <paramref name="update"/> to the player loop's
+        /// <paramref name="phase"/>, before its subsystem of type <paramref name="before"/>, or
+        /// first when that is null.
+        /// </summary>
+        internal static void Insert(Type phase, Type before, PlayerLoopSystem.UpdateFunction update)
+        {
+            PlayerLoopSystem loop = PlayerLoop.GetCurrentPlayerLoop();
+            int at = Array.FindIndex(loop.subSystemList, system => system.type == phase);
+            var systems = new List<PlayerLoopSystem>(loop.subSystemList[at].subSystemList ?? Array.Empty<PlayerLoopSystem>());
+            systems.Insert(Math.Max(0, systems.FindIndex(system => system.type == before)),
+                new PlayerLoopSystem { type = update.Method.DeclaringType, updateDelegate = update });
+            loop.subSystemList[at].subSystemList = systems.ToArray();
+            PlayerLoop.SetPlayerLoop(loop);
         }
 
         static void BeginFrame()
@@ -48,17 +67,11 @@ namespace BelraLix
             CanvasPreRendering.Tick();
         }
 
-        static void Render()
+        static void Render(ScriptableRenderContext context, Camera camera)
         {
-            // The stand-in's cameras have no render callbacks: each enabled camera renders here,
-            // in instance id order.
-            foreach (Camera camera in Object.FindObjectsByType<Camera>(FindObjectsSortMode.InstanceID))
-            {
-                if (!camera.isActiveAndEnabled) continue;
-                RenderingCamera = camera;
-                try { Rendering.Tick(); }
-                finally { RenderingCamera = null; }
-            }
+            RenderingCamera = camera;
+            try { Rendering.Tick(); }
+            finally { RenderingCamera = null; }
         }
 
         /// <summary>

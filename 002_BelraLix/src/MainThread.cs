@@ -2,7 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading;
 using UnityEngine;
-using UnityEngine.StandIn;
+using UnityEngine.PlayerLoop;
 
 namespace BelraLix
 {
@@ -17,7 +17,7 @@ namespace BelraLix
 
         public static bool IsCurrent => Thread.CurrentThread == thread;
 
-        static MainThread() => Host.Initialization += RunPosted;
+        static MainThread() => CoreLoop.Insert(typeof(Initialization), null, RunPosted);
 
         public static void Post(Action action) => posted.Enqueue(action);
 

@@ -1,12 +1,14 @@
 // Part of the stand-in for the Unity engine (not Unity's code, and no Unity API): what a host program calls in
 // place of the Unity player. It registers the scenes it builds in code, starts a play session (the
 // RuntimeInitializeOnLoadMethod calls by load type around the first scene load) and runs the player loop
-// frame by frame. Other stand-ins hook into the phases of the loop through its events.
+// (UnityEngine.LowLevel.PlayerLoop) frame by frame. Its default loop has Unity's phases, each holding the host's own
+// steps in the order of the events below; other stand-ins hook into those steps through the events.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using UnityEngine.LowLevel;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine.StandIn
@@ -27,10 +29,8 @@ namespace UnityEngine.StandIn
         public static event Action Update;
         /// <summary>Before the behaviours' LateUpdate.</summary>
         public static event Action PreLateUpdate;
-        /// <summary>After LateUpdate, before the canvases' willRenderCanvases: where the frame's rendering is prepared.</summary>
+        /// <summary>After LateUpdate, before the canvases' willRenderCanvases and the cameras: where the frame's rendering is prepared.</summary>
         public static event Action PostLateUpdate;
-        /// <summary>At the end of PostLateUpdate, after the canvases' willRenderCanvases: where the cameras render.</summary>
-        public static event Action Render;
         /// <summary>Raised by Reset, for stand-ins that keep state of their own.</summary>
         public static event Action Resetting;
 
@@ -99,39 +99,54 @@ namespace UnityEngine.StandIn
             Time.s_DeltaTime = Math.Min(deltaTime * Time.timeScale, Time.maximumDeltaTime);
             Time.s_Time += Time.s_DeltaTime;
 
-            Initialization?.Invoke();
-            SceneManager.ProcessQueued();
-            EarlyUpdate?.Invoke();
-
-            float fixedStep = Time.fixedDeltaTime;
-            while (fixedStep > 0f && Time.s_FixedTime + fixedStep <= Time.s_Time + 1e-6)
+            foreach (PlayerLoopSystem phase in LowLevel.PlayerLoop.s_Current.subSystemList)
             {
-                Time.s_InFixedStep = true;
-                Time.s_FixedTime += fixedStep;
-                World.RunStarts();
-                FixedUpdate?.Invoke();
-                World.Broadcast("FixedUpdate");
-                FixedUpdatePhysics?.Invoke();
-                World.ProcessDestroys();
-                Time.s_InFixedStep = false;
-                fixedStep = Time.fixedDeltaTime;
+                if (phase.type != typeof(PlayerLoop.FixedUpdate))
+                {
+                    Run(phase);
+                    continue;
+                }
+                float fixedStep = Time.fixedDeltaTime;
+                while (fixedStep > 0f && Time.s_FixedTime + fixedStep <= Time.s_Time + 1e-6)
+                {
+                    Time.s_InFixedStep = true;
+                    Time.s_FixedTime += fixedStep;
+                    Run(phase);
+                    Time.s_InFixedStep = false;
+                    fixedStep = Time.fixedDeltaTime;
+                }
             }
+        }
 
-            World.RunStarts();
-            Update?.Invoke();
-            World.Broadcast("Update");
-            Coroutines.Resume();
-            World.ProcessDestroys();
+        /// <summary>The loop the player starts with: Unity's phases, holding the host's steps (typed Host) in frame order.</summary>
+        internal static PlayerLoopSystem DefaultLoop() => new PlayerLoopSystem
+        {
+            subSystemList = new[]
+            {
+                Phase(typeof(PlayerLoop.Initialization), Step(() => Initialization?.Invoke()), Step(SceneManager.ProcessQueued)),
+                Phase(typeof(PlayerLoop.EarlyUpdate), Step(() => EarlyUpdate?.Invoke())),
+                Phase(typeof(PlayerLoop.FixedUpdate), Step(World.RunStarts), Step(() => FixedUpdate?.Invoke()),
+                    Step(() => World.Broadcast("FixedUpdate")), Step(() => FixedUpdatePhysics?.Invoke()), Step(World.ProcessDestroys)),
+                Phase(typeof(PlayerLoop.Update), Step(World.RunStarts), Step(() => Update?.Invoke()),
+                    Step(() => World.Broadcast("Update")), Step(Coroutines.Resume), Step(World.ProcessDestroys)),
+                Phase(typeof(PlayerLoop.PreLateUpdate), Step(World.RunStarts), Step(() => PreLateUpdate?.Invoke()),
+                    Step(() => World.Broadcast("LateUpdate")), Step(World.ProcessDestroys)),
+                Phase(typeof(PlayerLoop.PostLateUpdate), Step(() => PostLateUpdate?.Invoke()),
+                    Step(Canvas.SendWillRenderCanvases, typeof(PlayerLoop.PostLateUpdate.PlayerUpdateCanvases)),
+                    Step(Camera.RenderAll), Step(World.ProcessDestroys)),
+            },
+        };
 
-            World.RunStarts();
-            PreLateUpdate?.Invoke();
-            World.Broadcast("LateUpdate");
-            World.ProcessDestroys();
+        static PlayerLoopSystem Phase(Type type, params PlayerLoopSystem[] steps) => new PlayerLoopSystem { type = type, subSystemList = steps };
 
-            PostLateUpdate?.Invoke();
-            Canvas.SendWillRenderCanvases();
-            Render?.Invoke();
-            World.ProcessDestroys();
+        static PlayerLoopSystem Step(PlayerLoopSystem.UpdateFunction update, Type type = null) =>
+            new PlayerLoopSystem { type = type ?? typeof(Host), updateDelegate = update };
+
+        static void Run(PlayerLoopSystem system)
+        {
+            system.updateDelegate?.Invoke();
+            if (system.subSystemList != null)
+                foreach (PlayerLoopSystem subsystem in system.subSystemList) Run(subsystem);
         }
 
         static void Run(List<MethodInfo> methods, RuntimeInitializeLoadType type)

@@ -58,7 +58,6 @@ namespace UnityEngine.Rendering.Universal
         {
             if (pass == null) throw new ArgumentNullException(nameof(pass));
             m_Queue.Add((pass, Time.frameCount));
-            Camera.StartRendering();
         }
 
         /// <summary>Renders the camera with the passes enqueued this frame; older ones are dropped.</summary>

@@ -1,12 +1,11 @@
 // Stand-in for UnityEngine.Camera (Unity engine core module); written from Unity's documentation and this
 // project's callers, not Unity's code. Its matrices follow its transform and settings, and it maps between world,
 // screen and viewport points through them over its pixel rect: its target texture, else the whole screen. It draws
-// no scene. It is no stereo camera, so each eye sees what the camera sees. When the cameras render, at the end of
-// the stand-in host's frame (StandIn.Host.Render) and in instance id order, an enabled camera executes the command
-// buffers attached to it in the order of their camera events, or under the Universal pipeline its renderer's passes
-// enqueued that frame (UnityEngine.Rendering.Universal.ScriptableRenderer). The cameras start rendering the frame after
-// the first buffer is attached or the first pass enqueued, behind the host's other render callbacks, where a camera's
-// own render callbacks would have set up its work.
+// no scene. It is no stereo camera, so each eye sees what the camera sees. When the cameras render, after the
+// canvases' willRenderCanvases in the stand-in host's frame (StandIn.Host) and in instance id order, an enabled camera
+// raises RenderPipelineManager.beginCameraRendering, then executes the command buffers attached to it in the order of
+// their camera events, or under the Universal pipeline its renderer's passes enqueued that frame
+// (UnityEngine.Rendering.Universal.ScriptableRenderer).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -19,8 +18,6 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-        static bool s_Rendering;
-
         float? m_Aspect;
         Matrix4x4? m_Projection;
         readonly SortedDictionary<CameraEvent, List<CommandBuffer>> m_CommandBuffers = new SortedDictionary<CameraEvent, List<CommandBuffer>>();
@@ -96,7 +93,6 @@ namespace UnityEngine
             if (buffer == null) throw new ArgumentNullException(nameof(buffer));
             if (!m_CommandBuffers.TryGetValue(evt, out List<CommandBuffer> buffers)) m_CommandBuffers.Add(evt, buffers = new List<CommandBuffer>());
             buffers.Add(buffer);
-            StartRendering();
         }
 
         /// <summary>Detaches the buffer from the event; one that is not attached there is ignored.</summary>
@@ -105,20 +101,17 @@ namespace UnityEngine
             if (m_CommandBuffers.TryGetValue(evt, out List<CommandBuffer> buffers)) buffers.Remove(buffer);
         }
 
-        /// <summary>Hooks the cameras' rendering into the host's frame, once.</summary>
-        internal static void StartRendering()
-        {
-            if (s_Rendering) return;
-            s_Rendering = true;
-            StandIn.Host.Render += RenderAll;
-        }
-
-        static void RenderAll()
+        /// <summary>Renders the enabled cameras, for the host's frame.</summary>
+        internal static void RenderAll()
         {
             foreach (Camera camera in Object.FindObjectsByType<Camera>(FindObjectsSortMode.InstanceID))
             {
                 if (!camera.isActiveAndEnabled) continue;
-                try { camera.RenderFrame(); }
+                try
+                {
+                    RenderPipelineManager.BeginCameraRendering(camera);
+                    camera.RenderFrame();
+                }
                 catch (Exception e) { Debug.LogException(e, camera); }
             }
         }

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Canvas (Unity UI module); written from Unity's documentation and this project's
 // callers, not Unity's code. It draws nothing; its render order is worked out from the sorting of the root canvases.
-// The stand-in host raises willRenderCanvases once a frame, after LateUpdate and the PostLateUpdate callbacks and
-// before the cameras render (StandIn.Host.Frame).
+// The stand-in host raises willRenderCanvases once a frame, in the player loop's PostLateUpdate.PlayerUpdateCanvases,
+// after LateUpdate and the host's PostLateUpdate callbacks and before the cameras render (StandIn.Host).
 using System;
 using System.Collections.Generic;
 
