@@ -5,8 +5,8 @@ using UnityEngine.Rendering;
 
 namespace BelraLix
 {
-    // The C# side of a native texture sub-upload plugin, which is not present: registration and delivery here
-    // write into the stand-in texture's device memory (UnityEngine.StandIn.Gpu.Memory) instead of a native plugin.
+    // The C# side of a native texture sub-upload plugin, which is not present: registration is here, and delivery
+    // (GpuUploadDelivery, a stand-in under stubs/GpuUpload) writes into the texture's device memory in its place.
     public static class GpuUpload
     {
         /// <summary>

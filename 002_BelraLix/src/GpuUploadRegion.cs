@@ -1,5 +1,5 @@
-// The C# side of a native texture sub-upload plugin, which is not present: delivery here writes the regions into
-// the stand-in texture's device memory (UnityEngine.StandIn.Gpu.Memory) instead of a native plugin.
+// The C# side of a native texture sub-upload plugin, which is not present: delivery (GpuUploadDelivery, a stand-in
+// under stubs/GpuUpload) writes the regions into the texture's device memory in the plugin's place.
 namespace BelraLix
 {
     /// <summary>

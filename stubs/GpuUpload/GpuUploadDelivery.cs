@@ -1,5 +1,7 @@
-// The C# side of a native texture sub-upload plugin, which is not present: delivery here writes the regions into
-// the stand-in texture's device memory (UnityEngine.StandIn.Gpu.Memory) instead of a native plugin, at once.
+// Stand-in for the delivery of a native texture sub-upload plugin, which is not here: the plugin's C# side
+// (002_BelraLix/src/GpuUpload.cs and the GpuUpload* types beside it) hands it the regions, and it writes them at once
+// into the stand-in texture's device memory (UnityEngine.StandIn.Gpu.Memory) instead of through a graphics device.
+// Written from its callers (GpuAtlas, GpuTileAtlas), not the plugin's code. Compiled into Core's assembly.
 using System;
 using System.Collections.Generic;
 using Unity.Collections;
