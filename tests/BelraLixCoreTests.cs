@@ -845,6 +845,25 @@ namespace Tests
         }
 
         [Fact]
+        public void ShapeField_MeasuresASpriteOutlineFromItsBakedField()
+        {
+            // A 64 px sprite of a disc of radius 32, its edge antialiased over one texel, drawn at its own size.
+            var texture = new Texture2D(64, 64, TextureFormat.RGBA32, false, false);
+            texture.SetPixels(0, 0, 64, 64, Enumerable.Range(0, 64 * 64).Select(i => new Color(1, 1, 1,
+                Mathf.Clamp01(32.5f - new Vector2(i % 64 - 31.5f, i / 64 - 31.5f).magnitude))).ToArray());
+            texture.Apply();
+            Sprite sprite = Sprite.Create(texture, new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f), 100f);
+            Assert.True(ShapeFieldAtlas.Instance.TryReference(sprite, 0.5f, 0.25f, out ShapeFieldAtlas.Placement placement));
+            ShapeFieldAtlas.Flush();
+
+            Vector2 scale = placement.Extent / 64f;
+            var prm = new Vector4(placement.Center.x, placement.Center.y, placement.Packed, scale.x);
+            // Negative inside: |p| - 32, away from the centre, where the field's smoothing rounds the peak.
+            foreach (Vector2 p in new[] { new Vector2(20, 0), new Vector2(-15, -20), new Vector2(0, 40) })
+                Assert.InRange(ShapeField.Evaluate(ShapeKind.Field, p, new Vector2(32, 32), prm, scale.y, 0) - (p.magnitude - 32f), -0.25f, 0.25f);
+        }
+
+        [Fact]
         public void ShapeParameterLane_SharesAVertexAtlasRowPerValueAndUploadsItBeforeCanvasesRender()
         {
             Host.Start();
