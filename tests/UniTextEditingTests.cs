@@ -302,6 +302,60 @@ namespace Tests
             Assert.Equal("a b", field.Text);
         }
 
+        static void AddBold(UniTextEditable field)
+        {
+            var text = (UniText)field.Selectable.Text;
+            text.StyleList.Add(new UniTextStyle(new TagRule("b"), new BoldModifier()));
+            text.RefreshStyles();
+        }
+
+        [Fact]
+        public void HiddenMarkup_TheCaretStepsOverTagsAndTextTypedAtARangesStartGoesBeforeIt_ADeletionKeepsTheTagsItCuts()
+        {
+            UniTextEditable field = Field();
+            AddBold(field);
+            field.Text = "<b>ab</b> cd";
+            field.Select(12, 12);
+            Host.Frame();
+            for (int i = 0; i < 4; i++) Keys("leftArrow");
+            Type("Z");
+            Assert.Equal("<b>aZb</b> cd", field.Text);
+            // A range's edge is outside its formatting: typed at its start, the text goes before the opening tag.
+            Keys("leftArrow");
+            Keys("leftArrow");
+            Type("Y");
+            Assert.Equal("Y<b>aZb</b> cd", field.Text);
+
+            field.Text = "a<b>b c</b>";
+            field.Select(11, 11);
+            Host.Frame();
+            Keys("leftCtrl", "backspace");
+            Keys("leftCtrl", "backspace");
+            Assert.Equal("<b></b>", field.Text);
+        }
+
+        [Fact]
+        public void TypingContext_CtrlBAtACaretBoldsWhatIsTypedNext_AnOutwardArrowLeavesIt_CtrlBackslashTypesPlainInsideARange()
+        {
+            UniTextEditable field = Field(new TextFormattingBehavior());
+            AddBold(field);
+            Type("ac");
+            Keys("leftArrow");
+            Keys("leftCtrl", "b");
+            Type("xy");
+            Assert.Equal("a<b>xy</b>c", field.Text);
+            // At the bold range's end the first Right leaves it: the caret stays and what is typed next is plain.
+            Keys("rightArrow");
+            Type("z");
+            Assert.Equal("a<b>xy</b>zc", field.Text);
+
+            Keys("leftArrow");
+            Keys("leftArrow");
+            Keys("leftCtrl", "backslash");
+            Type("-");
+            Assert.Equal("a<b>x</b>-<b>y</b>zc", field.Text);
+        }
+
         [Fact]
         public void MarkupPolicies_TheFormattingBehaviorShowsTagsRawWhileEnabledAndGivesTheFieldsOwnBack()
         {

@@ -7,7 +7,7 @@ namespace BelraLix
     /// A formatting command over one of the styles the field's text carries: the style whose
     /// modifiers hold one of the same type as <see cref="Modifier"/> and whose rule can wrap.
     /// Toggling wraps the selection in that rule's markup, or takes the markup off when the
-    /// selection is wrapped in it already.
+    /// selection is wrapped in it already; at a collapsed caret it toggles the markup on what is typed next.
     /// </summary>
     [Serializable]
     [TypeDescription("A style of the field, by its modifier")]
@@ -31,7 +31,7 @@ namespace BelraLix
 
         public string Label => modifier == null ? null : TextCommand.SentenceCase(modifier.GetType().Name, "Modifier");
 
-        public bool CanToggle(UniTextEditable editable) => Resolve(editable) != null && !editable.Selectable.Selection.IsCollapsed;
+        public bool CanToggle(UniTextEditable editable) => Resolve(editable) != null;
 
         public bool IsActive(UniTextEditable editable) => Wrapped(editable, Resolve(editable), out _, out _, out _);
 
@@ -39,7 +39,13 @@ namespace BelraLix
         {
             UniTextStyle style = Resolve(editable);
             TextSelection selection = editable.Selectable.Selection;
-            if (style == null || selection.IsCollapsed) return false;
+            if (style == null) return false;
+            if (selection.IsCollapsed)
+            {
+                if (!Markup(style, out string head, out string tail)) return false;
+                editable.ToggleTypingMarkup(head, tail);
+                return true;
+            }
             if (Wrapped(editable, style, out int start, out int end, out string inner))
             {
                 editable.Select(start, end);
@@ -66,18 +72,24 @@ namespace BelraLix
             return null;
         }
 
+        // The style's markup before and after its content; false when its rule does not wrap a sample.
+        private static bool Markup(UniTextStyle style, out string head, out string tail)
+        {
+            const string Marker = "\u0001";
+            string sample = style.rule.Apply(Marker.AsSpan(), null);
+            int at = sample.IndexOf(Marker, StringComparison.Ordinal);
+            head = at < 0 ? null : sample.Substring(0, at);
+            tail = at < 0 ? null : sample.Substring(at + 1);
+            return at >= 0;
+        }
+
         // Whether the selection is the style's markup with its content, or the content with the
         // markup right around it: gives the whole wrapped span in code points and its content.
         private static bool Wrapped(UniTextEditable editable, UniTextStyle style, out int start, out int end, out string inner)
         {
             start = end = 0;
             inner = null;
-            if (style == null) return false;
-            const string Marker = "\u0001";
-            string sample = style.rule.Apply(Marker.AsSpan(), null);
-            int at = sample.IndexOf(Marker, StringComparison.Ordinal);
-            if (at < 0) return false;
-            string head = sample.Substring(0, at), tail = sample.Substring(at + 1);
+            if (style == null || !Markup(style, out string head, out string tail)) return false;
             string source = editable.Text;
             TextSelection selection = editable.Selectable.Selection;
             int min = UniTextSelectable.CharIndex(source, selection.Min), max = UniTextSelectable.CharIndex(source, selection.Max);

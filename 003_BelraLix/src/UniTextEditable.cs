@@ -40,6 +40,11 @@ namespace BelraLix
         [NonSerialized] private EditingEndReason? ending;
         [NonSerialized] private bool defocusAfterSubmit;
         [NonSerialized] private char pendingHighSurrogate;
+        // The typing context retained at the caret (a style toggled or cleared there, then what is typed under it): the
+        // source point typed text goes to and the markup put around it; none (-1) by default, where typed text goes
+        // outside a range whose edge the caret stands at. A caret move or another edit drops it.
+        [NonSerialized] private int typingAt = -1;
+        [NonSerialized] private string typingOpen, typingClose;
 
         private struct Edit
         {
@@ -193,8 +198,34 @@ namespace BelraLix
 
         public void SelectAll() => Selectable.SelectAll();
 
-        /// <summary>Types text at the caret over the selection, as the keyboard or an input method does.</summary>
-        public bool InsertText(string text) => ReplaceSelection(text, "input.type");
+        /// <summary>
+        /// Types text at the caret over the selection, as the keyboard or an input method does: at a collapsed caret
+        /// where its typing context puts it, in the markup the context holds.
+        /// </summary>
+        public bool InsertText(string text)
+        {
+            TextSelection selection = Selectable.Selection;
+            if (!selection.IsCollapsed) return ReplaceSelection(text, "input.type");
+            bool retained = typingAt >= 0;
+            if (!Apply(text ?? string.Empty, retained ? typingAt : Selectable.TypingPoint(selection.End), 0, "input.type",
+                    retained ? typingOpen : null, retained ? typingClose : null)) return false;
+            // Text typed under a retained context keeps it: what follows goes inside the same markup.
+            if (retained) RetainTyping(Caret, null, null);
+            return true;
+        }
+
+        private void RetainTyping(int at, string open, string close) => (typingAt, typingOpen, typingClose) = (at, open, close);
+
+        /// <summary>
+        /// At a collapsed caret: what is typed next goes inside the markup open..close (a style toggled there), or, when
+        /// just that markup is retained, where the caret's range edges put it.
+        /// </summary>
+        internal void ToggleTypingMarkup(string open, string close)
+        {
+            if (typingAt < 0) RetainTyping(Selectable.TypingPoint(Caret), open, close);
+            else if (typingOpen == open) typingAt = -1;
+            else RetainTyping(typingAt, typingOpen + open, close + typingClose);
+        }
 
         public bool DeleteSelection(string userEvent = "input.delete")
             => !Selectable.Selection.IsCollapsed && ReplaceSelection(string.Empty, userEvent);
@@ -236,11 +267,21 @@ namespace BelraLix
             => RichPaste && (UniTextClipboard.Provider.HasFormat(ClipboardFormat.Html) || UniTextClipboard.Provider.HasFormat(ClipboardFormat.Markdown)
                 || UniTextClipboard.Provider.HasFormat(ClipboardFormat.UniText));
 
-        /// <summary>Replaces the selection with its shown text: the markup of the text's styles is taken off.</summary>
+        /// <summary>
+        /// Replaces the selection with its shown text: the markup of the text's styles is taken off. At a collapsed caret
+        /// the styles text typed there would inherit are reset: the ranges holding it close before it and open after it.
+        /// </summary>
         public void ClearFormatting()
         {
             TextSelection selection = Selectable.Selection;
-            if (readOnly || selection.IsCollapsed || !(Selectable.Text is UniText text)) return;
+            if (readOnly || !(Selectable.Text is UniText text)) return;
+            if (selection.IsCollapsed)
+            {
+                int at = typingAt >= 0 ? typingAt : Selectable.TypingPoint(selection.End);
+                (string close, string open) = Selectable.MarkupAround(at);
+                RetainTyping(at, close, open);
+                return;
+            }
             using var buffers = new UniTextBuffers();
             var processor = new TextProcessor(buffers);
             processor.Parse(Selectable.GetSelectedSource().AsSpan(), text.StyleList);
@@ -264,9 +305,11 @@ namespace BelraLix
             text.SetDirty(UniTextDirty.Text);
         }
 
-        // The tags shown around the caret follow it.
+        // The tags shown around the caret follow it. A moved caret leaves the typing context behind; an edit that keeps
+        // it sets it again after.
         private void OnSelectionChanged(SelectionChangedArgs args)
         {
+            typingAt = -1;
             if (MarkupVisibility == MarkupVisibility.RevealActiveRange) RefreshMarkup();
         }
 
@@ -345,13 +388,25 @@ namespace BelraLix
                     bool backward = key == NativeKeyCode.Backspace;
                     string reason = backward ? "input.delete.backward" : "input.delete.forward";
                     if (!selection.IsCollapsed) { ReplaceSelection(string.Empty, reason); return; }
-                    // A whole grapheme cluster, or with the primary modifier the text to the word boundary.
+                    // A whole grapheme cluster, or with the primary modifier the text to the word boundary; the markup
+                    // between stays, but that of ranges wholly inside. A retained typing context stays at the caret.
                     TextRange removed = Selectable.Step(selection.End, !backward, primary).passed;
-                    if (removed.length > 0) Apply(string.Empty, removed.start, removed.length, reason);
+                    (int at, string open, string close) context = (typingAt, typingOpen, typingClose);
+                    if (removed.length > 0 && Apply(Selectable.MarkupIn(removed), removed.start, removed.length, reason) && context.at >= 0)
+                        RetainTyping(Caret, context.open, context.close);
                     return;
                 case NativeKeyCode.LeftArrow:
                 case NativeKeyCode.RightArrow:
                     bool right = key == NativeKeyCode.RightArrow;
+                    // At the edge of the formatting a retained typing context holds, the outward arrow first leaves it:
+                    // the caret stays, where text typed next goes by the range edges.
+                    int outside = typingAt >= 0 && ArrowKeyEscapesFormatting && modifiers == NativeModifiers.None ? Selectable.TypingPoint(selection.End) : typingAt;
+                    if (right ? typingAt < outside : typingAt > outside)
+                    {
+                        Selectable.Select(outside, outside, "select.keyboard");
+                        typingAt = -1;
+                        return;
+                    }
                     int caret = !shift && !selection.IsCollapsed
                         ? (right ? selection.Max : selection.Min)
                         : Selectable.Step(selection.End, right, primary).caret;
@@ -405,10 +460,10 @@ namespace BelraLix
         }
 
         /// <summary>
-        /// Hands the edit through the filters, fits it to the length limit and applies it: false
-        /// when read-only, rejected, or left without effect.
+        /// Hands the edit through the filters, fits it to the length limit and applies it, the inserted text put between
+        /// open and close markup where given, the caret after it: false when read-only, rejected, or left without effect.
         /// </summary>
-        private bool Apply(string text, int start, int replaced, string reason)
+        private bool Apply(string text, int start, int replaced, string reason, string open = null, string close = null)
         {
             if (readOnly) return false;
             string source = Text;
@@ -435,7 +490,9 @@ namespace BelraLix
             int removeStart = UniTextSelectable.CharIndex(source, edit.insertCodepointIndex);
             string removed = source.Substring(removeStart, UniTextSelectable.CharIndex(source, edit.insertCodepointIndex + edit.replacedCodepoints) - removeStart);
             if (removed.Length == 0 && inserted.Length == 0) return false;
-            int caret = edit.insertCodepointIndex + (edit.caret >= 0 ? Math.Min(edit.caret, insertedCount) : insertedCount);
+            int caret = edit.insertCodepointIndex + UniTextSelectable.CountCodepoints(open ?? string.Empty)
+                + (edit.caret >= 0 ? Math.Min(edit.caret, insertedCount) : insertedCount);
+            inserted = open + inserted + close;
             var record = new Edit
             {
                 start = edit.insertCodepointIndex, removed = removed, inserted = inserted,
@@ -460,6 +517,7 @@ namespace BelraLix
 
         private void SetText(string value, bool notify)
         {
+            typingAt = -1;
             UniTextBase text = Selectable.Text;
             if (text.Text == value) return;
             text.Text = value;
@@ -489,7 +547,7 @@ namespace BelraLix
             string typed = char.IsLowSurrogate(character) && pendingHighSurrogate != '\0'
                 ? new string(new[] { pendingHighSurrogate, character }) : character.ToString();
             pendingHighSurrogate = '\0';
-            ReplaceSelection(TypingMarkup == TypingMarkupPolicy.Literal ? AsLiteral(typed, typing: true) : typed, "input.type");
+            InsertText(TypingMarkup == TypingMarkupPolicy.Literal ? AsLiteral(typed, typing: true) : typed);
         }
 
         // Pasted plain text by the policy: Auto parses it while the tags show Raw and keeps it literal otherwise.

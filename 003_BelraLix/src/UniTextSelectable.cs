@@ -54,6 +54,18 @@ namespace BelraLix
             using var buffers = new UniTextBuffers();
             var processor = new TextProcessor(buffers);
             processor.Parse(source.AsSpan(), Text is UniText styled ? styled.StyleList : Array.Empty<UniTextStyle>());
+            List<ParsedRange> cut = CutRanges(processor, min, max);
+            var text = new StringBuilder();
+            AppendMarkup(text, source, cut, min, closing: false);
+            text.Append(source, min, max - min);
+            AppendMarkup(text, source, cut, max, closing: true);
+            markup = text.ToString();
+            return ShownText(buffers, processor.ShownCodepointOf(selection.Min), processor.ShownCodepointOf(selection.Max));
+        }
+
+        // The ranges whose content the source chars min..max cut (holds an edge of, not the whole), outer first.
+        private static List<ParsedRange> CutRanges(TextProcessor processor, int min, int max)
+        {
             var cut = new List<ParsedRange>();
             for (int i = 0; i < processor.RangeCount; i++)
             {
@@ -62,14 +74,90 @@ namespace BelraLix
             }
             // Outer ranges first: their opening markup comes first and their closing last.
             cut.Sort((a, b) => a.start != b.start ? a.start.CompareTo(b.start) : b.end.CompareTo(a.end));
-            var text = new StringBuilder();
-            foreach (ParsedRange range in cut)
-                if (range.contentStart <= min) text.Append(source, range.start, range.contentStart - range.start);
-            text.Append(source, min, max - min);
-            for (int i = cut.Count - 1; i >= 0; i--)
-                if (cut[i].contentEnd >= max) text.Append(source, cut[i].contentEnd, cut[i].end - cut[i].contentEnd);
-            markup = text.ToString();
-            return ShownText(buffers, processor.ShownCodepointOf(selection.Min), processor.ShownCodepointOf(selection.Max));
+            return cut;
+        }
+
+        // The opening markup of the cut ranges whose content starts at or before the char at, outer first, or the
+        // closing markup of those whose content ends at or after it, inner first.
+        private static void AppendMarkup(StringBuilder text, string source, List<ParsedRange> cut, int at, bool closing)
+        {
+            for (int i = 0; i < cut.Count; i++)
+            {
+                ParsedRange range = cut[closing ? cut.Count - 1 - i : i];
+                if (closing ? range.contentEnd >= at : range.contentStart <= at)
+                    text.Append(source, closing ? range.contentEnd : range.start, closing ? range.end - range.contentEnd : range.contentStart - range.start);
+            }
+        }
+
+        /// <summary>
+        /// The closing markup of the ranges whose content holds a source position, inner first, and their opening
+        /// markup, outer first: around text typed there, they reset the styles it would inherit.
+        /// </summary>
+        internal (string close, string open) MarkupAround(int position)
+        {
+            string source = Text.Text;
+            int at = CharIndex(source, position);
+            using var buffers = new UniTextBuffers();
+            var processor = new TextProcessor(buffers);
+            processor.Parse(source.AsSpan(), Text is UniText styled ? styled.StyleList : Array.Empty<UniTextStyle>());
+            List<ParsedRange> around = CutRanges(processor, at, at);
+            StringBuilder close = new StringBuilder(), open = new StringBuilder();
+            AppendMarkup(close, source, around, at, closing: true);
+            AppendMarkup(open, source, around, at, closing: false);
+            return (close.ToString(), open.ToString());
+        }
+
+        /// <summary>
+        /// Where text typed at a source caret goes: of the points between the shown characters around it (the markup
+        /// there), the one inside the fewest markup ranges, the first of them, so a range's edge is outside its
+        /// formatting and nothing lands inside a tag. The caret itself while the text is not analysed.
+        /// </summary>
+        internal int TypingPoint(int caret)
+        {
+            UniTextBase text = Text;
+            if (!text.IsAnalysed) return caret;
+            TextProcessor map = text.TextProcessor;
+            string source = text.Text;
+            int shown = map.ShownCodepointOf(caret), last = map.SourceCodepointOf(shown);
+            int from = CharIndex(source, shown == 0 ? 0 : Math.Min(last, map.SourceCodepointOf(shown - 1) + 1)), to = CharIndex(source, last);
+            int best = to, depth = int.MaxValue;
+            // The points: the gap's two ends and the edges of the ranges in it.
+            for (int i = -2; i < 2 * map.RangeCount; i++)
+            {
+                int at = i == -2 ? from : i == -1 ? to : i % 2 == 0 ? map.GetRange(i / 2).start : map.GetRange(i / 2).end;
+                if (at < from || at > to) continue;
+                int inside = 0;
+                for (int r = 0; r < map.RangeCount; r++)
+                    if (map.GetRange(r).start < at && at < map.GetRange(r).end) inside++;
+                if (inside < depth) (best, depth) = (at, inside);
+            }
+            return CountCodepoints(source.Substring(0, best));
+        }
+
+        /// <summary>
+        /// The markup among a span of source code points that a deletion of its shown text keeps: that of the ranges
+        /// not wholly inside it, so no range loses one of its tags. None while the text is not analysed.
+        /// </summary>
+        internal string MarkupIn(TextRange span)
+        {
+            UniTextBase text = Text;
+            if (!text.IsAnalysed) return string.Empty;
+            TextProcessor map = text.TextProcessor;
+            string source = text.Text;
+            int from = CharIndex(source, span.start), to = CharIndex(source, span.start + span.length);
+            var markup = new StringBuilder();
+            for (int cp = span.start; cp < span.start + span.length; cp++)
+            {
+                int at = CharIndex(source, cp);
+                bool whole = false;
+                for (int r = 0; r < map.RangeCount; r++)
+                {
+                    ParsedRange range = map.GetRange(r);
+                    whole |= range.start >= from && range.end <= to && range.start <= at && at < range.end;
+                }
+                if (!whole && map.SourceCodepointOf(map.ShownCodepointOf(cp)) != cp) markup.Append(source, at, CharIndex(source, cp + 1) - at);
+            }
+            return markup.ToString();
         }
 
         /// <summary>The shown code points start..end of the buffers' last parse, as text.</summary>
