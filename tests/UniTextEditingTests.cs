@@ -357,6 +357,34 @@ namespace Tests
         }
 
         [Fact]
+        public void LineKeys_UpDownKeepTheCaretsX_HomeEndGoToTheLinesEdges_CtrlToTheTexts_PageDownByTheLinesTheBoxShows()
+        {
+            UniTextEditable field = Field();
+            ((RectTransform)field.transform).sizeDelta = new Vector2(400f, 50f);
+            field.MultiLine = true;
+            field.Text = "abcd\nab\nabcd";
+            field.Select(3, 3);
+            Host.Frame();
+            Keys("downArrow");
+            Assert.Equal(7, field.Caret);
+            Keys("downArrow");
+            Assert.Equal(11, field.Caret);
+            Keys("home");
+            Assert.Equal(8, field.Caret);
+            Keys("upArrow");
+            Keys("end");
+            Assert.Equal(7, field.Caret);
+            Keys("leftShift", "upArrow");
+            Assert.Equal(new TextSelection(7, 2), field.Selectable.Selection);
+
+            Keys("pageDown");
+            Assert.Equal(10, field.Caret);
+            Keys("leftCtrl", "home");
+            Keys("leftCtrl", "leftShift", "end");
+            Assert.Equal(new TextSelection(0, 12), field.Selectable.Selection);
+        }
+
+        [Fact]
         public void MarkupPolicies_TheFormattingBehaviorShowsTagsRawWhileEnabledAndGivesTheFieldsOwnBack()
         {
             var formatting = new TextFormattingBehavior { MarkupVisibility = MarkupVisibility.Raw, RichPaste = false, TypingMarkup = TypingMarkupPolicy.Literal };

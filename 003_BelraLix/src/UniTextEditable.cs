@@ -45,6 +45,9 @@ namespace BelraLix
         // outside a range whose edge the caret stands at. A caret move or another edit drops it.
         [NonSerialized] private int typingAt = -1;
         [NonSerialized] private string typingOpen, typingClose;
+        // The x repeated line steps keep, while the caret stays where the last one put it.
+        [NonSerialized] private float lineStepX = float.NaN;
+        [NonSerialized] private int lineStepCaret = -1;
 
         private struct Edit
         {
@@ -305,11 +308,11 @@ namespace BelraLix
             text.SetDirty(UniTextDirty.Text);
         }
 
-        // The tags shown around the caret follow it. A moved caret leaves the typing context behind; an edit that keeps
-        // it sets it again after.
+        // The tags shown around the caret follow it. A moved caret leaves the typing context and the x of line steps
+        // behind; an edit or a step that keeps them sets them again after.
         private void OnSelectionChanged(SelectionChangedArgs args)
         {
-            typingAt = -1;
+            typingAt = lineStepCaret = -1;
             if (MarkupVisibility == MarkupVisibility.RevealActiveRange) RefreshMarkup();
         }
 
@@ -413,14 +416,22 @@ namespace BelraLix
                     Selectable.Select(shift ? selection.Start : caret, caret, "select.keyboard");
                     return;
                 case NativeKeyCode.Home:
-                case NativeKeyCode.UpArrow:
-                case NativeKeyCode.PageUp:
-                    Selectable.Select(shift ? selection.Start : 0, 0, "select.keyboard");
-                    return;
                 case NativeKeyCode.End:
+                    // The caret's line edge by the last layout; with the primary modifier (or before a layout) the text's.
+                    bool end = key == NativeKeyCode.End;
+                    int edge = (primary ? null : Selectable.LineEdge(selection.End, end)) ?? (end ? count : 0);
+                    Selectable.Select(shift ? selection.Start : edge, edge, "select.keyboard");
+                    return;
+                case NativeKeyCode.UpArrow:
                 case NativeKeyCode.DownArrow:
+                case NativeKeyCode.PageUp:
                 case NativeKeyCode.PageDown:
-                    Selectable.Select(shift ? selection.Start : count, count, "select.keyboard");
+                    // A line or a box of lines up or down at the caret's x, which repeated steps keep.
+                    bool down = key is NativeKeyCode.DownArrow or NativeKeyCode.PageDown;
+                    if (selection.End != lineStepCaret) lineStepX = float.NaN;
+                    int line = Selectable.LineStep(selection.End, down, key is NativeKeyCode.PageUp or NativeKeyCode.PageDown, ref lineStepX) ?? (down ? count : 0);
+                    Selectable.Select(shift ? selection.Start : line, line, "select.keyboard");
+                    lineStepCaret = line;
                     return;
                 case NativeKeyCode.Escape:
                     ending = EditingEndReason.Cancelled;

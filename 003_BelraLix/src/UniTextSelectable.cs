@@ -273,10 +273,60 @@ namespace BelraLix
         public int HitTest(Vector2 screenPosition, Camera eventCamera)
         {
             RectTransformUtility.ScreenPointToLocalPointInRectangle(Text.rectTransform, screenPosition, eventCamera, out Vector2 local);
+            return CaretAt(local);
+        }
+
+        // The source caret nearest a local point by the last layout, at the start of the grapheme cluster there.
+        private int CaretAt(Vector2 local)
+        {
             int shown = Text.GetCaretAtLocalPoint(local);
             PooledBuffer<bool> clusters = Text.Buffers.graphemes;
             while (Text.IsAnalysed && shown > 0 && shown < clusters.count - 1 && !clusters.data[shown]) shown--;
             return Mathf.Clamp(Text.TextProcessor.SourceCodepointOf(shown), 0, CodepointCount);
+        }
+
+        // The shown position of a source caret and its line in the last layout; false before a layout of the text as it is.
+        private bool CaretLine(int source, out int shown, out int line)
+        {
+            UniTextBase text = Text;
+            shown = line = 0;
+            if (!text.IsAnalysed || !text.Buffers.HasLineGeometry) return false;
+            shown = text.TextProcessor.ShownCodepointOf(source);
+            line = SelectionHitTest.FindLineAtCodepoint(shown, text.Buffers.lines);
+            return true;
+        }
+
+        /// <summary>The start or the end of the line a source caret stands on, by the last layout; null before one.</summary>
+        internal int? LineEdge(int source, bool end)
+        {
+            if (!CaretLine(source, out _, out int index)) return null;
+            TextLine line = Text.Buffers.lines[index];
+            return Text.TextProcessor.SourceCodepointOf(end ? SelectionHitTest.LineCaretEnd(line, Text.Buffers) : line.range.start);
+        }
+
+        /// <summary>
+        /// A caret step from a source position to the line below (above when not down), or by the lines the text's box
+        /// shows for a page, at x (the caret's own x when NaN, given back, so repeated steps keep it), by the last
+        /// layout: before the first line the text's start, past the last its end; null before a layout.
+        /// </summary>
+        internal int? LineStep(int source, bool down, bool page, ref float x)
+        {
+            if (!CaretLine(source, out int shown, out int index)) return null;
+            UniTextBase text = Text;
+            UniTextBuffers buffers = text.Buffers;
+            TextLine line = buffers.lines[index];
+            if (float.IsNaN(x))
+            {
+                x = line.left + line.width;
+                for (int g = line.glyphStart; g < line.glyphStart + line.glyphCount; g++)
+                    if (buffers.positionedGlyphs[g].cluster == shown) { x = buffers.positionedGlyphs[g].left; break; }
+            }
+            int lines = page ? Math.Max(1, (int)(text.rectTransform.rect.height / Math.Max(1f, line.bottom - line.top))) : 1;
+            int target = index + (down ? lines : -lines);
+            if (target < 0) return 0;
+            if (target >= buffers.lines.count) return CodepointCount;
+            TextLine to = buffers.lines[target];
+            return CaretAt(new Vector2(text.MeshGenerator.offsetX + x, text.MeshGenerator.offsetY - (to.top + to.bottom) * 0.5f));
         }
 
         /// <summary>
