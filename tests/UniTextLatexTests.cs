@@ -4,6 +4,7 @@ using System.Linq;
 using BelraLix;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -261,6 +262,31 @@ after";
                 data.position = UniTextEditingTests.ScreenPointBefore(text, Shown(text).IndexOf(glyph, StringComparison.Ordinal));
                 ((IPointerDownHandler)selectable).OnPointerDown(data);
                 Assert.Equal(new TextSelection(source.IndexOf(glyph), source.IndexOf(glyph)), selectable.Selection);
+            }
+        }
+
+        [Fact]
+        public void LatexTable_AClickRightOfACellsTextThenTypingAddsToThatCell()
+        {
+            const string rows = "\\begin{tabular}{|r|l|c|}\\hline\nkiwi & 42 & blue \\\\\nfig & 7 & mauvette \\\\ \\hline\n\\end{tabular}";
+            foreach (string table in new[] { rows, "\\begin{center}" + rows + "\\end{center}" })
+            {
+                UniText text = Table("Intro line here\n" + table + "\nOutro line");
+                text.gameObject.AddComponent<UniTextSelectable>();
+                UniTextEditable field = text.gameObject.AddComponent<UniTextEditable>();
+                var data = new PointerEventData(new GameObject("EventSystem").AddComponent<EventSystem>()) { button = PointerEventData.InputButton.Left };
+                // Past "7" and the space after it, in its cell (its column is as wide as "42"), and past "blue", a row's last cell.
+                foreach ((string glyph, string typed, string after) in new[] { ("7", "x", "fig & 7 x& mauvette"), ("e", "y", "blue y\\\\") })
+                {
+                    PositionedGlyph last = Glyph(text, glyph + " \u2029");
+                    TextLine line = text.Buffers.lines[last.line];
+                    data.position = text.rectTransform.TransformPoint(new Vector2(text.MeshGenerator.offsetX + last.left + last.advance + 8f,
+                        text.MeshGenerator.offsetY - (line.top + line.bottom) * 0.5f));
+                    ((IPointerDownHandler)field.Selectable).OnPointerDown(data);
+                    InputStandIn.TypeText(typed);
+                    Host.Frame();
+                    Assert.Contains(after, field.Text);
+                }
             }
         }
 

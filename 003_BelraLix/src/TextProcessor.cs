@@ -154,6 +154,7 @@ namespace BelraLix
             // Where a cut's replacement goes: content that starts at a cut holds its replacement, and
             // content that ends at one ends before it.
             var beforeCut = new Dictionary<int, int>();
+            var standsBefore = new List<(int start, int end, int shown)>();
             int position = 0;
             foreach (Cut cut in cuts)
             {
@@ -165,6 +166,11 @@ namespace BelraLix
                 }
                 int insertedAt = shown.Length;
                 beforeCut.TryAdd(cut.start, insertedAt);
+                // A replacement stands before its markup (a cell's break at its line's end), but one that starts a line
+                // and breaks none (a list item's label), which stands where the text after it does.
+                bool lineStart = insertedAt == 0 || UnicodeData.IsMandatoryBreakChar(shown[insertedAt - 1]);
+                if (!string.IsNullOrEmpty(cut.replacement) && (!lineStart || UnicodeData.IsMandatoryBreakChar(cut.replacement[0])))
+                    standsBefore.Add((position, cut.end, insertedAt));
                 if (!string.IsNullOrEmpty(cut.replacement)) shown.Append(cut.replacement);
                 if (cut.range >= 0) replacedAt[cut.range] = (insertedAt, shown.Length);
                 for (; position < cut.end; position++) charAt[position] = shown.Length;
@@ -190,7 +196,7 @@ namespace BelraLix
                 i += length;
             }
             cpAt[text.Length] = buffers.codepoints.count;
-            MapSource(source, charAt, cpAt);
+            MapSource(source, charAt, cpAt, standsBefore);
             chromed.Clear();
             for (int i = 0; i < ranges.Count && chrome != null; i++)
             {
