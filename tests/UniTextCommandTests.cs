@@ -137,6 +137,7 @@ namespace Tests
 
             UniTextEditable other = UnityEngine.Object.Instantiate(field.gameObject, field.transform.parent).GetComponent<UniTextEditable>();
             other.Text = "";
+            other.AddBehavior(new TextFormattingBehavior());
             other.Focus();
             other.ProcessKey(NativeKeyCode.V, NativeModifiers.Ctrl);
             Assert.Equal("<b>bold</b> word", other.Text);

@@ -356,6 +356,142 @@ namespace Tests
             Assert.Equal("a<b>x</b>-<b>y</b>zc", field.Text);
         }
 
+        // Types text and taps a key in one frame, before the text is laid out again.
+        static void TypeWithKey(string text, string key)
+        {
+            InputStandIn.TypeText(text);
+            InputStandIn.PressKey(key);
+            Host.Frame();
+            InputStandIn.ReleaseKey(key);
+            Host.Frame();
+        }
+
+        [Fact]
+        public void SelectionEdits_KeepTheTagsOfTheRangesTheSelectionCuts_TypedTextGoesWhereACaretThereTypes()
+        {
+            UniTextEditable field = Field();
+            AddBold(field);
+            field.Text = "x <b>ab</b>";
+            Host.Frame();
+            Keys("home");
+            for (int i = 0; i < 3; i++) Keys("leftShift", "rightArrow");
+            Assert.Equal("x a", field.Selectable.GetSelectedText());
+            Keys("delete");
+            Assert.Equal("<b>b</b>", field.Text);
+
+            // "b " selected in "<b>ab</b> cd": Backspace, typing and Ctrl+X keep the closing tag, and a typed
+            // character goes where a caret there types it, past that tag. Each is one edit.
+            field.Text = "<b>ab</b> cd";
+            Host.Frame();
+            Keys("home");
+            Keys("rightArrow");
+            Keys("leftShift", "rightArrow");
+            Keys("leftShift", "rightArrow");
+            Keys("backspace");
+            Assert.Equal("<b>a</b>cd", field.Text);
+            Keys("leftCtrl", "z");
+            Type("Q");
+            Assert.Equal("<b>a</b>Qcd", field.Text);
+            Keys("leftCtrl", "z");
+            Keys("leftCtrl", "x");
+            Assert.Equal("<b>a</b>cd", field.Text);
+            Assert.Equal("b ", GUIUtility.systemCopyBuffer);
+        }
+
+        [Fact]
+        public void KeysInTheFrameOfTypedText_StepAndDeleteOverTheShownText()
+        {
+            UniTextEditable field = Field();
+            AddBold(field);
+            field.Text = "<b>ab</b> cd";
+            Host.Frame();
+            Keys("leftCtrl", "home");
+            TypeWithKey("z", "delete");
+            Assert.Equal("z<b>b</b> cd", field.Text);
+
+            field.Text = "<b>ab</b> cd";
+            Host.Frame();
+            Keys("leftCtrl", "home");
+            TypeWithKey("x", "rightArrow");
+            Assert.Equal(5, field.Caret);
+        }
+
+        [Fact]
+        public void TypingContext_CtrlBTurnsBoldOffAfterTypingAndInsideBold_TheCommandShowsTheStyleTypedTextTakes()
+        {
+            UniTextEditable field = Field(new TextFormattingBehavior());
+            AddBold(field);
+            var bold = new ToggleStyleCommand();
+            Type("ab");
+            Keys("leftCtrl", "b");
+            Assert.True(bold.IsActive(new TextCommandContext(field.Selectable)));
+            Type("cd");
+            Keys("leftCtrl", "b");
+            Assert.False(bold.IsActive(new TextCommandContext(field.Selectable)));
+            Type("ef");
+            Assert.Equal("ab<b>cd</b>ef", field.Text);
+
+            field.Text = "<b>abcd</b>";
+            field.Select(5, 5);
+            Host.Frame();
+            Keys("leftCtrl", "b");
+            Type("X");
+            Assert.Equal("<b>ab</b>X<b>cd</b>", field.Text);
+        }
+
+        [Fact]
+        public void LineEnd_AtAWrapTheCaretStaysOnTheLineBefore_ForHomeEndDownAndItsRectangle_AnotherMoveLeavesIt()
+        {
+            UniTextEditable field = Field();
+            ((RectTransform)field.transform).sizeDelta = new Vector2(120f, 100f);
+            field.MultiLine = true;
+            field.Text = "the quick brown fox jumps over";
+            Host.Frame();
+            Assert.Equal("the quick ", UniTextComponentTests.Lines((UniText)field.Selectable.Text)[0]);
+            Keys("leftCtrl", "home");
+            field.Selectable.TryGetContextMenuScreenRect(out Rect start);
+            Keys("end");
+            Assert.Equal(10, field.Caret);
+            field.Selectable.TryGetContextMenuScreenRect(out Rect end);
+            Assert.Equal(start.yMin, end.yMin);
+            Assert.True(end.xMin > start.xMin);
+            Keys("end");
+            Assert.Equal(10, field.Caret);
+            Keys("leftShift", "home");
+            Assert.Equal(new TextSelection(10, 0), field.Selectable.Selection);
+            Keys("end");
+            Keys("downArrow");
+            Assert.InRange(field.Caret, 11, 20);
+
+            // A press past a line's last glyph puts the caret at that line's end too; a step away and back leaves it.
+            UniTextBase text = field.Selectable.Text;
+            TextLine first = text.Buffers.lines[0];
+            var data = new PointerEventData(new GameObject("EventSystem").AddComponent<EventSystem>()) { button = PointerEventData.InputButton.Left };
+            data.position = text.rectTransform.TransformPoint(new Vector2(text.MeshGenerator.offsetX + first.left + first.width + 4f, text.MeshGenerator.offsetY - (first.top + first.bottom) * 0.5f));
+            ((IPointerDownHandler)field.Selectable).OnPointerDown(data);
+            Keys("leftShift", "home");
+            Assert.Equal(new TextSelection(10, 0), field.Selectable.Selection);
+            Keys("end");
+            Keys("rightArrow");
+            Keys("leftArrow");
+            Keys("leftShift", "end");
+            Assert.Equal(new TextSelection(10, 20), field.Selectable.Selection);
+        }
+
+        [Fact]
+        public void Paste_AFieldWithoutTheFormattingBehaviorPastesTheCopiedMarkupsPlainText()
+        {
+            var formatting = new TextFormattingBehavior();
+            UniTextEditable field = Field(formatting);
+            AddBold(field);
+            field.Text = "<b>b</b> c";
+            field.SelectAll();
+            Keys("leftCtrl", "c");
+            field.RemoveBehavior(formatting);
+            Keys("leftCtrl", "v");
+            Assert.Equal("b c", field.Text);
+        }
+
         [Fact]
         public void LineKeys_UpDownKeepTheCaretsX_HomeEndGoToTheLinesEdges_CtrlToTheTexts_PageDownByTheLinesTheBoxShows()
         {
@@ -387,7 +523,7 @@ namespace Tests
         [Fact]
         public void MarkupPolicies_TheFormattingBehaviorShowsTagsRawWhileEnabledAndGivesTheFieldsOwnBack()
         {
-            var formatting = new TextFormattingBehavior { MarkupVisibility = MarkupVisibility.Raw, RichPaste = false, TypingMarkup = TypingMarkupPolicy.Literal };
+            var formatting = new TextFormattingBehavior { MarkupVisibility = MarkupVisibility.Raw, TypingMarkup = TypingMarkupPolicy.Literal };
             UniTextEditable field = Field();
             var text = (UniText)field.Selectable.Text;
             text.StyleList.Add(new UniTextStyle(new TagRule("b"), new BoldModifier()));
@@ -398,7 +534,7 @@ namespace Tests
 
             field.AddBehavior(formatting);
             Assert.Equal(MarkupVisibility.Raw, field.MarkupVisibility);
-            Assert.False(field.RichPaste);
+            Assert.True(field.RichPaste);
             Assert.Equal(TypingMarkupPolicy.Literal, field.TypingMarkup);
             Host.Frame();
             Assert.Equal(10, text.Buffers.codepoints.count);
@@ -409,7 +545,7 @@ namespace Tests
 
             formatting.Enabled = false;
             Assert.Equal(MarkupVisibility.Hidden, field.MarkupVisibility);
-            Assert.True(field.RichPaste);
+            Assert.False(field.RichPaste);
             Assert.Equal(TypingMarkupPolicy.Parse, field.TypingMarkup);
             Host.Frame();
             Assert.Equal(3, text.Buffers.codepoints.count);

@@ -33,7 +33,12 @@ namespace BelraLix
 
         public bool CanToggle(UniTextEditable editable) => Resolve(editable) != null;
 
-        public bool IsActive(UniTextEditable editable) => Wrapped(editable, Resolve(editable), out _, out _, out _);
+        /// <summary>At a collapsed caret, whether text typed there would take the style; else whether the selection is wrapped in it.</summary>
+        public bool IsActive(UniTextEditable editable)
+        {
+            UniTextStyle style = Resolve(editable);
+            return style != null && (editable.Selectable.Selection.IsCollapsed ? editable.TypesStyled(style) : Wrapped(editable, style, out _, out _, out _));
+        }
 
         public bool Toggle(UniTextEditable editable)
         {
@@ -43,19 +48,19 @@ namespace BelraLix
             if (selection.IsCollapsed)
             {
                 if (!Markup(style, out string head, out string tail)) return false;
-                editable.ToggleTypingMarkup(head, tail);
+                editable.ToggleTypingMarkup(style, head, tail);
                 return true;
             }
             if (Wrapped(editable, style, out int start, out int end, out string inner))
             {
                 editable.Select(start, end);
-                if (!editable.ReplaceSelection(inner, "format.toggle")) return false;
+                if (!editable.ReplaceSelection(inner, "format.toggle", asTyped: false)) return false;
                 editable.Select(start, start + UniTextSelectable.CountCodepoints(inner));
                 return true;
             }
             string selected = editable.Selectable.GetSelectedSource();
             string wrapped = style.rule.Apply(selected.AsSpan(), null);
-            if (!editable.ReplaceSelection(wrapped, "format.toggle")) return false;
+            if (!editable.ReplaceSelection(wrapped, "format.toggle", asTyped: false)) return false;
             editable.Select(selection.Min, selection.Min + UniTextSelectable.CountCodepoints(wrapped));
             return true;
         }

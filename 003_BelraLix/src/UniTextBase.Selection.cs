@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -29,16 +30,32 @@ namespace BelraLix
         /// <summary>The rules colouring the markup that shows: the most specific matching a range's markup colours it.</summary>
         public IReadOnlyList<ChromeRule> MarkupChrome { get; set; }
 
-        // The source chars whose markup ranges show: all of them when raw.
-        private (int start, int end)? RevealedChars => MarkupShownRaw ? (0, text.Length)
-            : MarkupRevealed is (int min, int max) ? (UniTextSelectable.CharIndex(text, min), UniTextSelectable.CharIndex(text, max)) : null;
+        // The chars of a source whose markup ranges show: all of them when raw.
+        private (int start, int end)? RevealedChars(string source) => MarkupShownRaw ? (0, source.Length)
+            : MarkupRevealed is (int min, int max) ? (UniTextSelectable.CharIndex(source, min), UniTextSelectable.CharIndex(source, max)) : null;
+
+        /// <summary>
+        /// The parse of a source as the text shows it (its styles, the markup shown raw or revealed, the chrome): the
+        /// text's own processor while its analysis is of that source, else a new one over the buffers given.
+        /// </summary>
+        internal TextProcessor ParseOf(string source, UniTextBuffers buffers)
+        {
+            if (IsAnalysed && source == text) return TextProcessor;
+            var processor = new TextProcessor(buffers);
+            processor.Parse(source.AsSpan(), Styles, RevealedChars(source), MarkupChrome);
+            return processor;
+        }
 
         /// <summary>
         /// The caret position (a shown code point index) nearest the local point, by the last
         /// layout: the line under the point, then the glyph whose half the point falls in.
         /// </summary>
-        public int GetCaretAtLocalPoint(Vector2 localPoint)
+        public int GetCaretAtLocalPoint(Vector2 localPoint) => GetCaretAtLocalPoint(localPoint, out _);
+
+        /// <summary>The caret nearest the local point; lineEnd when it is the range end of the line under the point, past its last glyph.</summary>
+        internal int GetCaretAtLocalPoint(Vector2 localPoint, out bool lineEnd)
         {
+            lineEnd = false;
             UniTextBuffers buffers = Buffers;
             if (!buffers.HasLineGeometry) return 0;
             float textX = localPoint.x - MeshGenerator.offsetX;
@@ -59,6 +76,7 @@ namespace BelraLix
                     caret = glyph.cluster;
                 }
             }
+            lineEnd = caret == line.range.End && line.range.length > 0;
             return caret;
         }
     

@@ -306,7 +306,7 @@ namespace BelraLix
             Rect rect = rectTransform != null ? rectTransform.rect : default;
             if ((dirty & Reshape) != 0)
             {
-                TextProcessor.Parse(text.AsSpan(), Styles, RevealedChars, MarkupChrome);
+                TextProcessor.Parse(text.AsSpan(), Styles, RevealedChars(text), MarkupChrome);
                 TextProcessor.ApplyModifiers();
                 TextProcessor.Shape(fonts, 2);
                 changes |= UniTextCommitChanges.Content;

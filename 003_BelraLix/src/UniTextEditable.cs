@@ -73,7 +73,8 @@ namespace BelraLix
         public event Action<float> FrameTicked;
 
         public MarkupVisibility MarkupVisibility { get; set; }
-        public bool RichPaste { get; set; } = true;
+        /// <summary>Whether a paste takes a formatted rendering; off by default, a formatting behavior turns it on.</summary>
+        public bool RichPaste { get; set; }
         public PlainTextPastePolicy PlainTextPaste { get; set; }
         public TypingMarkupPolicy TypingMarkup { get; set; }
         public bool ArrowKeyEscapesFormatting { get; set; } = true;
@@ -220,14 +221,44 @@ namespace BelraLix
         private void RetainTyping(int at, string open, string close) => (typingAt, typingOpen, typingClose) = (at, open, close);
 
         /// <summary>
-        /// At a collapsed caret: what is typed next goes inside the markup open..close (a style toggled there), or, when
-        /// just that markup is retained, where the caret's range edges put it.
+        /// At a collapsed caret, toggles a style for what is typed next: text that would not take it goes inside its
+        /// markup open..close; text that would loses it. Then, when just that markup is retained, or the context was typed
+        /// under and the caret's range edges alone leave the style, the context goes; else the style's ranges around
+        /// close before what is typed and open again after it.
         /// </summary>
-        internal void ToggleTypingMarkup(string open, string close)
+        internal void ToggleTypingMarkup(UniTextStyle style, string open, string close)
         {
-            if (typingAt < 0) RetainTyping(Selectable.TypingPoint(Caret), open, close);
-            else if (typingOpen == open) typingAt = -1;
-            else RetainTyping(typingAt, typingOpen + open, close + typingClose);
+            bool retained = typingAt >= 0;
+            int at = retained ? typingAt : Selectable.TypingPoint(Caret);
+            string heldOpen = retained ? typingOpen : null, heldClose = retained ? typingClose : null;
+            if (!TypesStyled(style)) RetainTyping(at, heldOpen + open, close + heldClose);
+            else if (retained && (heldOpen == open || (heldOpen == null && !TypesStyled(style, held: false)))) typingAt = -1;
+            else
+            {
+                (string before, string after) = Selectable.MarkupAround(at, style.rule);
+                RetainTyping(at, before + heldOpen, heldClose + after);
+            }
+        }
+
+        /// <summary>
+        /// Whether text typed at the caret now would take a style: where its typing context puts it, in the markup the
+        /// context holds, or, not held, where the caret's range edges put it.
+        /// </summary>
+        internal bool TypesStyled(UniTextStyle style, bool held = true)
+        {
+            bool retained = held && typingAt >= 0;
+            string source = Text;
+            int at = UniTextSelectable.CharIndex(source, retained ? typingAt : Selectable.TypingPoint(Caret));
+            string before = source.Substring(0, at) + (retained ? typingOpen : null);
+            using var buffers = new UniTextBuffers();
+            // A parse with a character standing for the typed text.
+            TextProcessor probe = Selectable.Text.ParseOf(before + "\u0001" + (retained ? typingClose : null) + source.Substring(at), buffers);
+            for (int r = 0; r < probe.RangeCount; r++)
+            {
+                ParsedRange range = probe.GetRange(r);
+                if (range.contentStart <= before.Length && before.Length < range.contentEnd && probe.RuleOf(range) == style.rule) return true;
+            }
+            return false;
         }
 
         public bool DeleteSelection(string userEvent = "input.delete")
@@ -289,9 +320,8 @@ namespace BelraLix
             var processor = new TextProcessor(buffers);
             processor.Parse(Selectable.GetSelectedSource().AsSpan(), text.StyleList);
             string shown = UniTextSelectable.ShownText(buffers, 0, buffers.codepoints.count);
-            int start = selection.Min;
             if (ReplaceSelection(shown, "format.clear"))
-                Selectable.Select(start, start + UniTextSelectable.CountCodepoints(shown), "format.clear");
+                Selectable.Select(Caret - UniTextSelectable.CountCodepoints(shown), Caret, "format.clear");
         }
 
         /// <summary>
@@ -419,8 +449,9 @@ namespace BelraLix
                 case NativeKeyCode.End:
                     // The caret's line edge by the last layout; with the primary modifier (or before a layout) the text's.
                     bool end = key == NativeKeyCode.End;
-                    int edge = (primary ? null : Selectable.LineEdge(selection.End, end)) ?? (end ? count : 0);
-                    Selectable.Select(shift ? selection.Start : edge, edge, "select.keyboard");
+                    bool lineEnd = false;
+                    int edge = (primary ? null : Selectable.LineEdge(selection.End, end, out lineEnd)) ?? (end ? count : 0);
+                    Selectable.Select(shift ? selection.Start : edge, edge, "select.keyboard", lineEnd);
                     return;
                 case NativeKeyCode.UpArrow:
                 case NativeKeyCode.DownArrow:
@@ -429,8 +460,8 @@ namespace BelraLix
                     // A line or a box of lines up or down at the caret's x, which repeated steps keep.
                     bool down = key is NativeKeyCode.DownArrow or NativeKeyCode.PageDown;
                     if (selection.End != lineStepCaret) lineStepX = float.NaN;
-                    int line = Selectable.LineStep(selection.End, down, key is NativeKeyCode.PageUp or NativeKeyCode.PageDown, ref lineStepX) ?? (down ? count : 0);
-                    Selectable.Select(shift ? selection.Start : line, line, "select.keyboard");
+                    int line = Selectable.LineStep(selection.End, down, key is NativeKeyCode.PageUp or NativeKeyCode.PageDown, ref lineStepX, out bool stepEnd) ?? (down ? count : 0);
+                    Selectable.Select(shift ? selection.Start : line, line, "select.keyboard", stepEnd);
                     lineStepCaret = line;
                     return;
                 case NativeKeyCode.Escape:
@@ -464,10 +495,24 @@ namespace BelraLix
             }
         }
 
-        internal bool ReplaceSelection(string text, string reason)
+        /// <summary>
+        /// Replaces the selection with text. As typed (typing, pasting, deleting or cutting over it), the markup of the
+        /// ranges it cuts stays and the text goes where a caret left there would type it, in the source the deletion
+        /// leaves, as one edit; else (a command rewriting the selection's markup) the selection's source goes as it is.
+        /// </summary>
+        internal bool ReplaceSelection(string text, string reason, bool asTyped = true)
         {
             TextSelection selection = Selectable.Selection;
-            return Apply(text ?? string.Empty, selection.Min, selection.Length, reason);
+            if (!asTyped || selection.IsCollapsed) return Apply(text ?? string.Empty, selection.Min, selection.Length, reason);
+            string source = Text, kept = Selectable.MarkupIn(new TextRange(selection.Min, selection.Length));
+            string left = source.Substring(0, UniTextSelectable.CharIndex(source, selection.Min)) + kept
+                + source.Substring(UniTextSelectable.CharIndex(source, selection.Max));
+            int keptEnd = selection.Min + UniTextSelectable.CountCodepoints(kept), at = Selectable.TypingPoint(left, selection.Min);
+            // The edit spans the selection and the markup up to that point: that markup, the text, the markup past it.
+            int start = Math.Min(at, selection.Min), end = Math.Max(at, keptEnd);
+            int from = UniTextSelectable.CharIndex(left, start), split = UniTextSelectable.CharIndex(left, at), to = UniTextSelectable.CharIndex(left, end);
+            return Apply(text ?? string.Empty, start, end - keptEnd + selection.Max - start, reason,
+                left.Substring(from, split - from), left.Substring(split, to - split));
         }
 
         /// <summary>

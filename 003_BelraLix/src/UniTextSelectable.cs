@@ -24,6 +24,9 @@ namespace BelraLix
         [NonSerialized] private readonly TextMenuEntries menuEntries = new TextMenuEntries();
         [NonSerialized] private UniTextBase text;
         [NonSerialized] private TextSelection selection;
+        // Whether the caret, put at a line's end, stands there rather than at the next line's start where a wrap makes
+        // both one position.
+        [NonSerialized] private bool upstream;
 
         public UniTextBase Text => text != null ? text : text = GetComponent<UniTextBase>();
 
@@ -91,9 +94,10 @@ namespace BelraLix
 
         /// <summary>
         /// The closing markup of the ranges whose content holds a source position, inner first, and their opening
-        /// markup, outer first: around text typed there, they reset the styles it would inherit.
+        /// markup, outer first: around text typed there, they reset the styles it would inherit. With a rule, just the
+        /// ranges from its outermost one in, so the markup nests.
         /// </summary>
-        internal (string close, string open) MarkupAround(int position)
+        internal (string close, string open) MarkupAround(int position, ParseRule rule = null)
         {
             string source = Text.Text;
             int at = CharIndex(source, position);
@@ -101,6 +105,8 @@ namespace BelraLix
             var processor = new TextProcessor(buffers);
             processor.Parse(source.AsSpan(), Text is UniText styled ? styled.StyleList : Array.Empty<UniTextStyle>());
             List<ParsedRange> around = CutRanges(processor, at, at);
+            int outer = rule == null ? 0 : around.FindIndex(range => processor.RuleOf(range) == rule);
+            around.RemoveRange(0, outer < 0 ? around.Count : outer);
             StringBuilder close = new StringBuilder(), open = new StringBuilder();
             AppendMarkup(close, source, around, at, closing: true);
             AppendMarkup(open, source, around, at, closing: false);
@@ -108,16 +114,16 @@ namespace BelraLix
         }
 
         /// <summary>
-        /// Where text typed at a source caret goes: of the points between the shown characters around it (the markup
-        /// there), the one inside the fewest markup ranges, the first of them, so a range's edge is outside its
-        /// formatting and nothing lands inside a tag. The caret itself while the text is not analysed.
+        /// Where text typed at a source caret goes, in the text's source or in the one an edit leaves: of the points
+        /// between the shown characters around it (the markup there), the one inside the fewest markup ranges, the first
+        /// of them, so a range's edge is outside its formatting and nothing lands inside a tag.
         /// </summary>
-        internal int TypingPoint(int caret)
+        internal int TypingPoint(int caret) => TypingPoint(Text.Text, caret);
+
+        internal int TypingPoint(string source, int caret)
         {
-            UniTextBase text = Text;
-            if (!text.IsAnalysed) return caret;
-            TextProcessor map = text.TextProcessor;
-            string source = text.Text;
+            using var scratch = new UniTextBuffers();
+            TextProcessor map = Text.ParseOf(source, scratch);
             int shown = map.ShownCodepointOf(caret), last = map.SourceCodepointOf(shown);
             int from = CharIndex(source, shown == 0 ? 0 : Math.Min(last, map.SourceCodepointOf(shown - 1) + 1)), to = CharIndex(source, last);
             int best = to, depth = int.MaxValue;
@@ -136,14 +142,13 @@ namespace BelraLix
 
         /// <summary>
         /// The markup among a span of source code points that a deletion of its shown text keeps: that of the ranges
-        /// not wholly inside it, so no range loses one of its tags. None while the text is not analysed.
+        /// not wholly inside it, so no range loses one of its tags.
         /// </summary>
         internal string MarkupIn(TextRange span)
         {
-            UniTextBase text = Text;
-            if (!text.IsAnalysed) return string.Empty;
-            TextProcessor map = text.TextProcessor;
-            string source = text.Text;
+            string source = Text.Text;
+            using var scratch = new UniTextBuffers();
+            TextProcessor map = Text.ParseOf(source, scratch);
             int from = CharIndex(source, span.start), to = CharIndex(source, span.start + span.length);
             var markup = new StringBuilder();
             for (int cp = span.start; cp < span.start + span.length; cp++)
@@ -173,8 +178,12 @@ namespace BelraLix
         public void ClearSelection(string userEvent = "select.clear") => Select(selection.End, selection.End, userEvent);
 
         /// <summary>Selects from anchor to caret, clamped to the text.</summary>
-        public void Select(int anchor, int caret, string userEvent = "select")
+        public void Select(int anchor, int caret, string userEvent = "select") => Select(anchor, caret, userEvent, false);
+
+        /// <summary>Selects from anchor to caret, the caret at the end of the line it ends when atLineEnd (End, a press past a line's last glyph).</summary>
+        internal void Select(int anchor, int caret, string userEvent, bool atLineEnd)
         {
+            upstream = atLineEnd;
             int count = CodepointCount;
             var next = new TextSelection(Mathf.Clamp(anchor, 0, count), Mathf.Clamp(caret, 0, count));
             if (next.Start == selection.Start && next.End == selection.End) return;
@@ -241,8 +250,9 @@ namespace BelraLix
             // The selection counts source code points, the glyphs shown ones.
             int min = text.TextProcessor.ShownCodepointOf(selection.Min), max = text.TextProcessor.ShownCodepointOf(selection.Max);
             int caret = text.TextProcessor.ShownCodepointOf(selection.End);
+            bool atLineEnd = selection.IsCollapsed && upstream;
             float xMin = float.PositiveInfinity, xMax = float.NegativeInfinity, yMin = float.PositiveInfinity, yMax = float.NegativeInfinity;
-            for (int l = 0; l < buffers.lines.count; l++)
+            for (int l = 0; l < buffers.lines.count && !atLineEnd; l++)
             {
                 ref TextLine line = ref buffers.lines[l];
                 for (int g = line.glyphStart; g < line.glyphStart + line.glyphCount; g++)
@@ -258,9 +268,9 @@ namespace BelraLix
             }
             if (xMin > xMax)
             {
-                // A caret past the last glyph stands at the end of the last line.
+                // A caret past the last glyph stands at the end of the last line, one put at a line's end at that line's.
                 if (!selection.IsCollapsed || buffers.lines.count == 0) return false;
-                ref TextLine last = ref buffers.lines[buffers.lines.count - 1];
+                ref TextLine last = ref buffers.lines[atLineEnd ? SelectionHitTest.FindLineAtCodepoint(caret, buffers.lines, true) : buffers.lines.count - 1];
                 xMin = xMax = last.left + last.width;
                 yMin = last.top;
                 yMax = last.bottom;
@@ -270,16 +280,19 @@ namespace BelraLix
         }
 
         /// <summary>The caret position under a screen point, at the start of the grapheme cluster there.</summary>
-        public int HitTest(Vector2 screenPosition, Camera eventCamera)
+        public int HitTest(Vector2 screenPosition, Camera eventCamera) => HitTest(screenPosition, eventCamera, out _);
+
+        private int HitTest(Vector2 screenPosition, Camera eventCamera, out bool lineEnd)
         {
             RectTransformUtility.ScreenPointToLocalPointInRectangle(Text.rectTransform, screenPosition, eventCamera, out Vector2 local);
-            return CaretAt(local);
+            return CaretAt(local, out lineEnd);
         }
 
-        // The source caret nearest a local point by the last layout, at the start of the grapheme cluster there.
-        private int CaretAt(Vector2 local)
+        // The source caret nearest a local point by the last layout, at the start of the grapheme cluster there; lineEnd
+        // when it is past the last glyph of the line under the point.
+        private int CaretAt(Vector2 local, out bool lineEnd)
         {
-            int shown = Text.GetCaretAtLocalPoint(local);
+            int shown = Text.GetCaretAtLocalPoint(local, out lineEnd);
             PooledBuffer<bool> clusters = Text.Buffers.graphemes;
             while (Text.IsAnalysed && shown > 0 && shown < clusters.count - 1 && !clusters.data[shown]) shown--;
             return Mathf.Clamp(Text.TextProcessor.SourceCodepointOf(shown), 0, CodepointCount);
@@ -292,25 +305,33 @@ namespace BelraLix
             shown = line = 0;
             if (!text.IsAnalysed || !text.Buffers.HasLineGeometry) return false;
             shown = text.TextProcessor.ShownCodepointOf(source);
-            line = SelectionHitTest.FindLineAtCodepoint(shown, text.Buffers.lines);
+            line = SelectionHitTest.FindLineAtCodepoint(shown, text.Buffers.lines, upstream && source == selection.End);
             return true;
         }
 
-        /// <summary>The start or the end of the line a source caret stands on, by the last layout; null before one.</summary>
-        internal int? LineEdge(int source, bool end)
+        /// <summary>
+        /// The start or the end of the line a source caret stands on, by the last layout; null before one. lineEnd when
+        /// the end is the line's range end, the next line's start after a wrap.
+        /// </summary>
+        internal int? LineEdge(int source, bool end, out bool lineEnd)
         {
+            lineEnd = false;
             if (!CaretLine(source, out _, out int index)) return null;
             TextLine line = Text.Buffers.lines[index];
-            return Text.TextProcessor.SourceCodepointOf(end ? SelectionHitTest.LineCaretEnd(line, Text.Buffers) : line.range.start);
+            int edge = end ? SelectionHitTest.LineCaretEnd(line, Text.Buffers) : line.range.start;
+            lineEnd = end && edge == line.range.End;
+            return Text.TextProcessor.SourceCodepointOf(edge);
         }
 
         /// <summary>
         /// A caret step from a source position to the line below (above when not down), or by the lines the text's box
         /// shows for a page, at x (the caret's own x when NaN, given back, so repeated steps keep it), by the last
-        /// layout: before the first line the text's start, past the last its end; null before a layout.
+        /// layout: before the first line the text's start, past the last its end; null before a layout. lineEnd when the
+        /// step lands past the last glyph of its line.
         /// </summary>
-        internal int? LineStep(int source, bool down, bool page, ref float x)
+        internal int? LineStep(int source, bool down, bool page, ref float x, out bool lineEnd)
         {
+            lineEnd = false;
             if (!CaretLine(source, out int shown, out int index)) return null;
             UniTextBase text = Text;
             UniTextBuffers buffers = text.Buffers;
@@ -326,23 +347,27 @@ namespace BelraLix
             if (target < 0) return 0;
             if (target >= buffers.lines.count) return CodepointCount;
             TextLine to = buffers.lines[target];
-            return CaretAt(new Vector2(text.MeshGenerator.offsetX + x, text.MeshGenerator.offsetY - (to.top + to.bottom) * 0.5f));
+            return CaretAt(new Vector2(text.MeshGenerator.offsetX + x, text.MeshGenerator.offsetY - (to.top + to.bottom) * 0.5f), out lineEnd);
         }
 
         /// <summary>
         /// A caret step from a source position, back or forward, over a grapheme cluster or, with word, to the
         /// next word boundary past white space: where the caret stops, and the source code points passed (what
-        /// Backspace and Delete remove; markup around them stays). By the text's analysis while it is current,
-        /// else by the segmenter over the source; past the last shown cluster the caret goes to the source's edge.
+        /// Backspace and Delete remove; markup around them stays). By the text's analysis while it is current, else
+        /// by the segmenter over the shown text of a parse of the source; past the last shown cluster the caret goes
+        /// to the source's edge.
         /// </summary>
         internal (int caret, TextRange passed) Step(int source, bool forward, bool word)
         {
             UniTextBase text = Text;
+            using var scratch = new UniTextBuffers();
+            TextProcessor map = text.ParseOf(text.Text, scratch);
             bool analysed = text.IsAnalysed;
-            int[] cps = analysed ? text.Buffers.codepoints.data : Codepoints(text.Text);
-            int count = analysed ? text.Buffers.codepoints.count : cps.Length;
-            bool[] boundaries = analysed ? (word ? text.Buffers.words : text.Buffers.graphemes).data : TextProcessor.Boundaries(cps, word);
-            int from = analysed ? text.TextProcessor.ShownCodepointOf(source) : source, at = from;
+            UniTextBuffers buffers = analysed ? text.Buffers : scratch;
+            int[] cps = buffers.codepoints.data;
+            int count = buffers.codepoints.count;
+            bool[] boundaries = analysed ? (word ? buffers.words : buffers.graphemes).data : TextProcessor.Boundaries(cps.AsSpan(0, count).ToArray(), word);
+            int from = map.ShownCodepointOf(source), at = from;
             while (forward ? at < count : at > 0)
             {
                 int start = at;
@@ -352,30 +377,17 @@ namespace BelraLix
             }
             int min = Math.Min(from, at), max = Math.Max(from, at);
             if (min == max) return (forward ? CodepointCount : 0, new TextRange(source, 0));
-            if (!analysed) return (at, new TextRange(min, max - min));
-            TextProcessor map = text.TextProcessor;
             int passedStart = map.SourceCodepointOf(min);
             return (map.SourceCodepointOf(at), new TextRange(passedStart, map.SourceCodepointOf(max - 1) + 1 - passedStart));
-        }
-
-        private static int[] Codepoints(string source)
-        {
-            var cps = new List<int>(source.Length);
-            for (int i = 0; i < source.Length;)
-            {
-                cps.Add((int)UnicodeData.DecodeAt(source, i, out int length));
-                i += length;
-            }
-            return cps.ToArray();
         }
 
         void IPointerDownHandler.OnPointerDown(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left) return;
             editable?.Focus();
-            int caret = HitTest(eventData.position, eventData.pressEventCamera);
+            int caret = HitTest(eventData.position, eventData.pressEventCamera, out bool lineEnd);
             bool extend = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
-            Select(extend ? selection.Start : caret, caret, "select.pointer");
+            Select(extend ? selection.Start : caret, caret, "select.pointer", lineEnd);
         }
 
         void IPointerClickHandler.OnPointerClick(PointerEventData eventData)
@@ -388,7 +400,8 @@ namespace BelraLix
         void IDragHandler.OnDrag(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left) return;
-            Select(selection.Start, HitTest(eventData.position, eventData.pressEventCamera), "select.pointer");
+            int caret = HitTest(eventData.position, eventData.pressEventCamera, out bool lineEnd);
+            Select(selection.Start, caret, "select.pointer", lineEnd);
         }
 
         internal static int CountCodepoints(string source)
