@@ -431,12 +431,16 @@ namespace Tests
             Type("ef");
             Assert.Equal("ab<b>cd</b>ef", field.Text);
 
-            field.Text = "<b>abcd</b>";
-            field.Select(5, 5);
+            // Inside bold, the bold ranges close before what is typed and open after it; an italic inside stays.
+            var text = (UniText)field.Selectable.Text;
+            text.StyleList.Add(new UniTextStyle(new TagRule("i"), new ItalicModifier()));
+            text.RefreshStyles();
+            field.Text = "<b><i>abcd</i></b>";
+            field.Select(8, 8);
             Host.Frame();
             Keys("leftCtrl", "b");
             Type("X");
-            Assert.Equal("<b>ab</b>X<b>cd</b>", field.Text);
+            Assert.Equal("<b><i>ab</i></b><i>X</i><b><i>cd</i></b>", field.Text);
         }
 
         [Fact]

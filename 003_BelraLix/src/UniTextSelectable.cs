@@ -95,7 +95,8 @@ namespace BelraLix
         /// <summary>
         /// The closing markup of the ranges whose content holds a source position, inner first, and their opening
         /// markup, outer first: around text typed there, they reset the styles it would inherit. With a rule, just the
-        /// ranges from its outermost one in, so the markup nests.
+        /// ranges from its outermost one in, so the markup nests, and those of other rules among them open again for
+        /// the typed text and close after it.
         /// </summary>
         internal (string close, string open) MarkupAround(int position, ParseRule rule = null)
         {
@@ -109,6 +110,9 @@ namespace BelraLix
             around.RemoveRange(0, outer < 0 ? around.Count : outer);
             StringBuilder close = new StringBuilder(), open = new StringBuilder();
             AppendMarkup(close, source, around, at, closing: true);
+            List<ParsedRange> others = around.FindAll(range => rule != null && processor.RuleOf(range) != rule);
+            AppendMarkup(close, source, others, at, closing: false);
+            AppendMarkup(open, source, others, at, closing: true);
             AppendMarkup(open, source, around, at, closing: false);
             return (close.ToString(), open.ToString());
         }
