@@ -253,12 +253,7 @@ namespace BelraLix
             using var buffers = new UniTextBuffers();
             // A parse with a character standing for the typed text.
             TextProcessor probe = Selectable.Text.ParseOf(before + "\u0001" + (retained ? typingClose : null) + source.Substring(at), buffers);
-            for (int r = 0; r < probe.RangeCount; r++)
-            {
-                ParsedRange range = probe.GetRange(r);
-                if (range.contentStart <= before.Length && before.Length < range.contentEnd && probe.RuleOf(range) == style.rule) return true;
-            }
-            return false;
+            return UniTextSelectable.CutRanges(probe, before.Length, before.Length + 1).Exists(range => probe.RuleOf(range) == style.rule);
         }
 
         public bool DeleteSelection(string userEvent = "input.delete")

@@ -67,7 +67,7 @@ namespace BelraLix
         }
 
         // The ranges whose content the source chars min..max cut (holds an edge of, not the whole), outer first.
-        private static List<ParsedRange> CutRanges(TextProcessor processor, int min, int max)
+        internal static List<ParsedRange> CutRanges(TextProcessor processor, int min, int max)
         {
             var cut = new List<ParsedRange>();
             for (int i = 0; i < processor.RangeCount; i++)
