@@ -444,6 +444,31 @@ namespace Tests
         }
 
         [Fact]
+        public void TypingContext_AStyleToggledOffAfterTypingUnderTwoKeepsTheOther()
+        {
+            UniTextEditable field = Field(new TextFormattingBehavior());
+            AddBold(field);
+            var text = (UniText)field.Selectable.Text;
+            text.StyleList.Add(new UniTextStyle(new TagRule("i"), new ItalicModifier()));
+            text.RefreshStyles();
+            foreach ((string keys, string expected) in new[]
+            {
+                ("BIX BY", "ab<b><i>X</i></b><i>Y</i>"),
+                ("IX BY BW", "ab<i>X<b>Y</b>W</i>"),
+                ("BX IY IW BV", "ab<b>X<i>Y</i>W</b>V"),
+            })
+            {
+                field.Text = "ab";
+                field.Select(2, 2);
+                Host.Frame();
+                foreach (char key in keys)
+                    if (key == 'B' || key == 'I') Keys("leftCtrl", key == 'B' ? "b" : "i");
+                    else if (key != ' ') Type(key.ToString());
+                Assert.Equal(expected, field.Text);
+            }
+        }
+
+        [Fact]
         public void LineEnd_AtAWrapTheCaretStaysOnTheLineBefore_ForHomeEndDownAndItsRectangle_AnotherMoveLeavesIt()
         {
             UniTextEditable field = Field();

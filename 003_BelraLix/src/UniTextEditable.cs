@@ -222,9 +222,10 @@ namespace BelraLix
 
         /// <summary>
         /// At a collapsed caret, toggles a style for what is typed next: text that would not take it goes inside its
-        /// markup open..close; text that would loses it. Then, when just that markup is retained, or the context was typed
-        /// under and the caret's range edges alone leave the style, the context goes; else the style's ranges around
-        /// close before what is typed and open again after it.
+        /// markup open..close; text that would loses it. Then, when just that markup is retained, the context goes; when
+        /// the context was typed under and the caret's range edges alone leave the style, what is typed goes past the
+        /// style's ranges around the typed text, inside the markup of the other ranges among them; else the style's
+        /// ranges around close before what is typed and open again after it.
         /// </summary>
         internal void ToggleTypingMarkup(UniTextStyle style, string open, string close)
         {
@@ -232,11 +233,12 @@ namespace BelraLix
             int at = retained ? typingAt : Selectable.TypingPoint(Caret);
             string heldOpen = retained ? typingOpen : null, heldClose = retained ? typingClose : null;
             if (!TypesStyled(style)) RetainTyping(at, heldOpen + open, close + heldClose);
-            else if (retained && (heldOpen == open || (heldOpen == null && !TypesStyled(style, held: false)))) typingAt = -1;
+            else if (retained && heldOpen == open) typingAt = -1;
             else
             {
-                (string before, string after) = Selectable.MarkupAround(at, style.rule);
-                RetainTyping(at, before + heldOpen, heldClose + after);
+                bool past = retained && heldOpen == null && !TypesStyled(style, held: false);
+                (string before, string after, int point) = Selectable.MarkupAround(at, style.rule, past);
+                RetainTyping(point, before + heldOpen, heldClose + after);
             }
         }
 
@@ -307,7 +309,7 @@ namespace BelraLix
             if (selection.IsCollapsed)
             {
                 int at = typingAt >= 0 ? typingAt : Selectable.TypingPoint(selection.End);
-                (string close, string open) = Selectable.MarkupAround(at);
+                (string close, string open, _) = Selectable.MarkupAround(at);
                 RetainTyping(at, close, open);
                 return;
             }

@@ -96,25 +96,26 @@ namespace BelraLix
         /// The closing markup of the ranges whose content holds a source position, inner first, and their opening
         /// markup, outer first: around text typed there, they reset the styles it would inherit. With a rule, just the
         /// ranges from its outermost one in, so the markup nests, and those of other rules among them open again for
-        /// the typed text and close after it.
+        /// the typed text and close after it. Past: the ranges of the text just before the position that reach it,
+        /// the point past the rule's outermost one, and around the typed text there just the others' markup.
         /// </summary>
-        internal (string close, string open) MarkupAround(int position, ParseRule rule = null)
+        internal (string before, string after, int at) MarkupAround(int position, ParseRule rule = null, bool past = false)
         {
             string source = Text.Text;
             int at = CharIndex(source, position);
             using var buffers = new UniTextBuffers();
             var processor = new TextProcessor(buffers);
             processor.Parse(source.AsSpan(), Text is UniText styled ? styled.StyleList : Array.Empty<UniTextStyle>());
-            List<ParsedRange> around = CutRanges(processor, at, at);
+            List<ParsedRange> around = CutRanges(processor, past ? at - 1 : at, at);
             int outer = rule == null ? 0 : around.FindIndex(range => processor.RuleOf(range) == rule);
             around.RemoveRange(0, outer < 0 ? around.Count : outer);
             StringBuilder close = new StringBuilder(), open = new StringBuilder();
-            AppendMarkup(close, source, around, at, closing: true);
+            if (!past) AppendMarkup(close, source, around, at, closing: true);
             List<ParsedRange> others = around.FindAll(range => rule != null && processor.RuleOf(range) != rule);
             AppendMarkup(close, source, others, at, closing: false);
             AppendMarkup(open, source, others, at, closing: true);
-            AppendMarkup(open, source, around, at, closing: false);
-            return (close.ToString(), open.ToString());
+            if (!past) AppendMarkup(open, source, around, at, closing: false);
+            return (close.ToString(), open.ToString(), past && around.Count > 0 ? CountCodepoints(source.Substring(0, around[0].end)) : position);
         }
 
         /// <summary>
