@@ -444,25 +444,33 @@ namespace Tests
         }
 
         [Fact]
-        public void TypingContext_AStyleToggledOffAfterTypingUnderTwoKeepsTheOther()
+        public void TypingContext_AStyleToggledOffOrClearedAmongOthersGoesAndKeepsTheOthers()
         {
             UniTextEditable field = Field(new TextFormattingBehavior());
             AddBold(field);
             var text = (UniText)field.Selectable.Text;
             text.StyleList.Add(new UniTextStyle(new TagRule("i"), new ItalicModifier()));
             text.RefreshStyles();
-            foreach ((string keys, string expected) in new[]
+            var bold = new ToggleStyleCommand();
+            // B and I are Ctrl+B and Ctrl+I, C the Clear command; a question mark asks whether the bold command is on.
+            foreach ((string start, int caret, string keys, string expected) in new[]
             {
-                ("BIX BY", "ab<b><i>X</i></b><i>Y</i>"),
-                ("IX BY BW", "ab<i>X<b>Y</b>W</i>"),
-                ("BX IY IW BV", "ab<b>X<i>Y</i>W</b>V"),
+                ("ab", 2, "BIX BY", "ab<b><i>X</i></b><i>Y</i>"),
+                ("ab", 2, "IX BY BW", "ab<i>X<b>Y</b>W</i>"),
+                ("ab", 2, "BX IY IW BV", "ab<b>X<i>Y</i>W</b>V"),
+                ("ab", 2, "BIB? X", "ab<i>X</i>"),
+                ("ab", 2, "BX IBY", "ab<b>X</b><i>Y</i>"),
+                ("<b>abcd</b>", 5, "IBI X", "<b>ab</b>X<b>cd</b>"),
+                ("ab", 2, "BX CY", "ab<b>X</b>Y"),
             })
             {
-                field.Text = "ab";
-                field.Select(2, 2);
+                field.Text = start;
+                field.Select(caret, caret);
                 Host.Frame();
                 foreach (char key in keys)
                     if (key == 'B' || key == 'I') Keys("leftCtrl", key == 'B' ? "b" : "i");
+                    else if (key == 'C') new ClearFormattingCommand().Execute(new TextCommandContext(field.Selectable));
+                    else if (key == '?') Assert.False(bold.IsActive(new TextCommandContext(field.Selectable)));
                     else if (key != ' ') Type(key.ToString());
                 Assert.Equal(expected, field.Text);
             }

@@ -222,10 +222,10 @@ namespace BelraLix
 
         /// <summary>
         /// At a collapsed caret, toggles a style for what is typed next: text that would not take it goes inside its
-        /// markup open..close; text that would loses it. Then, when just that markup is retained, the context goes; when
-        /// the context was typed under and the caret's range edges alone leave the style, what is typed goes past the
-        /// style's ranges around the typed text, inside the markup of the other ranges among them; else the style's
-        /// ranges around close before what is typed and open again after it.
+        /// markup open..close; text that would loses it. Then, when the retained markup holds the style, its ranges go
+        /// from that markup; when the caret's range edges alone leave the style (a context typed under at its edge), what is
+        /// typed goes past the style's ranges around the typed text, inside the markup of the other ranges among them;
+        /// else the style's ranges around close before what is typed and open again after it.
         /// </summary>
         internal void ToggleTypingMarkup(UniTextStyle style, string open, string close)
         {
@@ -233,10 +233,10 @@ namespace BelraLix
             int at = retained ? typingAt : Selectable.TypingPoint(Caret);
             string heldOpen = retained ? typingOpen : null, heldClose = retained ? typingClose : null;
             if (!TypesStyled(style)) RetainTyping(at, heldOpen + open, close + heldClose);
-            else if (retained && heldOpen == open) typingAt = -1;
+            else if (retained && HeldWithout(style, out string keptOpen, out string keptClose)) RetainTyping(at, keptOpen, keptClose);
             else
             {
-                bool past = retained && heldOpen == null && !TypesStyled(style, held: false);
+                bool past = retained && !TypesStyled(style, held: false);
                 (string before, string after, int point) = Selectable.MarkupAround(at, style.rule, past);
                 RetainTyping(point, before + heldOpen, heldClose + after);
             }
@@ -256,6 +256,24 @@ namespace BelraLix
             // A parse with a character standing for the typed text.
             TextProcessor probe = Selectable.Text.ParseOf(before + "\u0001" + (retained ? typingClose : null) + source.Substring(at), buffers);
             return UniTextSelectable.CutRanges(probe, before.Length, before.Length + 1).Exists(range => probe.RuleOf(range) == style.rule);
+        }
+
+        // The retained markup without the tags of the style's ranges it holds around the typed text; false when it holds none.
+        private bool HeldWithout(UniTextStyle style, out string open, out string close)
+        {
+            string source = Text, held = typingOpen + "\u0001" + typingClose;
+            int at = UniTextSelectable.CharIndex(source, typingAt);
+            using var buffers = new UniTextBuffers();
+            TextProcessor probe = Selectable.Text.ParseOf(source.Substring(0, at) + held + source.Substring(at), buffers);
+            int standIn = at + (typingOpen?.Length ?? 0);
+            List<ParsedRange> own = UniTextSelectable.CutRanges(probe, standIn, standIn + 1)
+                .FindAll(range => probe.RuleOf(range) == style.rule && range.start >= at && range.end <= at + held.Length);
+            var kept = new System.Text.StringBuilder();
+            for (int i = 0; i < held.Length; i++)
+                if (!own.Exists(range => at + i >= range.start && at + i < range.contentStart || at + i >= range.contentEnd && at + i < range.end)) kept.Append(held[i]);
+            string[] parts = kept.ToString().Split('\u0001');
+            (open, close) = (parts[0], parts[1]);
+            return own.Count > 0;
         }
 
         public bool DeleteSelection(string userEvent = "input.delete")
@@ -308,7 +326,8 @@ namespace BelraLix
             if (readOnly || !(Selectable.Text is UniText text)) return;
             if (selection.IsCollapsed)
             {
-                int at = typingAt >= 0 ? typingAt : Selectable.TypingPoint(selection.End);
+                // Where the caret's range edges put typed text: past the ranges a retained context typed under ends.
+                int at = Selectable.TypingPoint(selection.End);
                 (string close, string open, _) = Selectable.MarkupAround(at);
                 RetainTyping(at, close, open);
                 return;
