@@ -246,28 +246,26 @@ namespace BelraLix
         /// Whether text typed at the caret now would take a style: where its typing context puts it, in the markup the
         /// context holds, or, not held, where the caret's range edges put it.
         /// </summary>
-        internal bool TypesStyled(UniTextStyle style, bool held = true)
+        internal bool TypesStyled(UniTextStyle style, bool held = true) => StyleRangesOfTyped(style, held, out _).Count > 0;
+
+        // The style's ranges that would hold text typed at the caret now, in a parse of the source with a character
+        // standing for it as TypesStyled puts it; at: the source char where it (and the context's markup) goes.
+        private List<ParsedRange> StyleRangesOfTyped(UniTextStyle style, bool held, out int at)
         {
             bool retained = held && typingAt >= 0;
             string source = Text;
-            int at = UniTextSelectable.CharIndex(source, retained ? typingAt : Selectable.TypingPoint(Caret));
+            at = UniTextSelectable.CharIndex(source, retained ? typingAt : Selectable.TypingPoint(Caret));
             string before = source.Substring(0, at) + (retained ? typingOpen : null);
             using var buffers = new UniTextBuffers();
-            // A parse with a character standing for the typed text.
             TextProcessor probe = Selectable.Text.ParseOf(before + "\u0001" + (retained ? typingClose : null) + source.Substring(at), buffers);
-            return UniTextSelectable.CutRanges(probe, before.Length, before.Length + 1).Exists(range => probe.RuleOf(range) == style.rule);
+            return UniTextSelectable.CutRanges(probe, before.Length, before.Length + 1).FindAll(range => probe.RuleOf(range) == style.rule);
         }
 
         // The retained markup without the tags of the style's ranges it holds around the typed text; false when it holds none.
         private bool HeldWithout(UniTextStyle style, out string open, out string close)
         {
-            string source = Text, held = typingOpen + "\u0001" + typingClose;
-            int at = UniTextSelectable.CharIndex(source, typingAt);
-            using var buffers = new UniTextBuffers();
-            TextProcessor probe = Selectable.Text.ParseOf(source.Substring(0, at) + held + source.Substring(at), buffers);
-            int standIn = at + (typingOpen?.Length ?? 0);
-            List<ParsedRange> own = UniTextSelectable.CutRanges(probe, standIn, standIn + 1)
-                .FindAll(range => probe.RuleOf(range) == style.rule && range.start >= at && range.end <= at + held.Length);
+            string held = typingOpen + "\u0001" + typingClose;
+            List<ParsedRange> own = StyleRangesOfTyped(style, true, out int at).FindAll(range => range.start >= at && range.end <= at + held.Length);
             var kept = new System.Text.StringBuilder();
             for (int i = 0; i < held.Length; i++)
                 if (!own.Exists(range => at + i >= range.start && at + i < range.contentStart || at + i >= range.contentEnd && at + i < range.end)) kept.Append(held[i]);
