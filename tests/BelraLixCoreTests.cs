@@ -801,6 +801,8 @@ namespace Tests
             // A 4 px corner radius: the corner point lies √32 from the corner circle's centre.
             Assert.Equal(Mathf.Sqrt(32) - 4, ShapeField.Evaluate(ShapeKind.RoundedRect, new Vector2(10, 5), new Vector2(10, 5),
                 new Vector4(4, 4, 4, 4), 0, 0), 3);
+            // A disk cut at its centre with a 2 px rounding keeps its flat edge at the centre.
+            Assert.Equal(0f, ShapeField.Evaluate(ShapeKind.CutDisk, Vector2.zero, new Vector2(10, 10), new Vector4(0.5f, 0, 0, 0), 2, 0), 4);
 
             // A 4 × 2 rectangle packed by ShapeOutline, stored in the vertex atlas and evaluated from its row.
             var texels = new List<Color>();

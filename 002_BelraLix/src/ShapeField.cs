@@ -781,8 +781,8 @@ namespace BelraLix
                 case ShapeKind.CutDisk:
                 {
                     // The chord's height, from prm.x in [0, 1] across the diameter,
-                    // less the inset.
-                    float h = Mathf.Clamp((prm.x * 2f - 1f) * r - aux, -r2, r2);
+                    // plus the inset that the rounding adds back below it.
+                    float h = Mathf.Clamp((prm.x * 2f - 1f) * r + aux, -r2, r2);
                     return CutDisk(p, r2, h) - aux;
                 }
                 case ShapeKind.Parallelogram:
