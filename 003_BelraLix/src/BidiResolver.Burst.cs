@@ -75,7 +75,7 @@ namespace BelraLix
             int paragraphCount;
             // 0 and 1 are used directly as every paragraph's base level. Any other value detects
             // the level per paragraph, falling back to 1 for 3 and to 0 otherwise.
-            if (paragraphDirection < 2)
+            if (paragraphDirection >= 0 && paragraphDirection < 2)
             {
                 paragraphCount = BuildParagraphsWithExplicitBaseLevel(
                     bidiClasses, length, (byte)paragraphDirection, outParagraphs);
