@@ -323,6 +323,11 @@ namespace Tests
             }
             Assert.True(Enumerable.Range(0, rope.BlockCount).All(b => rope.BlockCharCount(b) <= 8192));
 
+            // A long insert that ends in CR, before text that starts with LF, makes one CR LF separator.
+            var seam = Rope.FromChars("a\nb");
+            seam.Insert(1, new string('x', 9000) + "\r");
+            Assert.Equal(2, seam.ParagraphCount);
+
             rope.ResetLayout(new LayoutEstimate { lineHeight = 10, codepointsPerLine = float.PositiveInfinity, codepointWidth = 5 });
             Assert.Equal(3000 * 10.0, rope.TotalHeight);
             rope.SetBlockMeasured(0, 12345f, 100f);

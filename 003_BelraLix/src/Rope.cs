@@ -89,8 +89,14 @@ namespace BelraLix
                 profile = value;
                 // Separator counts depend on the profile, so blocks are resummarized. Measured
                 // layout is kept.
-                for (int i = 0; i < blockCount; i++) blocks[i].Resummarize(profile);
+                for (int i = 0; i < blockCount; i++)
+                {
+                    Unshare(i);
+                    blocks[i].Resummarize(profile);
+                }
                 RebuildIndexes(true);
+                version++;
+                BlockEdited?.Invoke(0, blockCount, 0);
             }
         }
 
@@ -407,6 +413,7 @@ namespace BelraLix
                     InsertBlocks(startBlock + 1, insert, insertCount);
                     if (tail.IsEmpty) tail.Release();
                     else InsertBlocks(startBlock + 1 + insertCount, new[] { tail }, 1);
+                    FixSeam(startBlock + insertCount);
                     structural = true;
                 }
                 else
