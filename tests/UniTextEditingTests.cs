@@ -513,6 +513,13 @@ namespace Tests
             Keys("leftArrow");
             Keys("leftShift", "end");
             Assert.Equal(new TextSelection(10, 20), field.Selectable.Selection);
+
+            // End on a line that a CR LF ends stops before the pair.
+            field.Text = "ab\r\ncd";
+            Host.Frame();
+            Keys("leftCtrl", "home");
+            Keys("end");
+            Assert.Equal(2, field.Caret);
         }
 
         [Fact]

@@ -161,7 +161,7 @@ namespace BelraLix
             // For a range starting at 10 with length 5, a mandatory break at codepoint 14 gives
             // 14; otherwise the result is 15.
             if (buffers != null && last < buffers.codepoints.count && UnicodeData.IsMandatoryBreakChar(buffers.codepoints[last]))
-                return last;
+                return last > line.range.start && buffers.codepoints[last] == '\n' && buffers.codepoints[last - 1] == '\r' ? last - 1 : last;
             return end;
         }
 
