@@ -30,11 +30,11 @@ namespace BelraLix
 
         /// <summary>
         /// The line passes through (x, y). With normalX 2, normalY 4, x 10 and y 4, the slope is
-        /// 0.5 and at is 8. A zero normalY gives an upright line at x.
+        /// -2 and at is 18. A zero normalY gives an upright line at x.
         /// </summary>
         public static ClipLine Across(float x, float y, float normalX, float normalY)
         {
-            float slope = normalY == 0f ? 0f : normalX / normalY;
+            float slope = normalX == 0f ? 0f : -normalY / normalX;
             return new ClipLine(x - slope * y, slope);
         }
     }
