@@ -197,8 +197,8 @@ namespace Mirarix
             foreach (Skull skull in skulls)
             {
                 if (!skull || !skull.IsAlive) continue;
-                float distance = (skull.Body.worldCenterOfMass - position).sqrMagnitude;
-                if (distance <= best) { best = distance; closest = skull; }
+                float sqrDistance = (skull.Body.worldCenterOfMass - position).sqrMagnitude;
+                if (sqrDistance <= best) { best = sqrDistance; closest = skull; }
             }
             return closest;
         }
@@ -221,13 +221,13 @@ namespace Mirarix
         {
             if (radius <= 0f) return;
             Vector3 center = Player.Body.worldCenterOfMass;
-            float best = radius * radius;
+            float radiusSquared = radius * radius;
             // Iterates backwards because a killing hit calls KillSkull, which removes the skull
             // from this list.
             for (int i = skulls.Count - 1; i >= 0; i--)
             {
                 Skull skull = skulls[i];
-                if (!skull || !skull.IsAlive || (skull.Body.worldCenterOfMass - center).sqrMagnitude > best) continue;
+                if (!skull || !skull.IsAlive || (skull.Body.worldCenterOfMass - center).sqrMagnitude > radiusSquared) continue;
                 // Damage equal to the full remaining health always kills.
                 skull.ReceiveDamage(skull.Health);
             }
@@ -355,9 +355,9 @@ namespace Mirarix
                     {
                         if (other == self) continue;
                         Vector3 away = position - other.Body.position;
-                        float distance = away.sqrMagnitude;
-                        if (distance > flockDistance * flockDistance) continue;
-                        if (alignmentDistance > 0f && distance <= alignmentDistance * alignmentDistance)
+                        float sqrDistance = away.sqrMagnitude;
+                        if (sqrDistance > flockDistance * flockDistance) continue;
+                        if (alignmentDistance > 0f && sqrDistance <= alignmentDistance * alignmentDistance)
                         {
                             alignmentSum += other.FlockVelocity;
                             cohesionSum += other.Body.position;
@@ -365,16 +365,16 @@ namespace Mirarix
                         }
                         // Skulls at the same point are skipped for separation to avoid dividing by
                         // zero.
-                        if (separationDistance > 0f && distance < separationDistance * separationDistance && distance > 0.000001f)
+                        if (separationDistance > 0f && sqrDistance < separationDistance * separationDistance && sqrDistance > 0.000001f)
                         {
-                            float actualDistance = Mathf.Sqrt(distance);
+                            float distance = Mathf.Sqrt(sqrDistance);
                             float radii = self.FlockRadius + other.FlockRadius;
                             // Strength ramps from 0 at separationDistance to 1 at the sum of the
                             // collider radii. Example: separation 2 with radii summing to 1 gives
                             // a range of 1, so at distance 1.5 the strength is 0.5.
                             float overlapRange = Mathf.Max(0.001f, separationDistance - radii);
-                            float strength = Mathf.Clamp01((separationDistance - actualDistance) / overlapRange);
-                            repulsion += (away / actualDistance) * strength;
+                            float strength = Mathf.Clamp01((separationDistance - distance) / overlapRange);
+                            repulsion += (away / distance) * strength;
                         }
                     }
                 Vector3 alignment = Vector3.zero, cohesion = Vector3.zero;
@@ -390,14 +390,14 @@ namespace Mirarix
                 foreach (PlanetActor planet in planets.Active)
                 {
                     Vector3 away = position - planet.Body.position;
-                    float center = away.magnitude;
-                    float surfaceDistance = center - planet.Radius;
+                    float centerDistance = away.magnitude;
+                    float surfaceDistance = centerDistance - planet.Radius;
                     if (surfaceDistance >= self.PreferredSurfaceDistance) continue;
                     // Avoidance fades as the player gets nearer than PreferredSurfaceDistance,
                     // letting skulls reach a player standing on a surface. Example: preferred 5, 1
                     // above the surface, player 10 away: 1 × (1 − 0.2) = 0.8.
                     float playerDistance = Mathf.Clamp01(toPlayer.magnitude / Mathf.Max(0.01f, self.PreferredSurfaceDistance));
-                    avoidance += (center > 0.0001f ? away / center : Player.Up) * playerDistance * (1f - Mathf.Clamp01(surfaceDistance / Mathf.Max(0.01f, self.PreferredSurfaceDistance)));
+                    avoidance += (centerDistance > 0.0001f ? away / centerDistance : Player.Up) * playerDistance * (1f - Mathf.Clamp01(surfaceDistance / Mathf.Max(0.01f, self.PreferredSurfaceDistance)));
                 }
                 self.Steer(pursuit * self.FlockPursuitWeight + alignment * self.FlockAlignmentWeight + cohesion * self.FlockCohesionWeight + repulsion * self.FlockSeparationWeight + avoidance * speed * self.PlanetAvoidanceWeight, Time.fixedDeltaTime);
             }

@@ -253,7 +253,7 @@ namespace Mirarix
             {
                 // Activate does not dequeue, so the tutorial planet is taken out of the free queue
                 // here. The other planets keep their order.
-                for (int i = free.Count, n = 0; n < i; n++) { PlanetActor planet = free.Dequeue(); if (planet != TutorialPlanet) free.Enqueue(planet); }
+                for (int count = free.Count, i = 0; i < count; i++) { PlanetActor planet = free.Dequeue(); if (planet != TutorialPlanet) free.Enqueue(planet); }
                 Activate(TutorialPlanet, starts[0], radii[0], rotations[0], false, true);
             }
             finally { resetting = false; }
@@ -469,13 +469,13 @@ namespace Mirarix
             if (meshes.TryGetValue(subdivision, out Mesh cached)) return cached;
             // Level 0 gives 2 divisions per face edge and level 6 gives 128.
             int divisions = 2 << subdivision;
-            int vertexArea = divisions + 1;
-            int vertexCount = vertexArea * vertexArea;
+            int verticesPerEdge = divisions + 1;
+            int vertexCount = verticesPerEdge * verticesPerEdge;
             // Each face has its own edge vertices, so seams are duplicated rather than shared.
             Vector3[] vertices = new Vector3[6 * vertexCount], normals = new Vector3[vertices.Length];
             Vector2[] uvs = new Vector2[vertices.Length];
             // Four indices per quad.
-            int[] triangles = new int[6 * divisions * divisions * 4];
+            int[] quadIndices = new int[6 * divisions * divisions * 4];
             int primitive = 0;
             for (int face = 0; face < 6; face++)
             {
@@ -489,7 +489,7 @@ namespace Mirarix
                         Vector2 uv = new Vector2(i / (float)divisions, j / (float)divisions);
                         Vector3 point = Spherify(normal
                             + (uv.x * 2f - 1f) * rightAxis + (uv.y * 2f - 1f) * upAxis);
-                        int vertex = face * vertexCount + j * vertexArea + i;
+                        int vertex = face * vertexCount + j * verticesPerEdge + i;
                         // Halved to unit diameter, matching the radius taken as half the scale.
                         vertices[vertex] = point * 0.5f;
                         normals[vertex] = point.normalized;
@@ -497,10 +497,10 @@ namespace Mirarix
                         // The last row and column start no quad.
                         if (i == divisions || j == divisions) continue;
                         // Unity's front faces in a left-handed coordinate system.
-                        triangles[primitive++] = vertex;
-                        triangles[primitive++] = vertex + 1;
-                        triangles[primitive++] = vertex + vertexArea + 1;
-                        triangles[primitive++] = vertex + vertexArea;
+                        quadIndices[primitive++] = vertex;
+                        quadIndices[primitive++] = vertex + 1;
+                        quadIndices[primitive++] = vertex + verticesPerEdge + 1;
+                        quadIndices[primitive++] = vertex + verticesPerEdge;
                     }
             }
             Mesh mesh = new Mesh
@@ -511,7 +511,7 @@ namespace Mirarix
                 normals = normals,
                 uv = uvs
             };
-            mesh.SetIndices(triangles, MeshTopology.Quads, 0);
+            mesh.SetIndices(quadIndices, MeshTopology.Quads, 0);
             meshes.Add(subdivision, mesh);
             return mesh;
         }

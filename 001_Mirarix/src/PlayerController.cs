@@ -368,7 +368,7 @@ namespace Mirarix {
                 airborneTime += dt;
             }
 
-            bool landed = false;
+            bool jumped = false;
             // The single & runs ConsumeJump every tick, so a press made in the air is used up and
             // never fires on a later landing.
             if (input.ConsumeJump() & grounded) {
@@ -380,13 +380,13 @@ namespace Mirarix {
                 // Keeps grounding off for this long so the step-down snap does not pull the player
                 // straight back.
                 jumpUngroundRemaining = Mathf.Max(0, Settings.JumpUngroundDuration);
-                // landed marks a jump this tick. It keeps groundedLastTick false and drops the
-                // mover after its velocity is added.
-                landed = true;
+                // A jump this tick keeps groundedLastTick false and drops the mover after its
+                // velocity is added.
+                jumped = true;
                 PlaySfx(Settings.JumpSfx);
                 Jumped?.Invoke();
             }
-            groundedLastTick = grounded && !landed;
+            groundedLastTick = grounded && !jumped;
             UpdateAirborneSound(!groundedLastTick);
             if (mover)
             {
@@ -394,7 +394,7 @@ namespace Mirarix {
                 // planet's motion already included before release.
                 appliedMoverVelocity = mover.Body.GetPointVelocity(Body.position);
                 velocity = relativeVelocity + appliedMoverVelocity;
-                if (landed) ReleaseMover();
+                if (jumped) ReleaseMover();
             }
             else velocity = relativeVelocity;
             Body.linearVelocity = velocity;
@@ -405,13 +405,13 @@ namespace Mirarix {
         /// and stops adding past maxSpeed along that axis. Any budget left over steers the velocity
         /// toward the input direction.
         /// </summary>
-        Vector3 AirMove(Vector3 velocity, Vector3 timedInput, Vector3 forward, float dt) {
+        Vector3 AirMove(Vector3 velocity, Vector3 moveInput, Vector3 forward, float dt) {
             PlayerSettings s = Settings;
             // The cap scales with stick deflection, so half input allows half air speed.
-            float maxSpeed = s.GroundSpeed * s.AirSpeedMultiplier * timedInput.magnitude;
+            float maxSpeed = s.GroundSpeed * s.AirSpeedMultiplier * moveInput.magnitude;
             float addSpeed = s.AirAcceleration * dt * s.GroundSpeed * s.AirSpeedMultiplier;
-            Vector3 strafe = Vector3.Project(timedInput, Vector3.Cross(Up, forward));
-            Vector3 along = Vector3.Project(timedInput, forward);
+            Vector3 strafe = Vector3.Project(moveInput, Vector3.Cross(Up, forward));
+            Vector3 along = Vector3.Project(moveInput, forward);
             float strafeAcceleration = addSpeed * strafe.magnitude;
             float forwardAcceleration = addSpeed * along.magnitude;
             // With no input on an axis, its normalized projection is zero and that axis adds
@@ -425,7 +425,7 @@ namespace Mirarix {
             Vector3 acceleration = strafe.normalized * strafeAcceleration + along.normalized * forwardAcceleration;
             float speed = velocity.magnitude;
             // Below 1 unit/s the input direction serves as heading.
-            Vector3 heading = speed > 1f ? velocity / speed : timedInput.normalized;
+            Vector3 heading = speed > 1f ? velocity / speed : moveInput.normalized;
             Vector3 overspeedAcceleration = Vector3.Project(acceleration, heading);
             Vector3 normalAcceleration = Vector3.ProjectOnPlane(acceleration, heading);
             // Gain along the heading while already above maxSpeed is scaled by
@@ -433,7 +433,7 @@ namespace Mirarix {
             if (speed > maxSpeed && Vector3.Dot(overspeedAcceleration, heading) > 0f)
                 overspeedAcceleration *= s.OverspeedAccelerationMultiplier;
             Vector3 controlledAcceleration = normalAcceleration + overspeedAcceleration;
-            float remainingAcceleration = addSpeed * timedInput.magnitude;
+            float remainingAcceleration = addSpeed * moveInput.magnitude;
             // The share of the input budget left after controlled acceleration; 0.001 keeps the
             // division finite with no input. Budget 1 and control 0.4 leave 0.6, which a power of
             // 2 turns into 0.36.
@@ -441,14 +441,14 @@ namespace Mirarix {
             remainingControl = remainingAcceleration * Mathf.Pow(remainingControl, s.RemainingAccelerationPower);
             // Steering toward the input direction at the current speed, capped by the remaining
             // control.
-            Vector3 remainingDelta = Vector3.ClampMagnitude(timedInput.normalized * speed - velocity, remainingControl);
+            Vector3 remainingDelta = Vector3.ClampMagnitude(moveInput.normalized * speed - velocity, remainingControl);
             // Blends the steered velocity toward the same heading at the pre-steering speed, so
             // air turns lose less speed as TurnSpeedPreservation nears 1.
             if (s.TurnSpeedPreservation > 0f) {
                 Vector3 controlledVelocity = velocity + controlledAcceleration;
                 Vector3 targetVelocity = controlledVelocity + remainingDelta;
                 Vector3 preferredHeading = targetVelocity.sqrMagnitude > s.AirDirectionThreshold * s.AirDirectionThreshold
-                    ? targetVelocity.normalized : timedInput.normalized;
+                    ? targetVelocity.normalized : moveInput.normalized;
                 remainingDelta = Vector3.Lerp(targetVelocity, preferredHeading * controlledVelocity.magnitude,
                     s.TurnSpeedPreservation) - controlledVelocity;
             }

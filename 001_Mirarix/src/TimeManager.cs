@@ -202,10 +202,10 @@ public sealed class TimeManager : ITickable, IDisposable
     {
         // Handles only grow, so the smallest non-zero handle belongs to the oldest slot.
         var free = Slots[0];
-        foreach (var forced in Slots)
+        foreach (var candidate in Slots)
         {
-            if (forced.Handle == 0) { free = forced; break; }
-            if (forced.Handle < free.Handle) free = forced;
+            if (candidate.Handle == 0) { free = candidate; break; }
+            if (candidate.Handle < free.Handle) free = candidate;
         }
         free.Handle = ++NextHandle;
         free.Elapsed = 0f;

@@ -24,7 +24,7 @@ namespace Mirarix
         /// localOrigin and localOriginRot from Awake are the rest pose that all sway is measured
         /// from.
         /// </summary>
-        Vector3 localOrigin; Quaternion localOriginRot; Transform thisTransform; Vector3 dump;
+        Vector3 localOrigin; Quaternion localOriginRot; Transform thisTransform; Vector3 positionDampVelocity;
         Vector3 fpsVel; Vector4 derivYaw, derivPitch;
         [Inject] public void Construct(PlayerController player, PlayerInputBlackboard input, PlayerSettings settings, TimeManager clock)
         { this.player = player; this.input = input; this.settings = settings; this.clock = clock; }
@@ -34,7 +34,7 @@ namespace Mirarix
         public void ResetPose()
         {
             if (!thisTransform) return;
-            dump = Vector3.zero;
+            positionDampVelocity = Vector3.zero;
             derivYaw = derivPitch = Vector4.zero;
             currentYawOffset = currentPitchOffset = Quaternion.identity;
             thisTransform.SetLocalPositionAndRotation(localOrigin, localOriginRot);
@@ -53,10 +53,9 @@ namespace Mirarix
 
         private void PositionSway()
         {
-            // The two negations cancel, so fpsVel is the player's velocity in this transform's
-            // space. Subtracting it makes the weapon trail opposite to movement.
-            Vector3 relativeVelocity = thisTransform.InverseTransformDirection(-player.RelativeVelocity);
-            fpsVel = -relativeVelocity;
+            // fpsVel is the player's velocity in this transform's space. Subtracting it makes the
+            // weapon trail opposite to movement.
+            fpsVel = thisTransform.InverseTransformDirection(player.RelativeVelocity);
 
             // The clamp caps sway. For example, at a horizontal speed of 25 or more the offset is
             // 25 × 0.00075 = 0.01875.
@@ -67,9 +66,9 @@ namespace Mirarix
             fpsVel.x *= scaleHorizontal;
             fpsVel.z *= scaleHorizontal;
             fpsVel.y *= scaleVertical;
-            Vector3 velocity = (localOrigin - fpsVel);
+            Vector3 targetPosition = (localOrigin - fpsVel);
 
-            thisTransform.localPosition = Vector3.SmoothDamp(thisTransform.localPosition, velocity, ref dump, smoothTime);
+            thisTransform.localPosition = Vector3.SmoothDamp(thisTransform.localPosition, targetPosition, ref positionDampVelocity, smoothTime);
         }
 
         private void RotationSway(float dt)
@@ -92,8 +91,7 @@ namespace Mirarix
             currentYawOffset = SmoothDampQuaternion(currentYawOffset, targetYawOffset, ref derivYaw, rotateTimeHorizontal);
 
             // Yaw is applied before pitch. Swapping the order changes the combined tilt.
-            Quaternion target = localOriginRot * currentYawOffset * currentPitchOffset;
-            thisTransform.localRotation = target;
+            thisTransform.localRotation = localOriginRot * currentYawOffset * currentPitchOffset;
         }
 
         private static Quaternion SmoothDampQuaternion(Quaternion current, Quaternion target, ref Vector4 deriv, float smoothTime)
