@@ -24,7 +24,7 @@ namespace Mirarix
             if (!decaying)
                 return true;
             decayMult *= Mathf.Exp(-decayRate * delta);
-            return decayMult >= 0.002f;
+            return decayMult >= ShakeManager.DeathThreshold;
         }
     }
 }

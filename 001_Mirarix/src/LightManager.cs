@@ -207,7 +207,7 @@ namespace Mirarix
                 // Cosine of the half angle. Example: a spotAngle of 60 gives cos 30°, about 0.866.
                 var cos = Mathf.Cos(light.spotAngle * 0.5f * Mathf.Deg2Rad);
                 var cosInner = Mathf.Cos(light.innerSpotAngle * 0.5f * Mathf.Deg2Rad);
-                var color = (Color)light.color.linear * light.intensity;
+                var color = light.color.linear * light.intensity;
                 // CookieCurve x is the centre of the slot's falloff row, 0.5/64 for slot 0. y is
                 // the cookie slot, or -1. w is the reciprocal of the inner-to-outer cosine gap,
                 // clamped so equal angles do not divide by zero.
