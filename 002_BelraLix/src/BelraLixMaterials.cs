@@ -114,7 +114,7 @@ namespace BelraLix {
         public static void WarmUpUi(bool rampDither, params BelraLixSurfaceTier[] tiers) {
             BelraLixShaderFeature enabled = BelraLixSettings.ShaderFeatures;
             foreach (BelraLixSurfaceTier tier in tiers) {
-                BelraLixShaderFeature required = BelraLixShaderVariants.Tiers[(int)tier].Item2;
+                BelraLixShaderFeature required = BelraLixShaderVariants.Tiers[(int)tier].Features;
                 // Zero means the tier needs no feature. With several required bits, one enabled
                 // bit is enough to pass.
                 if (required != 0 && (enabled & required) == 0)
@@ -162,15 +162,15 @@ namespace BelraLix {
         }
 
         /// <summary>Whether dithering was asked for and the tier supports it.</summary>
-        private static bool Dithers(BelraLixSurfaceTier tier, bool rampDither) => rampDither && BelraLixShaderVariants.Tiers[(int)tier].Item3;
+        private static bool Dithers(BelraLixSurfaceTier tier, bool rampDither) => rampDither && BelraLixShaderVariants.Tiers[(int)tier].RequiresCapabilityAtlas;
 
         private static Material Create(Shader shader, string materialName, BelraLixSurfaceTier tier, bool dithered) {
-            string title = BelraLixShaderVariants.Tiers[(int)tier].Item1;
+            string keyword = BelraLixShaderVariants.Tiers[(int)tier].Keyword;
             // The tier suffix and keyword apply only when the tier names a keyword; otherwise the
             // base name is used as is.
-            if (title != null) materialName = $"{materialName} {tier}";
+            if (keyword != null) materialName = $"{materialName} {tier}";
             Material material = Create(shader, dithered ? materialName + " Dithered" : materialName);
-            if (title != null) material.EnableKeyword(title);
+            if (keyword != null) material.EnableKeyword(keyword);
             if (dithered) material.EnableKeyword("BELRALIX_RAMP_DITHER");
             return material;
         }

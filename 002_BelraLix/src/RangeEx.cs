@@ -77,19 +77,19 @@ namespace BelraLix
             index = default;
 
             // Callers pass only non-empty text, so text[0] exists.
-            var fi = text[0] == '^';
-            if (int.TryParse(text[(fi ? 1 : 0)..], out var value))
+            var fromEnd = text[0] == '^';
+            if (int.TryParse(text[(fromEnd ? 1 : 0)..], out var value))
             {
                 // A "^" index must be at least 1, so "^0" is rejected; an empty end yields
                 // Index.End.
-                if (fi && value > 0)
+                if (fromEnd && value > 0)
                 {
-                    index = new Index(value, fi);
+                    index = new Index(value, fromEnd);
                     return true;
                 }
 
                 // Plain indices must be zero or more.
-                if (!fi && value > -1)
+                if (!fromEnd && value > -1)
                 {
                     index = new Index(value, false);
                     return true;

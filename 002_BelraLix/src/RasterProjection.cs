@@ -149,7 +149,7 @@ namespace BelraLix
         static Vector2 Density(Matrix4x4 toClip, Rect pixels, int count, double minimumW)
         {
             double closest = double.PositiveInfinity;
-            bool behind = false, inFrust = false;
+            bool behind = false, inFront = false;
             double longitudinal = 0d, transverse = 0d;
 
             for (int i = 0; i < count; i++)
@@ -158,7 +158,7 @@ namespace BelraLix
                 double w = (double)toClip[3, 0] * point.x + (double)toClip[3, 1] * point.y + toClip[3, 3];
                 // If one point has w <= 0 and another w >= 0, the polygon straddles w = 0.
                 behind |= w <= 0d;
-                inFrust |= w >= 0d;
+                inFront |= w >= 0d;
 
                 double x = (double)toClip[0, 0] * point.x + (double)toClip[0, 1] * point.y + toClip[0, 3];
                 double y = (double)toClip[1, 0] * point.x + (double)toClip[1, 1] * point.y + toClip[1, 3];
@@ -174,7 +174,7 @@ namespace BelraLix
                 longitudinal = Math.Max(longitudinal, Math.Sqrt(xx * xx + yx * yx));
                 transverse = Math.Max(transverse, Math.Sqrt(xy * xy + yy * yy));
             }
-            if (behind && inFrust) closest = 0d;
+            if (behind && inFront) closest = 0d;
 
             // A polygon straddling w = 0 has no bound of its own; the caller's
             // minimum w supplies one.

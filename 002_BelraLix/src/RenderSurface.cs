@@ -106,7 +106,7 @@ namespace BelraLix
             // sRGB write, the GL matrix stack and the global z-test value are restored even if
             // execution throws.
             bool wasSrgb = GL.sRGBWrite;
-            float depth = Shader.GetGlobalFloat(CanvasShaderIds.GuiZTestMode);
+            float zTestMode = Shader.GetGlobalFloat(CanvasShaderIds.GuiZTestMode);
             GL.PushMatrix();
             try
             {
@@ -117,7 +117,7 @@ namespace BelraLix
             {
                 GL.PopMatrix();
                 GL.sRGBWrite = wasSrgb;
-                Shader.SetGlobalFloat(CanvasShaderIds.GuiZTestMode, depth);
+                Shader.SetGlobalFloat(CanvasShaderIds.GuiZTestMode, zTestMode);
             }
         }
 

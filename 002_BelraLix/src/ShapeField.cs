@@ -76,11 +76,11 @@ namespace BelraLix
                 case ShapeKind.Star:
                 {
                     float s = Fit(b2, new Vector2(prm.z, prm.w));
-                    float a = Mathf.PI / prm.x, i3 = Mathf.PI / prm.y;
+                    float a = Mathf.PI / prm.x, innerAngle = Mathf.PI / prm.y;
                     // Keeps the divisor at or above 1e-5.
-                    float inner = s * Mathf.Sin(a) / Mathf.Max(Mathf.Sin(i3), 1e-5f);
+                    float inner = s * Mathf.Sin(a) / Mathf.Max(Mathf.Sin(innerAngle), 1e-5f);
                     Vector2 q = new Vector2(p.x, p.y + (1f - prm.w) * s);
-                    return AlongStar(q, Mathf.Atan2(q.x, q.y), s, s * Mathf.Cos(a) - inner * Mathf.Cos(i3), prm.x, edge, out total);
+                    return AlongStar(q, Mathf.Atan2(q.x, q.y), s, s * Mathf.Cos(a) - inner * Mathf.Cos(innerAngle), prm.x, edge, out total);
                 }
                 case ShapeKind.Pie: return AlongPie(p, theta, r, prm.x, out total);
                 case ShapeKind.Arc:
@@ -267,12 +267,12 @@ namespace BelraLix
             float side = Mathf.Max(len - rc, 1e-6f);
             // The outline length of one whole point: both straight runs and one arc at each
             // corner.
-            float rot2 = 2f * side + ri + ii;
-            total = n * rot2;
+            float pointLength = 2f * side + ri + ii;
+            total = n * pointLength;
 
             // Positions along the outline: the start corner, the straight run and
             // the end corner of this step.
-            float prev = Mathf.Floor(rot * 0.5f) * rot2;
+            float prev = Mathf.Floor(rot * 0.5f) * pointLength;
             float rise = fwd ? prev : prev + ri * 0.5f + side + ii * 0.5f;
             float flat = rise + (fwd ? ri : ii) * 0.5f;
             float fall = flat + side + (fwd ? ii : ri) * 0.5f;
@@ -588,7 +588,7 @@ namespace BelraLix
             {
                 Color head = row[1 + chunks + chunk];
                 int start = 2 * Mathf.RoundToInt(head.r), count = Mathf.RoundToInt(head.g);
-                int closed = Mathf.RoundToInt(head.b), roundEnds = Mathf.RoundToInt(head.a);
+                int startCapSegment = Mathf.RoundToInt(head.b), endCapSegment = Mathf.RoundToInt(head.a);
 
                 Vector2 a = Vertex(row, start, half);
                 // raFull becomes the next segment's start width, so segments meeting at a vertex
@@ -607,7 +607,7 @@ namespace BelraLix
 
                     // A start cap goes only on the segment whose k equals head.b, an end cap only
                     // where k equals head.a. All others keep the uneven capsule's round ends.
-                    bool first = k == closed, last = k == roundEnds;
+                    bool first = k == startCapSegment, last = k == endCapSegment;
                     float segMin = UnevenCapsule(l, raFull, rbFull, len);
                     if (cap > 1.5f) // square: the full half width past the end
                     {

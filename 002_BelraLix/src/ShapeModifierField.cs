@@ -156,22 +156,22 @@ namespace BelraLix
         }
 
         // Warp profiles selected by style; n is normalised to the region and `box` holds its half-extents.
-        static Vector2 WarpStyle(float sty, float bnd, Vector2 n, Vector2 box)
+        static Vector2 WarpStyle(float style, float bend, Vector2 n, Vector2 box)
         {
-            // narrowEdge is bnd at n.x = 0 and zero for |n.x| ≥ 1. nudge is 0 at the centre and
-            // 0.5 * bnd at n.x = ±1. After squaring, cPoly and tPoly are 1 at 0 and 0.25 at ±1.
-            var narrowEdge = bnd * Mathf.Clamp01(1f - n.x * n.x);
-            var nudge = 0.5f * bnd * n.x * n.x;
+            // narrowEdge is bend at n.x = 0 and zero for |n.x| ≥ 1. nudge is 0 at the centre and
+            // 0.5 * bend at n.x = ±1. After squaring, cPoly and tPoly are 1 at 0 and 0.25 at ±1.
+            var narrowEdge = bend * Mathf.Clamp01(1f - n.x * n.x);
+            var nudge = 0.5f * bend * n.x * n.x;
             var cPoly = Mathf.Clamp01(1f - 0.5f * n.x * n.x);
             var tPoly = Mathf.Clamp01(1f - 0.5f * n.y * n.y);
             cPoly *= cPoly;
             tPoly *= tPoly;
             var p = n;
 
-            if (sty < 0.5f)
+            if (style < 0.5f)
             {
-                // Example: bnd = 1 gives theta = π / 2 and radius 2 / π ≈ 0.64.
-                var theta = bnd * (0.5f * Mathf.PI);
+                // Example: bend = 1 gives theta = π / 2 and radius 2 / π ≈ 0.64.
+                var theta = bend * (0.5f * Mathf.PI);
                 // Arc: bends the region around a circle of radius 1 / |theta|, with the edge spacing
                 // box.y / box.x.
                 if (Mathf.Abs(theta) > 1e-4f)
@@ -184,32 +184,32 @@ namespace BelraLix
                     p = new Vector2(angle * radius, (offset.magnitude - radius) * sign / Mathf.Max(edgeSpacing, 1e-4f));
                 }
             }
-            else if (sty < 1.5f) p.y = (n.y + 0.5f * narrowEdge) / Mathf.Max(1f + 0.5f * narrowEdge, 0.05f);
-            else if (sty < 2.5f) p.y = (n.y - 0.5f * narrowEdge) / Mathf.Max(1f + 0.5f * narrowEdge, 0.05f);
-            else if (sty < 3.5f) p.y = n.y - narrowEdge;
-            else if (sty < 4.5f) p.y = n.y / Mathf.Max(1f + narrowEdge, 0.05f);
-            else if (sty < 5.5f) p.y = (n.y - nudge) / Mathf.Max(1f - nudge, 0.05f);
-            else if (sty < 6.5f) p.y = (n.y + nudge) / Mathf.Max(1f - nudge, 0.05f);
-            else if (sty < 7.5f) p.y = n.y - bnd * 0.5f * (n.x + 1f) * Mathf.Sin(Mathf.PI * (n.x + 1f)) * 0.75f;
-            else if (sty < 8.5f) p.y = n.y - 0.35f * bnd * Mathf.Sin(1.5f * Mathf.PI * n.x);
-            else if (sty < 9.5f) p.y = n.y / Mathf.Max(1f + 0.5f * bnd * Mathf.Cos(0.75f * Mathf.PI * (n.x + 1f)), 0.05f);
-            else if (sty < 10.5f) p.y = n.y - 0.5f * bnd * Mathf.Sin(0.5f * Mathf.PI * n.x);
-            else if (sty < 11.5f)
+            else if (style < 1.5f) p.y = (n.y + 0.5f * narrowEdge) / Mathf.Max(1f + 0.5f * narrowEdge, 0.05f);
+            else if (style < 2.5f) p.y = (n.y - 0.5f * narrowEdge) / Mathf.Max(1f + 0.5f * narrowEdge, 0.05f);
+            else if (style < 3.5f) p.y = n.y - narrowEdge;
+            else if (style < 4.5f) p.y = n.y / Mathf.Max(1f + narrowEdge, 0.05f);
+            else if (style < 5.5f) p.y = (n.y - nudge) / Mathf.Max(1f - nudge, 0.05f);
+            else if (style < 6.5f) p.y = (n.y + nudge) / Mathf.Max(1f - nudge, 0.05f);
+            else if (style < 7.5f) p.y = n.y - bend * 0.5f * (n.x + 1f) * Mathf.Sin(Mathf.PI * (n.x + 1f)) * 0.75f;
+            else if (style < 8.5f) p.y = n.y - 0.35f * bend * Mathf.Sin(1.5f * Mathf.PI * n.x);
+            else if (style < 9.5f) p.y = n.y / Mathf.Max(1f + 0.5f * bend * Mathf.Cos(0.75f * Mathf.PI * (n.x + 1f)), 0.05f);
+            else if (style < 10.5f) p.y = n.y - 0.5f * bend * Mathf.Sin(0.5f * Mathf.PI * n.x);
+            else if (style < 11.5f)
             {
                 // 0.70710678 is 1 / √2, so a region corner (|n| = √2) has distanceN = 1 and only
                 // points inside that circle move.
                 var distanceN = n.magnitude * 0.70710678f;
-                if (distanceN < 1f) p = n * Mathf.Pow(Mathf.Max(distanceN, 1e-5f), Mathf.Clamp(bnd, -0.95f, 4f));
+                if (distanceN < 1f) p = n * Mathf.Pow(Mathf.Max(distanceN, 1e-5f), Mathf.Clamp(bend, -0.95f, 4f));
             }
-            else if (sty < 12.5f)
+            else if (style < 12.5f)
             {
-                p.x = n.x / Mathf.Max(1f + 0.5f * bnd * tPoly, 0.05f);
-                p.y = n.y / Mathf.Max(1f + 0.5f * bnd * cPoly, 0.05f);
+                p.x = n.x / Mathf.Max(1f + 0.5f * bend * tPoly, 0.05f);
+                p.y = n.y / Mathf.Max(1f + 0.5f * bend * cPoly, 0.05f);
             }
-            else if (sty < 13.5f)
+            else if (style < 13.5f)
             {
-                p.x = n.x / Mathf.Max(1f + 0.25f * bnd * tPoly, 0.05f);
-                p.y = n.y / Mathf.Max(1f - 0.5f * bnd * cPoly, 0.05f);
+                p.x = n.x / Mathf.Max(1f + 0.25f * bend * tPoly, 0.05f);
+                p.y = n.y / Mathf.Max(1f - 0.5f * bend * cPoly, 0.05f);
             }
             else
             {
@@ -218,7 +218,7 @@ namespace BelraLix
                 // The corner of the region is at radius 1 here, as in the Twist case.
                 var tw = Vector2.Scale(n, box) / twistScale;
                 var radius = Mathf.Clamp01(tw.magnitude);
-                var angle = -bnd * Mathf.PI * (1f - radius) * (1f - radius);
+                var angle = -bend * Mathf.PI * (1f - radius) * (1f - radius);
                 tw = Turn(tw, Mathf.Cos(angle), Mathf.Sin(angle));
                 // Converts back to the per-axis normalised frame.
                 p = new Vector2(tw.x * twistScale / Mathf.Max(box.x, 1e-4f), tw.y * twistScale / Mathf.Max(box.y, 1e-4f));
@@ -232,17 +232,17 @@ namespace BelraLix
         // to the unit square wins; with no real root a far-away point is returned.
         static Vector2 InverseBilinear(Vector2 q, Vector2 c00, Vector2 c10, Vector2 c11, Vector2 c01)
         {
-            var vStep = c10 - c00;
-            var eCol = c01 - c00;
+            var edgeU = c10 - c00;
+            var edgeV = c01 - c00;
             var qm = c00 - c10 + c11 - c01;
             var off = q - c00;
-            var aa = qm.x * eCol.y - qm.y * eCol.x;
-            var bb = vStep.x * eCol.y - vStep.y * eCol.x + off.x * qm.y - off.y * qm.x;
-            var cc = off.x * vStep.y - off.y * vStep.x;
+            var aa = qm.x * edgeV.y - qm.y * edgeV.x;
+            var bb = edgeU.x * edgeV.y - edgeU.y * edgeV.x + off.x * qm.y - off.y * qm.x;
+            var cc = off.x * edgeU.y - off.y * edgeU.x;
             if (Mathf.Abs(aa) < 1e-5f)
             {
                 var v = -cc / (Mathf.Abs(bb) < 1e-6f ? 1e-6f : bb);
-                return new Vector2(SolveU(off, vStep, eCol, qm, v), v);
+                return new Vector2(SolveU(off, edgeU, edgeV, qm, v), v);
             }
             var disc = bb * bb - 4f * cc * aa;
             // The value 1000 lies far outside the unit square, so after the caller's uv * 2 - 1
@@ -251,20 +251,20 @@ namespace BelraLix
             var s = Mathf.Sqrt(disc);
             var v1 = (-bb - s) * 0.5f / aa;
             var v2 = (-bb + s) * 0.5f / aa;
-            var uv1 = new Vector2(SolveU(off, vStep, eCol, qm, v1), v1);
-            var uv2 = new Vector2(SolveU(off, vStep, eCol, qm, v2), v2);
+            var uv1 = new Vector2(SolveU(off, edgeU, edgeV, qm, v1), v1);
+            var uv2 = new Vector2(SolveU(off, edgeU, edgeV, qm, v2), v2);
             // On a tie, v1 wins.
             var pick = Outside(uv1) <= Outside(uv2) ? uv1 : uv2;
             return pick;
         }
 
-        // Linear solve for u from off = vStep * u + eCol * v + qm * u * v, using the row whose coefficient
-        // uBig = vStep + qm * v is larger in magnitude.
-        static float SolveU(Vector2 off, Vector2 vStep, Vector2 eCol, Vector2 qm, float v)
+        // Linear solve for u from off = edgeU * u + edgeV * v + qm * u * v, using the row whose coefficient
+        // uBig = edgeU + qm * v is larger in magnitude.
+        static float SolveU(Vector2 off, Vector2 edgeU, Vector2 edgeV, Vector2 qm, float v)
         {
-            var uBig = vStep + qm * v;
+            var uBig = edgeU + qm * v;
             // The row with the larger coefficient is used to keep the divisor away from zero.
-            var solveU = Mathf.Abs(uBig.x) > Mathf.Abs(uBig.y) ? (off.x - eCol.x * v) / uBig.x : (off.y - eCol.y * v) / uBig.y;
+            var solveU = Mathf.Abs(uBig.x) > Mathf.Abs(uBig.y) ? (off.x - edgeV.x * v) / uBig.x : (off.y - edgeV.y * v) / uBig.y;
             return solveU;
         }
 

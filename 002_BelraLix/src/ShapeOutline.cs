@@ -195,13 +195,13 @@ namespace BelraLix
 
 				// Each chunk's box covers the points of its edges, the last one shared with
 				// the chunk after it.
-				for (int first8 = 0; first8 < pairs; first8 += edgeSize)
+				for (int chunkStart = 0; chunkStart < pairs; chunkStart += edgeSize)
 				{
-					var last = Mathf.Min(edgeSize, pairs - first8);
+					var edgesInChunk = Mathf.Min(edgeSize, pairs - chunkStart);
 					var min = new Vector2(float.MaxValue, float.MaxValue);
 					var max = new Vector2(float.MinValue, float.MinValue);
 
-					for (int i = first8; i <= first8 + last; i++)
+					for (int i = chunkStart; i <= chunkStart + edgesInChunk; i++)
 					{
 						var point = Normalized(points[first + Point(i, n, closed)], center, invX, invY);
 						min = Vector2.Min(min, point);
@@ -211,22 +211,22 @@ namespace BelraLix
 					boxes.Add(new Color(min.x, min.y, max.x, max.y));
 
 					// An open contour's chunk stops at the contour's last edge.
-					var lengthOfChunk = closed ? last : Mathf.Min(last, count - first8);
-					// x is the texel holding the chunk's first point. first8 is always even, so
+					var lengthOfChunk = closed ? edgesInChunk : Mathf.Min(edgesInChunk, count - chunkStart);
+					// x is the texel holding the chunk's first point. chunkStart is always even, so
 					// that point starts a texel.
 					records.Add(closed
 						// z is the arc-length before the chunk, -1 when the contour is one
 						// chunk; w is the contour's whole length.
-						? new Color(offset + first8 / 2, last,
+						? new Color(offset + chunkStart / 2, edgesInChunk,
 							groups == 1 ? -1 : before, contourLength)
 						// z flags the first chunk of an open contour; w holds the edge count
 						// of its last one.
-						: new Color(offset + first8 / 2, lengthOfChunk,
-							first8 == 0 ? 1 : 0,
-							first8 + last >= pairs ? lengthOfChunk : 0));
+						: new Color(offset + chunkStart / 2, lengthOfChunk,
+							chunkStart == 0 ? 1 : 0,
+							chunkStart + edgesInChunk >= pairs ? lengthOfChunk : 0));
 
 					// Padding edges add nothing here, since both their ends are the same point.
-					for (int i = first8; i < first8 + last; i++)
+					for (int i = chunkStart; i < chunkStart + edgesInChunk; i++)
 						before += Length(points[first + Point(i, n, closed)], points[first + Point(i + 1, n, closed)], aspect, invX, invY);
 				}
 
@@ -279,16 +279,16 @@ namespace BelraLix
 		public static void Untangle(List<Vector2> points, List<int> ends, FillRule rule)
 		{
 			// The outline's bounds set the weld grid, the bands and the sampling offset.
-			var before = new Vector2(float.MaxValue, float.MaxValue);
-			var after = new Vector2(float.MinValue, float.MinValue);
+			var min = new Vector2(float.MaxValue, float.MaxValue);
+			var max = new Vector2(float.MinValue, float.MinValue);
 
 			for (int i = 0; i < points.Count; i++)
 			{
-				before = Vector2.Min(before, points[i]);
-				after = Vector2.Max(after, points[i]);
+				min = Vector2.Min(min, points[i]);
+				max = Vector2.Max(max, points[i]);
 			}
 
-			var span = Mathf.Max(after.x - before.x, after.y - before.y);
+			var span = Mathf.Max(max.x - min.x, max.y - min.y);
 
 			// This also returns for NaN bounds and for no points at all, where the bounds are
 			// still inverted.
@@ -334,7 +334,7 @@ namespace BelraLix
 				return;
 
 			FindSplits(weldSize);
-			BuildBands(before.y, after.y);
+			BuildBands(min.y, max.y);
 
 			keptFrom.Clear();
 			keptTo.Clear();
