@@ -100,7 +100,7 @@ namespace BelraLix
             var retention = (uint)Volatile.Read (ref idleMilliseconds);
             lock (maintenanceGate)
                 Sweep ((uint)Environment.TickCount, retention, false);
-            NativeArena.Trim (Math.Min (retention, 1000u));
+            NativeArena.Trim (Math.Min (retention, NativeArena.MaxIdleMilliseconds));
         }
 
         public static void Clear ()
@@ -283,7 +283,7 @@ namespace BelraLix
 
                 // Rounded up to the bucket length, e.g. 100 becomes 128. Arrays handed out or
                 // allocated on a miss always have such a length, so Return accepts them.
-                length = 4 << index;
+                length = MinBucketSize << index;
                 var slots = localCache?.slots;
                 var slotIndex = firstSlot + index;
                 var local = slots != null && slotIndex < slots.Length
@@ -312,7 +312,7 @@ namespace BelraLix
                 if (index < 0)
                     return; // Too large to pool: nothing to cache.
                 // Example: a 100-element array maps to bucket 5 (128) and is not cached.
-                if (length != (4 << index))
+                if (length != (MinBucketSize << index))
                     return; // Not the exact length we'd hand out; drop it.
                 try
                 {
@@ -474,7 +474,7 @@ namespace BelraLix
                 var slots = localCache?.slots;
                 for (var i = 0; i < BucketCount; i++)
                 {
-                    var length = 4 << i;
+                    var length = MinBucketSize << i;
                     var slotIndex = firstSlot + i;
                     var local = slots != null && slotIndex < slots.Length
                         ? Volatile.Read (ref slots[slotIndex])

@@ -73,7 +73,7 @@ namespace BelraLix
         {
             // Kind code 7 is reserved for patterns, whose code also carries the drive and the
             // atlas row.
-            if (kindCode == 7f)
+            if (kindCode == PaintKind.Pattern)
             {
                 throw new ArgumentException("A pattern paint packs through PackPattern, with the atlas row that describes it.", nameof(kindCode));
             }
@@ -92,7 +92,7 @@ namespace BelraLix
             // Drive is clamped to 0 to 3 so 64 times drive stays below the 256 step of the row.
             // Row 5, drive 2, spread 1 gives 7 + 16 + 128 + 1280 = 1431.
             float drive = Mathf.Clamp(patternDrive, 0, 3);
-            return 7f + CodeStep * (sbyte)spread + 64f * drive + 256f * patternRow;
+            return PaintKind.Pattern + CodeStep * (sbyte)spread + 64f * drive + 256f * patternRow;
         }
     }
 
