@@ -1,7 +1,5 @@
 // The pointer half of BelraLixRaycaster: where a pointer event lands on a display and which camera
-// a canvas is seen through. Moved unchanged out of BelraLixRaycaster.cs, whose raycast over canvas
-// hosts waits for CanvasHost, so that FocusNavigation and CameraPointerRay, which use only these
-// helpers, build without it.
+// a canvas is seen through.
 #nullable enable
 
 using UnityEngine;

@@ -1,6 +1,4 @@
 // The material half of canvas capture: the key a source material is cloned under and the pool of capture clones.
-// Moved unchanged out of CanvasCaptureRenderer.cs, which waits for UnityEngine.Font, so that WorldCaptureSource,
-// which draws world geometry through the same clones, builds without it.
 #region Usings
 
 using System;

@@ -1,6 +1,5 @@
 // The authored-geometry half of canvas capture: the revisions by which producers that own their CanvasRenderer tell
-// captures their mesh changed. Moved unchanged out of CanvasCaptureRenderer.cs, which waits for UnityEngine.Font, so
-// that CanvasHost, which clears through it, builds without it.
+// captures their mesh changed.
 #region Usings
 
 using System;
