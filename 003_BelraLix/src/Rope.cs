@@ -402,7 +402,7 @@ namespace BelraLix
                 // Text longer than one block's limit is built as separate blocks. The start block
                 // is split at the insert point and the tail goes after the new blocks. An empty
                 // tail is released rather than kept.
-                if (text.Length > 8192)
+                if (text.Length > TextBlock.MaxChars)
                 {
                     Unshare(startBlock);
                     TextBlock tail = blocks[startBlock].SplitOff(startOffset, profile);
@@ -426,7 +426,7 @@ namespace BelraLix
 
             // An in-place insert can push a block past 8192 chars. It is split before indexes are
             // rebuilt.
-            if (blocks[startBlock].CharCount > 8192)
+            if (blocks[startBlock].CharCount > TextBlock.MaxChars)
             {
                 SplitOversized(startBlock);
                 structural = true;
@@ -507,13 +507,13 @@ namespace BelraLix
         private void SplitOversized(int index)
         {
             var source = blocks[index];
-            int cut = RopeBuilder.ChooseCut(source, 4096, Scratch());
+            int cut = RopeBuilder.ChooseCut(source, TextBlock.TargetChars, Scratch());
             if (cut <= 0 || cut >= source.CharCount) cut = source.CharCount / 2;
             TextBlock tail = source.SplitOff(cut, profile);
             InsertBlocks(index + 1, new[] { tail }, 1);
             // Recurses until every piece is at most 8192 chars. The cut falls near 4096,
             // preferring a separator, and falls back to half the block.
-            if (tail.CharCount > 8192) SplitOversized(index + 1);
+            if (tail.CharCount > TextBlock.MaxChars) SplitOversized(index + 1);
         }
 
         private void EnsureBlockCapacity(int required)
@@ -804,7 +804,7 @@ namespace BelraLix
             {
                 // Blocks are built at about 4096 chars, half the 8192 limit, leaving room for
                 // inserts before a split is needed.
-                int n = text.Length <= 4096 ? text.Length : ChooseCut(text, 4096);
+                int n = text.Length <= TextBlock.TargetChars ? text.Length : ChooseCut(text, TextBlock.TargetChars);
                 Add(TextBlock.FromChars(text.Slice(0, n), profile));
                 text = text.Slice(n);
             }

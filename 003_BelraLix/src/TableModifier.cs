@@ -714,7 +714,7 @@ public sealed class TableModifier : BaseModifier, IStateOwnershipContainer, ISta
         }
 
         static byte Strokes(in TableVerticalRule rule) {
-            return (byte)(Math.Min(rule.count, (byte)127) | (rule.dashed && rule.count > 0 ? StrokeDashed : 0));
+            return (byte)(Math.Min(rule.count, StrokeCount) | (rule.dashed && rule.count > 0 ? StrokeDashed : 0));
         }
 
         void EnsureColumns(int columns) {
