@@ -17,7 +17,7 @@ namespace BelraLix
         {
             // The casts use Unity's null check, so a destroyed prefab counts as unassigned and
             // falls through to the default.
-            var source = (Object)prefab != null ? (T)prefab : (T)projectDefault;
+            var source = (Object)prefab != null ? prefab : projectDefault;
             if ((Object)source != null)
                 return TouchOverlayRegistry.GetOrCreate(source, referenceCanvas);
             if (!missingReported)
