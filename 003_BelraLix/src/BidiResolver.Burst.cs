@@ -1049,8 +1049,8 @@ namespace BelraLix
                 // ON, EN resolves the ON to R.
                 while (pos < length)
                 {
-                    int posSos = indices[pos];
-                    if (!IsNeutralType((BidiClass)bc[posSos]))
+                    int index = indices[pos];
+                    if (!IsNeutralType((BidiClass)bc[index]))
                     {
                         pos++;
                         continue;
@@ -1097,13 +1097,13 @@ namespace BelraLix
 
                     // When neither side has a strong type anywhere within the sequence, isolate
                     // controls in the run keep their class.
-                    bool applyWS = !hasLead && !hasTrail;
+                    bool keepIsolateControls = !hasLead && !hasTrail;
                     for (int i = nobtLow; i <= nobtHigh; i++)
                     {
                         int si = indices[i];
                         BidiClass cc = (BidiClass)bc[si];
                         if (cc == BidiClass.BoundaryNeutral) continue;
-                        if (applyWS && IsIsolateControl(cc)) continue;
+                        if (keepIsolateControls && IsIsolateControl(cc)) continue;
                         if (IsNeutralType(cc)) bc[si] = (byte)resolved;
                     }
                     pos = nobtHigh + 1;

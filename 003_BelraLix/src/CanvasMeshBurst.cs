@@ -125,20 +125,20 @@ namespace BelraLix
 			private static nint Pointer;
 
 			[BurstDiscard]
-			private static unsafe void GetFunctionPointerDiscard(ref nint A_0)
+			private static unsafe void GetFunctionPointerDiscard(ref nint pointer)
 			{
 				// Compiled on first use and cached; zero means not compiled yet. Under Burst this
 				// [BurstDiscard] body is removed.
 				if (Pointer == 0) Pointer = BurstCompiler.CompileFunctionPointer((NarrowDelegate)(NarrowEntry)).Value;
-				A_0 = Pointer;
+				pointer = Pointer;
 			}
 
 			private static nint GetFunctionPointer()
 			{
 				// Starts at 0, so the result stays 0 when the discard call is stripped.
-				nint A_0 = 0;
-				GetFunctionPointerDiscard(ref A_0);
-				return A_0;
+				nint pointer = 0;
+				GetFunctionPointerDiscard(ref pointer);
+				return pointer;
 			}
 		}
 
@@ -160,18 +160,18 @@ namespace BelraLix
 			private static nint Pointer;
 
 			[BurstDiscard]
-			private static unsafe void GetFunctionPointerDiscard(ref nint A_0)
+			private static unsafe void GetFunctionPointerDiscard(ref nint pointer)
 			{
 				// Same lazy compile-and-cache as NarrowFunction.
 				if (Pointer == 0) Pointer = BurstCompiler.CompileFunctionPointer((PackDelegate)(PackEntry)).Value;
-				A_0 = Pointer;
+				pointer = Pointer;
 			}
 
 			private static nint GetFunctionPointer()
 			{
-				nint A_0 = 0;
-				GetFunctionPointerDiscard(ref A_0);
-				return A_0;
+				nint pointer = 0;
+				GetFunctionPointerDiscard(ref pointer);
+				return pointer;
 			}
 		}
 	}

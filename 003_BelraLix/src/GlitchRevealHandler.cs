@@ -426,21 +426,21 @@ public sealed class GlitchRevealHandler : RevealHandler, IStateAccessSource, IPr
 	IPropertyReader[] IPropertySource.PropertyAccessors => PropertyAccess.__LS_Table;
 
 	public override void Apply(in RevealGlyphInfo info) {
-		float __lsProgress = info.Progress;
-		float __lsRemaining = 1f - __lsProgress;
+		float progress = info.Progress;
+		float remaining = 1f - progress;
 
-		// Each term is scaled by __lsRemaining, so the corruption recedes by construction instead of by tuning.
-		int __lsEpoch = Mathf.FloorToInt(__lsProgress * frequency);
-		ApplyOffset(in info, HashNoise.HashSigned(info.ordinal, __lsEpoch, 1) * amplitude * __lsRemaining,
-					HashNoise.HashSigned(info.ordinal, __lsEpoch, 2) * amplitude * 0.25f * __lsRemaining);
-		ApplySkewX(in info, HashNoise.HashSigned(info.ordinal, __lsEpoch, 3) * shear * __lsRemaining, new Vector2(0.5f, 0.5f));
+		// Each term is scaled by remaining, so the corruption recedes by construction instead of by tuning.
+		int epoch = Mathf.FloorToInt(progress * frequency);
+		ApplyOffset(in info, HashNoise.HashSigned(info.ordinal, epoch, 1) * amplitude * remaining,
+					HashNoise.HashSigned(info.ordinal, epoch, 2) * amplitude * 0.25f * remaining);
+		ApplySkewX(in info, HashNoise.HashSigned(info.ordinal, epoch, 3) * shear * remaining, new Vector2(0.5f, 0.5f));
 
 		// Chromatic tint: cyan or magenta per epoch, fading as the glyph settles.
-		ApplyTint(in info, HashNoise.Hash01(info.ordinal, __lsEpoch, 4) < .5f ? cyan : magenta, __lsRemaining * .8f);
+		ApplyTint(in info, HashNoise.Hash01(info.ordinal, epoch, 4) < .5f ? cyan : magenta, remaining * .8f);
 
 		// Flicker.
-		float __lsFlicker = __lsProgress + HashNoise.HashSigned(info.ordinal, __lsEpoch, 5) * flicker * __lsRemaining;
-		ApplyFade(in info, __lsFlicker);
+		float opacity = progress + HashNoise.HashSigned(info.ordinal, epoch, 5) * flicker * remaining;
+		ApplyFade(in info, opacity);
 	}
 }
 }

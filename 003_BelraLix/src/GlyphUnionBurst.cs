@@ -135,18 +135,18 @@ namespace BelraLix
             if (math.lengthsq(dr - dq - ds + o) > 1e-8f * math.max(math.lengthsq(d1), math.lengthsq(d2)))
                 return false;
 
-            float2 pond = float2.zero;
+            float2 tap = float2.zero;
             if (m->uv2 != null)
             {
-                float apex = math.floor(m->uv2[baseIdx].x + 0.5f);
+                float rounded = math.floor(m->uv2[baseIdx].x + 0.5f);
                 // form is the rounded uv2.x modulo 4; 6.4 rounds to 6 and gives 6 - 4 = 2, and -1
                 // gives 3.
-                float form = apex - 16f * (math.floor(apex * 0.25f) * 0.25f);
+                float form = rounded - 16f * (math.floor(rounded * 0.25f) * 0.25f);
                 if (form > 3f)
                     return false;
                 // Only form 3 carries a tap, taken from uv2.yz and divided by em.
                 if (form == 3f)
-                    pond = new float2(m->uv2[baseIdx].y, m->uv2[baseIdx].z) / em;
+                    tap = new float2(m->uv2[baseIdx].y, m->uv2[baseIdx].z) / em;
             }
 
             // reach is the smallest overhang among the sides that extend past [0, uv1.x] by [0,
@@ -173,8 +173,8 @@ namespace BelraLix
             float2 a2 = origin + u * fieldBox.x + vv * fieldBox.w;
             float2 a3 = origin + u * fieldBox.z + vv * fieldBox.w;
             // All four mapped corners are needed because the axes may be rotated.
-            float2 ext = math.min(math.min(a0, a1), math.min(a2, a3));
-            float2 ext1 = math.max(math.max(a0, a1), math.max(a2, a3));
+            float2 boundsMin = math.min(math.min(a0, a1), math.min(a2, a3));
+            float2 boundsMax = math.max(math.max(a0, a1), math.max(a2, a3));
 
             // One paint for the whole quad when its vertices agree in colour and uv3.
             var col = m->colors;
@@ -201,8 +201,8 @@ namespace BelraLix
                 axisV = vv,
                 inverse = inverse,
                 fieldBox = fieldBox,
-                bounds = new float4(ext, ext1),
-                tap = pond,
+                bounds = new float4(boundsMin, boundsMax),
+                tap = tap,
                 color = col0,
                 uniformPaint = uniform ? (byte)1 : (byte)0,
             };

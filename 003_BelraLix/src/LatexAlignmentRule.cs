@@ -76,12 +76,12 @@ namespace BelraLix
             }
 
             int markupStart;
-            int shapeEnd;
-            LatexSyntax.CommandExtent(text, index, afterName, out markupStart, out shapeEnd);
-            results.Add(ParsedRange.Markup(markupStart, shapeEnd, string.Empty));
+            int markupEnd;
+            LatexSyntax.CommandExtent(text, index, afterName, out markupStart, out markupEnd);
+            results.Add(ParsedRange.Markup(markupStart, markupEnd, string.Empty));
             // A declaration applies up to the end of its enclosing argument scope.
-            Alignments().Declare(index, shapeEnd, LatexSyntax.ScopeEnd(text, afterName), Parameter(align.Value), results, false);
-            return shapeEnd;
+            Alignments().Declare(index, markupEnd, LatexSyntax.ScopeEnd(text, afterName), Parameter(align.Value), results, false);
+            return markupEnd;
         }
 
         public override void Finalize(ReadOnlySpan<char> text, PooledList<ParsedRange> results)

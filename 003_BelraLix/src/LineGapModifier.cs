@@ -57,9 +57,9 @@ namespace BelraLix
 
 			for (var j = 0; j < this.gaps.Count; j++)
 			{
-				var noicedCluster = this.gaps[j].end - 1;
+				var lastCluster = this.gaps[j].end - 1;
 
-				if (noicedCluster >= context.startCluster && noicedCluster < context.endCluster)
+				if (lastCluster >= context.startCluster && lastCluster < context.endCluster)
 				{
 					this.uniText.TextProcessor.AddLineGap(context.lineIndex, this.Resolve(this.gaps[j].value, context.fontSize));
 				}

@@ -260,9 +260,9 @@ namespace BelraLix
             // The negated test also rejects a NaN or zero width. A line overflowing by no more
             // than OverflowEpsilon stays still unless always is set.
             if (!(width > 0f) || (!settings.always && width <= padded.width + OverflowEpsilon)) return false;
-            float base_ = uniText.CurrentFontSize;
+            float emSize = uniText.CurrentFontSize;
             float start = rtl ? padded.xMax - width : padded.xMin;
-            float speed = settings.speed.ResolvePx(base_);
+            float speed = settings.speed.ResolvePx(emSize);
             next.mode = settings.mode;
             // The displacement that brings the content's left edge to start: the box's left edge
             // in LTR, or flush with the right edge in RTL; e.g. box 0..200 and width 300 in RTL
@@ -288,7 +288,7 @@ namespace BelraLix
             // resolve against the current font size. A negative gap counts as zero below.
             float gap = settings.gap.unit == UnitKind.Percent
                 ? settings.gap.value * 0.01f * padded.width
-                : settings.gap.ResolvePx(base_);
+                : settings.gap.ResolvePx(emSize);
             float period = width + Mathf.Max(0f, gap);
             next.period = period;
 

@@ -241,19 +241,19 @@ namespace BelraLix
 
             // A positive gridHeight switches EncodeTile to writing the true distance into all four
             // channels.
-            bool hasDirectionalRadius = task.gridHeight > 0;
+            bool pixelGrid = task.gridHeight > 0;
             float tieBias = 0.5f - SdfCore.TieBiasEm(in task);
 
             if (use8Bit)
             {
                 // The 8-bit path packs four unorm bytes into a uint; the other packs four halves
                 // into a ulong.
-                EncodeTile<uint>(dist, sign, msdf, quadScale, tieBias, hasDirectionalRadius,
+                EncodeTile<uint>(dist, sign, msdf, quadScale, tieBias, pixelGrid,
                     bucket, (uint*)tilePtr, xMin, yMin, xMax, yMax);
             }
             else
             {
-                EncodeTile<ulong>(dist, sign, msdf, quadScale, tieBias, hasDirectionalRadius,
+                EncodeTile<ulong>(dist, sign, msdf, quadScale, tieBias, pixelGrid,
                     bucket, (ulong*)tilePtr, xMin, yMin, xMax, yMax);
             }
         }

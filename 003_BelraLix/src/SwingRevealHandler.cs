@@ -515,10 +515,10 @@ namespace BelraLix
         /// <inheritdoc />
         public override void Apply(in RevealGlyphInfo info)
         {
-            float __lsEasedProgress = info.Progress;
-            float __lsSwingAngle = Mathf.Cos(__lsEasedProgress * oscillations * Mathf.PI * 2f) * angle * (1f - __lsEasedProgress);
-            ApplyRotation(info, __lsSwingAngle, new Vector2(0.5f, 1f));
-            ApplyFade(info, __lsEasedProgress);
+            float progress = info.Progress;
+            float swingAngle = Mathf.Cos(progress * oscillations * Mathf.PI * 2f) * angle * (1f - progress);
+            ApplyRotation(info, swingAngle, new Vector2(0.5f, 1f));
+            ApplyFade(info, progress);
         }
 
         /// <summary>

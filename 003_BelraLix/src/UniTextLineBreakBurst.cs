@@ -579,18 +579,18 @@ namespace BelraLix
 					if (j == 0) return false;
 					for (int k = j - 1; k >= 0; k--)
 					{
-						var rr2 = t.GetLineBreakClass(codePoints[k]);
-						if (IsCM(rr2)) continue;
-						return rr2 != LineBreakClass.BK
-							&& rr2 != LineBreakClass.CR
-							&& rr2 != LineBreakClass.LF
-							&& rr2 != LineBreakClass.NL
-							&& rr2 != LineBreakClass.OP
-							&& rr2 != LineBreakClass.QU
-							&& rr2 != LineBreakClass.GL
-							&& rr2 != LineBreakClass.SP
-							&& rr2 != LineBreakClass.ZW
-							&& rr2 != LineBreakClass.CB;
+						var precedingClass = t.GetLineBreakClass(codePoints[k]);
+						if (IsCM(precedingClass)) continue;
+						return precedingClass != LineBreakClass.BK
+							&& precedingClass != LineBreakClass.CR
+							&& precedingClass != LineBreakClass.LF
+							&& precedingClass != LineBreakClass.NL
+							&& precedingClass != LineBreakClass.OP
+							&& precedingClass != LineBreakClass.QU
+							&& precedingClass != LineBreakClass.GL
+							&& precedingClass != LineBreakClass.SP
+							&& precedingClass != LineBreakClass.ZW
+							&& precedingClass != LineBreakClass.CB;
 					}
 				}
 				break;
