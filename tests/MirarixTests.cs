@@ -148,6 +148,13 @@ namespace Tests
             Host.Frame();
             Assert.Equal(1f, Time.timeScale);
             Assert.Equal(GlobalTimeState.Regular, clock.CurrentTimeState);
+
+            // A curve slot on its default unscaled clock runs through a hit-stop: its 0.2 s are
+            // over when the 0.3 s hit-stop ends.
+            clock.PlaySlowmo(AnimationCurve.Linear(0f, 0.5f, 1f, 0.5f), 0.2f);
+            clock.Hitstop(0.3f);
+            Host.Frames(7, 0.05f);
+            Assert.Equal(1f, Time.timeScale);
         }
 
         [Fact]
